@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.ComponentModel.Design;
+using System.Drawing.Design;
+using System.Drawing;
+using RalvaLia.DataProviders.Properties;
+using RalvaLia.DataProviders;
+using System.Text;
+
+namespace RalvaLia.DataProviders
+{
+    // This class writes the Gics.xml file from the embedded
+    // resources and builds the GICS classification tree,
+    // assigning symbols to their sub-industries.
+	[ToolboxBitmap(typeof(GicsManager), "GicsManager")]
+    public class GicsManager : Component
+    {
+        static bool gotData;
+        string _dataPath;
+        List<GicsClassification> _sectors = new List<GicsClassification>();
+        Dictionary<string, string> _symbols = new Dictionary<string, string>();
+        Dictionary<string, string> _descriptions = new Dictionary<string, string>();
+        private System.ComponentModel.IContainer components;
+
+        public GicsManager()
+        {
+            InitializeComponent();
+        }
+
+        public GicsManager(IContainer container)
+        {
+            container.Add(this);
+            InitializeComponent();
+        }
+
+        // Where the Gics.XML file should live
+        public string DataPath
+        {
+            get
+            {
+                return _dataPath;
+            }
+            set
+            {
+                // Null or a single character is stored as given; longer paths get a trailing
+                // backslash so GicsFileName can append the file name directly.
+                if (value != null && value.Length > 1)
+                {
+                    if (value[value.Length - 1] != '\\')
+                    {
+                        value = value + "\\";
+                    }
+                }
+
+                _dataPath = value;
+            }
+        }
+
+        public bool GicsXmlFileExists
+        {
+            get
+            {
+                // With no data path the file name would be the empty string, so this reports false
+                // instead.
+                if (_dataPath == null) return false;
+                return File.Exists(GicsFileName);
+            }
+        }
+
+        public DateTime GicsFileDateTime
+        {
+            get
+            {
+                // Returns DateTime.MinValue when the file is absent or no path is set.
+                if (!GicsXmlFileExists) return DateTime.MinValue;
+                return File.GetLastWriteTime(GicsFileName);
+            }
+        }
+
+        [Browsable(false)]
+        public IList<GicsClassification> Sectors
+        {
+            get { return _sectors; }
+        }
+
+        // Returns the # of symbols in the database.
+        public int SymbolCount
+        {
+            // Counts only the symbol-to-code map, which LoadGicsData does not fill, so this stays
+            // zero unless something else adds to it.
+            get { return _symbols.Count; }
+        }
+
+        public void DownloadGicsFile()
+        {
+            // Overwrites any existing file. With no data path the name is empty and
+            // File.WriteAllText throws.
+            File.WriteAllText(GicsFileName, Resources.Gics, Encoding.Default);
+        }
+
+        protected void OnRequestCompleted(string message)
+        {
+        }
+
+        // Hard-coded GICS data contained in the assembly's resources.
+        // This function builds the classification tree from the GICS code
+        // Sector: YY
+        // Industry Group: YY00
+        // Industry: YY0000
+        // Sub-Industry YY000000
+        public void LoadGicsData()
+        {
+            LoadGicsData(false);
+        }
+
+        /// <summary>
+        /// Each call appends new sectors to Sectors without clearing it, so calling twice
+        /// duplicates the tree.
+        /// </summary>
+        public void LoadGicsData(bool saveTables)
+        {
+            Dictionary<string, GicsClassification> classifications =
+                new Dictionary<string, GicsClassification>();
+            GicsClassification sector = null;
+            GicsClassification industry = null;
+            GicsClassification gc = null;
+            GicsClassification gicsClass = null;
+            // Splitting on both CR and LF leaves an empty entry between them on CRLF data; those
+            // are skipped below.
+            foreach (string line in Resources.GicsMaster.Split(new char[] { '\n', '\r' }))
+            {
+                if (line.Trim() == "") continue;
+                // Expects at least five comma-separated fields: code, sub-industry code,
+                // sub-industry name, industry name, sector name. Fewer fields throw
+                // IndexOutOfRangeException.
+                string[] pieces = line.Split(new char[] { ',' });
+                string gicsCode = pieces[0];
+                string sectorDesc = pieces[4];
+                string industryDesc = pieces[3];
+                string subIndDesc = pieces[2];
+                string subIndCode = pieces[1];
+                // A new node starts only when the name changes from the previous line, so the rows
+                // must be grouped by sector, then industry, then sub-industry. A name that
+                // reappears later becomes a second node.
+                if (sector == null || sector.Name != sectorDesc)
+                {
+                    sector = new GicsClassification();
+                    sector.Name = sectorDesc;
+                    // Needs a code of at least six characters for these substrings, e.g.
+                    // "45102010" gives "45", "4510" and "451020".
+                    sector.GicsCode = gicsCode.Substring(0, 2);
+                    _sectors.Add(sector);
+                }
+                if (industry == null || industry.Name != industryDesc)
+                {
+                    industry = new GicsClassification();
+                    industry.Name = industryDesc;
+                    industry.GicsCode = gicsCode.Substring(0, 4);
+                    sector.Children.Add(industry);
+                }
+                if (gicsClass == null || gicsClass.Name != subIndDesc)
+                {
+                    gicsClass = new GicsClassification();
+                    gicsClass.Name = subIndDesc;
+                    gicsClass.GicsCode = gicsCode.Substring(0, 6);
+                    industry.Children.Add(gicsClass);
+                }
+                gc = new GicsClassification();
+                gc.Name = subIndCode;
+                gc.GicsCode = gicsCode;
+                gicsClass.Children.Add(gc);
+                // Keyed by the second field, not the full code. A repeated key keeps only the last
+                // node, but all nodes remain in the tree.
+                classifications[subIndCode] = gc;
+            }
+            foreach (string line in Resources.GicsSymbolCodes.Split(new char[] { '\n', '\r' }))
+            {
+                if (line.Trim() == "") continue;
+                string[] pieces = line.Split(new char[] { ',' });
+                string symbol = pieces[0];
+                // The fourth field is matched against the same keys the first pass stored; symbols
+                // with unknown codes are silently dropped.
+                string gicsCode = pieces[3];
+                if (classifications.ContainsKey(gicsCode))
+                {
+                    gc = classifications[gicsCode];
+                    if (gc.SymbolString == null || gc.SymbolString.Trim() == "")
+                    {
+                        gc.SymbolString = symbol;
+                    }
+                    else
+                    {
+                        gc.SymbolString = gc.SymbolString + "," + symbol;
+                    }
+                }
+            }
+        }
+
+        public string GetGicsDesc(string gicsCode)
+        {
+            // Throws KeyNotFoundException for an unknown code; nothing in this class fills this
+            // map.
+            return _descriptions[gicsCode];
+        }
+
+        public string GetGicsCode(string symbol)
+        {
+            return _symbols[symbol];
+        }
+
+        string GicsFileName
+        {
+            get
+            {
+                if (_dataPath == null) return "";
+                return _dataPath + "Gics.xml";
+            }
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+        }
+    }
+}

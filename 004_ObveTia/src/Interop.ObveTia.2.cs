@@ -52,4 +52,24 @@ namespace ObveTia
         eRTQ = 0x400000,
         eHAS_USER_ID = 0x800000,
     }
+
+    /// <summary>
+    /// The control's default interface: its methods with its events.
+    /// </summary>
+    [ComImport]
+    [Guid("469F478A-2EFC-4057-91C7-0FC7EA404BA7")]
+    [CoClass(typeof(DratefenCtrlClass))]
+    public interface DratefenCtrl : _DDratefenCtrl, _DDratefenCtrlEvents_Event
+    {
+    }
+
+    /// <summary>
+    /// Event side of the control; the event provider adds and removes handlers through its own
+    /// add_ and remove_ methods.
+    /// </summary>
+    [ComVisible(false)]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
+    public interface _DDratefenCtrlEvents_Event
+    {
+    }
 }

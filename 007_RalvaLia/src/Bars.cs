@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+
+namespace RalvaLia
+{
+	/// <summary>
+	/// A symbol's price history: per bar its date, open, high, low, close and volume, in date order.
+	/// </summary>
+	public class Bars
+	{
+		public Bars(string symbol, BarScale scale, int barInterval)
+		{
+			Symbol = symbol;
+			Scale = scale;
+			BarInterval = barInterval;
+			Date = new List<DateTime>();
+			Open = new DataSeries("Open");
+			High = new DataSeries("High");
+			Low = new DataSeries("Low");
+			Close = new DataSeries("Close");
+			Volume = new DataSeries("Volume");
+		}
+
+		public string Symbol { get; set; }
+		public BarScale Scale { get; set; }
+		public int BarInterval { get; set; }
+		public List<DateTime> Date { get; private set; }
+		public DataSeries Open { get; private set; }
+		public DataSeries High { get; private set; }
+		public DataSeries Low { get; private set; }
+		public DataSeries Close { get; private set; }
+		public DataSeries Volume { get; private set; }
+
+		public int Count
+		{
+			get { return Date.Count; }
+		}
+
+		public void Add(DateTime date, double open, double high, double low, double close, double volume)
+		{
+			Date.Add(date);
+			Open.Add(open);
+			High.Add(high);
+			Low.Add(low);
+			Close.Add(close);
+			Volume.Add(volume);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace RalvaLia
+{
+	public enum PositionType
+	{
+		Long,
+		Short
+	}
+}

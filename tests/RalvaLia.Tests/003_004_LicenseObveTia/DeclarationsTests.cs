@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.InteropServices;
+using ObveTia;
+using Veldevik.Common.License;
+using Xunit;
+
+namespace RalvaLia.Tests
+{
+	public class DeclarationsTests
+	{
+		[Fact]
+		public void InteropTypesLoadAndTheControlInterfaceNamesItsClass()
+		{
+			Assert.NotEmpty(typeof(DratefenCtrlClass).Assembly.GetTypes());
+			Assert.True(typeof(DratefenCtrl).IsAssignableFrom(typeof(DratefenCtrlClass)));
+			CoClassAttribute coClass = (CoClassAttribute)Attribute.GetCustomAttribute(typeof(DratefenCtrl), typeof(CoClassAttribute));
+			Assert.Equal(typeof(DratefenCtrlClass), coClass.CoClass);
+			Assert.Equal(LicenseKind.Studio_WinForms | LicenseKind.CodeEditor, (LicenseKind)0x1004);
+		}
+	}
+}

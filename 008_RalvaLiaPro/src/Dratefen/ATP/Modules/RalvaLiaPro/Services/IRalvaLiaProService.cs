@@ -1,0 +1,7 @@
+namespace Dratefen.ATP.Modules.RalvaLiaPro.Services
+{
+    public interface IRalvaLiaProService
+    {
+        void LaunchApplication();
+    }
+}

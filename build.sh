@@ -4,9 +4,12 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build RalvaLia.sln -nologo -v q -clp:ErrorsOnly
+mkdir -p stubs/wininet/bin && gcc -shared -fPIC -O2 -o stubs/wininet/bin/libwininet.so stubs/wininet/wininet.c
 [ "$1" = test ] || exit 0
 
 source ./env.sh
+stub_start
+trap stub_stop EXIT
 packages=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')
 runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 run="mono $runner tests/RalvaLia.Tests/bin/Debug/RalvaLia.Tests.dll -noshadow -parallel none"

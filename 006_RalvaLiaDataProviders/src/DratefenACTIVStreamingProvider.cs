@@ -784,7 +784,7 @@ namespace RalvaLia.DataProviders
             rr.EndDate = DateTime.Now.AddDays(1);
             rr.IncludeCorporateActions = false;
             Bars b = rr.RequestHistoricalData(symbol);
-            if (b.Count == 0)
+            if (b == null || b.Count == 0)
                 return null;
 
             //must convert
@@ -2563,10 +2563,7 @@ namespace RalvaLia.DataProviders
                                     {
                                         if (sl.Contains((int)UniversalFieldID.PrimaryLastDate) && sl.Contains((int)UniversalFieldID.PrimaryLastTime))
                                         {
-                                            strValue = sl[(int)UniversalFieldID.PrimaryLastTime].ToString();
-                                            // The time field is joined with itself, so the date
-                                            // field this branch tests for is never used in the
-                                            // timestamp.
+                                            strValue = sl[(int)UniversalFieldID.PrimaryLastDate].ToString();
                                             strValue = strValue.Trim() + " " + sl[(int)UniversalFieldID.PrimaryLastTime].ToString();
 
                                             q.TimeStamp = DateTime.Parse(strValue);
@@ -2618,8 +2615,8 @@ namespace RalvaLia.DataProviders
                                         iCount++;
                                     }
 
-                                    // BidPrice or PrimaryBid is stored in Ask, and OfferPrice or
-                                    // PrimaryOffer is stored in Bid. Live updates copy the cached
+                                    // BidPrice or PrimaryBid is stored in Bid, and OfferPrice or
+                                    // PrimaryOffer is stored in Ask. Live updates copy the cached
                                     // Ask and Bid onto quotes as they are.
                                     if (sl.Contains((int)UniversalFieldID.BidPrice))
                                     {
@@ -2627,11 +2624,11 @@ namespace RalvaLia.DataProviders
 
                                         if (strValue.Contains("<"))
                                         {
-                                            q.Ask = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
+                                            q.Bid = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
                                         }
                                         else
                                         {
-                                            q.Ask = Convert.ToDouble(strValue);
+                                            q.Bid = Convert.ToDouble(strValue);
                                         }
                                         Quote cachedQuote = new Quote();
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
@@ -2649,11 +2646,11 @@ namespace RalvaLia.DataProviders
 
                                         if (strValue.Contains("<"))
                                         {
-                                            q.Ask = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
+                                            q.Bid = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
                                         }
                                         else
                                         {
-                                            q.Ask = Convert.ToDouble(strValue);
+                                            q.Bid = Convert.ToDouble(strValue);
                                         }
                                         Quote cachedQuote = new Quote();
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
@@ -2672,11 +2669,11 @@ namespace RalvaLia.DataProviders
 
                                         if (strValue.Contains("<"))
                                         {
-                                            q.Bid = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
+                                            q.Ask = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
                                         }
                                         else
                                         {
-                                            q.Bid = Convert.ToDouble(strValue);
+                                            q.Ask = Convert.ToDouble(strValue);
                                         }
                                         Quote cachedQuote = new Quote();
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
@@ -2694,11 +2691,11 @@ namespace RalvaLia.DataProviders
 
                                         if (strValue.Contains("<"))
                                         {
-                                            q.Bid = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
+                                            q.Ask = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
                                         }
                                         else
                                         {
-                                            q.Bid = Convert.ToDouble(strValue);
+                                            q.Ask = Convert.ToDouble(strValue);
                                         }
                                         Quote cachedQuote = new Quote();
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))

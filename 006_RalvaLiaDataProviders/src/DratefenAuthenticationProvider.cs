@@ -312,7 +312,7 @@ namespace RalvaLia.DataProviders
                         urlNasdaq = TransformUrl(urlNasdaq);
                         NASDQua nasdAgreement = new NASDQua(urlNasdaq);
                         nasdAgreement.StartURL = urlNasdaq;
-                        string domain = "https://agreeements.brokerage.example";
+                        string domain = "https://agreements.brokerage.example";
                         domain = TransformUrl(domain);
                         nasdAgreement.Cookies = GetCookiesForDomain(domain).GetCookies(new System.Uri(domain));
                         nasdAgreement.ShowDialog(MainControl);

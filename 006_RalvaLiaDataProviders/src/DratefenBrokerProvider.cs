@@ -400,7 +400,7 @@ namespace RalvaLia.DataProviders
         {
             OLTXSimpleTradeRequest orq = (OLTXSimpleTradeRequest)request;
             Order order = orq.Order;
-            TradeResponse tr = ((OLTXSimpleTradeRequest)request).TradeResponse;
+            TradeResponse tr = success ? ((OLTXSimpleTradeRequest)request).TradeResponse : null;
             ProcessTradeResponse(orq, order, tr);
         }
    

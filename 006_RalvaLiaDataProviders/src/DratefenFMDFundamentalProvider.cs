@@ -69,10 +69,8 @@ namespace RalvaLia.DataProviders
 		{
 			ResetRootPath();
 
-			// Adjustment runs only on the first "dividend" request for a new symbol, so repeated
-			// requests for the same symbol are not divided again; any other item name leaves
-			// _currentSymbol unchanged.
-			if (symbol != _currentSymbol)
+			// The store hands out new item objects on each request, so the dividends are adjusted
+			// on every "dividend" request.
 			{
 				if (itemName == "dividend")
 				{
@@ -147,11 +145,11 @@ namespace RalvaLia.DataProviders
 
 			for (int i = 0; i < count; i++)
 			{
-				// The trailing ";" makes the lookup an exact code match, so "SP" does not match
+				// The ";" on both sides makes the lookup an exact code match, so "SP" does not match
 				// inside "SP.RP", and "CD.CN" does not match inside "CD.CN15".
-				string action2 = aParams[i] + ";";
+				string action2 = ";" + aParams[i] + ";";
 
-				if (SPLIT_CODES.Contains(action2))
+				if ((";" + SPLIT_CODES).Contains(action2))
 				{
 					// Dates are Unix seconds; a non-numeric entry makes Int32.Parse throw, and
 					// nothing for the symbol is saved.
@@ -163,7 +161,7 @@ namespace RalvaLia.DataProviders
 					item.SetDetail("DPC", aParams[i]);
 					splits.Add(item);
 				}
-				else if (DIVIDEND_CODES.Contains(action2))
+				else if ((";" + DIVIDEND_CODES).Contains(action2))
 				{
 					DateTime date = RoadRunner.UnixTimeToDateTime(System.Int32.Parse(dParams[i]));
 					double value = Double.Parse(rParams[i], CULTURE);

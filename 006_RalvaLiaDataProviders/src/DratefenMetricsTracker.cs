@@ -58,7 +58,7 @@ namespace RalvaLia.DataProviders
 
                 try
                 {
-                    foreach (var ckie in DratefenAuthenticationProvider.Instance.LoginCookies)
+                    foreach (Cookie ckie in DratefenAuthenticationProvider.Instance.LoginCookies)
                     {
                         //only cookies that pertain to MID are required.
 

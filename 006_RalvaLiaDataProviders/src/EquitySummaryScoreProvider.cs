@@ -537,6 +537,7 @@ namespace RalvaLia.DataProviders
                             fetchedItems.Add(fui);
                         }
                     }
+                    _dataStore.UpdateSymbolItems(symbol, ESS, fetchedItems);
                     _dataStore.SaveSymbolItems();
                 }
                 dum.DisplayUpdateMessage(numAdded + " new Scores added.");

@@ -88,8 +88,7 @@ namespace RalvaLia.DataProviders
         // Returns the # of symbols in the database.
         public int SymbolCount
         {
-            // Counts only the symbol-to-code map, which LoadGicsData does not fill, so this stays
-            // zero unless something else adds to it.
+            // Counts the symbol-to-code map that LoadGicsData fills.
             get { return _symbols.Count; }
         }
 
@@ -116,11 +115,11 @@ namespace RalvaLia.DataProviders
         }
 
         /// <summary>
-        /// Each call appends new sectors to Sectors without clearing it, so calling twice
-        /// duplicates the tree.
+        /// Each call rebuilds Sectors and the symbol and description maps.
         /// </summary>
         public void LoadGicsData(bool saveTables)
         {
+            _sectors.Clear();
             Dictionary<string, GicsClassification> classifications =
                 new Dictionary<string, GicsClassification>();
             GicsClassification sector = null;
@@ -151,6 +150,7 @@ namespace RalvaLia.DataProviders
                     // Needs a code of at least six characters for these substrings, e.g.
                     // "45102010" gives "45", "4510" and "451020".
                     sector.GicsCode = gicsCode.Substring(0, 2);
+                    _descriptions[sector.GicsCode] = sectorDesc;
                     _sectors.Add(sector);
                 }
                 if (industry == null || industry.Name != industryDesc)
@@ -158,6 +158,7 @@ namespace RalvaLia.DataProviders
                     industry = new GicsClassification();
                     industry.Name = industryDesc;
                     industry.GicsCode = gicsCode.Substring(0, 4);
+                    _descriptions[industry.GicsCode] = industryDesc;
                     sector.Children.Add(industry);
                 }
                 if (gicsClass == null || gicsClass.Name != subIndDesc)
@@ -165,11 +166,13 @@ namespace RalvaLia.DataProviders
                     gicsClass = new GicsClassification();
                     gicsClass.Name = subIndDesc;
                     gicsClass.GicsCode = gicsCode.Substring(0, 6);
+                    _descriptions[gicsClass.GicsCode] = subIndDesc;
                     industry.Children.Add(gicsClass);
                 }
                 gc = new GicsClassification();
                 gc.Name = subIndCode;
                 gc.GicsCode = gicsCode;
+                _descriptions[gicsCode] = subIndCode;
                 gicsClass.Children.Add(gc);
                 // Keyed by the second field, not the full code. A repeated key keeps only the last
                 // node, but all nodes remain in the tree.
@@ -186,6 +189,7 @@ namespace RalvaLia.DataProviders
                 if (classifications.ContainsKey(gicsCode))
                 {
                     gc = classifications[gicsCode];
+                    _symbols[symbol] = gc.GicsCode;
                     if (gc.SymbolString == null || gc.SymbolString.Trim() == "")
                     {
                         gc.SymbolString = symbol;
@@ -200,8 +204,7 @@ namespace RalvaLia.DataProviders
 
         public string GetGicsDesc(string gicsCode)
         {
-            // Throws KeyNotFoundException for an unknown code; nothing in this class fills this
-            // map.
+            // Throws KeyNotFoundException for an unknown code.
             return _descriptions[gicsCode];
         }
 

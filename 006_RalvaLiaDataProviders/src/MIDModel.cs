@@ -15,4 +15,9 @@ namespace RalvaLia.DataProviders
     {
         public MIDModelCVI cvi { get; set; }
     }
+
+    public class MIDModelCVI
+    {
+        public string p2 { get; set; }
+    }
 }

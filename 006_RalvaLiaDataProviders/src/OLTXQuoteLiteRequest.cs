@@ -113,9 +113,8 @@ namespace RalvaLia.DataProviders
             // Fields are positional: 0 = date, 1 = time, 2 = last price, 3 = day change, 15 = ask,
             // 18 = bid.
             string[] q = quote.Split(new char[] { '|' }); /*  This is fixed format */
-            // This check guarantees only 12 fields, yet indexes 15 and 18 are read below, so a
-            // shorter reply throws IndexOutOfRangeException here instead of the descriptive error.
-            if (q.Length < 12) throw new InvalidOperationException("Unexpected QuoteLite Result: " + quote);
+            // Indexes up to 18 are read below, so at least 19 fields are required.
+            if (q.Length < 19) throw new InvalidOperationException("Unexpected QuoteLite Result: " + quote);
             string s = q[0] + " " + q[1];
             // The date and time are expected in forms like "03/15/2024 2:05:07PM", with no space
             // before AM/PM.

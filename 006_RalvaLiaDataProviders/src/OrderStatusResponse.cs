@@ -151,7 +151,7 @@ namespace RalvaLia.DataProviders
           case "4":
             return OrderStatus.Cancelled; // Expired
           case "5":
-            return OrderStatus.Unknown; // Cancelled
+            return OrderStatus.Cancelled; // Cancelled
           case "6":
             return OrderStatus.FullyExecuted; // The order has been completed with full/all shares.
           case "7":

@@ -12,11 +12,8 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Windows;
 using System.Windows.Forms;
-using Dratefen.Components.Logging;
-using Dratefen.Components.AuthenticationAssertion;
 using System.Diagnostics;
 using System.Security.Principal;
-using Activ.ContentGatewayApi;
 using System.Threading;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
@@ -294,8 +291,8 @@ namespace RalvaLia.DataProviders
             DateTime MarketOpen = DateTime.MinValue;
             DateTime MarketClose = DateTime.MinValue;
 
-            // Collects the symbols that are not already quarantined. When quarantine is on and at
-            // least one symbol passes, only those symbols are requested.
+            // Collects the symbols that are not already quarantined. When quarantine is on, only
+            // those symbols are requested, and none at all when every symbol is quarantined.
             List<string> quarantineCheckSymbols = new List<string>();
 
             for (int i = 0; i < symbols.Length; i++)
@@ -312,7 +309,7 @@ namespace RalvaLia.DataProviders
                     quarantineCheckSymbols.Add(symbols[i]);
             }
 
-            if (SymbolManagement.QuarantineEnabled && quarantineCheckSymbols.Count > 0)
+            if (SymbolManagement.QuarantineEnabled)
             {
                 string[] symbolpool = new string[quarantineCheckSymbols.Count];
                 for (int i = 0; i < quarantineCheckSymbols.Count; i++)
@@ -325,7 +322,7 @@ namespace RalvaLia.DataProviders
 
             // symbols[0] starts the comma list, even if it is empty. Empty symbols after it are
             // skipped.
-            string symbolCSV = UrlEncode(symbols[0]);
+            string symbolCSV = symbols.Length == 0 ? "" : UrlEncode(symbols[0]);
 
             for (int i = 1; i < symbols.Length; i++)
             {
@@ -497,6 +494,7 @@ namespace RalvaLia.DataProviders
                             open_s = "";
                             high_s = "";
                             low_s = "";
+                            close_s = "";
                             volume_s = "";
 
                             foreach (XmlNode n3 in n2.ChildNodes)     // name, error or values or corp actions

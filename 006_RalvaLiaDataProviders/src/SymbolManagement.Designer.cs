@@ -170,6 +170,7 @@ namespace RalvaLia.DataProviders
             this.SymQuarOldSym.Name = "SymQuarOldSym";
             this.SymQuarOldSym.Size = new System.Drawing.Size(81, 20);
             this.SymQuarOldSym.TabIndex = 13;
+            this.SymQuarOldSym.TextChanged += new System.EventHandler(this.SymQuarOldSym_TextChanged);
             // 
             // label5
             // 

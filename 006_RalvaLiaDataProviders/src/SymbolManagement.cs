@@ -553,6 +553,7 @@ namespace RalvaLia.DataProviders
                     MessageBox.Show("The data relocation path is not found:" + Environment.NewLine + Environment.NewLine + _smDataRelocation.Get("DataLocation", DefaultDataLocation)
                         + Environment.NewLine + Environment.NewLine + "Data relocation will be disabled.", "Data Relocation Path Not Found", MessageBoxButtons.OK);
                     _smDataRelocation.Set("DataRelocationEnabled", false);
+                    _smDataRelocation.SaveSettings();
                 }
                 return false;
             }

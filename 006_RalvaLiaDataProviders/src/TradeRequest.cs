@@ -65,16 +65,16 @@ namespace RalvaLia.DataProviders
       {
         switch( order.OrderType )
         {
-          case OrderType.Market:
+          case RalvaLia.OrderType.Market:
             OrderType = OrderTypeOptions.Market;
             break;
-          case OrderType.Limit:
+          case RalvaLia.OrderType.Limit:
             OrderType = OrderTypeOptions.Limit;
             break;
-          case OrderType.StopMarket:
+          case RalvaLia.OrderType.StopMarket:
             OrderType = OrderTypeOptions.Stop;
             break;
-          case OrderType.AtClose:
+          case RalvaLia.OrderType.AtClose:
             // This should not be a supported WL Order type since it does not apply to all security types; 
             // default is 'market' in Dratefen
             throw new Exception( $"'AtClose' order type is not implemented." );

@@ -19,6 +19,8 @@ namespace RalvaLia
 			Low = new DataSeries("Low");
 			Close = new DataSeries("Close");
 			Volume = new DataSeries("Volume");
+			SymbolInfo = new SymbolInfo();
+			SymbolInfo.Symbol = symbol;
 		}
 
 		public string Symbol { get; set; }
@@ -30,6 +32,8 @@ namespace RalvaLia
 		public DataSeries Low { get; private set; }
 		public DataSeries Close { get; private set; }
 		public DataSeries Volume { get; private set; }
+		public string SecurityName { get; set; }
+		public SymbolInfo SymbolInfo { get; private set; }
 
 		public int Count
 		{
@@ -44,6 +48,14 @@ namespace RalvaLia
 			Low.Add(low);
 			Close.Add(close);
 			Volume.Add(volume);
+		}
+
+		/// <summary>
+		/// Writes the bars as text, one "yyyyMMddHHmmss,open,high,low,close,volume" line per bar.
+		/// </summary>
+		public void SaveToFile(string fileName)
+		{
+			RalvaLia.Data.BarFile.Write(this, fileName);
 		}
 	}
 }

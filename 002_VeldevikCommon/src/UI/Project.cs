@@ -110,10 +110,9 @@ namespace Veldevik.Common.UI
 					if (new FileInfo(this.settingsFileName).Exists)
 						doc.Load(this.settingsFileName);
 
-					// An empty configName matches the first PropertyGroup under any Project
-					// element, whatever its Condition. The start settings are written there even
-					// when Load read them from the Debug group.
-					var node = this.FindConfigNode(doc, string.Empty);
+					// The Debug group that Load reads wins; without one, the first PropertyGroup
+					// under any Project element is used, whatever its Condition.
+					var node = this.FindConfigNode(doc, "Debug") ?? this.FindConfigNode(doc, string.Empty);
 					// With no PropertyGroup, or a file that is missing or not yet created, the
 					// document is replaced by the template. Anything else the loaded file held is
 					// dropped.

@@ -56,8 +56,8 @@ namespace Veldevik.Common.UI
 			string relativePath = System.Uri.UnescapeDataString(fromUri.MakeRelativeUri(toUri).ToString());
 			if (toUri.Scheme.Equals("file", System.StringComparison.InvariantCultureIgnoreCase))
 				relativePath = relativePath.Replace(
-					System.IO.Path.AltDirectorySeparatorChar,
-					System.IO.Path.DirectorySeparatorChar);
+					'/',
+					'\\');
 			return relativePath;
 		}
 

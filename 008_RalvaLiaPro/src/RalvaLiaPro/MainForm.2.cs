@@ -1,8 +1,6 @@
 namespace RalvaLiaPro
 {
-	using log4net;
 	using Dratefen.Components;
-	using Syntax;
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;
@@ -51,18 +49,18 @@ namespace RalvaLiaPro
 					if ((activeMdiChild as IWealthScriptProvider).ParametersNeedSave)
 					{
 						this.lblParameters.ForeColor = Color.Red;
-						this.method_37(true);
+						this.FlagUnsavedChangesForActive(true);
 					}
 					else
 					{
 						this.lblParameters.ForeColor = Color.FromKnownColor(KnownColor.ControlText);
-						this.method_37(false);
+						this.FlagUnsavedChangesForActive(false);
 					}
 				}
 				else
 				{
 					this.lblParameters.ForeColor = Color.FromKnownColor(KnownColor.ControlText);
-					this.method_37(false);
+					this.FlagUnsavedChangesForActive(false);
 				}
 			}
 		}
@@ -156,7 +154,7 @@ namespace RalvaLiaPro
 		{
 			// Invoke marshals the call onto the UI thread, so login-state callbacks may come from
 			// any thread. Invoke blocks the caller until the UI thread has run the update.
-			Invoke(new Delegate11(ShowLoggedInStateTreadSafe), new object[1]
+			Invoke(new BoolCallback(ShowLoggedInStateTreadSafe), new object[1]
 			{
 				loggedIn
 			});
@@ -227,10 +225,10 @@ namespace RalvaLiaPro
 				}
 				if (WealthSignalsForm.Instance != null && WealthSignalsForm.Instance.MyMainForm == this)
 				{
-					WealthSignalsForm.Instance.method_1();
+					WealthSignalsForm.Instance.PopulateAccountTradeTypes();
 				}
 			}
-			this.method_43();
+			this.UpdateTradeTicket();
 			Form[] mdiChildren = MdiChildren;
 			foreach (Form form in mdiChildren)
 			{
@@ -309,7 +307,7 @@ namespace RalvaLiaPro
 			// lookups can match it by reference.
 			toolStripMenuItem.Text = "Quote";
 			toolStripMenuItem.Tag = item;
-			toolStripMenuItem.Click += this.method_31;
+			toolStripMenuItem.Click += this.QuoteMenuItem_Click;
 			toolStripMenuItem.Checked = true;
 			this.dropdownQuotes.DropDownItems.Add(toolStripMenuItem);
 		}
@@ -399,19 +397,19 @@ namespace RalvaLiaPro
 		}
 		public void UpdateStreamingSymbols(IList<string> symbols)
 		{
-			// When bool_5 is false, no subscriptions or status labels change; only list_1 is
+			// When StreamingConnected is false, no subscriptions or status labels change; only liststreamsymbols is
 			// refreshed below. The next call then compares against this new list, not against what
 			// is actually subscribed.
-			if (this.bool_5)
+			if (this.StreamingConnected)
 			{
 				// Symbols that were streaming before but are absent from the new list are
 				// unsubscribed first. Symbols present in both lists keep their subscription and
 				// are not resubscribed.
-				foreach (string current in this.list_1)
+				foreach (string current in this.liststreamsymbols)
 				{
 					if (!symbols.Contains(current))
 					{
-						this.streamingQuoteManager_0.Unsubscribe(current);
+						this.streamingQuoteManager.Unsubscribe(current);
 					}
 				}
 				// Symbol labels are the only status items with a non-null Tag, so this removes
@@ -433,22 +431,22 @@ namespace RalvaLiaPro
 				}
 				// The connection status target and provider are set before any Subscribe call, so
 				// new subscriptions use the current streaming provider.
-				this.streamingQuoteManager_0.ConnectionStatus = this;
-				this.streamingQuoteManager_0.Provider = MainModule.Instance.StreamingProvider;
+				this.streamingQuoteManager.ConnectionStatus = this;
+				this.streamingQuoteManager.Provider = MainModule.Instance.StreamingProvider;
 				foreach (string text in symbols)
 				{
-					if (!this.list_1.Contains(text))
+					if (!this.liststreamsymbols.Contains(text))
 					{
-						this.streamingQuoteManager_0.Subscribe(text);
+						this.streamingQuoteManager.Subscribe(text);
 					}
 				}
 			}
-			// list_1 always ends up holding a copy of the latest symbols. Example: old {A,B}, new
+			// liststreamsymbols always ends up holding a copy of the latest symbols. Example: old {A,B}, new
 			// {B,C} unsubscribes A, subscribes C and leaves B untouched.
-			this.list_1.Clear();
+			this.liststreamsymbols.Clear();
 			foreach (string text in symbols)
 			{
-				this.list_1.Add(text);
+				this.liststreamsymbols.Add(text);
 			}
 		}
 		public void OrdersUpdatedThreadSafe()
@@ -487,7 +485,7 @@ namespace RalvaLiaPro
 			}
 			this.lblPositions.ForeColor = color;
 			this.posSize.ForeColor = color;
-			// Red marks parameters that need saving. method_37 receives true only when the
+			// Red marks parameters that need saving. FlagUnsavedChangesForActive receives true only when the
 			// parameters flag is set and the color actually became Red.
 			if (this.ActiveMdiChild is IWealthScriptProvider && (this.ActiveMdiChild as IWealthScriptProvider).ParametersNeedSave)
 			{
@@ -495,7 +493,7 @@ namespace RalvaLiaPro
 			}
 			color = (parameters ? foreColor : foreColor2);
 			this.lblParameters.ForeColor = color;
-			this.method_37(color == Color.Red);
+			this.FlagUnsavedChangesForActive(color == Color.Red);
 		}
 
 		public void ChangeScale(BarScale scale, int barInterval)
@@ -718,7 +716,7 @@ namespace RalvaLiaPro
 		public void AddWorkspaceMenuItem(string workspace)
 		{
 			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(workspace);
-			toolStripMenuItem.Click += this.method_42;
+			toolStripMenuItem.Click += this.ClickWorkspace;
 			this.mniWorkspaces.DropDownItems.Add(toolStripMenuItem);
 		}
 

@@ -14,9 +14,6 @@ using System.Windows.Forms;
 using RalvaLia;
 using RalvaLia.ChartControl;
 
-using QWhale.Editor;
-using QWhale.Syntax;
-using QWhale.Syntax.Parsers;
 
 using Dratefen.Components;
 
@@ -93,12 +90,12 @@ namespace RalvaLiaPro
 			// Provider callbacks can arrive on other threads, so every label and child-form change
 			// is marshalled to the UI thread. Invoke is synchronous, so this call waits until the
 			// UI is updated.
-			this.Invoke(new DelegatedFxBool(ConnectCallbackThreadSafe), new object[] { false /* reconnect */ });
+			this.Invoke(new ToggleCallback(ConnectCallbackThreadSafe), new object[] { false /* reconnect */ });
 		}
 
 		public void Connect(bool reconnect)
 		{
-			this.Invoke(new DelegatedFxBool(ConnectCallbackThreadSafe), new object[] { reconnect });
+			this.Invoke(new ToggleCallback(ConnectCallbackThreadSafe), new object[] { reconnect });
 			// The flag is cleared only after the connect callback has finished, because Invoke
 			// blocks until the UI thread has run it.
 			FlagDisconnected = false;
@@ -106,16 +103,16 @@ namespace RalvaLiaPro
 
 		public void Disconnect()
 		{
-			// The disconnect UI runs only when m_clsLoaded is false. FlagDisconnected is set in
+			// The disconnect UI runs only when isClosing is false. FlagDisconnected is set in
 			// either case.
-			if (!m_clsLoaded)
-				this.Invoke(new DelegatedFx(DisconnectCallbackThreadSafe));
+			if (!isClosing)
+				this.Invoke(new SimpleCallback(DisconnectCallbackThreadSafe));
 			FlagDisconnected = true;
 		}
 
 		public void StatusUpdate(ConnStatus status, int StatusCode, string Message)
 		{
-			this.Invoke(new DelegatedFxConnStatus(StatusUpdateCallbackThreadSafe), new object[] { status, StatusCode, Message });
+			this.Invoke(new ConnectionStatusCallback(StatusUpdateCallbackThreadSafe), new object[] { status, StatusCode, Message });
 		}
 
 		private void ConnectCallbackThreadSafe(bool reconnect)
@@ -778,7 +775,7 @@ namespace RalvaLiaPro
         public void UpdateTradeTicketQuote(Quote quote)
         {
             if (this.InvokeRequired)
-                this.Invoke(new DelegatedFxQuote(UpdateTradeTicketQuoteCallbackThreadSafe), new object[] { quote });
+                this.Invoke(new QuoteCallback(UpdateTradeTicketQuoteCallbackThreadSafe), new object[] { quote });
             else
                 UpdateTradeTicketQuoteCallbackThreadSafe(quote);
         }
@@ -887,7 +884,7 @@ namespace RalvaLiaPro
             ToolStripMenuItem tsm = sender as ToolStripMenuItem;
             // The menu text has any "&" mnemonic marks removed so it matches the workspace file
             // name.
-            string path = workspacesFolder + "\\" + tsm.Text.Replace("&", "") + ".ws";
+            string path = WorkspacePath + "\\" + tsm.Text.Replace("&", "") + ".ws";
             LoadWorkspaceFrom(path);
         }
 

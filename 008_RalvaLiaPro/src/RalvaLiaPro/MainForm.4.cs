@@ -39,7 +39,6 @@ namespace RalvaLiaPro
 		/// <summary>
 		/// Built once when the type initializes and shared by all instances.
 		/// </summary>
-		private static Delegate0 sharedCallback = new Delegate0(smethod_0);
 		private static int firstCounter = 0;
 		private static int secondCounter = 0;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Collections;
 using QuoteCollections;
-using QWhale.Editor;
 using System.Runtime.CompilerServices;
 
 namespace RalvaLiaPro
@@ -13,8 +12,8 @@ namespace RalvaLiaPro
 		// fired when the visibility of mniFundamentals changes, need to restore its visibility to the custom value set by the user
 		private void mniFundamentals_VisibleChanged(object sender, EventArgs e)
 		{
-			if (mniFundamentals.Visible && !bool_7)
-				mniFundamentals.Visible = bool_7;
+			if (mniFundamentals.Visible && !enableSampleFundamentalData)
+				mniFundamentals.Visible = enableSampleFundamentalData;
 		}
 
 		private void UpdateTradeTicket()
@@ -61,7 +60,12 @@ namespace RalvaLiaPro
 					else
 						cmbTradeOrder.SelectedIndex = 0;
 
-					MainModule.Instance.BrokerProvider.TifsAllowed(cmbAccount.Text, cmbTradeRoute.Text, cmbTradeOrder.Text);
+					string lastTif = cmbTradeTIF.Text;
+					cmbTradeTIF.Items.Clear();
+					foreach (string tif in MainModule.Instance.BrokerProvider.TifsAllowed(cmbAccount.Text, cmbTradeRoute.Text, cmbTradeOrder.Text))
+						cmbTradeTIF.Items.Add(tif);
+					if (cmbTradeTIF.Items.Count > 0)
+						cmbTradeTIF.SelectedIndex = Math.Max(0, cmbTradeTIF.Items.IndexOf(lastTif));
 
 					accountTypeSelector1.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
 				}
@@ -334,12 +338,531 @@ namespace RalvaLiaPro
 		{
 			if (disposing)
 			{
-				// Release the icontainer_0 component.
-				if (icontainer_0 != null)
-					icontainer_0.Dispose();
+				// Release the components container.
+				if (components != null)
+					components.Dispose();
 			}
 
 			base.Dispose(disposing);
+		}
+		#endregion
+	}
+}
+
+namespace RalvaLiaPro
+{
+	using System.Collections.Generic;
+	using System.Drawing;
+	using System.IO;
+	using System.Reflection;
+	using Dratefen.Components;
+	using RalvaLia;
+	using RalvaLia.ChartControl;
+	using RalvaLia.ChartStyles;
+	using RalvaLia.WebServices;
+	using ControlLibrary;
+
+	public partial class MainForm
+	{
+		private int int_1;	// open chart windows
+		private int int_2;	// open quote windows
+		private int mid_X, mid_Y;	// last mouse-down point in the data tree
+		private ChartForm chartform;	// chart whose node timerTree selects
+		private bool enableSampleFundamentalData = true;
+		private List<string> liststreamsymbols = new List<string>();
+		private System.Windows.Forms.Timer timerStreamingTick;
+		private System.Windows.Forms.Timer timerTree;
+		private System.Windows.Forms.Timer timer_2;
+
+		internal static MainForm SharedMainForm { get; set; }
+		internal bool QuickSwitch { get; set; }
+		internal bool FlagDisconnected { get; set; }
+		internal bool StreamingConnected { get; set; }
+		internal bool HasFundamentalData { get; set; }
+		internal bool AutoLoadingWS { get; set; }
+		internal string WorkspacePath { get; set; }
+		public Color NavBarActiveColor { get; set; } = Color.FromArgb(193, 210, 238);
+		public Color NavBarInactiveColor { get; set; } = Color.Empty;
+
+		// Selection in the data tree (and the calls that stand for one). A symbol goes into the symbol
+		// box and is loaded into the active chart, or into a new chart when none is active; a data set
+		// alone runs the active strategy on all its symbols, or is only passed to a plain chart.
+		private void onAfterSelect(object sender, DataSourceEventArgs e)
+		{
+			bool formCreation = SelectingNodeForFormCreation;
+			SelectingNodeForFormCreation = false;
+			if (suppressNodeExecution || QuickSwitch || e.DataSource == null)
+				return;
+			string symbol = (e as DataSourceSymbolEventArgs)?.Symbol ?? "";
+			ChartForm chartWindow = ActiveChartWindow;
+			if (!formCreation && chartWindow != null && chartWindow.DataSource == e.DataSource && chartWindow.Symbol == symbol)
+				return;
+			if (symbol == "" && (chartWindow == null || chartWindow.Strategy == null))
+			{
+				if (chartWindow != null)
+					chartWindow.DataSourceSelected(e.DataSource);
+				return;
+			}
+			cmbSymbol.Text = symbol;
+			if (chartWindow == null)
+			{
+				if (formCreation || ActiveMdiChild is StrategyRanking)
+					return;
+				chartWindow = CreateChartWindow(false);
+			}
+			chartWindow.ResultsFromWFO = false;
+			chartWindow.DataSource = e.DataSource;
+			chartWindow.ResetStreaming();
+			chartWindow.GoButtonPressed(symbol, true);
+			linkRerun.Visible = false;
+			UpdateLinkedForms();
+		}
+
+		// Mode of the active window: "G" general, "C" chart, "S" strategy. The home page window is
+		// made when nothing else is open in this workspace.
+		private void CreateHomePageWindow(string mode)
+		{
+			SetToolbarMode(mode);
+			if (mode != "G" || MdiChildren.Length > 0 || Disposing || IsDisposed)
+				return;
+			HomeForm home = new HomeForm();
+			home.MdiParent = this;
+			home.Show();
+		}
+
+		// The strategy commands are shown only while a strategy window is active ("S").
+		private void SetToolbarMode(string mode)
+		{
+			bool strategy = mode == "S";
+			btnSave.Visible = strategy;
+			btnSaveAs.Visible = strategy;
+			sepSave.Visible = strategy;
+			mniSaveStrategy.Enabled = strategy;
+			mniSaveStrategyAs.Enabled = strategy;
+		}
+
+		// Charts & Strategies dropdown entry
+		private void method_30(object sender, EventArgs e)
+		{
+			ToolStripMenuItem s = sender as ToolStripMenuItem;
+			ChartForm cf = (ChartForm)s.Tag;
+			cf.BringToFront();
+			cf.WindowState = FormWindowState.Normal;
+		}
+
+		// After a scale change the range selector shows the active chart's range again.
+		private void method_18()
+		{
+			ChartForm cf = ActiveChartWindow;
+			if (cf != null)
+				SynchDataRangeControl(cf);
+		}
+
+		// Loads the assemblies beside the exe once per process, so the types that workspaces,
+		// settings and plug-in loaders name can be resolved.
+		private void LoadAssemblies()
+		{
+			if (!isFirstMainForm)
+				return;
+			foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Application.ExecutablePath), "*.dll"))
+			{
+				try
+				{
+					Assembly.LoadFrom(file);
+				}
+				catch (BadImageFormatException)
+				{
+				}
+				catch (FileLoadException)
+				{
+				}
+			}
+		}
+
+		private Alert GetTradeTicketOrder()
+		{
+			Alert alert = new Alert();
+			alert.Account = cmbAccount.Text;
+			alert.AccountTradeType = accountTypeSelector1.AccountTradeType;
+			alert.Symbol = txtTradeSymbol.Text;
+			alert.AlertType = (TradeType)Enum.Parse(typeof(TradeType), cmbTradeAction.Text);
+			alert.Shares = (double)numTradeQty.Value;
+			alert.ExtendedOrderType = "";
+			string ordType = cmbTradeOrder.Text;
+			if (ordType == "Market" || ordType == "Limit" || ordType == "Stop")
+				alert.OrderType = (OrderType)Enum.Parse(typeof(OrderType), ordType);
+			else
+			{
+				// the broker's extended order types (trailing stops) are stop orders that name the type
+				alert.OrderType = OrderType.Stop;
+				alert.ExtendedOrderType = ordType;
+			}
+			if (alert.OrderType != OrderType.Market)
+				alert.Price = (double)numTradePrice.Value;
+			alert.Route = cmbTradeRoute.Text;
+			alert.TIF = cmbTradeTIF.Text;
+			alert.AlertDate = DateTime.Now;
+			return alert;
+		}
+
+		#region Workspaces
+		// A workspace file has one line per window: kind, data set (quotes: auto-trading mode),
+		// symbol, strategy file and bounds "left,top,width,height", separated by tabs.
+		private bool SaveWorkspaceTo(string fileName)
+		{
+			List<string> lines = new List<string>();
+			foreach (Form f in MdiChildren)
+			{
+				string kind = f.GetType().Name, data = "", symbol = "", file = "";
+				if (f is ChartForm)
+				{
+					ChartForm cf = f as ChartForm;
+					data = cf.DataSource == null ? "" : cf.DataSource.Name;
+					symbol = cf.Symbol;
+					file = cf.Strategy == null ? "" : cf.Strategy.FileName;
+				}
+				else if (f is QuotesForm)
+					data = (f as QuotesForm).AutoTradingMode.ToString();
+				else if (!(f is OrdersAlertsForm || f is AccountsPositionsForm || f is StrategyCenterForm || f is DataManagerForm))
+					continue;
+				Rectangle b = f.WindowState == FormWindowState.Normal ? f.Bounds : f.RestoreBounds;
+				lines.Add(string.Join("\t", kind, data, symbol ?? "", file ?? "", b.Left + "," + b.Top + "," + b.Width + "," + b.Height));
+			}
+			try
+			{
+				File.WriteAllLines(fileName, lines.ToArray());
+				return true;
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, "Save Workspace");
+				return false;
+			}
+		}
+
+		private void LoadWorkspaceFrom(string fileName)
+		{
+			if (!File.Exists(fileName))
+			{
+				MessageBox.Show("The workspace \"" + fileName + "\" was not found.", "Load Workspace");
+				return;
+			}
+			LoadWorkspace(fileName);
+		}
+
+		private void LoadWorkspace(string fileName)
+		{
+			try
+			{
+				foreach (string line in File.ReadAllLines(fileName))
+				{
+					string[] parts = line.Split('\t');
+					if (parts.Length < 5)
+						continue;
+					Form f = null;
+					switch (parts[0])
+					{
+						case "ChartForm":
+							ChartForm cf;
+							if (parts[3] != "" && File.Exists(parts[3]))
+							{
+								Strategy s = Strategy.FromFile(parts[3]);
+								s.FileName = parts[3];
+								cf = OpenStrategyWindow(s, false, false);
+							}
+							else
+								cf = CreateChartWindow(false);
+							DataSource ds = MainModule.Instance.DataSources.FindDataSource(parts[1]);
+							if (ds != null && parts[2] != "")
+							{
+								cmbSymbol.Text = parts[2];
+								cf.DataSource = ds;
+								cf.GoButtonPressed(parts[2], true);
+							}
+							f = cf;
+							break;
+						case "QuotesForm":
+							f = GetQuoteForm((AutoTradingMode)Enum.Parse(typeof(AutoTradingMode), parts[1]));
+							break;
+						case "OrdersAlertsForm":
+							OpenOrderManager();
+							f = OrdersAlertsForm.Instance;
+							break;
+						case "StrategyCenterForm":
+							f = CreateStrategyCenter();
+							break;
+						case "DataManagerForm":
+							f = CreateDataManager();
+							break;
+						case "AccountsPositionsForm":
+							f = new AccountsPositionsForm();
+							f.MdiParent = this;
+							f.Show();
+							break;
+					}
+					string[] b = parts[4].Split(',');
+					if (f != null && b.Length == 4)
+						f.Bounds = new Rectangle(int.Parse(b[0]), int.Parse(b[1]), int.Parse(b[2]), int.Parse(b[3]));
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show("The workspace \"" + fileName + "\" could not be loaded: " + ex.Message, "Load Workspace");
+			}
+			finally
+			{
+				AutoLoadingWS = false;
+			}
+		}
+		#endregion
+
+		#region Windows Form Designer generated code
+		private void InitializeComponent()
+		{
+			ToolStripMenuItem Mi(string text, EventHandler click = null) { return new ToolStripMenuItem(text, null, click); }
+			ToolStripButton Tb(string text, EventHandler click = null) { return new ToolStripButton(text, null, click); }
+			ToolStripSeparator Sep() { return new ToolStripSeparator(); }
+			Label Lbl(string text) { return new Label { Text = text, AutoSize = true, Margin = new Padding(3, 6, 0, 0) }; }
+
+			components = new System.ComponentModel.Container();
+			SuspendLayout();
+			drawingObjectManager = new DrawingObjectManager();
+			assemblyLoader = new AssemblyLoader();
+			assemblyLoader.BaseClass = "ChartStyle";
+			streamingQuoteManager = new RalvaLia.StreamingQuoteManager();
+			saveFileDialog = new SaveFileDialog { Filter = "Workspaces (*.ws)|*.ws", DefaultExt = "ws" };
+			openFileDialog = new OpenFileDialog { Filter = "Workspaces (*.ws)|*.ws" };
+			printPreviewDialog = new PrintPreviewDialog();
+			pageSetupDialog = new PageSetupDialog();
+			timerMain = new System.Windows.Forms.Timer(components);
+			timerMessage = new System.Windows.Forms.Timer(components);
+			timerRefresh = new System.Windows.Forms.Timer(components);
+			timerStreamingTick = new System.Windows.Forms.Timer(components) { Interval = 1000 };
+			timerStreamingTick.Tick += timerStreamingTick_Tick;
+			timerTree = new System.Windows.Forms.Timer(components) { Interval = 100 };
+			timerTree.Tick += timerTree_Tick;
+			timer_2 = new System.Windows.Forms.Timer(components) { Interval = 60000, Enabled = true };
+			timer_2.Tick += timer_2_Tick;
+
+			// main menu
+			menuMain = new MenuStrip();
+			menuMain.Items.AddRange(new ToolStripItem[] { mniFile = Mi("&File"), mniEdit = Mi("&Edit"), mniView = Mi("&View"),
+				mniWorkspaces = Mi("Wor&kspaces"), mniTools = Mi("&Tools"), mniWindow = Mi("&Window"), mniHelp = Mi("&Help") });
+			menuMain.MdiWindowListItem = mniWindow;
+			mniFile.DropDownItems.AddRange(new ToolStripItem[] { mniNew = Mi("&New"), mniOpenStrategy = Mi("&Open Strategy..."),
+				mniOpenWorkspace = Mi("Open &Workspace..."), mniSaveStrategy = Mi("&Save Strategy"), mniSaveStrategyAs = Mi("Save Strategy &As..."),
+				mniClose = Mi("&Close"), sepPreferences = Sep(), mniPrint = Mi("&Print...", mniPrint_Click), mniPreferences2 = Mi("Pre&ferences..."),
+				mniLogin = Mi("&Log In"), sepExit = Sep(), mniExit = Mi("E&xit", mniExit_Click) });
+			mniNew.DropDownItems.AddRange(new ToolStripItem[] { mniNewChart = Mi("&Chart Window", mniNewChartDD_Click),
+				mniNewBuilder = Mi("&Rules-Based Strategy", mniNewStrategyRulesDD_Click),
+				mniNewEditor = Mi("Strategy from C&ode", newStrategyFromCodeToolStripMenuItem_Click),
+				mniNewMultiStrategyBuilder = Mi("Co&mbination Strategy", mniNewCombinationStrategy_Click), sepNewStrategy = Sep(),
+				mniNewQuote = Mi("&Quotes Window"), sepNewQuote = Sep(), mniNewDataSet = Mi("&Data Set...", linkNewDataSet_Click),
+				mniNewWorkspace2 = Mi("&Workspace Window", mniNewWorkspaceTB_Click) });
+			mniEdit.DropDownItems.AddRange(new ToolStripItem[] { mniUndoDelete = Mi("&Undo"), toolStripSeparator1 = Sep(), mniCut = Mi("Cu&t"),
+				mniCopy = Mi("&Copy"), mniPaste = Mi("&Paste"), mniDelete = Mi("&Delete"), toolStripSeparator4 = Sep(), mniSelectAll = Mi("Select &All"),
+				sepSelectAll = Sep(), mniFind = Mi("&Find..."), mniFindReplace = Mi("Find and &Replace..."), toolStripSeparator5 = Sep(),
+				mniSetTemplate = Mi("Set as Default &Template Code", mniSetTemplate_Click), executeStrategyHiddenMenuItem = Mi("E&xecute Strategy") });
+			executeStrategyHiddenMenuItem.Visible = false;
+			mniView.DropDownItems.AddRange(new ToolStripItem[] { mniViewTradeTicket = Mi("&Trade Ticket"), mniViewNavBar = Mi("&Navigation Bar"),
+				mniNavIcons = Mi("Navigation Bar &Icons"), mniViewToolbar = Mi("Tool&bar"), mniViewDataPanel = Mi("&Data Panel"),
+				mniViewDrawingBar = Mi("Dra&wing Bar"), mniViewStatusBar = Mi("&Status Bar"), sepView = Sep(), mniHomePage = Mi("&Home Page"),
+				mniDataWindow = Mi("Data &Window", btnDataWindow_Click) });
+			mniWorkspaces.DropDownItems.AddRange(new ToolStripItem[] { mniNewWorkspace3 = Mi("&New Workspace", mniNewWorkspaceTB_Click),
+				mniLoadWorkSpace = Mi("&Load Workspace..."), mniSaveWorkSpace = Mi("&Save Workspace..."), mniCloseWorkspace = Mi("&Close Workspace"),
+				sepSaveWorkspace = Sep(), mniSetDefaultWorkspace = Mi("Set &Default Workspace", mniSetDefaultWorkspace_Click) });
+			mniTools.DropDownItems.AddRange(new ToolStripItem[] { mniAccounts = Mi("&Accounts && Positions"),
+				mniOrderManager = Mi("&Orders && Alerts", statusActive_Click), mniStrategyCenter = Mi("Strategy &Center"),
+				mniStrategyRanking = Mi("Strategy &Ranking"), mniWealthSignals = Mi("&WealthSignals Trader", mniWealthSignals_Click),
+				toolStripSeparator7 = Sep(), mniDataManager = Mi("&Data Manager", btnDataManager_Click),
+				mniIndexManager = Mi("&Index Manager", mniIndexManager_Click),
+				symbolInfoManagerToolStripMenuItem = Mi("&Symbol Info Manager", symbolInfoManagerToolStripMenuItem_Click),
+				mniOnDemand = Mi("On-Demand Data &Updates", mniOnDemand_Click), sepIndicators = Sep(),
+				mniIndicators = Mi("I&ndicators", btnIndicatorsTB2_Click), mniFundamentals = Mi("&Fundamentals", btnFundamentalsTB2_Click),
+				sepTools = Sep(), mniDebug = Mi("De&bug Window"), mniPreferences = Mi("&Preferences") });
+			mniFundamentals.VisibleChanged += mniFundamentals_VisibleChanged;
+			mniWindow.DropDownItems.AddRange(new ToolStripItem[] { mniCascade = Mi("&Cascade", mniCascade_Click), toolStripSeparator2 = Sep(),
+				mniTileHorizontally = Mi("Tile &Horizontally", mniTileHorizontally_Click),
+				mniTileVertically = Mi("Tile &Vertically", mniTileVertically_Click), toolStripSeparator3 = Sep() });
+			mniHelp.DropDownItems.AddRange(new ToolStripItem[] { mniUserGuide = Mi("&User Guide"),
+				mniLanguageGuide = Mi("WealthScript Programming Guide", mniLanguageGuide_Click), mniQuickRef = Mi("&QuickRef"), sepQuickRef = Sep(),
+				mniQuickRef2 = Mi("QuickRef &Index"), sepHelp = Sep(), mniSoftwareUpgrade = Mi("Software Upgrade", mniSoftwareUpgrade_Click),
+				sepUpgrade = Sep(), mniDratefenCom = Mi("&Dratefen Web Site"), mniRalvaLiaCom = Mi("&RalvaLia Web Site"), sepHelp2 = Sep(),
+				mniAbout = Mi("&About ...") });
+			popupPreferredValues = new ContextMenuStrip(components);
+			popupPreferredValues.Items.Add(mniStorePreferredValues = Mi("&Assign Preferred Values for this Symbol", mniStorePreferredValues_Click));
+
+			// navigation bar; its leading items carry the "P" tag that ShowNavBarIcons restyles
+			toolbarNav = new ToolStrip();
+			toolbarNav.Items.AddRange(new ToolStripItem[] { btnHome = Tb("Home"), toolStripDropDownButton1 = new ToolStripDropDownButton("New"),
+				btnOpenStrategy = Tb("Open"), btnSave = Tb("Save"), btnSaveAs = Tb("Save As"), sepSave = Sep(),
+				dropdownCharts = new ToolStripDropDownButton("Charts && Strategies"), dropdownQuotes = new ToolStripDropDownButton("Quotes"),
+				btnAcctsPositions = Tb("Accounts"), btnOrdersAlerts = Tb("Orders", statusActive_Click), btnStrategyCenter = Tb("Strategy Center"),
+				btnDataManager = Tb("Data Manager", btnDataManager_Click), btnTrade = Tb("Trade"), sepDataManager = Sep(),
+				btnIndicators = Tb("Indicators", btnIndicatorsTB2_Click), btnFundamental = Tb("Fundamentals", btnFundamentalsTB2_Click),
+				btnDataWindow = Tb("Data Window", btnDataWindow_Click), sepChartFile = Sep(), btnPreferences = Tb("Preferences"),
+				btnHelp = Tb("Help"), btnLogin = Tb("Log In") });
+			for (int i = 0; toolbarNav.Items[i] != sepDataManager; i++)
+				toolbarNav.Items[i].Tag = toolbarNav.Items[i] is ToolStripSeparator ? "" : "P";
+			btnLogin.Alignment = ToolStripItemAlignment.Right;
+			btnSave.Visible = btnSaveAs.Visible = sepSave.Visible = mniSaveStrategy.Enabled = mniSaveStrategyAs.Enabled = false;	// mode "G"
+			btnFundamental.VisibleChanged += btnFundamental_VisibleChanged;
+			toolStripDropDownButton1.DropDownItems.AddRange(new ToolStripItem[] { mniNewChartDD = Mi("&Chart", mniNewChartDD_Click),
+				mniNewStrategyRulesDD = Mi("&Rules-Based Strategy", mniNewStrategyRulesDD_Click),
+				newStrategyFromCodeToolStripMenuItem = Mi("Strategy from C&ode", newStrategyFromCodeToolStripMenuItem_Click),
+				mniNewCombinationStrategy = Mi("Co&mbination Strategy", mniNewCombinationStrategy_Click), sepNew = Sep(),
+				mniNewQuoteDD = Mi("&Quotes"), sepNew2 = Sep(), mniNewWorkspaceTB = Mi("&Workspace", mniNewWorkspaceTB_Click),
+				mniNewDataSetTB = Mi("&Data Set...", linkNewDataSet_Click) });
+			dropdownCharts.DropDownItems.AddRange(new ToolStripItem[] { mniChartFront = Mi("Bring All to &Front"), sepChartFront = Sep(),
+				mniNewChart2 = Mi("New &Chart", mniNewChartDD_Click), mniNewRules2 = Mi("New &Rules-Based Strategy", mniNewStrategyRulesDD_Click),
+				mniNewCode2 = Mi("New Strategy from C&ode", newStrategyFromCodeToolStripMenuItem_Click),
+				mniNewMultiStrategyBuilder2 = Mi("New Co&mbination Strategy", mniNewCombinationStrategy_Click),
+				mniOpenStrategy2 = Mi("&Open Strategy..."), sepChart2 = Sep() });
+			dropdownQuotes.DropDownItems.AddRange(new ToolStripItem[] { mniQuoteAll = Mi("Bring All to &Front"), sepQuoteFront = Sep(),
+				mniNewQuote2 = Mi("New &Quotes Window"), sepQuote2 = Sep() });
+
+			// chart toolbar
+			toolbar = new ToolStrip();
+			toolbar.Items.AddRange(new ToolStripItem[] { tslblChartStyles = new ToolStripLabel("Style:"),
+				btnCandleStyle = Tb("Candle", btnLineChart_Click), btnBarChart = Tb("Bar", btnLineChart_Click), btnLineChart = Tb("Line", btnLineChart_Click),
+				tsmMoreChartStyles = new ToolStripDropDownButton("More Styles"), sepChartStyles = Sep(), lblSpacing = new ToolStripLabel("Spacing:"),
+				btnDecreaseSpacing = Tb("-", btnDecreaseSpacing_Click), btnRestoreSpacing = Tb("=", btnRestoreSpacing_Click),
+				btnIncreaseSpacing = Tb("+", btnIncreaseSpacing_Click), sepBarSpacing = Sep(), btnLinear = Tb("Linear", btnLinear_Click),
+				btnLog = Tb("Log", btnLog_Click), sepSpacing = Sep(), tslblOptions = new ToolStripLabel("Show:"),
+				btnLabelsVisible = Tb("Labels", btnLabelsVisible_Click), btnStatusBarVisible = Tb("Status", btnStatusBarVisible_Click),
+				btnFundamentalsVisible = Tb("Fundamentals", btnFundamentalsVisible_Click), sepChart = Sep(),
+				btnClearIndicators = Tb("Clear Indicators", btnClearIndicators_Click), btnPushCode = Tb("Push Code", btnPushCode_Click),
+				btnIndicatorsTB2 = Tb("Indicators", btnIndicatorsTB2_Click), btnFundamentalsTB2 = Tb("Fundamentals", btnFundamentalsTB2_Click),
+				btnPreferencesTB = Tb("Preferences"), btnTradeTicket = Tb("Hide Trade Ticket") });
+			btnFundamentalsTB2.VisibleChanged += btnFundamentalsTB2_VisibleChanged;
+			btnTradeTicket.CheckOnClick = true;
+			btnTradeTicket.CheckStateChanged += btnTradeTicket_CheckStateChanged;
+
+			// drawing tools; the loaded tools are added after these
+			toolbarDrawing = new ToolStrip();
+			toolbarDrawing.Items.AddRange(new ToolStripItem[] { btnCrossHair = new ToolStripButton("Crosshair", null, btnCrossHair_Click, "btnCrossHair"),
+				btnClearDrawingObjects = Tb("Clear Drawings", btnClearDrawingObjects_Click), sepDeleteDrawing = Sep(), btnTrendline = Tb("Trendline") });
+
+			// status bar
+			status = new StatusStrip();
+			status.Items.AddRange(new ToolStripItem[] { statusMessage = new ToolStripStatusLabel(), stlblHolder = new ToolStripStatusLabel { Spring = true },
+				statusSofwareDownload = new ToolStripStatusLabel("Downloading upgrade...") { Visible = false },
+				statusDownloadProgressBar = new ToolStripProgressBar { Visible = false },
+				statusOrders = new ToolStripStatusLabel("Orders: 0"), statusActive = new ToolStripStatusLabel("Active Orders: 0") { IsLink = true },
+				statusStreamingProvider = new ToolStripStatusLabel("Streaming") { ForeColor = Color.Red, IsLink = true },
+				statusStreamingStatus = new ToolStripStatusLabel("(Disconnected)") { ForeColor = Color.Red, IsLink = true },
+				statusStreamingSymbolsOff = new ToolStripStatusLabel("Stop Ticker") { IsLink = true, Visible = false },
+				statusStreamingSymbolsOn = new ToolStripStatusLabel("Start Ticker") { IsLink = true, Visible = false } });
+			statusMessage.Click += statusMessage_Click;
+			statusActive.Click += statusActive_Click;
+			statusStreamingProvider.Click += statusStreamingProvider_Click;
+			statusStreamingStatus.Click += statusStreamingStatus_Click;
+			statusStreamingSymbolsOff.Click += statusStreamingSymbolsOff_Click;
+			statusStreamingSymbolsOn.Click += statusStreamingSymbolsOn_Click;
+
+			// data panel: data sets tree above, symbol, scale, range, position size and strategy parameters below
+			treeDataSources = new DataSourceTreeView { Dock = DockStyle.Fill, AllowDrop = true, HideSelection = false };
+			treeDataSources.AfterSelect += treeDataSources_AfterSelect;
+			treeDataSources.ItemDrag += treeDataSources_ItemDrag;
+			treeDataSources.DragOver += treeDataSources_DragOver;
+			treeDataSources.MouseDown += treeDataSources_MouseDown;
+			treeDataSources.DataSourceSelected += onAfterSelect;
+			toolbarDataSets = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
+			toolbarDataSets.Items.AddRange(new ToolStripItem[] { lblDataSets = new ToolStripLabel("Data Sets"),
+				linkNewDataSet = new ToolStripLabel("New...") { IsLink = true, Alignment = ToolStripItemAlignment.Right } });
+			linkNewDataSet.Click += linkNewDataSet_Click;
+			cmbSymbol = new ComboBox { Dock = DockStyle.Fill };
+			btnGo = new Button { Text = "Go", Dock = DockStyle.Right, Width = 36 };
+			btnGo.Click += btnGo_Click;
+			Panel pnlSymbol = new Panel { Dock = DockStyle.Top, Height = 24 };
+			pnlSymbol.Controls.AddRange(new Control[] { cmbSymbol, btnGo });
+			scale = new ScaleSelecter { Dock = DockStyle.Top };
+			scale.ValueChanged += txtScaleInterval_ValueChanged;
+			dataRange = new BarDataRangeSelecter { Dock = DockStyle.Top };
+			dataRange.DataRangeChanged += dataRange_DataRangeChanged;
+			posSize = new PositionSizeSelecter { Dock = DockStyle.Top };
+			posSize.SizingChanged += posSize_SizingChanged;
+			toolbarParameters = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
+			toolbarParameters.Items.Add(lblParameters = new ToolStripLabel("Strategy Parameters"));
+			paramSliders = new ParameterSlidersContainer { Dock = DockStyle.Fill, ContextMenuStrip = popupPreferredValues };
+			paramSliders.ValueChanged += UiParam_ValueChanged;
+			paramSliders.SliderMouseDown += ShowOptimizeHint;
+			linkRerun = new LinkLabel { Text = "Rerun", Dock = DockStyle.Left, AutoSize = true, Visible = false };
+			linkRerun.LinkClicked += linkRerun_LinkClicked;
+			linkResetParams = new LinkLabel { Text = "Reset", Dock = DockStyle.Right, AutoSize = true };
+			linkResetParams.LinkClicked += linkResetParams_LinkClicked;
+			linkSaveParams = new LinkLabel { Text = "Save", Dock = DockStyle.Right, AutoSize = true };
+			linkSaveParams.LinkClicked += linkSaveParams_LinkClicked;
+			pnlParamBaseLinkParams = new Panel { Dock = DockStyle.Bottom, Height = 18 };
+			pnlParamBaseLinkParams.Controls.AddRange(new Control[] { linkRerun, linkResetParams, linkSaveParams });
+			pnlParamBase = new Panel { Dock = DockStyle.Fill, ContextMenuStrip = popupPreferredValues };
+			pnlParamBase.Paint += pnlParamBase_Paint;
+			pnlParamBase.Controls.AddRange(new Control[] { paramSliders, pnlParamBaseLinkParams, toolbarParameters });
+			splitContainerDataPane = new SplitContainer { Orientation = System.Windows.Forms.Orientation.Horizontal, Size = new Size(172, 700), FixedPanel = FixedPanel.Panel2 };
+			splitContainerDataPane.SplitterDistance = 300;
+			splitContainerDataPane.Dock = DockStyle.Fill;
+			splitContainerDataPane.Panel1.Controls.AddRange(new Control[] { treeDataSources, toolbarDataSets });
+			splitContainerDataPane.Panel2.Controls.AddRange(new Control[] { pnlParamBase, posSize, lblPositions = new Label { Text = "Position Size:" },
+				dataRange, lblRange = new Label { Text = "Data Range:" }, scale, lblScale = new Label { Text = "Scale:" }, pnlSymbol,
+				lblSymbol = new Label { Text = "Symbol:" } });
+			foreach (Label label in new Label[] { lblPositions, lblRange, lblScale, lblSymbol })
+			{
+				label.Dock = DockStyle.Top;
+				label.AutoSize = true;
+			}
+			pnlTree = new Panel { Dock = DockStyle.Left, Width = 172 };
+			pnlTree.Controls.Add(splitContainerDataPane);
+			splitter = new Splitter { Dock = DockStyle.Left };
+
+			// trade ticket
+			cmbAccount = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 110 };
+			cmbAccount.SelectedIndexChanged += cmbAccount_SelectedIndexChanged;
+			accountTypeSelector1 = new AccountTypeSelector();
+			cmbTradeAction = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 70 };
+			cmbTradeAction.Items.AddRange(new object[] { "Buy", "Sell", "Short", "Cover" });
+			cmbTradeAction.SelectedIndex = 0;
+			cmbTradeAction.SelectedIndexChanged += cmbTradeAction_SelectedIndexChanged;
+			numTradeQty = new CtrlLib.NumEdit { Width = 60 };
+			txtTradeSymbol = new TextBox { Width = 70 };
+			txtTradeSymbol.Leave += txtTradeSymbol_Leave;
+			cmbTradeOrder = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 110 };
+			cmbTradeOrder.SelectedIndexChanged += cmbTradeOrder_SelectedIndexChanged;
+			numTradePrice = new CtrlLib.NumEdit { Width = 70 };
+			cmbTradeRoute = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 70 };
+			cmbTradeRoute.SelectedIndexChanged += cmbTradeRoute_SelectedIndexChanged;
+			cmbTradeTIF = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 60 };
+			cmbTradeTIF.SelectedIndexChanged += cmbTradeTIF_SelectedIndexChanged;
+			btnPlaceOrder = new Button { Text = "Place Order", AutoSize = true, Enabled = false };
+			btnPlaceOrder.Click += btnPlaceOrder_Click;
+			btnStageOrder = new Button { Text = "Stage Order", AutoSize = true, Enabled = false };
+			btnStageOrder.Click += btnStageOrder_Click;
+			btnLoginTradeTicket = new Button { Text = "Log In", AutoSize = true };
+			FlowLayoutPanel flowTrade = new FlowLayoutPanel { Dock = DockStyle.Fill };
+			flowTrade.Controls.AddRange(new Control[] { lblTradeAcct = Lbl("Account:"), cmbAccount, lblAcctType = Lbl("Type:"), accountTypeSelector1,
+				lblTradeAction = Lbl("Action:"), cmbTradeAction, lblTradeQty = Lbl("Shares:"), numTradeQty, lblTradeSymbol = Lbl("Symbol:"),
+				txtTradeSymbol, lblTradeOrder = Lbl("Order:"), cmbTradeOrder, lblTradePrice = Lbl("Price:"), numTradePrice,
+				lbTradeDirected = Lbl("Route:"), cmbTradeRoute, lblTradeTIF = Lbl("TIF:"), cmbTradeTIF, btnPlaceOrder, btnStageOrder,
+				btnLoginTradeTicket, lblLast = Lbl("Last: "), lblBid = Lbl("Bid: "), lblAsk = Lbl("Ask: "), lblAsOf = Lbl("As of ") });
+			btnCloseTradeTicket = new Button { Text = "x", Dock = DockStyle.Top, Height = 20 };
+			btnDockDown = new Button { Text = "v", Dock = DockStyle.Top, Height = 20 };
+			btnDockDown.Click += btnDockDown_Click;
+			btnDockUp = new Button { Text = "^", Dock = DockStyle.Top, Height = 20 };
+			btnDockUp.Click += btnDockUp_Click;
+			Panel pnlTradeButtons = new Panel { Dock = DockStyle.Right, Width = 24 };
+			pnlTradeButtons.Controls.AddRange(new Control[] { btnDockUp, btnDockDown, btnCloseTradeTicket });
+			pnlTrade = new Panel { Dock = DockStyle.Top, Height = 62, BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle };
+			pnlTrade.Controls.AddRange(new Control[] { flowTrade, pnlTradeButtons });
+
+			// the form: an MDI container; docked bars and panels around the MDI client
+			IsMdiContainer = true;
+			Controls.AddRange(new Control[] { splitter, pnlTree, pnlTrade, status, toolbarDrawing, toolbar, toolbarNav, menuMain });
+			MainMenuStrip = menuMain;
+			ClientSize = new Size(1000, 700);
+			Text = "RalvaLia Pro";
+			Load += MainForm_Load;
+			MdiChildActivate += MainForm_MdiChildActivate;
+			ResumeLayout(false);
+			PerformLayout();
 		}
 		#endregion
 	}

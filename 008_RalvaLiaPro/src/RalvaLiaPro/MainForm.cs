@@ -370,7 +370,7 @@ namespace RalvaLiaPro
 				}
 			}
 
-			SetChartCursor(Cursors.Default);
+			SetChartCursors(Cursors.Default);
 		}
 
 		/// <summary>
@@ -440,9 +440,9 @@ namespace RalvaLiaPro
 			// standard style is used.
 			string style = MainModule.Instance.Settings.Get("ChartStyleSelected", "");
 			if (style != "")
-				ChildForm.ChartStyle = GetChartStyleAdvanced(style);
+				ChildForm.ChartStyle = GetStyle(style);
 			else
-				ChildForm.ChartStyle = GetChartStyleStandard();
+				ChildForm.ChartStyle = GetSelectedStyle();
 
 			ChildForm.Renderer.LogScale = MainModule.Instance.Renderer.LogScale;
 			ChildForm.DataSourceSelected(this.DataSource);
@@ -606,7 +606,7 @@ namespace RalvaLiaPro
 		// Thread-safe from a background thread
 		public void PrintStatus(string message)
 		{
-			this.Invoke(new PrintStatusCallback(ShowStatusMessage), new object[] { message });
+			this.Invoke(new StringCallback(SetStatusMessage), new object[] { message });
 		}
 
 		public ChartForm ActiveChartWindow
@@ -741,7 +741,7 @@ namespace RalvaLiaPro
 			// because the form must be created there.
 			if ( InvokeRequired )
 			{
-				this.Invoke( new OpenOrderManagerCallback( this.OpenOrderManagerDelegate ), null );
+				this.Invoke( new UpdateViewCallback( this.OpenOrderManagerDelegate ), null );
 				return;
 			}
 			OpenOrderManagerDelegate();
@@ -770,7 +770,7 @@ namespace RalvaLiaPro
 		public void OpenStrategyRanking()
 		{
 			if (InvokeRequired)
-			{ Invoke(new OpenStrategyRankingCallback(OpenStrategyRankingDelegate), null); }
+			{ Invoke(new RefreshCallback(OpenStrategyRankingDelegate), null); }
 			else { OpenStrategyRankingDelegate(); }
 		}
 

@@ -7,9 +7,6 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Dratefen.Components;
-using QWhale.Editor;
-using QWhale.Syntax;
-using QWhale.Syntax.Parsers;
 using RalvaLia;
 using RalvaLia.ChartControl;
 using RalvaLia.ChartStyles;
@@ -26,8 +23,8 @@ namespace RalvaLiaPro
 			// Only the first main window created in the process sees the counter at 1; workspace
 			// windows opened later get isFirstMainForm false, so installer events and login button
 			// setup are wired once.
-			Interlocked.Increment(ref counter);
-			isFirstMainForm = counter == 1;
+			Interlocked.Increment(ref instanceCount);
+			isFirstMainForm = instanceCount == 1;
 			LoadAssemblies();
 			SharedMainForm = this;
 			mniNewQuote.Visible = MainModule.Instance.AuthProvider.AllowStreaming;
@@ -57,8 +54,8 @@ namespace RalvaLiaPro
 				mniViewTradeTicket.Checked = MainModule.Instance.Settings.Get("ShowTradeTicket", true);
 
 				var auth = MainModule.Instance.AuthProvider;
-				auth.OnInstallerDownloadComplete += AuthProvider_OnInstallerDownloadComplete;
-				auth.OnInstallerDownloadProgressChanged += AuthProvider_OnInstallerDownloadProgressChanged;
+				auth.OnInstallerDownloadComplete += wc_DownloadFileCompleted;
+				auth.OnInstallerDownloadProgressChanged += wc_DownloadProgressChanged;
 
 				btnLogin.Text = auth.LoginPhrase;
 				btnLogin.Visible = auth.LoginButtonVisible;
@@ -76,7 +73,7 @@ namespace RalvaLiaPro
 			mniViewTradeTicket.Visible = toShow;
 			btnTrade.Visible = toShow;
 			btnTradeTicket.Visible = toShow;
-			SetTradeTicketDockBottomState(MainModule.Instance.Settings.Get("TradeTicketDockBottom", false));
+			ConfigureTradeTicketPos(MainModule.Instance.Settings.Get("TradeTicketDockBottom", false));
 			btnTradeTicket.Checked = pnlTrade.Visible;
 			btnTrade.Checked = pnlTrade.Visible;
 
@@ -107,21 +104,21 @@ namespace RalvaLiaPro
 			Rectangle workingArea = Screen.PrimaryScreen.Bounds;
 			Width = workingArea.Width - 40;
 			Height = workingArea.Height - 80;
-			drawingObjectManager1.RootPath = MainModule.Instance.DataPath;
+			drawingObjectManager.RootPath = MainModule.Instance.DataPath;
 			treeDataSources.Populate(MainModule.Instance.DataSources);
 			if ((MainModule.Instance.Settings.Get("ExpandFirstDataSet", true)) && (treeDataSources.Nodes.Count > 0))
 			{
 				treeDataSources.Nodes[0].Expand();
 			}
-			assemblyLoader1.Path = Path.GetDirectoryName(Application.ExecutablePath);
+			assemblyLoader.Path = Path.GetDirectoryName(Application.ExecutablePath);
 			var styleDefault = MainModule.Instance.Settings.Get("ChartStyleSelected", "CandleStick");
-			// Every type from assemblyLoader1 is cast to ChartStyle, so the loader must return
+			// Every type from assemblyLoader is cast to ChartStyle, so the loader must return
 			// only chart style types. Built-in styles go to fixed buttons; any other style becomes
 			// an entry in the More Chart Styles dropdown and shares the line chart click handler,
 			// which applies whatever button was clicked.
-			foreach (Type type in assemblyLoader1.Types)
+			foreach (Type type in assemblyLoader.Types)
 			{
-				ChartStyle style = (ChartStyle)assemblyLoader1.CreateInstance(type);
+				ChartStyle style = (ChartStyle)assemblyLoader.CreateInstance(type);
 				if (style is CandleChartStyle)
 				{
 					btnCandleStyle.Tag = style;
@@ -154,12 +151,12 @@ namespace RalvaLiaPro
 			if (!Directory.Exists(WorkspacePath))
 				Directory.CreateDirectory(WorkspacePath);
 
-			// firstStartup gates restoring form placement and loading Default.ws, so this happens
+			// initialFlag gates restoring form placement and loading Default.ws, so this happens
 			// for the first window only; later windows start empty.
-			if (firstStartup)
+			if (initialFlag)
 			{
 				MainModule.Instance.Settings.Get(this, "MainForm");
-				firstStartup = false;
+				initialFlag = false;
 				AutoLoadingWS = true;
 				string fn = MainModule.Instance.DataPath + @"\Workspaces\Default.ws";
 				if (File.Exists(fn))
@@ -326,7 +323,7 @@ namespace RalvaLiaPro
 			// each chart owns its own ChartStyle and state changes in one chart do not leak into
 			// the shared toolbar instance or other charts.
 			Type type = style.GetType();
-			style = (ChartStyle)assemblyLoader1.CreateInstance(type);
+			style = (ChartStyle)assemblyLoader.CreateInstance(type);
 			return style;
 		}
 
@@ -392,7 +389,7 @@ namespace RalvaLiaPro
 			// As in GetSelectedStyle, a new instance is created from the matched type; the Tag
 			// instances are templates that are never handed to a chart.
 			Type type = style2.GetType();
-			style2 = (ChartStyle)assemblyLoader1.CreateInstance(type);
+			style2 = (ChartStyle)assemblyLoader.CreateInstance(type);
 			return style2;
 		}
 

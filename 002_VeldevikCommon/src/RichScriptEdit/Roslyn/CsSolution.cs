@@ -36,7 +36,7 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
                 : base(SyntaxWalkerDepth.StructuredTrivia)
             {
                 this.solution = solution;
-                sourceResolver = new ScriptSourceFileResolver(solution, solution.ScriptSearchPaths);
+                sourceResolver = new ScriptSourceFileResolver(solution, solution.ScriptSearchPaths, null);
             }
 
             public bool IsFileReferenced(SyntaxNode node, string fileName)
@@ -129,7 +129,7 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
             {
                 // Script compilations need resolvers for #load and #r; regular code is compiled
                 // without them.
-                var sourceResolver = new ScriptSourceFileResolver(this, ScriptSearchPaths);
+                var sourceResolver = new ScriptSourceFileResolver(this, ScriptSearchPaths, null);
                 var referenceResolver = new ScriptReferenceResolver(
                         AssemblySearchPaths,
                         FrameworkPath,

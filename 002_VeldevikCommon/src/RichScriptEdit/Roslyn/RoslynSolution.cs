@@ -114,7 +114,7 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
             {
                 if (workspace == null)
                     InitWorkspace();
-                return project;
+                return projectId == null ? project : (project = workspace.CurrentSolution.GetProject(projectId));
             }
 
             internal set => project = value;

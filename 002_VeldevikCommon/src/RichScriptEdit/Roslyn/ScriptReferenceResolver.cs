@@ -40,12 +40,11 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
 
         /// <summary>
         /// Hashes the same fields Equals compares, so Roslyn can tell when resolvers with equal
-        /// settings can be reused. Base directory equality ignores case, but GetHashCode uses the
-        /// case-sensitive string hash.
+        /// settings can be reused. Base directory equality ignores case, and so does its hash.
         /// </summary>
         public override int GetHashCode()
         {
-            return baseDirectory.GetHashCode().CombineHash(SearchPaths.GetHashValues());
+            return ListExtension.CombineHash(System.StringComparer.OrdinalIgnoreCase.GetHashCode(baseDirectory), SearchPaths.GetHashValues());
         }
 
         public override bool Equals(object other)
@@ -53,7 +52,7 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
             var s = other as ScriptReferenceResolver;
             return s != null &&
                    string.Compare(s.BaseDirectory, BaseDirectory, true) == 0 &&
-                   s.SearchPaths.EqualsTo(SearchPaths);
+                   s.SearchPaths.EqualsTo(SearchPaths, false);
         }
 
         /// <summary>

@@ -99,15 +99,13 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
             if (ProjectId == null)
                 return false;
 
-            // These options carry no source or metadata resolvers, so script projects lose them
-            // after this call.
+            // The imports are added to the kind's own options, so script projects keep their
+            // source and metadata resolvers.
             ApplySolutionChanges(s =>
                 s.WithProjectCompilationOptions(
                     ProjectId,
-                    new CODE.VisualBasic.VisualBasicCompilationOptions(
-                        OutputKind.DynamicallyLinkedLibrary,
-                        scriptClassName: "Script",
-                        globalImports: GetGlobalImports(nameSpaces))));
+                    ((CODE.VisualBasic.VisualBasicCompilationOptions)GetCompilationOptions())
+                        .WithGlobalImports(GetGlobalImports(nameSpaces))));
 
             Update();
             return true;

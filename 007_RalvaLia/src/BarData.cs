@@ -1,0 +1,86 @@
+using System;
+
+namespace RalvaLia
+{
+	/// <summary>
+	/// One bar's values, apart from any Bars.
+	/// </summary>
+	public class BarData
+	{
+		public double Open { get; set; }
+		public double High { get; set; }
+		public double Low { get; set; }
+		public double Close { get; set; }
+		public double Volume { get; set; }
+		public DateTime Timestamp { get; set; }
+	}
+
+	/// <summary>
+	/// A bar scale with its interval, e.g. 5-minute or daily. Equal when both parts are equal.
+	/// </summary>
+	public struct BarDataScale
+	{
+		public BarDataScale(BarScale scale, int barInterval)
+		{
+			Scale = scale;
+			BarInterval = barInterval;
+		}
+
+		public BarScale Scale { get; set; }
+		public int BarInterval { get; set; }
+
+		public bool IsIntraday
+		{
+			get { return Scale == BarScale.Minute || Scale == BarScale.Second || Scale == BarScale.Tick; }
+		}
+	}
+
+	public enum SecurityType
+	{
+		Equity,
+		Mutual
+	}
+
+	public class SymbolInfo
+	{
+		public string Symbol { get; set; }
+		public SecurityType SecurityType { get; set; }
+	}
+
+	public static class BarScaleConverter
+	{
+		/// <summary>
+		/// Joins minute bars into bars of barInterval minutes within each day. Bars are stamped at
+		/// their end, so 09:31..09:35 make the 09:35 bar of a 5-minute series.
+		/// </summary>
+		public static Bars ToIntradayCompressed(Bars source, BarScale scale, int barInterval)
+		{
+			Bars result = new Bars(source.Symbol, scale, barInterval);
+			DateTime end = DateTime.MinValue;
+			double o = 0, h = 0, l = 0, c = 0, v = 0;
+			for (int bar = 0; bar < source.Count; bar++)
+			{
+				DateTime d = source.Date[bar];
+				int minutes = (int)Math.Ceiling(d.TimeOfDay.TotalMinutes / barInterval) * barInterval;
+				DateTime barEnd = d.Date.AddMinutes(minutes);
+				if (barEnd != end)
+				{
+					if (end != DateTime.MinValue)
+						result.Add(end, o, h, l, c, v);
+					end = barEnd;
+					o = source.Open[bar];
+					h = source.High[bar];
+					l = source.Low[bar];
+					v = 0;
+				}
+				h = Math.Max(h, source.High[bar]);
+				l = Math.Min(l, source.Low[bar]);
+				c = source.Close[bar];
+				v += source.Volume[bar];
+			}
+			if (end != DateTime.MinValue)
+				result.Add(end, o, h, l, c, v);
+			return result;
+		}
+	}
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Xml;
+using RalvaLia;
+using RalvaLia.DataProviders;
+using Xunit;
+
+namespace RalvaLia.Tests
+{
+	public class OrderMappingTests
+	{
+		static Order MakeOrder(TradeType action, OrderType type, string tradeType, double price, string extended = "")
+		{
+			return new Order { Symbol = "MSFT", Account = "X1", AccountTradeType = tradeType, AlertType = action, OrderType = type,
+				ExtendedOrderType = extended, Shares = 100, Price = price, TIF = "gtc", Route = "Auto", OrderID = "W1" };
+		}
+
+		static string PostedTemplate(Order order)
+		{
+			OLTXSimpleTradeRequest request = new OLTXSimpleTradeRequest(new TradeRequest(order));
+			request.ReplaceTemplateTags();
+			return request.Template.Replace("&amp;", "&") + "&";
+		}
+
+		[Fact]
+		public void CoverStopOnMarginBecomesStockOrderFields()
+		{
+			string body = PostedTemplate(MakeOrder(TradeType.Cover, OrderType.Stop, "Margin", 12.5));
+			foreach (string field in new[] { "ACCOUNT=X1&", "ORDER_ACTION=BH&", "ACCT_TYPE=S&", "SYMBOL=MSFT&", "TIME_IN_FORCE=G&", "PRICE_TYPE=S&",
+				"LIMIT_STOP_PRICE=12.50&", "STOP_PRICE=12.50&", "QTY=100&", "TRAILING_VALUE=&", "PRODUCT=LW&" })
+				Assert.Contains(field, body);
+		}
+
+		[Fact]
+		public void TrailingStopSendsThePriceAsTrailingValue()
+		{
+			string body = PostedTemplate(MakeOrder(TradeType.Sell, OrderType.Market, "Cash", 1.5, "Trailing Stop $"));
+			foreach (string field in new[] { "ORDER_ACTION=S&", "ACCT_TYPE=C&", "PRICE_TYPE=TS&", "TRAILING_VALUE_IND=D&", "TRAILING_VALUE=1.50&", "LIMIT_STOP_PRICE=&" })
+				Assert.Contains(field, body);
+		}
+
+		[Fact]
+		public void UnsupportedOrdersAreRefusedBeforeSending()
+		{
+			Assert.Throws<Exception>(() => new TradeRequest(MakeOrder(TradeType.Buy, OrderType.AtClose, "Cash", 0)));
+			Order order = MakeOrder(TradeType.Buy, OrderType.Limit, "Cash", 10);
+			order.Route = "NYSE";
+			Assert.Throws<ArgumentException>(() => new TradeRequest(order));
+		}
+
+		[Theory]
+		[InlineData(TradeType.Buy, "Margin", "B", "M")]
+		[InlineData(TradeType.Sell, "Cash", "S", "C")]
+		[InlineData(TradeType.Short, "Margin", "SH", "S")]
+		[InlineData(TradeType.CoverShort, "Cash", "B", "S")]
+		public void ExtensionsGiveActionAndAccountCodes(TradeType action, string tradeType, string actionCode, string accountCode)
+		{
+			Order order = MakeOrder(action, OrderType.Stop, tradeType, 10);
+			Assert.Equal(actionCode, order.GetAction());
+			Assert.Equal(accountCode, order.GetAccountType());
+			Assert.Equal("S", order.GetPriceType());
+			Assert.Equal("G", order.GetTIF());
+			Assert.Equal(OrderTypeOptions.Stop, order.GetOrderType());
+		}
+
+		[Theory]
+		[InlineData("MSFT", 12.345, OrderTypeOptions.Limit, 12.35)]
+		[InlineData("ABCD", 0.12345, OrderTypeOptions.Stop, 0.1235)]
+		[InlineData("ABCD", 2.5, OrderTypeOptions.TrailStopLossPercent, 2)]
+		[InlineData("MSFT", 12.345, OrderTypeOptions.Market, 12.345)]
+		public void PricesAreRoundedByOrderType(string symbol, double price, OrderTypeOptions type, double expected)
+		{
+			Order order = MakeOrder(TradeType.Buy, OrderType.Limit, "Cash", price);
+			order.Symbol = symbol;
+			Assert.Equal(expected, order.RoundPriceOrPercent(type));
+		}
+	}
+
+	public class BrokerResponseTests
+	{
+		static XmlDocument Xml(string text)
+		{
+			XmlDocument xml = new XmlDocument();
+			xml.LoadXml(text);
+			return xml;
+		}
+
+		[Theory]
+		[InlineData("0", OrderStatus.FullyExecuted)]
+		[InlineData("1", OrderStatus.New)]
+		[InlineData("4", OrderStatus.Cancelled)]
+		[InlineData("5", OrderStatus.Cancelled)]
+		[InlineData("9", OrderStatus.Active)]
+		[InlineData("T", OrderStatus.Error)]
+		[InlineData("x", OrderStatus.Unknown)]
+		public void OrderDetailReplyGivesStatusAndFill(string code, OrderStatus expected)
+		{
+			Order order = new Order();
+			OLTXOrderDetailRequest request = new OLTXOrderDetailRequest(order);
+			request.ResponseXml = Xml("<OrderDetails><txnStatus><errorMsgs><message/></errorMsgs></txnStatus><orders><order><orderStatus>" + code +
+				"</orderStatus><averagePrice>-1</averagePrice><executedQty>40</executedQty><displayOrderDescription>Filled at $12.50</displayOrderDescription>" +
+				"<displayOrderEntryTime>2020-01-02 10:11:12</displayOrderEntryTime></order></orders></OrderDetails>");
+			request.ProcessCompletedRequest();
+			OrderStatusResponse response = request.OrderStatusResponse;
+			Assert.Equal(expected, response.OrderStatus);
+			Assert.Equal(12.5, response.FillPrice);
+			Assert.Equal(40, response.SharesFilled);
+			Assert.Equal(DateTime.Today.AddHours(10).AddMinutes(11).AddSeconds(12), response.TimeStamp);
+			Assert.False(response.HasError);
+		}
+
+		[Fact]
+		public void OrderDetailErrorMessageMarksTheResponse()
+		{
+			OLTXOrderDetailRequest request = new OLTXOrderDetailRequest(new Order());
+			request.ResponseXml = Xml("<OrderDetails><txnStatus><errorMsgs><message>Order not found</message></errorMsgs></txnStatus></OrderDetails>");
+			request.ProcessCompletedRequest();
+			Assert.True(request.OrderStatusResponse.HasError);
+			Assert.Equal("Order not found", request.OrderStatusResponse.ErrorText);
+		}
+
+		[Fact]
+		public void TradeConfirmFillsTheResponseAndTheOrderNumber()
+		{
+			Order order = new Order { Symbol = "MSFT", Account = "X1", AccountTradeType = "Cash", AlertType = TradeType.Buy, OrderType = OrderType.Limit,
+				Shares = 100, Price = 10, TIF = "Day", Route = "Auto", OrderID = "W1" };
+			OLTXSimpleTradeRequest request = new OLTXSimpleTradeRequest(new TradeRequest(order));
+			string confirm = "<tradeequityconfirm><txnStatus><errorMsgs><message>{0}</message></errorMsgs></txnStatus><order><account>{1}</account>" +
+				"<orderNum>N77</orderNum><orderAction>B</orderAction><qty>100</qty><security><symbol>MSFT</symbol><CUSIP>C1</CUSIP></security></order></tradeequityconfirm>";
+			request.ResponseXml = Xml(string.Format(confirm, "", "X1"));
+			request.ProcessCompletedRequest();
+			Assert.Equal("N77", request.TradeResponse.OrderNumber);
+			Assert.Equal("C1", request.TradeResponse.CUSIP);
+			Assert.Equal(100, request.TradeResponse.Quantity);
+			Assert.Null(request.TradeResponse.Severity);
+			Assert.Equal("N77", order.OrderID);
+
+			request.ResponseXml = Xml(string.Format(confirm, "Insufficient funds", "X1"));
+			request.ProcessCompletedRequest();
+			Assert.Equal("E", request.TradeResponse.Severity);
+			Assert.Equal("Insufficient funds", request.TradeResponse.ErrorText);
+
+			request.ResponseXml = Xml(string.Format(confirm, "", "X2"));
+			Assert.Throws<InvalidOperationException>(() => request.ProcessCompletedRequest());
+		}
+	}
+}

@@ -11,8 +11,10 @@ source ./env.sh
 stub_start
 trap stub_stop EXIT
 packages=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')
-runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-run="mono $runner tests/RalvaLia.Tests/bin/Debug/RalvaLia.Tests.dll -noshadow -parallel none"
+# The runner is run from the tests' folder, which then is the program folder (Application.StartupPath)
+# whose files the providers read, as beside the exe.
+cp -u "$packages"/xunit.runner.console/2.9.3/tools/net472/* tests/RalvaLia.Tests/bin/Debug/
+run="mono tests/RalvaLia.Tests/bin/Debug/xunit.console.exe tests/RalvaLia.Tests/bin/Debug/RalvaLia.Tests.dll -noshadow -parallel none"
 set +e
 if [ -n "$DISPLAY" ]; then $run; else xvfb-run -a -s "-screen 0 1280x1024x24" $run; fi | tee /tmp/ralvalia-tests.log
 set -e

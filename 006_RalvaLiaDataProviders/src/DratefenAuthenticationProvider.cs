@@ -51,7 +51,7 @@ namespace RalvaLia.DataProviders
             authHost.AddMenuItem("WLP Fundamental &Data Guide", "&Help", "WealthScript Programming Guide", new ClickMenuItem(ViewFundamentalDataGuide));
             authHost.AddWorkspaceMenuItem("&Market Data Workspace");
             authHost.AddWorkspaceMenuItem("&Trading Workspace");
-			Image img = Image.FromFile(Application.StartupPath + "\\package.ico");
+			Image img = Image.FromFile(Path.Combine(Application.StartupPath, "package.ico"));
 			authHost.AddMenuItem("Extension Manager", "&Tools", "&Preferences", ExtensionManagerOnClick, img);
 			_extensionManager.CheckForUpdates(authHost);
 

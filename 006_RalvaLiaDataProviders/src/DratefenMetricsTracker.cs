@@ -125,6 +125,7 @@ namespace RalvaLia.DataProviders
                     var response = (HttpWebResponse)MidRequestClient.GetResponse();
                     var streamReader = new StreamReader(response.GetResponseStream());
                     var responseText = streamReader.ReadToEnd();
+                    response.Close();
                     var returnedValue = JsonConvert.DeserializeObject<MIDModel>(responseText);
                     // A response missing visitorIdentification or cvi throws
                     // NullReferenceException, which the catch turns into a null ID.

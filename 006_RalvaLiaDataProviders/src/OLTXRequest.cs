@@ -329,6 +329,7 @@ namespace RalvaLia.DataProviders
 			{
 				// Login Timeout detected
 				DratefenAuthenticationProvider.Instance.LoginTimeout();
+				response.Close();
 				throw new LoginTimeoutException( "Status code: " + response.StatusCode );
 			}
 
@@ -336,6 +337,7 @@ namespace RalvaLia.DataProviders
 
 			var reader = new StreamReader( response.GetResponseStream() );
 			ResponseString = reader.ReadToEnd();
+			response.Close();
 
 			if( _writeLogs )
 			{

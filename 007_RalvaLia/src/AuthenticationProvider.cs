@@ -27,7 +27,7 @@ namespace RalvaLia
 	/// <summary>
 	/// Signs the user in with the brokerage and says what the session allows.
 	/// </summary>
-	public abstract class AuthenticationProvider
+	public abstract partial class AuthenticationProvider
 	{
 		/// <summary>
 		/// The main window: the owner of the provider's dialogs and the thread they run on.

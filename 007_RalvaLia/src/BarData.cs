@@ -33,6 +33,17 @@ namespace RalvaLia
 		{
 			get { return Scale == BarScale.Minute || Scale == BarScale.Second || Scale == BarScale.Tick; }
 		}
+
+		/// <summary>
+		/// Whether bars of this scale can be joined into bars of the target scale: a multiple of
+		/// the interval at the same scale, or any coarser scale, except weeks into months.
+		/// </summary>
+		public bool CanConvertTo(BarDataScale target)
+		{
+			if (target.Scale == Scale)
+				return target.BarInterval == BarInterval || (BarInterval > 0 && target.BarInterval % BarInterval == 0);
+			return target.Scale > Scale && Scale != BarScale.Weekly;
+		}
 	}
 
 	public enum SecurityType

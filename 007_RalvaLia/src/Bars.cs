@@ -6,7 +6,7 @@ namespace RalvaLia
 	/// <summary>
 	/// A symbol's price history: per bar its date, open, high, low, close and volume, in date order.
 	/// </summary>
-	public class Bars
+	public partial class Bars
 	{
 		public Bars(string symbol, BarScale scale, int barInterval)
 		{
@@ -38,6 +38,29 @@ namespace RalvaLia
 		public int Count
 		{
 			get { return Date.Count; }
+		}
+
+		public bool IsIntraday
+		{
+			get { return new BarDataScale(Scale, BarInterval).IsIntraday; }
+		}
+
+		/// <summary>
+		/// Series computed from these bars (e.g. indicators), by name; cleared between runs.
+		/// </summary>
+		public Dictionary<string, DataSeries> Cache { get; } = new Dictionary<string, DataSeries>();
+
+		/// <summary>
+		/// A copy of the bars dated from start to end, both included.
+		/// </summary>
+		public Bars CreateBarsInDateRange(DateTime start, DateTime end)
+		{
+			Bars bars = new Bars(Symbol, Scale, BarInterval);
+			bars.SecurityName = SecurityName;
+			for (int bar = 0; bar < Count; bar++)
+				if (Date[bar] >= start && Date[bar] <= end)
+					bars.Add(Date[bar], Open[bar], High[bar], Low[bar], Close[bar], Volume[bar]);
+			return bars;
 		}
 
 		public void Add(DateTime date, double open, double high, double low, double close, double volume)

@@ -28,7 +28,7 @@ namespace RalvaLia
 		}
 	}
 
-	public class DataSourceManager
+	public partial class DataSourceManager
 	{
 		/// <summary>
 		/// Gives the data source the symbols, each once, in order.
@@ -107,17 +107,49 @@ namespace RalvaLia
 	}
 
 	/// <summary>
-	/// Reads a data source's bars of one symbol from its provider's store.
+	/// Reads a data source's bars of one symbol from its provider's store, limited to StartDate ..
+	/// EndDate and to the last MaxBars bars (0: all). With on-demand updates on, bars missing
+	/// from the store or not up to today are first requested from the provider (once per symbol
+	/// and scale in a session). Bars of another scale than the data source's are read at that
+	/// scale, or made from the data source's minute bars.
 	/// </summary>
-	public class BarsLoader
+	public partial class BarsLoader
 	{
+		private static readonly HashSet<string> updated = new HashSet<string>();
+
 		public BarDataScale BarDataScale { get; set; }
+		public DateTime StartDate { get; set; } = DateTime.MinValue;
+		public DateTime EndDate { get; set; } = DateTime.MaxValue;
+		public int MaxBars { get; set; }
 
 		public Bars GetData(DataSource ds, string symbol)
 		{
-			Bars bars = new Bars(symbol, BarDataScale.Scale, BarDataScale.BarInterval);
+			Bars bars = Read(ds, symbol, BarDataScale);
+			if (bars.Count == 0 && !BarDataScale.Equals(ds.BarDataScale))
+			{
+				Bars native = Read(ds, symbol, ds.BarDataScale);
+				bars = native.Scale == BarScale.Minute && BarDataScale.Scale == BarScale.Minute && BarDataScale.BarInterval % Math.Max(1, native.BarInterval) == 0
+					? BarScaleConverter.ToIntradayCompressed(native, BarScale.Minute, BarDataScale.BarInterval) : native;
+			}
+			Bars result = bars.CreateBarsInDateRange(StartDate, EndDate);
+			if (MaxBars > 0 && result.Count > MaxBars)
+				result = result.CreateBarsInDateRange(result.Date[result.Count - MaxBars], DateTime.MaxValue);
+			return result;
+		}
+
+		private Bars Read(DataSource ds, string symbol, BarDataScale scale)
+		{
+			Bars bars = new Bars(symbol, scale.Scale, scale.BarInterval);
 			BarFile.Read(bars, ds.Provider.DataStore.FileNameForBars(bars));
-			return bars;
+			IDataHost host = ds.Provider.DataHost;
+			string key = ds.Provider.GetType().Name + "|" + scale.Scale + scale.BarInterval + "|" + symbol;
+			if (!scale.Equals(ds.BarDataScale) || host == null || !host.OnDemandUpdateEnabled || (bars.Count > 0 && bars.Date[bars.Count - 1] >= DateTime.Today) || !updated.Add(key))
+				return bars;
+			DateTime start = StartDate != DateTime.MinValue ? StartDate : DateTime.Today.AddYears(scale.IsIntraday ? 0 : -10).AddDays(scale.IsIntraday ? -30 : 0);
+			if (bars.Count > 0 && bars.Date[0] < start)
+				start = bars.Date[0];
+			Bars requested = ds.Provider.RequestData(ds, symbol, start, DateTime.Now);
+			return requested ?? bars;
 		}
 	}
 

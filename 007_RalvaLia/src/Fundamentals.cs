@@ -154,6 +154,7 @@ namespace RalvaLia
 	/// A provider's items, one text file per symbol under RootPath (tab-separated lines: item
 	/// name, date, value, then key=value details). Each request returns new item objects, made
 	/// by the provider's CreateItem and sorted by date; updates are written by the Save calls.
+	/// RootPath starts as the provider's folder in the host's data folder.
 	/// </summary>
 	public class FundamentalDataStore
 	{
@@ -164,6 +165,8 @@ namespace RalvaLia
 		public FundamentalDataStore(IDataHost host, FundamentalDataProvider provider)
 		{
 			_provider = provider;
+			if (host != null && host.BaseDataFolder != null)
+				RootPath = Path.Combine(host.BaseDataFolder, provider.GetType().Name);
 		}
 
 		public string RootPath { get; set; }

@@ -30,7 +30,7 @@ namespace RalvaLia
 	/// <summary>
 	/// A provider of price history, kept in its DataStore under the host's data folder.
 	/// </summary>
-	public abstract class StaticDataProvider
+	public abstract partial class StaticDataProvider
 	{
 		public IDataHost DataHost { get; private set; }
 		public DataStore DataStore { get; private set; }

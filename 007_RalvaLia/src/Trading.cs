@@ -45,7 +45,7 @@ namespace RalvaLia
 	/// <summary>
 	/// A trade a strategy or the user wants: what, how many, and on which account.
 	/// </summary>
-	public class Alert
+	public partial class Alert
 	{
 		public Alert()
 		{
@@ -101,7 +101,7 @@ namespace RalvaLia
 		}
 	}
 
-	public class Account
+	public partial class Account
 	{
 		public Account()
 		{
@@ -174,7 +174,7 @@ namespace RalvaLia
 	/// <summary>
 	/// Places and tracks orders on a broker's accounts, and says which order settings it takes.
 	/// </summary>
-	public abstract class BrokerProvider
+	public abstract partial class BrokerProvider
 	{
 		protected BrokerProvider()
 		{

@@ -892,6 +892,7 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
 		private readonly string _symbol;
 		private readonly List<int> _fieldIds;
 		private readonly int _barInterval;
+		private bool _barSent;
 		private double _last, _open, _high, _low;
 		private SysDateTime _time, _barStart;
 
@@ -918,12 +919,14 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
 
 		/// <summary>
 		/// The update for a new quote, or null when nothing changed. Trades come as market
-		/// volume events with the trade's time and net change; bars as events of no type.
+		/// volume events with the trade's time and net change; bars as events of no type, the
+		/// first one right after subscribing with the bar as it stands.
 		/// </summary>
 		public RecordUpdate Update(StockQuote q)
 		{
-			if (q.Last == _last && q.Time == _time)
+			if (q.Last == _last && q.Time == _time && (_barInterval == 0 || _barSent))
 				return null;
+			_barSent = true;
 			Take(q);
 			List<int> ids = new List<int>(_fieldIds);
 			if (_barInterval == 0)

@@ -110,16 +110,16 @@ namespace StubServer
 			return strong;
 		}
 
-		// POST /signin with username and password.
+		// POST /signin with userId and password.
 		public static Resp SignIn( Req q )
 		{
 			if( q.Path != "/signin" )
 				return new Resp( 404, "Unknown page " + q.Path );
 			if( q.Method != "POST" )
-				return new Resp( 200, "<html><body><form method=\"post\" action=\"/signin\">User <input name=\"username\"/> Password " +
+				return new Resp( 200, "<html><body><form method=\"post\" action=\"/signin\">User <input name=\"userId\"/> Password " +
 					"<input name=\"password\" type=\"password\"/><input type=\"submit\" value=\"Log In\"/></form></body></html>", "text/html" );
 			User u;
-			if( !_users.TryGetValue( q[ "username" ], out u ) || u.Password != q[ "password" ] )
+			if( !_users.TryGetValue( q[ "userId" ], out u ) || u.Password != q[ "password" ] )
 				return new Resp( 401, "<signin status=\"failed\" reason=\"Invalid user name or password\"/>" );
 			var s = new Session { Token = Guid.NewGuid().ToString( "N" ), User = u, Last = DateTime.UtcNow };
 			_sessions[ s.Token ] = _latest = s;

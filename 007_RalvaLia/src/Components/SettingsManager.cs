@@ -28,7 +28,7 @@ namespace Dratefen.Components
 	/// Settings kept as "key=value" lines in the file FileName under RootPath. The file is read
 	/// when both are set, and written only by SaveSettings.
 	/// </summary>
-	public class SettingsManager : ISettingsHost
+	public partial class SettingsManager : ISettingsHost
 	{
 		private string _rootPath;
 		private string _fileName;

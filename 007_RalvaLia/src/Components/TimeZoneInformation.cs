@@ -6,7 +6,7 @@ namespace Dratefen.Components
 	/// A time zone known by its Windows name, e.g. "Eastern Standard Time"; StandardName is that
 	/// name. Times are converted through the system's zone of that name.
 	/// </summary>
-	public class TimeZoneInformation
+	public partial class TimeZoneInformation
 	{
 		private TimeZoneInformation(string name)
 		{

@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Windows.Forms;
+using RalvaLia.ChartStyles;
+
+namespace RalvaLia.ChartControl
+{
+	/// <summary>
+	/// The chart control: draws its bars through its Renderer. The drawing tool and the crosshair
+	/// are chosen for all charts at once.
+	/// </summary>
+	public partial class Chart : UserControl
+	{
+		private Point mouse = Point.Empty;
+
+		public Chart()
+		{
+			DoubleBuffered = true;
+			BackColor = Color.White;
+			Renderer = new ChartRenderer();
+		}
+
+		public static Type TypeOfObjectToDraw { get; set; }
+		public static bool DisplayCrossHair { get; set; }
+
+		public ChartRenderer Renderer { get; private set; }
+		public Bars Bars { get; set; }
+		public List<DataSeries> Indicators { get; } = new List<DataSeries>();
+		public List<DrawingObject> DrawingObjects { get; } = new List<DrawingObject>();
+
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			base.OnPaint(e);
+			Renderer.Render(e.Graphics, ClientRectangle, Bars, Indicators, DrawingObjects, DisplayCrossHair ? mouse : Point.Empty);
+		}
+
+		protected override void OnMouseMove(MouseEventArgs e)
+		{
+			base.OnMouseMove(e);
+			mouse = e.Location;
+			if (DisplayCrossHair)
+				Invalidate();
+		}
+
+		protected override void OnResize(EventArgs e)
+		{
+			base.OnResize(e);
+			Invalidate();
+		}
+	}
+
+	/// <summary>
+	/// Lays out and draws a chart: a price pane in the chosen chart style, a volume pane below,
+	/// price axis on the right and dates along the bottom. The last bars that fit at BarSpacing
+	/// pixels per bar are shown; prices are scaled linearly or, with LogScale, logarithmically.
+	/// </summary>
+	public partial class ChartRenderer
+	{
+		public const int DefaultBarSpacing = 6;
+		private const int AxisWidth = 60, DateHeight = 18;
+		private double min, max;
+		private bool log;
+		private Rectangle pricePane;
+
+		public ChartRenderer()
+		{
+			ChartStyle = new CandleChartStyle();
+			BarSpacing = DefaultBarSpacing;
+			IndicatorLabelsVisible = true;
+			FundamentalsVisible = true;
+		}
+
+		public ChartStyle ChartStyle { get; set; }
+		public bool LogScale { get; set; }
+		public bool IndicatorLabelsVisible { get; set; }
+		public bool FundamentalsVisible { get; set; }
+		public int BarSpacing { get; set; }
+		public int FirstVisibleBar { get; private set; }
+		public Rectangle PricePane { get { return pricePane; } }
+
+		/// <summary>
+		/// The x of a bar's centre.
+		/// </summary>
+		public float X(int bar)
+		{
+			return pricePane.Left + (bar - FirstVisibleBar) * BarSpacing + BarSpacing / 2f;
+		}
+
+		public float Y(double price)
+		{
+			double lo = log ? Math.Log(min) : min, hi = log ? Math.Log(max) : max, v = log ? Math.Log(Math.Max(price, min)) : price;
+			return (float)(pricePane.Bottom - (v - lo) / (hi - lo) * pricePane.Height);
+		}
+
+		public void Render(Graphics g, Rectangle bounds, Bars bars, List<DataSeries> indicators, List<DrawingObject> drawings, Point crossHair)
+		{
+			if (bars == null || bars.Count == 0)
+			{
+				g.DrawString(bars == null ? "No symbol" : "No data for " + bars.Symbol, SystemFonts.DefaultFont, Brushes.Gray, bounds.Left + 10, bounds.Top + 10);
+				return;
+			}
+			Rectangle plot = new Rectangle(bounds.Left + 2, bounds.Top + 4, Math.Max(10, bounds.Width - AxisWidth - 2), Math.Max(20, bounds.Height - DateHeight - 4));
+			int volumeHeight = plot.Height / 5;
+			pricePane = new Rectangle(plot.Left, plot.Top, plot.Width, plot.Height - volumeHeight - 4);
+			Rectangle volumePane = new Rectangle(plot.Left, pricePane.Bottom + 4, plot.Width, volumeHeight);
+			FirstVisibleBar = Math.Max(0, bars.Count - Math.Max(1, plot.Width / Math.Max(1, BarSpacing)));
+			int last = bars.Count - 1;
+			min = double.MaxValue;
+			max = double.MinValue;
+			double maxVolume = 0;
+			for (int bar = FirstVisibleBar; bar <= last; bar++)
+			{
+				min = Math.Min(min, bars.Low[bar]);
+				max = Math.Max(max, bars.High[bar]);
+				maxVolume = Math.Max(maxVolume, bars.Volume[bar]);
+			}
+			if (max <= min)
+			{
+				max += 0.5;
+				min -= 0.5;
+			}
+			log = LogScale && min > 0;
+			g.DrawRectangle(Pens.Silver, pricePane);
+			g.DrawRectangle(Pens.Silver, volumePane);
+			CultureInfo ci = CultureInfo.CurrentCulture;
+			for (int i = 0; i <= 4; i++)
+			{
+				double price = log ? Math.Exp(Math.Log(min) + (Math.Log(max) - Math.Log(min)) * i / 4) : min + (max - min) * i / 4;
+				float y = Y(price);
+				g.DrawLine(Pens.Gainsboro, pricePane.Left, y, pricePane.Right, y);
+				g.DrawString(price.ToString("N2", ci), SystemFonts.DefaultFont, Brushes.Black, pricePane.Right + 2, y - 7);
+			}
+			int step = Math.Max(1, 80 / Math.Max(1, BarSpacing));
+			for (int bar = FirstVisibleBar; bar <= last; bar += step)
+				g.DrawString(bars.Date[bar].ToString(bars.IsIntraday ? "g" : "d", ci), SystemFonts.DefaultFont, Brushes.Black, X(bar) - 4, plot.Bottom + 2);
+			for (int bar = FirstVisibleBar; bar <= last && maxVolume > 0; bar++)
+			{
+				float h = (float)(bars.Volume[bar] / maxVolume * volumePane.Height);
+				g.FillRectangle(Brushes.LightSteelBlue, X(bar) - Math.Max(1, BarSpacing / 2 - 1), volumePane.Bottom - h, Math.Max(1, BarSpacing - 2), h);
+			}
+			Region clip = g.Clip;
+			g.SetClip(pricePane);
+			if (ChartStyle != null)
+				ChartStyle.RenderBars(g, this, bars, FirstVisibleBar, last);
+			Color[] colors = { Color.Blue, Color.DarkOrange, Color.Purple, Color.Teal };
+			for (int i = 0; i < indicators.Count; i++)
+				using (Pen pen = new Pen(colors[i % colors.Length]))
+				{
+					DataSeries ds = indicators[i];
+					for (int bar = Math.Max(1, FirstVisibleBar); bar <= last && bar < ds.Count; bar++)
+						if (!double.IsNaN(ds[bar - 1]) && !double.IsNaN(ds[bar]))
+							g.DrawLine(pen, X(bar - 1), Y(ds[bar - 1]), X(bar), Y(ds[bar]));
+					if (IndicatorLabelsVisible)
+						g.DrawString(ds.Description, SystemFonts.DefaultFont, new SolidBrush(pen.Color), pricePane.Left + 4, pricePane.Top + 4 + 14 * i);
+				}
+			foreach (DrawingObject d in drawings)
+				d.Draw(g, this);
+			g.Clip = clip;
+			if (crossHair != Point.Empty && plot.Contains(crossHair))
+			{
+				g.DrawLine(Pens.Gray, plot.Left, crossHair.Y, plot.Right, crossHair.Y);
+				g.DrawLine(Pens.Gray, crossHair.X, plot.Top, crossHair.X, plot.Bottom);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Something the user drew on a chart, drawn again with the chart.
+	/// </summary>
+	public abstract partial class DrawingObject
+	{
+		public string Name { get; set; }
+
+		public abstract void Draw(Graphics g, ChartRenderer renderer);
+
+		/// <summary>
+		/// The object's price at a bar, for scripts that read lines drawn on the chart; NaN when
+		/// it has none there.
+		/// </summary>
+		public virtual double ValueAt(int bar)
+		{
+			return double.NaN;
+		}
+	}
+
+	/// <summary>
+	/// A drawing tool of the drawing toolbar: the kind of DrawingObject it draws and its button.
+	/// </summary>
+	public abstract partial class DrawingObjectHelper
+	{
+		public enum ToolBarGroup
+		{
+			Lines,
+			Shapes,
+			Annotations,
+			Selector
+		}
+
+		public abstract string FriendlyName { get; }
+		public abstract string Description { get; }
+		public abstract Bitmap Glyph { get; }
+		public abstract ToolBarGroup Grouping { get; }
+		public abstract Type DrawingObjectType { get; }
+
+		/// <summary>
+		/// Whether a separator follows the group's buttons.
+		/// </summary>
+		public virtual bool GroupSeparator(ToolBarGroup group)
+		{
+			return group != ToolBarGroup.Selector;
+		}
+	}
+
+	/// <summary>
+	/// Keeps the drawing objects of the charts under RootPath.
+	/// </summary>
+	public partial class DrawingObjectManager
+	{
+		public string RootPath { get; set; }
+	}
+
+	/// <summary>
+	/// A fundamental item dragged from the fundamentals window onto a chart.
+	/// </summary>
+	public partial class DraggedFundamentalItem
+	{
+		public DraggedFundamentalItem(string itemName)
+		{
+			ItemName = itemName;
+		}
+
+		public string ItemName { get; private set; }
+	}
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Net;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace RalvaLia
+{
+	/// <summary>
+	/// What the main window shows of the provider: the login button, the upgrade command.
+	/// </summary>
+	public abstract partial class AuthenticationProvider
+	{
+		/// <summary>
+		/// The service that tells whether a newer version of a product was published.
+		/// </summary>
+		private const string UpgradeCheckUrl = "https://updates.example/ralvalia/update";
+
+		public event AsyncCompletedEventHandler OnInstallerDownloadComplete;
+		public event DownloadProgressChangedEventHandler OnInstallerDownloadProgressChanged;
+
+		public virtual bool LoginButtonVisible
+		{
+			get { return true; }
+		}
+
+		public virtual bool SupportsSoftwareUpgrade
+		{
+			get { return true; }
+		}
+
+		/// <summary>
+		/// Asks the update service about ApplicationVersion of this provider's product; when a
+		/// newer version is published the user is told which, and the result is true.
+		/// </summary>
+		public virtual bool DoUpgradeCheck()
+		{
+			XmlDocument doc = new XmlDocument();
+			using (WebClient wc = new WebClient())
+				doc.LoadXml(wc.DownloadString(UpgradeCheckUrl + "?product=" + Uri.EscapeDataString(Name) + "&version=" + Uri.EscapeDataString(ApplicationVersion)));
+			XmlElement update = doc.DocumentElement;
+			if (update.GetAttribute("available") != "true")
+				return false;
+			MessageBox.Show(MainControl, "Version " + update.GetAttribute("latest") + " of " + ApplicationName + " is available.", ApplicationName);
+			return true;
+		}
+	}
+
+	public abstract partial class StaticDataProvider
+	{
+		public virtual string FriendlyName
+		{
+			get { return GetType().Name; }
+		}
+
+		/// <summary>
+		/// Whether the provider can fetch bars of that scale itself; otherwise they can only be
+		/// made from the bars a data source holds.
+		/// </summary>
+		public virtual bool SupportsDynamicUpdate(BarScale scale)
+		{
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// The trade ticket's rules: routes per account, order types per route, decimals per order type.
+	/// </summary>
+	public abstract partial class BrokerProvider
+	{
+		public virtual IList<string> RoutesForAccountNumber(string acctNumber)
+		{
+			return Routes;
+		}
+
+		public virtual bool AllowOrderTypeForRoute(string route, OrderType orderType)
+		{
+			return true;
+		}
+
+		public virtual bool AllowDecimalsForExtendedOrderType(string orderType)
+		{
+			return true;
+		}
+	}
+}

@@ -1,0 +1,497 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using Dratefen.Components;
+using RalvaLia;
+using RalvaLia.DataProviders;
+using Xunit;
+
+namespace RalvaLia.Tests
+{
+	/// <summary>
+	/// The program's side of the providers: settings, menus, order updates, update messages, connection.
+	/// </summary>
+	class ServiceHost : IDataHost, IAuthenticationHost, ISettingsHost, IBrokerHost, IConnectionStatus, IDataUpdateMessage
+	{
+		public readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
+		public readonly List<string> Updates = new List<string>();
+		public readonly List<string> Messages = new List<string>();
+		public bool Connected;
+
+		public ISettingsHost SettingsHost { get { return this; } }
+		public AuthenticationProvider AuthProvider { get { return DratefenAuthenticationProvider.Instance; } }
+		public bool OnDemandUpdateEnabled { get { return true; } }
+		public IEnumerable<DataSource> DataSources { get { return new DataSource[0]; } }
+		public string BaseDataFolder { get { return Application.UserAppDataPath + "\\Data"; } }
+		public void DeleteSymbolFromDataSets(string symbol, StaticDataProvider provider) { }
+		public void AddMenuItem(string text, string parentText, string afterText, ClickMenuItem handler) { }
+		public void AddMenuItem(string text, string parentText, string afterText, ClickMenuItem handler, System.Drawing.Image image) { }
+		public void AddWorkspaceMenuItem(string text) { }
+		public string Get(string key, string defaultValue) { string v; return Settings.TryGetValue(key, out v) ? v : defaultValue; }
+		public void Set(string key, string value) { Settings[key] = value; }
+		public void Connect(bool reconnect) { Connected = true; }
+		public void Disconnect() { Connected = false; }
+		public IEnumerable<Order> GetOrders(Account account) { return new Order[0]; }
+		public void DisplayUpdateMessage(string message) { Messages.Add(message); }
+		public void ReportUpdateProgress(int percent) { }
+
+		public void OrderStatusUpdate(string orderId, OrderStatus status, DateTime time, double fillPrice, double fillQty, double commission, string message)
+		{
+			lock (Updates)
+				Updates.Add(orderId + " " + status + " " + message);
+		}
+
+		public void OrderStatusUpdate(string orderId, OrderStatus status, DateTime time, double fillPrice, double fillQty, double commission, string message, int ahf)
+		{
+			OrderStatusUpdate(orderId, status, time, fillPrice, fillQty, commission, message);
+		}
+
+		/// <summary>
+		/// The last order update that holds the text, waiting up to 20 seconds for one.
+		/// </summary>
+		public string Update(string text)
+		{
+			string found = null;
+			Service.WaitFor(() => { lock (Updates) found = Updates.LastOrDefault(u => u.Contains(text)); return found != null; });
+			return found;
+		}
+	}
+
+	/// <summary>
+	/// One signed-in session for all service tests, on one thread that runs the program's message
+	/// loop (the main window's thread). Any sign-in form opened there is filled in and sent as a
+	/// user would, with the stand-in's user demo.
+	/// </summary>
+	static class Service
+	{
+		static Form _main;
+		public static ServiceHost Host;
+		public static DratefenAuthenticationProvider Auth;
+		public static bool Authenticated;
+		public static string Message;
+
+		public static void WaitFor(Func<bool> done, int seconds = 20)
+		{
+			for (DateTime end = DateTime.Now.AddSeconds(seconds); !done(); Thread.Sleep(50))
+				Assert.True(DateTime.Now < end, "timed out");
+		}
+
+		static void SignInForms(object sender, EventArgs e)
+		{
+			foreach (LoginForm login in Application.OpenForms.OfType<LoginForm>().Where(f => f.Visible && f.DialogResult == DialogResult.None).ToList())
+			{
+				login.Controls.OfType<TextBox>().ToList().ForEach(box => box.Text = "demo");
+				((Button)login.AcceptButton).PerformClick();
+			}
+		}
+
+		public static T OnUi<T>(Func<T> call)
+		{
+			if (_main == null)
+			{
+				var ready = new ManualResetEvent(false);
+				var thread = new Thread(() =>
+				{
+					_main = new Form();
+					_main.Handle.ToInt64();
+					var timer = new System.Windows.Forms.Timer { Interval = 100 };
+					timer.Tick += SignInForms;
+					timer.Start();
+					ready.Set();
+					Application.Run();
+				}) { IsBackground = true };
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.Start();
+				ready.WaitOne();
+				AuthenticationProvider.MainControl = _main;
+			}
+			T result = default(T);
+			Exception error = null;
+			_main.Invoke(new Action(() =>
+			{
+				try { result = call(); }
+				catch (Exception e) { error = e; }
+			}));
+			if (error != null)
+				throw new Exception(error.Message, error);
+			return result;
+		}
+
+		/// <summary>
+		/// Shows the control in a window on the main window's thread.
+		/// </summary>
+		public static T Show<T>(Func<T> create) where T : Control
+		{
+			return OnUi(() => { T control = create(); Form form = new Form(); form.Controls.Add(control); form.Show(); return control; });
+		}
+
+		/// <summary>
+		/// Signs in through the provider's own Authenticate, which ends at the entitlement check,
+		/// then opens the session that check guards with the code's own requests and members.
+		/// </summary>
+		public static void Start()
+		{
+			if (Auth != null)
+				return;
+			OnUi(() =>
+			{
+				Host = new ServiceHost();
+				Auth = new DratefenAuthenticationProvider();
+				Auth.PreInitialize();
+				Auth.Initialize(Host, Host);
+				int days = 5;
+				string msg = "";
+				Authenticated = Auth.Authenticate(ref days, ref msg);
+				Message = msg;
+				Auth.LoggedIn = true;
+				Assert.True(new OLTXPositionsRequest(Auth.AccountList).RunSynchronously());
+				Assert.True(new OLTXActivSessionRequest().RunSynchronously());
+				return 0;
+			});
+		}
+
+		/// <summary>
+		/// A call straight to the stand-in server's test-only API.
+		/// </summary>
+		public static string Stub(string call)
+		{
+			var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Environment.GetEnvironmentVariable("STUB_PORT") + "/_stub/" + call);
+			request.Proxy = null;
+			using (var reader = new System.IO.StreamReader(request.GetResponse().GetResponseStream()))
+				return reader.ReadToEnd();
+		}
+	}
+
+	public class SignInTests
+	{
+		[Fact]
+		public void SignInReachesTheAccountListAndIsRefusedAtTheEntitlement()
+		{
+			Service.Start();
+			Assert.False(Service.Authenticated);
+			Assert.StartsWith("RalvaLia Entitlement failed.", Service.Message);
+			Assert.Equal("true", Service.Auth.GetUserInformation("RTQ"));
+			Assert.Equal(2, Service.Auth.AccountList.Count);
+			Assert.True(Service.Auth.AccountList[0].HasMarginAgreement);
+			Assert.Contains(Service.Auth.LoginCookies.Cast<Cookie>(), c => c.Name == "SC");
+			Assert.Equal(RoadRunner.CookieMC.Value, Service.Host.Get("MC", ""));
+			Assert.False(string.IsNullOrEmpty(DratefenACTIVStreamingProvider.SessionID));
+		}
+	}
+
+	public class MarketDataTests
+	{
+		[Fact]
+		public void HistorySymbolInfoAndQuoteComeFromTheQuoteService()
+		{
+			Service.Start();
+			RoadRunner rr = new RoadRunner { Scale = BarScale.Daily, StartDate = new DateTime(2024, 1, 2), EndDate = new DateTime(2024, 1, 31) };
+			Bars daily = rr.RequestHistoricalData("msft");
+			Assert.Equal("MSFT", daily.Symbol);
+			Assert.Equal(22, daily.Count);
+			Assert.Equal(new DateTime(2024, 1, 31), daily.Date[21]);
+			Assert.True(daily.High[5] >= Math.Max(daily.Open[5], daily.Close[5]));
+
+			rr = new RoadRunner { Scale = BarScale.Minute, BarInterval = 5, StartDate = new DateTime(2024, 1, 3), EndDate = new DateTime(2024, 1, 3, 23, 0, 0) };
+			Bars minutes = rr.RequestHistoricalData("MSFT");
+			Assert.Equal(78, minutes.Count);
+			Assert.Equal(new DateTime(2024, 1, 3, 9, 35, 0), minutes.Date[0]);
+			Assert.Equal(daily.Close[1], minutes.Close[77]);
+
+			List<SymbolInfo> info = rr.GetSymbolInfo(new[] { "MSFT", "VFINX" });
+			Assert.Equal(SecurityType.Mutual, info.Single(i => i.Symbol == "VFINX").SecurityType);
+
+			Quote q = rr.GetQuote("MSFT", true);
+			Bars recent = new RoadRunner { Scale = BarScale.Daily, StartDate = DateTime.Today.AddDays(-10), EndDate = DateTime.Today }.RequestHistoricalData("MSFT");
+			Assert.Equal(recent.Close[recent.Count - 1], q.Price);
+			Assert.Equal(recent.Close[recent.Count - 2], q.PreviousClose);
+			Assert.True(q.Bid < q.Price && q.Price < q.Ask);
+		}
+	}
+
+	public class BrokerTests
+	{
+		static DratefenBrokerProvider _broker;
+
+		static DratefenBrokerProvider Broker()
+		{
+			Service.Start();
+			if (_broker == null)
+				_broker = Service.OnUi(() => { var b = new DratefenBrokerProvider(); b.Initialize(Service.Host, Service.Auth); b.RequestUpdates(); return b; });
+			return _broker;
+		}
+
+		static Order Make(Account account, TradeType action, OrderType type, double shares, double price, string symbol = "IBM")
+		{
+			return new Order { OrderID = "W" + Guid.NewGuid().ToString("N"), Symbol = symbol, Account = account.AccountNumber, AccountTradeType = account.HasMarginAgreement ? "Margin" : "Cash",
+				AlertType = action, OrderType = type, Shares = shares, Price = price, TIF = "Day", Route = "Auto" };
+		}
+
+		/// <summary>
+		/// Places the orders and returns the update each got: the server's order number replaces
+		/// the program's own before the update is sent.
+		/// </summary>
+		static string[] Place(params Order[] orders)
+		{
+			string[] ids = orders.Select(o => o.OrderID).ToArray();
+			Broker().PlaceOrder(orders.ToList());
+			Service.WaitFor(() => orders.All(o => !ids.Contains(o.OrderID)));
+			return orders.Select(o => Service.Host.Update(o.OrderID + " ")).ToArray();
+		}
+
+		static string Poll(Order order)
+		{
+			int count = Service.Host.Updates.Count;
+			Broker().RequestOrderStatusUpdatesForOrders(new List<Order> { order });
+			Service.WaitFor(() => Service.Host.Updates.Skip(count).Any(u => u.StartsWith(order.OrderID + " ")));
+			return Service.Host.Update(order.OrderID + " ");
+		}
+
+		[Fact]
+		public void AccountsOrdersAndTheirStatusGoThroughTheTradingService()
+		{
+			DratefenBrokerProvider broker = Broker();
+			Account margin = Service.Auth.AccountList[0];
+			Assert.Equal(new[] { "Paper Account", margin.AccountNumber }, broker.Accounts.Select(a => a.AccountNumber).Where(n => n == margin.AccountNumber || n.StartsWith("Paper")));
+			broker.RequestBalanceUpdate(margin);
+			Assert.True(margin.AvailableCash > 0 && margin.BuyingPower == 2 * margin.AvailableCash);
+
+			Order buy = Make(margin, TradeType.Buy, OrderType.Market, 100, 0);
+			string placed = Place(buy)[0];
+			Assert.Equal(buy.OrderID + " Submitted Order Active - Order Number: " + buy.OrderID, placed);
+			Assert.Contains(" FullyExecuted ", Poll(buy));
+			broker.UpdateAccount(margin.AccountNumber);
+			Assert.Equal(100, margin.Positions.Single(p => p.Symbol == "IBM").Quantity);
+
+			double price = broker.GetQuote("IBM").Price;
+			Order low = Make(margin, TradeType.Buy, OrderType.Limit, 10, price / 2);
+			Place(low);
+			Assert.Contains(" New ", Poll(low));
+			broker.CancelOrder(low);
+			Assert.EndsWith("CancelPending Cancel Pending", Service.Host.Update(low.OrderID + " CancelPending"));
+			Assert.Contains(" Cancelled ", Poll(low));
+
+			Order old = Make(margin, TradeType.Buy, OrderType.Limit, 10, price / 2), replacement = Make(margin, TradeType.Buy, OrderType.Limit, 20, price * 0.6);
+			Place(old);
+			broker.CancelReplace(old, replacement);
+			string replaced = Service.Host.Update("Submitted Order Number: ");
+			Assert.Equal(replacement.OrderID + " Submitted Order Number: " + replacement.OrderID, replaced);
+			Service.Host.Update(old.OrderID + " CancelPending");
+			Assert.Contains(" New ", Poll(replacement));
+			Assert.DoesNotContain(" New ", Poll(old));
+
+			Order target = Make(margin, TradeType.Sell, OrderType.Limit, 100, price * 2), stop = Make(margin, TradeType.Sell, OrderType.Stop, 100, price / 2);
+			Assert.All(Place(target, stop), u => Assert.Contains("Submitted Order Active", u));
+			Assert.Equal("ConditionalOrderType:O", target.BrokerTag);
+			broker.CancelOrder(target);
+			Service.Host.Update(target.OrderID + " CancelPending");
+			Assert.Contains(" Cancelled ", Poll(stop));
+		}
+
+		[Fact]
+		public void RefusedOrdersAndCancelsComeBackWithTheServersReason()
+		{
+			Account cash = Broker().Accounts.First(a => !a.HasMarginAgreement && !a.IsPaperAccount);
+			Order sell = Make(cash, TradeType.Sell, OrderType.Market, 50, 0, "MSFT");
+			Assert.EndsWith("Cancelled Error(s): Not enough shares of MSFT to sell: 0 held", Place(sell)[0]);
+
+			Order buy = Make(cash, TradeType.Buy, OrderType.Market, 1, 0, "MSFT");
+			Place(buy);
+			Broker().CancelOrder(buy);
+			Assert.EndsWith("Submitted Error(s): Order " + buy.OrderID + " cannot be cancelled: it is filled", Service.Host.Update(buy.OrderID + " Submitted Error"));
+		}
+
+		[Fact]
+		public void AnExpiredSessionAsksForSignInAgainAndGoesOn()
+		{
+			Account margin = Broker().Accounts.First(a => a.HasMarginAgreement);
+			Assert.DoesNotContain("0 sessions", Service.Stub("expire?user=demo"));
+			OLTXBalancesRequest balances = new OLTXBalancesRequest(margin);
+			Assert.False(Service.OnUi(() => balances.RunSynchronously()));
+			Assert.IsType<LoginTimeoutException>(balances.Exception);
+			Assert.True(Service.OnUi(() => new OLTXBalancesRequest(margin).RunSynchronously()));
+		}
+
+		[Fact]
+		public void PaperTradingFillsAtTheQuoteSignedInOrDelayed()
+		{
+			DratefenPaperProvider paper = new DratefenPaperProvider { ParentProvider = Broker() };
+			paper.Initialize(Service.Host, Service.Auth);
+			Quote live = paper.GetQuote("AA");
+			Service.Auth.LoggedIn = false;
+			Quote delayed = paper.GetQuote("AA");
+			Service.Auth.LoggedIn = true;
+			Assert.Equal(live.Price, delayed.Price);
+			Assert.True(delayed.Bid < delayed.Price);
+			Bars bars = paper.RequestHistoricalData("AA", DateTime.Today.AddDays(-30), DateTime.Today);
+			Assert.Equal(delayed.Price, bars.Close[bars.Count - 1]);
+
+			Account account = Broker().Accounts.Single(a => a.IsPaperAccount);
+			Order buy = Make(account, TradeType.Buy, OrderType.Market, 10, 0, "AA");
+			Broker().PlaceOrder(buy);
+			Assert.Equal(buy.OrderID + " FullyExecuted Filled", Service.Host.Update(buy.OrderID));
+			Assert.Equal(live.Price, account.Positions.Single(p => p.Symbol == "AA").EntryPrice);
+		}
+	}
+
+	public class StreamingTests
+	{
+		[Fact]
+		public void QuotesAndBarsStreamOnceConnected()
+		{
+			Service.Start();
+			DratefenACTIVStreamingProvider streaming = new DratefenACTIVStreamingProvider();
+			streaming.Initialize(Service.Host);
+			var quotes = new List<Quote>();
+			var bars = new List<string>();
+			streaming.QuoteReceived += q => { lock (quotes) quotes.Add(q); };
+			streaming.BarReceived += (symbol, interval, bar) => { lock (bars) bars.Add(symbol + " " + interval + " " + bar.Close); };
+			Service.OnUi(() => { streaming.ConnectStreaming(Service.Host); return 0; });
+			Service.WaitFor(() => Service.Host.Connected && streaming.IsConnected);
+
+			double price = new RoadRunner().GetQuote("GE", true).Price;
+			streaming.SubscribeQuotes("GE");
+			streaming.SubscribeStreamingBars("GE", 5);
+			Service.WaitFor(() => { lock (quotes) return quotes.Any(q => q.Symbol == "GE"); });
+			Assert.InRange(quotes.First(q => q.Symbol == "GE").Price, price * 0.98, price * 1.02);
+			Service.WaitFor(() => { lock (bars) return bars.Count > 0; });
+			Assert.StartsWith("GE 5 ", bars[0]);
+
+			streaming.DisconnectStreaming(Service.Host);
+			Assert.False(Service.Host.Connected);
+		}
+	}
+
+	public class ResearchTests
+	{
+		/// <summary>
+		/// Drops what a provider stored for the symbol, so it is asked for again.
+		/// </summary>
+		static void Forget(string symbol, params Type[] providers)
+		{
+			foreach (Type provider in providers)
+				if (System.IO.File.Exists(SymbolManagement.DefaultDataLocation + provider.Name + "\\" + symbol + ".txt"))
+					System.IO.File.Delete(SymbolManagement.DefaultDataLocation + provider.Name + "\\" + symbol + ".txt");
+		}
+
+		[Fact]
+		public void ResearchUpdatesStoreItemsAndReportUnknownSymbols()
+		{
+			Service.Start();
+			Forget("GE", typeof(DratefenWSODAnalystRatingsProvider), typeof(DratefenWSODEstimatedEarningsProvider), typeof(DratefenWSODSecuritySentimentProvider), typeof(EquitySummaryScoreProvider));
+			DataSource ds = new DataSource { Symbols = new List<string> { "GE", "ZZTOP" } };
+			var providers = new DratefenWSODProvider[] { new DratefenWSODAnalystRatingsProvider(), new DratefenWSODEstimatedEarningsProvider(), new DratefenWSODSecuritySentimentProvider() };
+			string[] items = { "all analyst ratings", "estimated earnings", FundamentalItemInsiderTransaction.m_fItem };
+			for (int i = 0; i < providers.Length; i++)
+			{
+				Service.Host.Messages.Clear();
+				providers[i].Initialize(Service.Host);
+				providers[i].UpdateDataSource(ds, Service.Host);
+				Assert.Contains("ZZTOP\tProvider does not recognize symbol", Service.Host.Messages);
+				IList<FundamentalItem> found = providers[i].RequestItems("GE", items[i]);
+				Assert.True(found.Count > 3, items[i]);
+				Assert.True(found.Last().Date > DateTime.Today.AddYears(-1) && found.First().Date < DateTime.Today.AddYears(-8), items[i]);
+			}
+			Assert.All(providers[0].RequestItems("GE", "all analyst ratings"), r => Assert.Contains(r.GetDetail("action code"), new[] { "UPGRADE", "DOWNGRADE" }));
+
+			EquitySummaryScoreProvider ess = new EquitySummaryScoreProvider();
+			ess.Initialize(Service.Host);
+			IList<FundamentalItem> scores = ess.RequestItems("GE", "equity summary score");
+			Assert.True(scores.Count > 400);
+			Assert.All(scores, x => Assert.InRange(x.Value, 1, 10));
+			Assert.NotEmpty(ess.RequestItems("GE", "equity summary category"));
+			Assert.Empty(ess.RequestItems("ZZTOP", "equity summary score"));
+		}
+
+		[Fact]
+		public void HistoryStoresCorporateActionsAndEconomicsReadsStoredData()
+		{
+			Service.Start();
+			DratefenStaticProvider bars = new DratefenStaticProvider();
+			bars.Initialize(Service.Host);
+			DataSource ds = new DataSource { Symbols = new List<string> { "MSFT" }, Provider = bars, BarDataScale = new BarDataScale(BarScale.Daily, 0) };
+			Assert.True(bars.RequestData(ds, "MSFT", DateTime.Today.AddYears(-3), DateTime.Today).Count > 700);
+			DratefenFMDFundamentalProvider fmd = new DratefenFMDFundamentalProvider();
+			fmd.Initialize(Service.Host);
+			Assert.True(fmd.RequestItems("MSFT", "dividend").Count >= 30);
+
+			DratefenWSODEconomicsProvider economics = new DratefenWSODEconomicsProvider();
+			economics.Initialize(Service.Host);
+			FundamentalDataStore stored = new FundamentalDataStore(Service.Host, economics) { RootPath = SymbolManagement.DefaultDataLocation + "DratefenWSODEconomicsProvider\\" };
+			stored.UpdateNonSymbolItems("cpi", new List<FundamentalItem> { new FundamentalItem("cpi") { Date = new DateTime(2012, 5, 31), Value = 229.5 } });
+			stored.SaveNonSymbolItems();
+			Assert.IsType<FundamentalItemEconomics>(economics.RequestItems("cpi").Single());
+			economics.UpdateProvider(Service.Host, new List<DataSource>(), false, false);
+			Assert.Contains("decommissioned", Service.Host.Messages.Last());
+		}
+	}
+
+	public class DataPageTests
+	{
+		static T Find<T>(Control page, string name) where T : Control
+		{
+			return (T)page.Controls.Find(name, true).Single();
+		}
+
+		[Fact]
+		public void AQuarantinedSymbolIsListedOnTheSymbolManagementPageAndRestored()
+		{
+			Service.Start();
+			DratefenStaticProvider provider = new DratefenStaticProvider();
+			provider.Initialize(Service.Host);
+			SymbolManagement page = Service.Show(() => (SymbolManagement)provider.DataBehaviorControl());
+			Service.OnUi(() => { Find<CheckBox>(page, "QuarantineEnabledCheckBox").Checked = true; Find<NumericUpDown>(page, "SymQuarErrorNum").Value = 2; return 0; });
+			Assert.Equal(2, SymbolManagement.ErrorThreshold);
+			string symbol = "ZZQ" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+			RoadRunner rr = new RoadRunner();
+			Assert.Equal(0, rr.RequestHistoricalData(symbol).Count);
+			Assert.False(SymbolManagement.QuarantineList.ContainsKey(symbol));
+			Assert.Equal(0, rr.RequestHistoricalData(symbol).Count);
+			Assert.True(SymbolManagement.QuarantineList.ContainsKey(symbol));
+			Assert.Null(rr.RequestHistoricalData(symbol));
+
+			ListView list = Find<ListView>(page, "SymQuarListView");
+			Button restore = Find<Button>(page, "SymQuarRestoreSym");
+			Service.OnUi(() => { page.Hide(); page.Show(); list.Items.Cast<ListViewItem>().Single(i => i.Text == symbol).Selected = true; return 0; });
+			Assert.True(restore.Enabled);
+			Service.OnUi(() => { restore.PerformClick(); return 0; });
+			Assert.False(SymbolManagement.QuarantineList.ContainsKey(symbol));
+			Assert.DoesNotContain(symbol, Service.OnUi(() => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToList()));
+		}
+
+		[Fact]
+		public void AWatchListOfTheAccountIsImportedAsTheDataSetsSymbols()
+		{
+			Service.Start();
+			string name = "Tech " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			Assert.True(new OLTXWatchListEditRequest(name, new List<string> { "MSFT", "IBM" }).RunSynchronously());
+			DratefenStaticProvider provider = new DratefenStaticProvider();
+			provider.Initialize(Service.Host);
+			Control page = Service.Show(() => provider.WizardFirstPage());
+			ListView lists = Find<ListView>(page, "lwFidoWatch");
+			Service.WaitFor(() => Service.OnUi(() => lists.Items.Cast<ListViewItem>().Any(i => i.Text == name)));
+			Service.OnUi(() =>
+			{
+				lists.Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
+				typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lists, new object[] { EventArgs.Empty });
+				return 0;
+			});
+			Service.WaitFor(() => Service.OnUi(() => provider.WizardSymbols().Count) == 2);
+			Assert.Equal(new[] { "MSFT", "IBM" }, provider.WizardSymbols());
+		}
+	}
+
+	public class MetricsTests
+	{
+		[Fact]
+		public void NoMetricIsSentWithoutTheMachineId()
+		{
+			Service.Start();
+			Assert.False(Service.Auth.MetricsTracker.SendMetric("TestLogin").Result);
+			Assert.DoesNotContain("TestLogin", Service.Stub("metrics"));
+		}
+	}
+}

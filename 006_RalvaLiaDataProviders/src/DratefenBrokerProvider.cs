@@ -592,7 +592,7 @@ namespace RalvaLia.DataProviders
         protected override List<Account> GetAccounts()
         {
             List<Account> accts = new List<Account>();
-            accts.AddRange(DratefenAuthenticationProvider.Instance.AccountList);
+            accts.AddRange(DratefenAuthenticationProvider.Instance.AccountList ?? new List<Account>());
             accts.AddRange(_paperProvider.Accounts);
             // Broker and paper accounts are merged into one list ordered by account number.
             accts.Sort((a, b) => a.AccountNumber.CompareTo(b.AccountNumber));

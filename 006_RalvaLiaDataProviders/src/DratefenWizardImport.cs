@@ -138,7 +138,8 @@ namespace RalvaLia.DataProviders
         lwFidoWatch.Columns.Add("Watchlist Name", 150);
 
         ListViewItem item;
-        List<Account> accs = DratefenAuthenticationProvider.Instance.AccountList;
+        // Without a session there is no account list, so no account is offered.
+        List<Account> accs = DratefenAuthenticationProvider.Instance.AccountList ?? new List<Account>();
         foreach (var acct in accs)
         {
           // Paper accounts and accounts without positions are not offered.

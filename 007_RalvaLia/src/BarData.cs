@@ -93,5 +93,43 @@ namespace RalvaLia
 				result.Add(end, o, h, l, c, v);
 			return result;
 		}
+
+		/// <summary>
+		/// Joins bars into bars of a scale they can be converted to (BarDataScale.CanConvertTo):
+		/// minutes as above, else days, weeks (Monday to Sunday) or months, each bar dated by the
+		/// day of its last bar.
+		/// </summary>
+		public static Bars ToScale(Bars source, BarDataScale target)
+		{
+			if (target.Scale == BarScale.Minute)
+				return ToIntradayCompressed(source, BarScale.Minute, target.BarInterval);
+			Bars result = new Bars(source.Symbol, target.Scale, 0);
+			result.SecurityName = source.SecurityName;
+			DateTime period = DateTime.MinValue, last = DateTime.MinValue;
+			double o = 0, h = 0, l = 0, c = 0, v = 0;
+			for (int bar = 0; bar < source.Count; bar++)
+			{
+				DateTime d = source.Date[bar].Date;
+				DateTime p = target.Scale == BarScale.Weekly ? d.AddDays(-(((int)d.DayOfWeek + 6) % 7)) : target.Scale == BarScale.Monthly ? d.AddDays(1 - d.Day) : d;
+				if (p != period)
+				{
+					if (period != DateTime.MinValue)
+						result.Add(last, o, h, l, c, v);
+					period = p;
+					o = source.Open[bar];
+					h = source.High[bar];
+					l = source.Low[bar];
+					v = 0;
+				}
+				h = Math.Max(h, source.High[bar]);
+				l = Math.Min(l, source.Low[bar]);
+				c = source.Close[bar];
+				v += source.Volume[bar];
+				last = d;
+			}
+			if (period != DateTime.MinValue)
+				result.Add(last, o, h, l, c, v);
+			return result;
+		}
 	}
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Dratefen.Components;
 
 namespace RalvaLia
 {
@@ -22,19 +24,39 @@ namespace RalvaLia
 	}
 
 	/// <summary>
-	/// Loads fundamental items for charts and strategies from the fundamental providers it holds.
+	/// Loads fundamental items for charts and strategies from the fundamental providers it holds:
+	/// setting DataHost finds the FundamentalDataProvider types beside the program, the way the
+	/// program finds its other plug-in types, and initializes one of each with the host.
 	/// </summary>
 	public partial class FundamentalsLoader : IDisposable
 	{
-		public IDataHost DataHost { get; set; }
+		private IDataHost dataHost;
+
+		public IDataHost DataHost
+		{
+			get { return dataHost; }
+			set
+			{
+				dataHost = value;
+				Providers.Clear();
+				AssemblyLoader loader = new AssemblyLoader { BaseClass = "FundamentalDataProvider", Path = Path.GetDirectoryName(typeof(FundamentalsLoader).Assembly.Location) };
+				foreach (Type type in loader.Types)
+				{
+					FundamentalDataProvider provider = (FundamentalDataProvider)loader.CreateInstance(type);
+					provider.Initialize(value);
+					Providers.Add(provider);
+				}
+			}
+		}
+
 		public List<FundamentalDataProvider> Providers { get; } = new List<FundamentalDataProvider>();
 
 		/// <summary>
-		/// Whether any provider has items that can be dragged onto a chart.
+		/// Whether any provider has items per symbol, the items that can be dragged onto a chart.
 		/// </summary>
 		public bool HasDragDropFundamentals
 		{
-			get { return Providers.Exists(p => p.SymbolSpecificDragDropItems(false).Count > 0); }
+			get { return Providers.Exists(p => p.SymbolSpecificItemsProvided.Count > 0); }
 		}
 
 		public void Dispose()

@@ -111,7 +111,7 @@ namespace RalvaLia
 	/// EndDate and to the last MaxBars bars (0: all). With on-demand updates on, bars missing
 	/// from the store or not up to today are first requested from the provider (once per symbol
 	/// and scale in a session). Bars of another scale than the data source's are read at that
-	/// scale, or made from the data source's minute bars.
+	/// scale, or made from the data source's bars when those convert to it.
 	/// </summary>
 	public partial class BarsLoader
 	{
@@ -128,8 +128,7 @@ namespace RalvaLia
 			if (bars.Count == 0 && !BarDataScale.Equals(ds.BarDataScale))
 			{
 				Bars native = Read(ds, symbol, ds.BarDataScale);
-				bars = native.Scale == BarScale.Minute && BarDataScale.Scale == BarScale.Minute && BarDataScale.BarInterval % Math.Max(1, native.BarInterval) == 0
-					? BarScaleConverter.ToIntradayCompressed(native, BarScale.Minute, BarDataScale.BarInterval) : native;
+				bars = ds.BarDataScale.CanConvertTo(BarDataScale) ? BarScaleConverter.ToScale(native, BarDataScale) : native;
 			}
 			Bars result = bars.CreateBarsInDateRange(StartDate, EndDate);
 			if (MaxBars > 0 && result.Count > MaxBars)

@@ -58,9 +58,15 @@ namespace RalvaLia.PaperProvider
 			BrokerHost.OrderStatusUpdate(order.OrderID, OrderStatus.FullyExecuted, DateTime.Now, price, order.Shares, 0, "Filled");
 		}
 
+		/// <summary>
+		/// Only an order that is still open can be cancelled; any other keeps its status.
+		/// </summary>
 		public override void CancelOrder(Order order)
 		{
-			BrokerHost.OrderStatusUpdate(order.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, "Cancelled");
+			if (order.Status != OrderStatus.Active)
+				BrokerHost.OrderStatusUpdate(order.OrderID, order.Status, DateTime.Now, 0, 0, 0, "Order " + order.OrderID + " cannot be cancelled: it is " + order.Status);
+			else
+				BrokerHost.OrderStatusUpdate(order.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, "Cancelled");
 		}
 
 		public UserControl GetSettingsUI()

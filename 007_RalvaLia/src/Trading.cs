@@ -75,7 +75,7 @@ namespace RalvaLia
 	/// <summary>
 	/// An alert sent to a broker, with the broker's state of it.
 	/// </summary>
-	public class Order : Alert
+	public partial class Order : Alert
 	{
 		public Order()
 		{

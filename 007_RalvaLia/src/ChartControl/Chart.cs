@@ -28,19 +28,21 @@ namespace RalvaLia.ChartControl
 		public ChartRenderer Renderer { get; private set; }
 		public Bars Bars { get; set; }
 		public List<DataSeries> Indicators { get; } = new List<DataSeries>();
-		public List<DrawingObject> DrawingObjects { get; } = new List<DrawingObject>();
+		public List<DrawingObject> DrawingObjects { get { return DrawingsOf(Bars); } }
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
 			Renderer.Render(e.Graphics, ClientRectangle, Bars, Indicators, DrawingObjects, DisplayCrossHair ? mouse : Point.Empty);
+			Renderer.RenderPositions(e.Graphics, Bars, Positions);
+			Renderer.RenderFundamentals(e.Graphics, Bars, FundamentalItems);
 		}
 
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
 			mouse = e.Location;
-			if (DisplayCrossHair)
+			if (MoveDrawing(e.Location) || DisplayCrossHair)
 				Invalidate();
 		}
 

@@ -1,62 +1,34 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using RalvaLia.Config;
+using System.Linq;
 
 namespace RalvaLia.IndexDefinitions
 {
 	/// <summary>
-	/// An index the user defines over the symbols of a data set. Each is a file "&lt;name&gt;.txt" of
-	/// "key=value" lines (DataSet, Symbols separated by commas) in the indexes folder.
+	/// A market index of the data sets: a symbol starting with '.', which the quote service keeps for
+	/// indexes (".DJI"; the fundamental providers skip such symbols as not equities), with the data
+	/// sets that hold it.
 	/// </summary>
 	public partial class IndexDefinition
 	{
-		public IndexDefinition()
-		{
-			Name = DataSetName = "";
-			Symbols = new List<string>();
-		}
+		public string Symbol { get; private set; }
+		public List<string> DataSetNames { get; } = new List<string>();
 
-		public string Name { get; set; }
-		public string DataSetName { get; set; }
-		public List<string> Symbols { get; set; }
-
-		public static List<IndexDefinition> Load(string folder)
+		/// <summary>
+		/// The indexes of the data sets, by symbol.
+		/// </summary>
+		public static List<IndexDefinition> FromDataSources(IEnumerable<DataSource> dataSources)
 		{
-			List<IndexDefinition> list = new List<IndexDefinition>();
-			if (Directory.Exists(folder))
-				foreach (string file in Directory.GetFiles(folder, "*.txt"))
+			SortedDictionary<string, IndexDefinition> indexes = new SortedDictionary<string, IndexDefinition>(StringComparer.Ordinal);
+			foreach (DataSource ds in dataSources)
+				foreach (string symbol in ds.Symbols.Where(s => s.StartsWith(".")))
 				{
-					Dictionary<string, string> values = new Dictionary<string, string>();
-					KeyValueFile.Read(file, values);
-					string text;
-					IndexDefinition index = new IndexDefinition();
-					index.Name = SymbolFileNameConverter.FileNameToSymbol(Path.GetFileNameWithoutExtension(file));
-					index.DataSetName = values.TryGetValue("DataSet", out text) ? text : "";
-					if (values.TryGetValue("Symbols", out text))
-						index.Symbols.AddRange(text.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
-					list.Add(index);
+					IndexDefinition index;
+					if (!indexes.TryGetValue(symbol, out index))
+						indexes[symbol] = index = new IndexDefinition { Symbol = symbol };
+					index.DataSetNames.Add(ds.Name);
 				}
-			return list;
-		}
-
-		public void Save(string folder)
-		{
-			Directory.CreateDirectory(folder);
-			Dictionary<string, string> values = new Dictionary<string, string>();
-			values["DataSet"] = DataSetName;
-			values["Symbols"] = string.Join(",", Symbols);
-			KeyValueFile.Write(Path.Combine(folder, FileName), values);
-		}
-
-		public void Delete(string folder)
-		{
-			File.Delete(Path.Combine(folder, FileName));
-		}
-
-		private string FileName
-		{
-			get { return SymbolFileNameConverter.SymbolToFileName(Name) + ".txt"; }
+			return indexes.Values.ToList();
 		}
 	}
 }

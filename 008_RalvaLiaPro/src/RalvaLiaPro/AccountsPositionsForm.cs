@@ -14,9 +14,26 @@ namespace RalvaLiaPro
 		public AccountsPositionsForm()
 			: base("Accounts & Positions", "Symbol", "Type", "Quantity", "Entry Price", "Last Price", "Gain")
 		{
-			toolbar.Items.Add(new ToolStripButton("Refresh", null, delegate { FillList(); }));
+			toolbar.Items.Add(new ToolStripButton("Refresh", null, delegate { RefreshAccounts(); }));
 			toolbar.Visible = true;
 			Load += delegate { Connect(false); };
+			// fills change positions and cash
+			EventHandler ordersChanged = delegate { if (IsHandleCreated) BeginInvoke(new MethodInvoker(FillList)); };
+			MainModule.Instance.TradeManager.OrdersChanged += ordersChanged;
+			FormClosed += delegate { MainModule.Instance.TradeManager.OrdersChanged -= ordersChanged; };
+		}
+
+		/// <summary>
+		/// Reads the positions and balances of the brokerage accounts again (signed in only; paper
+		/// accounts are kept by the program).
+		/// </summary>
+		private void RefreshAccounts()
+		{
+			if (MainModule.Instance.IsAuthenticated)
+				foreach (Account a in MainModule.Instance.BrokerProvider.Accounts)
+					if (!a.IsPaperAccount)
+						MainModule.Instance.BrokerProvider.UpdateAccount(a.AccountNumber);
+			FillList();
 		}
 
 		/// <summary>
@@ -26,7 +43,7 @@ namespace RalvaLiaPro
 		{
 			StreamingDataProvider provider = MainModule.Instance.StreamingProvider;
 			streaming = provider != null && provider.IsConnected;
-			FillList();
+			RefreshAccounts();
 		}
 
 		public void Disconnect()

@@ -38,7 +38,6 @@ namespace RalvaLiaPro
 		private string lastSymbol = "";
 		private bool sliderValueChanging;
 		private SystemPerformance performance;
-		private List<FundamentalItem> fundamentalItems = new List<FundamentalItem>();
 
 		internal BarsLoader barsLoader_0 = new BarsLoader();
 		internal FundamentalsLoader fundamentalsLoader_0 = new FundamentalsLoader();
@@ -66,7 +65,9 @@ namespace RalvaLiaPro
 		{
 			SuspendLayout();
 			tabs = new TabControl { Dock = DockStyle.Fill };
-			chart = new Chart { Dock = DockStyle.Fill };
+			chart = new Chart { Dock = DockStyle.Fill, AllowDrop = true };
+			chart.DragEnter += chart_DragEnter;
+			chart.DragDrop += chart_DragDrop;
 			TabPage pageChart = new TabPage("Chart");
 			pageChart.Controls.Add(chart);
 			tabs.TabPages.Add(pageChart);
@@ -75,6 +76,7 @@ namespace RalvaLiaPro
 			lblStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
 			lblState = new ToolStripStatusLabel();
 			statusBar.Items.AddRange(new ToolStripItem[] { lblStatus, lblState });
+			InitializeChartTools();
 			Controls.Add(tabs);
 			Controls.Add(statusBar);
 			ClientSize = new Size(720, 460);
@@ -158,7 +160,7 @@ namespace RalvaLiaPro
 					{
 						editor = new RichScriptEdit { Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9), AcceptsTab = true, WordWrap = false };
 						editor.Text = value.Code;
-						editor.FileName = "Strategy.cs";
+						InitEditor(value);
 						page.Controls.Add(editor);
 					}
 					tabs.TabPages.Add(page);
@@ -223,14 +225,13 @@ namespace RalvaLiaPro
 		}
 
 		/// <summary>
-		/// Takes the scale unless the data source's bars can't give it (another scale, or minutes
-		/// that don't add up to it); then the data source's own scale.
+		/// Takes the scale unless the data source's bars can't be converted to it; then the data
+		/// source's own scale.
 		/// </summary>
 		public void SetBarDataScaleForDataSource(DataSource ds, BarDataScale scale)
 		{
 			BarDataScale native = ds == null ? scale : ds.BarDataScale;
-			bool fits = scale.Equals(native) || (scale.Scale == BarScale.Minute && native.Scale == BarScale.Minute && scale.BarInterval % Math.Max(1, native.BarInterval) == 0);
-			BarDataScale = fits ? scale : native;
+			BarDataScale = native.CanConvertTo(scale) ? scale : native;
 		}
 
 		/// <summary>
@@ -246,6 +247,8 @@ namespace RalvaLiaPro
 			MultiSymbolMode = this.symbol == "" && strategy != null;
 			if (this.symbol == "" && !MultiSymbolMode)
 				return;
+			if (!CompileStrategy())
+				return;
 			IsBusy = true;
 			Cursor = Cursors.WaitCursor;
 			lblStatus.Text = "";
@@ -258,6 +261,7 @@ namespace RalvaLiaPro
 					barsList.Add(barsLoader_0.GetData(DataSource, s));
 				bars = MultiSymbolMode ? null : barsList[0];
 				chart.Bars = bars;
+				PlotIndicatorsAndFundamentals();
 				if (wealthScript != null)
 				{
 					ApplyPreferredValues();
@@ -475,33 +479,6 @@ namespace RalvaLiaPro
 		public void ClearDrawingObjects()
 		{
 			chart.DrawingObjects.Clear();
-			RefreshChart();
-		}
-
-		public void PlotIndicator(IndicatorHelper helper)
-		{
-			if (bars == null)
-				return;
-			chart.Indicators.Add(helper.CreateSeries(bars));
-			RefreshChart();
-		}
-
-		public void ClearIndicators()
-		{
-			chart.Indicators.Clear();
-			RefreshChart();
-		}
-
-		/// <summary>
-		/// Gets a fundamental item dragged onto the chart for the chart's symbol from the providers
-		/// that have it.
-		/// </summary>
-		public void method_76(DraggedFundamentalItem item)
-		{
-			if (symbol == "")
-				return;
-			foreach (FundamentalDataProvider provider in fundamentalsLoader_0.Providers)
-				fundamentalItems.AddRange(provider.RequestItems(symbol, item.ItemName));
 			RefreshChart();
 		}
 

@@ -14,8 +14,6 @@ namespace RalvaLiaPro
 		{
 			Instance = this;
 			list.Columns[4].Width = 300;
-			toolbar.Items.Add(new ToolStripButton("New Data Set...", null, delegate { MainModule.Instance.CreateNewDataSource(); FillList(); }));
-			toolbar.Visible = true;
 			Activated += delegate { FillList(); };
 			FormClosed += delegate { Instance = null; };
 			FillList();
@@ -28,7 +26,7 @@ namespace RalvaLiaPro
 			list.BeginUpdate();
 			list.Items.Clear();
 			foreach (DataSource ds in MainModule.Instance.DataSources.DataSources)
-				AddRow(ds, ds.Name, ds.Provider == null ? "" : ds.Provider.FriendlyName, ds.BarDataScale.ToString(), ds.Symbols.Count.ToString(), string.Join(", ", ds.Symbols));
+				AddRow(ds, ds.Name, ds.Provider == null ? "" : ds.Provider.FriendlyName, ds.BarDataScale.IsIntraday ? ds.BarDataScale.BarInterval + "-" + ds.BarDataScale.Scale : ds.BarDataScale.Scale.ToString(), ds.Symbols.Count.ToString(), string.Join(", ", ds.Symbols));
 			list.EndUpdate();
 			statusText.Text = list.Items.Count + " Data Sets";
 		}

@@ -2,16 +2,17 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using RalvaLia;
+using RalvaLia.ChartControl;
 
 namespace RalvaLiaPro
 {
 	/// <summary>
-	/// The values of the last bar of the active chart, refreshed as the chart changes.
+	/// The values of the bar under the mouse on the active chart of the main window that owns it.
 	/// </summary>
 	public partial class DataWindowForm : Form
 	{
 		private readonly ListView list;
-		private readonly Timer timer;
+		private Chart chart;
 
 		public DataWindowForm()
 		{
@@ -26,40 +27,66 @@ namespace RalvaLiaPro
 			foreach (string name in new string[] { "Symbol", "Date", "Open", "High", "Low", "Close", "Volume" })
 				list.Items.Add(name).SubItems.Add("");
 			Controls.Add(list);
-			timer = new Timer { Interval = 500 };
-			timer.Tick += delegate { ShowBar(); };
 			Load += delegate
 			{
-				timer.Start();
-				UpdateChecks();
+				MyMainForm.MdiChildActivate += MainForm_MdiChildActivate;
+				MainForm_MdiChildActivate(null, null);
+				MyMainForm.UpdateDataWindowChecks();
 			};
 			FormClosed += delegate
 			{
-				timer.Stop();
+				MyMainForm.MdiChildActivate -= MainForm_MdiChildActivate;
+				if (chart != null)
+					chart.MouseMove -= chart_MouseMove;
 				Instance = null;
-				UpdateChecks();
+				MyMainForm.UpdateDataWindowChecks();
 			};
 		}
 
 		public static DataWindowForm Instance { get; private set; }
 
-		private void UpdateChecks()
+		private MainForm MyMainForm
 		{
-			MainForm owner = Owner as MainForm;
-			if (owner != null)
-				owner.UpdateDataWindowChecks();
+			get { return (MainForm)Owner; }
 		}
 
-		private void ShowBar()
+		/// <summary>
+		/// Follows the mouse on the chart of the window that becomes active.
+		/// </summary>
+		private void MainForm_MdiChildActivate(object sender, EventArgs e)
 		{
-			MainForm owner = Owner as MainForm;
-			ChartForm chart = owner == null ? null : owner.ActiveMdiChild as ChartForm;
-			Bars bars = chart == null ? null : chart.Bars;
-			int bar = bars == null ? -1 : bars.Count - 1;
-			string[] values = bar < 0 ? new string[7] : new string[] { bars.Symbol, bars.Date[bar].ToString("g"), bars.Open[bar].ToString("N2"),
-				bars.High[bar].ToString("N2"), bars.Low[bar].ToString("N2"), bars.Close[bar].ToString("N2"), bars.Volume[bar].ToString("N0") };
+			if (chart != null)
+				chart.MouseMove -= chart_MouseMove;
+			chart = MyMainForm.ActiveMdiChild == null ? null : FindChart(MyMainForm.ActiveMdiChild);
+			if (chart != null)
+				chart.MouseMove += chart_MouseMove;
+		}
+
+		private static Chart FindChart(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				Chart found = c as Chart ?? FindChart(c);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The bar whose slot of the price pane holds the mouse; elsewhere the values stay.
+		/// </summary>
+		private void chart_MouseMove(object sender, MouseEventArgs e)
+		{
+			Bars bars = chart.Bars;
+			Rectangle pane = chart.Renderer.PricePane;
+			int bar = e.X < pane.Left || e.X >= pane.Right ? -1 : chart.Renderer.FirstVisibleBar + (e.X - pane.Left) / chart.Renderer.BarSpacing;
+			if (bars == null || bar < 0 || bar >= bars.Count)
+				return;
+			string[] values = { bars.Symbol, bars.Date[bar].ToString(bars.IsIntraday ? "g" : "d"), bars.Open[bar].ToString("N2"), bars.High[bar].ToString("N2"),
+				bars.Low[bar].ToString("N2"), bars.Close[bar].ToString("N2"), bars.Volume[bar].ToString("N0") };
 			for (int i = 0; i < values.Length; i++)
-				list.Items[i].SubItems[1].Text = values[i] ?? "";
+				list.Items[i].SubItems[1].Text = values[i];
 		}
 	}
 }

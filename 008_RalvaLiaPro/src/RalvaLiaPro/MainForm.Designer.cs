@@ -649,29 +649,29 @@ namespace RalvaLiaPro
 			menuMain.Items.AddRange(new ToolStripItem[] { mniFile = Mi("&File"), mniEdit = Mi("&Edit"), mniView = Mi("&View"),
 				mniWorkspaces = Mi("Wor&kspaces"), mniTools = Mi("&Tools"), mniWindow = Mi("&Window"), mniHelp = Mi("&Help") });
 			menuMain.MdiWindowListItem = mniWindow;
-			mniFile.DropDownItems.AddRange(new ToolStripItem[] { mniNew = Mi("&New"), mniOpenStrategy = Mi("&Open Strategy..."),
-				mniOpenWorkspace = Mi("Open &Workspace..."), mniSaveStrategy = Mi("&Save Strategy"), mniSaveStrategyAs = Mi("Save Strategy &As..."),
+			mniFile.DropDownItems.AddRange(new ToolStripItem[] { mniNew = Mi("&New"), mniOpenStrategy = Mi("&Open Strategy...", mniOpenStrategy_Click),
+				mniOpenWorkspace = Mi("Open &Workspace..."), mniSaveStrategy = Mi("&Save Strategy", mniSaveStrategy_Click), mniSaveStrategyAs = Mi("Save Strategy &As...", mniSaveStrategyAs_Click),
 				mniClose = Mi("&Close"), sepPreferences = Sep(), mniPrint = Mi("&Print...", mniPrint_Click), mniPreferences2 = Mi("Pre&ferences..."),
 				mniLogin = Mi("&Log In"), sepExit = Sep(), mniExit = Mi("E&xit", mniExit_Click) });
 			mniNew.DropDownItems.AddRange(new ToolStripItem[] { mniNewChart = Mi("&Chart Window", mniNewChartDD_Click),
 				mniNewBuilder = Mi("&Rules-Based Strategy", mniNewStrategyRulesDD_Click),
 				mniNewEditor = Mi("Strategy from C&ode", newStrategyFromCodeToolStripMenuItem_Click),
 				mniNewMultiStrategyBuilder = Mi("Co&mbination Strategy", mniNewCombinationStrategy_Click), sepNewStrategy = Sep(),
-				mniNewQuote = Mi("&Quotes Window"), sepNewQuote = Sep(), mniNewDataSet = Mi("&Data Set...", linkNewDataSet_Click),
+				mniNewQuote = Mi("&Quotes Window", mniNewQuote_Click), sepNewQuote = Sep(), mniNewDataSet = Mi("&Data Set...", linkNewDataSet_Click),
 				mniNewWorkspace2 = Mi("&Workspace Window", mniNewWorkspaceTB_Click) });
 			mniEdit.DropDownItems.AddRange(new ToolStripItem[] { mniUndoDelete = Mi("&Undo"), toolStripSeparator1 = Sep(), mniCut = Mi("Cu&t"),
 				mniCopy = Mi("&Copy"), mniPaste = Mi("&Paste"), mniDelete = Mi("&Delete"), toolStripSeparator4 = Sep(), mniSelectAll = Mi("Select &All"),
 				sepSelectAll = Sep(), mniFind = Mi("&Find..."), mniFindReplace = Mi("Find and &Replace..."), toolStripSeparator5 = Sep(),
 				mniSetTemplate = Mi("Set as Default &Template Code", mniSetTemplate_Click), executeStrategyHiddenMenuItem = Mi("E&xecute Strategy") });
 			executeStrategyHiddenMenuItem.Visible = false;
-			mniView.DropDownItems.AddRange(new ToolStripItem[] { mniViewTradeTicket = Mi("&Trade Ticket"), mniViewNavBar = Mi("&Navigation Bar"),
+			mniView.DropDownItems.AddRange(new ToolStripItem[] { mniViewTradeTicket = Mi("&Trade Ticket", TradeTicketToggle_Click), mniViewNavBar = Mi("&Navigation Bar"),
 				mniNavIcons = Mi("Navigation Bar &Icons"), mniViewToolbar = Mi("Tool&bar"), mniViewDataPanel = Mi("&Data Panel"),
-				mniViewDrawingBar = Mi("Dra&wing Bar"), mniViewStatusBar = Mi("&Status Bar"), sepView = Sep(), mniHomePage = Mi("&Home Page"),
+				mniViewDrawingBar = Mi("Dra&wing Bar"), mniViewStatusBar = Mi("&Status Bar"), sepView = Sep(), mniHomePage = Mi("&Home Page", btnHome_Click),
 				mniDataWindow = Mi("Data &Window", btnDataWindow_Click) });
 			mniWorkspaces.DropDownItems.AddRange(new ToolStripItem[] { mniNewWorkspace3 = Mi("&New Workspace", mniNewWorkspaceTB_Click),
 				mniLoadWorkSpace = Mi("&Load Workspace..."), mniSaveWorkSpace = Mi("&Save Workspace..."), mniCloseWorkspace = Mi("&Close Workspace"),
 				sepSaveWorkspace = Sep(), mniSetDefaultWorkspace = Mi("Set &Default Workspace", mniSetDefaultWorkspace_Click) });
-			mniTools.DropDownItems.AddRange(new ToolStripItem[] { mniAccounts = Mi("&Accounts && Positions"),
+			mniTools.DropDownItems.AddRange(new ToolStripItem[] { mniAccounts = Mi("&Accounts && Positions", btnAcctsPositions_Click),
 				mniOrderManager = Mi("&Orders && Alerts", statusActive_Click), mniStrategyCenter = Mi("Strategy &Center"),
 				mniStrategyRanking = Mi("Strategy &Ranking"), mniWealthSignals = Mi("&WealthSignals Trader", mniWealthSignals_Click),
 				toolStripSeparator7 = Sep(), mniDataManager = Mi("&Data Manager", btnDataManager_Click),
@@ -679,7 +679,7 @@ namespace RalvaLiaPro
 				symbolInfoManagerToolStripMenuItem = Mi("&Symbol Info Manager", symbolInfoManagerToolStripMenuItem_Click),
 				mniOnDemand = Mi("On-Demand Data &Updates", mniOnDemand_Click), sepIndicators = Sep(),
 				mniIndicators = Mi("I&ndicators", btnIndicatorsTB2_Click), mniFundamentals = Mi("&Fundamentals", btnFundamentalsTB2_Click),
-				sepTools = Sep(), mniDebug = Mi("De&bug Window"), mniPreferences = Mi("&Preferences") });
+				sepTools = Sep(), mniDebug = Mi("De&bug Window", mniDebug_Click), mniPreferences = Mi("&Preferences") });
 			mniFundamentals.VisibleChanged += mniFundamentals_VisibleChanged;
 			mniWindow.DropDownItems.AddRange(new ToolStripItem[] { mniCascade = Mi("&Cascade", mniCascade_Click), toolStripSeparator2 = Sep(),
 				mniTileHorizontally = Mi("Tile &Horizontally", mniTileHorizontally_Click),
@@ -694,11 +694,11 @@ namespace RalvaLiaPro
 
 			// navigation bar; its leading items carry the "P" tag that ShowNavBarIcons restyles
 			toolbarNav = new ToolStrip();
-			toolbarNav.Items.AddRange(new ToolStripItem[] { btnHome = Tb("Home"), toolStripDropDownButton1 = new ToolStripDropDownButton("New"),
-				btnOpenStrategy = Tb("Open"), btnSave = Tb("Save"), btnSaveAs = Tb("Save As"), sepSave = Sep(),
+			toolbarNav.Items.AddRange(new ToolStripItem[] { btnHome = Tb("Home", btnHome_Click), toolStripDropDownButton1 = new ToolStripDropDownButton("New"),
+				btnOpenStrategy = Tb("Open", mniOpenStrategy_Click), btnSave = Tb("Save", mniSaveStrategy_Click), btnSaveAs = Tb("Save As", mniSaveStrategyAs_Click), sepSave = Sep(),
 				dropdownCharts = new ToolStripDropDownButton("Charts && Strategies"), dropdownQuotes = new ToolStripDropDownButton("Quotes"),
-				btnAcctsPositions = Tb("Accounts"), btnOrdersAlerts = Tb("Orders", statusActive_Click), btnStrategyCenter = Tb("Strategy Center"),
-				btnDataManager = Tb("Data Manager", btnDataManager_Click), btnTrade = Tb("Trade"), sepDataManager = Sep(),
+				btnAcctsPositions = Tb("Accounts", btnAcctsPositions_Click), btnOrdersAlerts = Tb("Orders", statusActive_Click), btnStrategyCenter = Tb("Strategy Center"),
+				btnDataManager = Tb("Data Manager", btnDataManager_Click), btnTrade = Tb("Trade", TradeTicketToggle_Click), sepDataManager = Sep(),
 				btnIndicators = Tb("Indicators", btnIndicatorsTB2_Click), btnFundamental = Tb("Fundamentals", btnFundamentalsTB2_Click),
 				btnDataWindow = Tb("Data Window", btnDataWindow_Click), sepChartFile = Sep(), btnPreferences = Tb("Preferences"),
 				btnHelp = Tb("Help"), btnLogin = Tb("Log In") });
@@ -711,15 +711,15 @@ namespace RalvaLiaPro
 				mniNewStrategyRulesDD = Mi("&Rules-Based Strategy", mniNewStrategyRulesDD_Click),
 				newStrategyFromCodeToolStripMenuItem = Mi("Strategy from C&ode", newStrategyFromCodeToolStripMenuItem_Click),
 				mniNewCombinationStrategy = Mi("Co&mbination Strategy", mniNewCombinationStrategy_Click), sepNew = Sep(),
-				mniNewQuoteDD = Mi("&Quotes"), sepNew2 = Sep(), mniNewWorkspaceTB = Mi("&Workspace", mniNewWorkspaceTB_Click),
+				mniNewQuoteDD = Mi("&Quotes", mniNewQuote_Click), sepNew2 = Sep(), mniNewWorkspaceTB = Mi("&Workspace", mniNewWorkspaceTB_Click),
 				mniNewDataSetTB = Mi("&Data Set...", linkNewDataSet_Click) });
-			dropdownCharts.DropDownItems.AddRange(new ToolStripItem[] { mniChartFront = Mi("Bring All to &Front"), sepChartFront = Sep(),
+			dropdownCharts.DropDownItems.AddRange(new ToolStripItem[] { mniChartFront = Mi("Bring All to &Front", mniChartFront_Click), sepChartFront = Sep(),
 				mniNewChart2 = Mi("New &Chart", mniNewChartDD_Click), mniNewRules2 = Mi("New &Rules-Based Strategy", mniNewStrategyRulesDD_Click),
 				mniNewCode2 = Mi("New Strategy from C&ode", newStrategyFromCodeToolStripMenuItem_Click),
 				mniNewMultiStrategyBuilder2 = Mi("New Co&mbination Strategy", mniNewCombinationStrategy_Click),
-				mniOpenStrategy2 = Mi("&Open Strategy..."), sepChart2 = Sep() });
-			dropdownQuotes.DropDownItems.AddRange(new ToolStripItem[] { mniQuoteAll = Mi("Bring All to &Front"), sepQuoteFront = Sep(),
-				mniNewQuote2 = Mi("New &Quotes Window"), sepQuote2 = Sep() });
+				mniOpenStrategy2 = Mi("&Open Strategy...", mniOpenStrategy_Click), sepChart2 = Sep() });
+			dropdownQuotes.DropDownItems.AddRange(new ToolStripItem[] { mniQuoteAll = Mi("Bring All to &Front", mniChartFront_Click), sepQuoteFront = Sep(),
+				mniNewQuote2 = Mi("New &Quotes Window", mniNewQuote_Click), sepQuote2 = Sep() });
 
 			// chart toolbar
 			toolbar = new ToolStrip();
@@ -737,11 +737,13 @@ namespace RalvaLiaPro
 			btnFundamentalsTB2.VisibleChanged += btnFundamentalsTB2_VisibleChanged;
 			btnTradeTicket.CheckOnClick = true;
 			btnTradeTicket.CheckStateChanged += btnTradeTicket_CheckStateChanged;
+			btnTradeTicket.Click += TradeTicketToggle_Click;
 
 			// drawing tools; the loaded tools are added after these
 			toolbarDrawing = new ToolStrip();
 			toolbarDrawing.Items.AddRange(new ToolStripItem[] { btnCrossHair = new ToolStripButton("Crosshair", null, btnCrossHair_Click, "btnCrossHair"),
 				btnClearDrawingObjects = Tb("Clear Drawings", btnClearDrawingObjects_Click), sepDeleteDrawing = Sep(), btnTrendline = Tb("Trendline") });
+			btnTrendline.Visible = false;	// the trend line tool is the one the drawing tools' loader finds (Load)
 
 			// status bar
 			status = new StatusStrip();
@@ -823,11 +825,14 @@ namespace RalvaLiaPro
 			cmbTradeAction.SelectedIndex = 0;
 			cmbTradeAction.SelectedIndexChanged += cmbTradeAction_SelectedIndexChanged;
 			numTradeQty = new CtrlLib.NumEdit { Width = 60 };
+			numTradeQty.TextChanged += cmbTradeTIF_SelectedIndexChanged;
 			txtTradeSymbol = new TextBox { Width = 70 };
 			txtTradeSymbol.Leave += txtTradeSymbol_Leave;
+			txtTradeSymbol.TextChanged += cmbTradeTIF_SelectedIndexChanged;
 			cmbTradeOrder = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 110 };
 			cmbTradeOrder.SelectedIndexChanged += cmbTradeOrder_SelectedIndexChanged;
 			numTradePrice = new CtrlLib.NumEdit { Width = 70 };
+			numTradePrice.TextChanged += cmbTradeTIF_SelectedIndexChanged;
 			cmbTradeRoute = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 70 };
 			cmbTradeRoute.SelectedIndexChanged += cmbTradeRoute_SelectedIndexChanged;
 			cmbTradeTIF = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 60 };
@@ -844,6 +849,7 @@ namespace RalvaLiaPro
 				lbTradeDirected = Lbl("Route:"), cmbTradeRoute, lblTradeTIF = Lbl("TIF:"), cmbTradeTIF, btnPlaceOrder, btnStageOrder,
 				btnLoginTradeTicket, lblLast = Lbl("Last: "), lblBid = Lbl("Bid: "), lblAsk = Lbl("Ask: "), lblAsOf = Lbl("As of ") });
 			btnCloseTradeTicket = new Button { Text = "x", Dock = DockStyle.Top, Height = 20 };
+			btnCloseTradeTicket.Click += TradeTicketToggle_Click;
 			btnDockDown = new Button { Text = "v", Dock = DockStyle.Top, Height = 20 };
 			btnDockDown.Click += btnDockDown_Click;
 			btnDockUp = new Button { Text = "^", Dock = DockStyle.Top, Height = 20 };

@@ -80,6 +80,7 @@ namespace RalvaLiaPro
 			Type brokerType = brokerLoader.Types.First(t => t.IsDefined(typeof(ProductionBrokerProviderAttribute), false));
 			BrokerProvider = (BrokerProvider)brokerLoader.CreateInstance(brokerType);
 			BrokerProvider.Initialize(TradeManager, AuthProvider);
+			BrokerProvider.RequestUpdates();
 			TradeManager.BrokerProvider = BrokerProvider;
 
 			StreamingProvider = new DratefenACTIVStreamingProvider();
@@ -225,38 +226,6 @@ namespace RalvaLiaPro
 			Settings.Set("OnDemandDataEnabled", onDemand);
 			foreach (MainForm form in MainForms)
 				form.SetOnDemand(onDemand);
-		}
-
-		/// <summary>
-		/// Asks for the name and the symbols of a new daily data set of the static provider.
-		/// </summary>
-		public void CreateNewDataSource()
-		{
-			using (Form dialog = new Form())
-			{
-				dialog.Text = "New Data Set";
-				dialog.StartPosition = FormStartPosition.CenterParent;
-				dialog.ClientSize = new Size(360, 300);
-				TextBox name = new TextBox { Dock = DockStyle.Top };
-				TextBox symbols = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
-				Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
-				dialog.Controls.AddRange(new Control[] { symbols, new Label { Text = "Symbols (separated by spaces, commas or lines):", Dock = DockStyle.Top },
-					name, new Label { Text = "Name:", Dock = DockStyle.Top }, ok });
-				dialog.AcceptButton = ok;
-				if (dialog.ShowDialog(FirstMainForm) != DialogResult.OK || name.Text.Trim() == "")
-					return;
-				if (DataSources.FindDataSource(name.Text.Trim()) != null)
-				{
-					MessageBox.Show(FirstMainForm, "A data set named \"" + name.Text.Trim() + "\" exists already.", dialog.Text);
-					return;
-				}
-				DataSource ds = new DataSource();
-				ds.Name = name.Text.Trim();
-				ds.Provider = staticProvider;
-				ds.BarDataScale = new BarDataScale(BarScale.Daily, 0);
-				DataSources.ModifyDataSourceSymbols(ds, symbols.Text.ToUpperInvariant().Split(new char[] { ' ', ',', '\r', '\n', '\t' }, StringSplitOptions.RemoveEmptyEntries).ToList());
-				DataSources.AddDataSource(ds);
-			}
 		}
 
 		public void PlaySound(Stream sound, bool synchronous)

@@ -79,6 +79,19 @@ namespace RalvaLia.Tests
 				Assert.True(DateTime.Now < end, "timed out");
 		}
 
+		/// <summary>
+		/// Runs requests whose prices must agree within one minute of the stand-in's clock (its
+		/// prices move each minute in market hours): late in a minute it waits for the next first.
+		/// </summary>
+		public static void InOneMinute(Action requests)
+		{
+			if (DateTime.UtcNow.Second >= 45)
+				Thread.Sleep((60 - DateTime.UtcNow.Second) * 1000);
+			long minute = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMinute;
+			requests();
+			Assert.True(minute == DateTime.UtcNow.Ticks / TimeSpan.TicksPerMinute, "the requests took over 15 seconds");
+		}
+
 		static void SignInForms(object sender, EventArgs e)
 		{
 			foreach (LoginForm login in Application.OpenForms.OfType<LoginForm>().Where(f => f.Visible && f.DialogResult == DialogResult.None).ToList())
@@ -204,8 +217,13 @@ namespace RalvaLia.Tests
 			List<SymbolInfo> info = rr.GetSymbolInfo(new[] { "MSFT", "VFINX" });
 			Assert.Equal(SecurityType.Mutual, info.Single(i => i.Symbol == "VFINX").SecurityType);
 
-			Quote q = rr.GetQuote("MSFT", true);
-			Bars recent = new RoadRunner { Scale = BarScale.Daily, StartDate = DateTime.Today.AddDays(-10), EndDate = DateTime.Today }.RequestHistoricalData("MSFT");
+			Quote q = null;
+			Bars recent = null;
+			Service.InOneMinute(() =>
+			{
+				q = rr.GetQuote("MSFT", true);
+				recent = new RoadRunner { Scale = BarScale.Daily, StartDate = DateTime.Today.AddDays(-10), EndDate = DateTime.Today }.RequestHistoricalData("MSFT");
+			});
 			Assert.Equal(recent.Close[recent.Count - 1], q.Price);
 			Assert.Equal(recent.Close[recent.Count - 2], q.PreviousClose);
 			Assert.True(q.Bid < q.Price && q.Price < q.Ask);
@@ -320,18 +338,22 @@ namespace RalvaLia.Tests
 		{
 			DratefenPaperProvider paper = new DratefenPaperProvider { ParentProvider = Broker() };
 			paper.Initialize(Service.Host, Service.Auth);
-			Quote live = paper.GetQuote("AA");
-			Service.Auth.LoggedIn = false;
-			Quote delayed = paper.GetQuote("AA");
-			Service.Auth.LoggedIn = true;
-			Assert.Equal(live.Price, delayed.Price);
-			Assert.True(delayed.Bid < delayed.Price);
-			Bars bars = paper.RequestHistoricalData("AA", DateTime.Today.AddDays(-30), DateTime.Today);
-			Assert.Equal(delayed.Price, bars.Close[bars.Count - 1]);
-
+			Quote live = null, delayed = null;
+			Bars bars = null;
 			Account account = Broker().Accounts.Single(a => a.IsPaperAccount);
 			Order buy = Make(account, TradeType.Buy, OrderType.Market, 10, 0, "AA");
-			Broker().PlaceOrder(buy);
+			Service.InOneMinute(() =>
+			{
+				live = paper.GetQuote("AA");
+				Service.Auth.LoggedIn = false;
+				delayed = paper.GetQuote("AA");
+				Service.Auth.LoggedIn = true;
+				bars = paper.RequestHistoricalData("AA", DateTime.Today.AddDays(-30), DateTime.Today);
+				Broker().PlaceOrder(buy);
+			});
+			Assert.Equal(live.Price, delayed.Price);
+			Assert.True(delayed.Bid < delayed.Price);
+			Assert.Equal(delayed.Price, bars.Close[bars.Count - 1]);
 			Assert.Equal(buy.OrderID + " FullyExecuted Filled", Service.Host.Update(buy.OrderID));
 			Assert.Equal(live.Price, account.Positions.Single(p => p.Symbol == "AA").EntryPrice);
 		}

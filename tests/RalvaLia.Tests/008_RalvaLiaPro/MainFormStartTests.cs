@@ -41,6 +41,21 @@ namespace RalvaLia.Tests
 			}));
 		}
 
+		// runs f on the first main window's thread, as the window's own code runs (f: a lambda that
+		// captures nothing, so it can cross into the program's domain)
+		public object Ui(Func<MainForm, object> f)
+		{
+			MainForm form = MainModule.Instance.FirstMainForm;
+			return form.Invoke(new Func<object>(() => f(form)));
+		}
+
+		// the same without waiting, for a step that opens a modal window
+		public void Post(Action<MainForm> f)
+		{
+			MainForm form = MainModule.Instance.FirstMainForm;
+			form.BeginInvoke(new Action(() => f(form)));
+		}
+
 		public void Close()
 		{
 			MainForm form = MainModule.Instance == null ? null : MainModule.Instance.FirstMainForm;
@@ -59,46 +74,82 @@ namespace RalvaLia.Tests
 		}
 	}
 
+	/// <summary>
+	/// The program started as a new user starts it (its data folder seeded afresh), for one test
+	/// or a test class (IClassFixture); Run drives it, Loaded is what AfterLoad saw.
+	/// </summary>
+	public class ProgramFixture : IDisposable
+	{
+		readonly string _config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+		readonly string _home = Path.Combine(Path.GetTempPath(), "ralvalia-" + Guid.NewGuid().ToString("N"));
+		readonly AppDomain _domain;
+		readonly Thread _main;
+		public readonly ProgramRun Run;
+		public readonly string[] Loaded;
+
+		public ProgramFixture()
+		{
+			// Mono trusts the stand-in's CA from the config folder's .mono: the new folder gets a copy
+			string mono = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono");
+			if (Directory.Exists(mono))
+				foreach (string file in Directory.GetFiles(mono, "*", SearchOption.AllDirectories))
+				{
+					string copy = Path.Combine(_home, file.Substring(Path.GetDirectoryName(mono).Length + 1));
+					Directory.CreateDirectory(Path.GetDirectoryName(copy));
+					File.Copy(file, copy);
+				}
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _home);
+			string bin = Path.GetDirectoryName(typeof(MainModule).Assembly.Location);
+			AppDomainSetup setup = new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = Path.Combine(bin, "RalvaLiaPro.exe.config") };
+			_domain = AppDomain.CreateDomain("RalvaLiaPro", null, setup);
+			try
+			{
+				Run = (ProgramRun)_domain.CreateInstanceAndUnwrap(typeof(ProgramRun).Assembly.FullName, typeof(ProgramRun).FullName);
+				_main = new Thread(() => Run.Main(Path.Combine(bin, "RalvaLiaPro.exe")));
+				_main.Start();
+				Loaded = Run.AfterLoad();
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				if (_main != null)
+				{
+					Run.Close();
+					Assert.True(_main.Join(60000));
+				}
+			}
+			finally
+			{
+				AppDomain.Unload(_domain);
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _config);
+				if (Directory.Exists(_home))
+					Directory.Delete(_home, true);
+			}
+		}
+	}
+
 	public class MainFormStartTests
 	{
 		[Fact]
 		public void ProgramStartsWithTheShippedDataSetsInTheDataTree()
 		{
 			// a new user: the program data is seeded from the Data folder beside the program
-			string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-			string home = Path.Combine(Path.GetTempPath(), "ralvalia-p1-" + Guid.NewGuid().ToString("N"));
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-			string bin = Path.GetDirectoryName(typeof(MainModule).Assembly.Location);
-			AppDomainSetup setup = new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = Path.Combine(bin, "RalvaLiaPro.exe.config") };
-			AppDomain domain = AppDomain.CreateDomain("RalvaLiaPro", null, setup);
-			try
-			{
-				ProgramRun run = (ProgramRun)domain.CreateInstanceAndUnwrap(typeof(ProgramRun).Assembly.FullName, typeof(ProgramRun).FullName);
-				Thread main = new Thread(() => run.Main(Path.Combine(bin, "RalvaLiaPro.exe")));
-				main.Start();
-				string[] loaded;
-				try
-				{
-					loaded = run.AfterLoad();
-				}
-				finally
-				{
-					run.Close();
-					Assert.True(main.Join(60000));
-				}
-				Assert.Equal("", loaded[0]);
-				Assert.Equal("Dow 30,Market Indexes", loaded[1]);
-				Assert.Contains("AA", loaded[2].Split(','));
-				// the provider's workspace items are added at the end of Load
-				Assert.Contains("&Trading Workspace", loaded[3].Split(','));
-			}
-			finally
-			{
-				AppDomain.Unload(domain);
-				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-				if (Directory.Exists(home))
-					Directory.Delete(home, true);
-			}
+			string[] loaded;
+			using (ProgramFixture program = new ProgramFixture())
+				loaded = program.Loaded;
+			Assert.Equal("", loaded[0]);
+			Assert.Equal("Dow 30,Market Indexes", loaded[1]);
+			Assert.Contains("AA", loaded[2].Split(','));
+			// the provider's workspace items are added at the end of Load
+			Assert.Contains("&Trading Workspace", loaded[3].Split(','));
 		}
 	}
 }

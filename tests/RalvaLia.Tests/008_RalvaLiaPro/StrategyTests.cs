@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using RalvaLia.ChartControl;
+using RalvaLiaPro;
+using Veldevik.Common.RichScriptEdit;
+using Xunit;
+
+namespace RalvaLia.Tests
+{
+	/// <summary>
+	/// Code strategies (P6, P8, P9) in the started program, through MainForm's own commands and
+	/// handlers, on the window's thread; the symbol is the tree's default, AA.
+	/// </summary>
+	public class StrategyTests : IClassFixture<ProgramFixture>
+	{
+		readonly ProgramRun run;
+
+		public StrategyTests(ProgramFixture program)
+		{
+			run = program.Run;
+			run.Ui(f =>
+			{
+				foreach (Form c in f.MdiChildren.Where(c => !(c is HomeForm)))
+					c.Close();
+				return null;
+			});
+		}
+
+		static T Get<T>(object o, string field)
+		{
+			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static void Call(object o, string method, params object[] args)
+		{
+			o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+		}
+
+		static IEnumerable<Control> All(Control c)
+		{
+			return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+		}
+
+		static ChartForm NewRun(MainForm f)
+		{
+			ChartForm cf = f.CreateNewStrategyWindow(true);
+			Get<Button>(f, "btnGo").PerformClick();
+			return cf;
+		}
+
+		static int Trades(ChartForm cf)
+		{
+			return cf.Performance.Results.Positions.Count;
+		}
+
+		// a slider dragged to its end (or start), as the track bar reports a user's move
+		static void Slide(MainForm f, string parameter, bool toEnd)
+		{
+			TrackBar t = All(All(f).OfType<ParameterSlider>().Single(s => s.Parameter.Name == parameter)).OfType<TrackBar>().Single();
+			t.Value = toEnd ? t.Maximum : t.Minimum;
+			typeof(TrackBar).GetMethod("OnScroll", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(t, new object[] { EventArgs.Empty });
+		}
+
+		// the title of the modal window that shows up (null: none within the time)
+		string Modal(int tries = 100)
+		{
+			for (int i = 0; i < tries; i++, Thread.Sleep(100))
+			{
+				string title = (string)run.Ui(f => Application.OpenForms.Cast<Form>().LastOrDefault(m => m.Modal)?.Text);
+				if (title != null)
+					return title;
+			}
+			return null;
+		}
+
+		// the modal window is left with its default answer (its accept button, else Yes)
+		void Answer()
+		{
+			run.Ui(f =>
+			{
+				Form m = Application.OpenForms.Cast<Form>().Last(x => x.Modal);
+				if (m.AcceptButton != null)
+					m.AcceptButton.PerformClick();
+				else
+					m.DialogResult = DialogResult.Yes;
+				return null;
+			});
+		}
+
+		[Fact]
+		public void P6_NewStrategyFromCodeRunsTheTemplateToTradesOnTheChart()
+		{
+			string[] r = (string[])run.Ui(f =>
+			{
+				ChartForm cf = f.CreateNewStrategyWindow(true);
+				string opened = cf.CurrentTabName + " " + (cf.EditorCode == MainModule.Instance.StrategyTemplateCode);
+				Get<Button>(f, "btnGo").PerformClick();
+				Chart chart = Get<Chart>(cf, "chart");
+				return new[] { opened, cf.Symbol + " " + Trades(cf), chart.Positions.Count(p => p.Bars == chart.Bars).ToString(),
+					string.Join(",", All(f).OfType<ParameterSlider>().Select(s => s.Parameter.Name).OrderBy(n => n)) };
+			});
+			Assert.Equal("Editor True", r[0]);
+			Assert.Matches("^AA [1-9][0-9]*$", r[1]);
+			Assert.Equal(r[1].Split(' ')[1], r[2]);
+			Assert.Equal("Bars Held,Breakout Period", r[3]);
+		}
+
+		[Fact]
+		public void P6_ACompileErrorIsListedUnderTheEditorAndStopsTheRun()
+		{
+			string[] r = (string[])run.Ui(f =>
+			{
+				ChartForm cf = NewRun(f);
+				RichScriptEdit edit = All(cf).OfType<RichScriptEdit>().Single();
+				edit.Text = edit.Text.Replace("int n = (int)period.Value;", "int n = (int)period.Value");
+				cf.SelectTab("Chart");
+				Get<Button>(f, "btnGo").PerformClick();
+				ListBox errors = Get<ListBox>(cf, "lstErrors");
+				return new[] { cf.CurrentTabName, (cf.WealthScript == null && cf.Performance == null && cf.PrimaryExecutor.MasterPositions.Count == 0).ToString(),
+					errors.Visible + " " + string.Join("|", errors.Items.Cast<string>()) };
+			});
+			Assert.Equal("Editor", r[0]);
+			Assert.Equal("True", r[1]);
+			Assert.StartsWith("True Line ", r[2]);
+			Assert.Contains("CS1002", r[2]);
+		}
+
+		[Fact]
+		public void P8_SavedStrategyIsOpenedFromTheExplorerAndReopenedOnItsEditor()
+		{
+			string saved = (string)run.Ui(f =>
+			{
+				ChartForm cf = NewRun(f);
+				cf.Strategy.Name = "Breakout";	// as the file dialog names it
+				cf.Strategy.FileName = Path.Combine(MainModule.Instance.Strategies.Folder, "Breakout.xml");
+				Get<ToolStripItem>(f, "mniSaveStrategy").PerformClick();
+				cf.Close();
+				return File.Exists(cf.Strategy.FileName) + " " + MainModule.Instance.Strategies.Strategies.Contains(cf.Strategy);
+			});
+			run.Post(f => Get<ToolStripItem>(f, "btnOpenStrategy").PerformClick());
+			Assert.Equal("Select one or more Strategies to Open", Modal());
+			run.Ui(f =>
+			{
+				Form explorer = Application.OpenForms.OfType<StrategyExplorerForm>().Single();
+				All(explorer).OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == "Breakout").Selected = true;
+				explorer.DialogResult = DialogResult.OK;
+				return null;
+			});
+			string opened = null;
+			for (int i = 0; i < 100 && opened == null; i++, Thread.Sleep(100))
+				opened = (string)run.Ui(f =>
+				{
+					ChartForm cf = f.ActiveChartWindow;
+					if (cf == null || cf.Strategy == null || cf.Performance == null)
+						return null;
+					string shown = cf.Strategy.Name + " " + cf.CurrentTabName + " " + (cf.EditorCode == MainModule.Instance.StrategyTemplateCode) + " " + Trades(cf);
+					f.CloseAndReopenStrategy(cf, cf.Strategy);
+					return shown + ", reopened " + cf.IsDisposed + " " + f.ActiveChartWindow.Strategy.Name + " " + f.ActiveChartWindow.CurrentTabName;
+				});
+			Assert.Equal("True True", saved);
+			Assert.Matches("^Breakout Chart True [1-9][0-9]*, reopened True Breakout Editor$", opened);
+		}
+
+		[Fact]
+		public void P8_SetAsDefaultTemplateGivesNewStrategiesTheEditorsCode()
+		{
+			run.Post(f =>
+			{
+				RichScriptEdit edit = All(f.CreateNewStrategyWindow(true)).OfType<RichScriptEdit>().Single();
+				edit.Text = edit.Text.Replace("MyStrategy", "MyOwnStrategy");
+				Get<ToolStripItem>(f, "mniSetTemplate").PerformClick();
+			});
+			Assert.Equal("Set Default Template Code", Modal());
+			Answer();
+			Assert.Equal("", Modal());	// "Template Code was set"
+			Answer();
+			string r = (string)run.Ui(f => f.CreateNewStrategyWindow(true).EditorCode == MainModule.Instance.StrategyTemplateCode
+				&& MainModule.Instance.StrategyTemplateCode.Contains("MyOwnStrategy") ? "set" : "not set");
+			Assert.Equal("set", r);
+		}
+
+		[Fact]
+		public void P9_SlidersRerunTheStrategyResetSavedOrDefaultValuesAndStorePreferredOnes()
+		{
+			string[] r = (string[])run.Ui(f =>
+			{
+				ChartForm cf = NewRun(f);
+				StrategyParameter period = cf.WealthScript.Parameters[0];
+				List<string> steps = new List<string> { period.Value + " " + Trades(cf) };
+				Slide(f, "Breakout Period", true);
+				steps.Add(period.Value + " " + Trades(cf) + " " + cf.ParametersNeedSave);
+				Call(f, "linkResetParams_LinkClicked", null, null);	// nothing saved: the defaults
+				steps.Add(period.Value + " " + Trades(cf) + " " + cf.ParametersNeedSave);
+				cf.Strategy.FileName = Path.Combine(MainModule.Instance.Strategies.Folder, "Params.xml");
+				Slide(f, "Breakout Period", true);
+				Call(f, "linkSaveParams_LinkClicked", null, null);
+				Slide(f, "Breakout Period", false);
+				Call(f, "linkResetParams_LinkClicked", null, null);	// the saved values
+				steps.Add(period.Value + " " + Strategy.FromFile(cf.Strategy.FileName).ParameterValues[0]);
+				Get<ToolStripItem>(f, "mniStorePreferredValues").PerformClick();
+				PreferredValues pv = cf.Strategy.PreferredValues.Single();
+				steps.Add(pv.Symbol + " " + pv.Values[0] + " " + cf.NeedSave);
+				return steps.ToArray();
+			});
+			string[] first = r[0].Split(' ');
+			Assert.Equal("50", r[1].Split(' ')[0]);
+			Assert.NotEqual(first[1], r[1].Split(' ')[1]);
+			Assert.EndsWith("True", r[1]);
+			Assert.Equal(r[0] + " False", r[2]);
+			Assert.Equal("50 50", r[3]);
+			Assert.Equal("AA 50 True", r[4]);
+		}
+
+		[Fact]
+		public void P9_TheOptimizeHintShowsUntilToldNotTo()
+		{
+			run.Post(f => Call(NewRun(f).MyMainForm, "ShowOptimizeHint", null, EventArgs.Empty));	// a slider pressed
+			Assert.Equal("Strategy Parameters", Modal());
+			run.Ui(f =>
+			{
+				All(Application.OpenForms.Cast<Form>().Last(x => x.Modal)).OfType<CheckBox>().Single().Checked = true;
+				return null;
+			});
+			Answer();
+			run.Post(f => Call(f, "ShowOptimizeHint", null, EventArgs.Empty));
+			Assert.Null(Modal(10));
+			Assert.Equal(true, run.Ui(f => MainModule.Instance.Settings.Get("DontShowOptMessage", false)));
+		}
+	}
+}

@@ -805,7 +805,8 @@ namespace RalvaLia.DataProviders
 
         /// <summary>
         /// This returns success without reconnecting when a connection is already up or pending.
-        /// _WaitingToConnect is set after the first attempt and cleared only by OnConnect.
+        /// _WaitingToConnect is set as the first attempt starts (OnConnect may come before it
+        /// returns) and cleared only by OnConnect.
         /// </summary>
         static StatusCode Connect()
         {
@@ -843,9 +844,9 @@ namespace RalvaLia.DataProviders
                 log.Debug(string.Format("Connect() - Connecting to Activ server with URL [{0}].", connect_parameters.Url));
             }
 
+            _WaitingToConnect = true;
                status = _activClient.Connect(connect_parameters, 0);            
 
-            _WaitingToConnect = true;
 
             if (status != StatusCode.StatusCodeSuccess)
             {

@@ -1,14 +1,18 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using QuoteCollections;
 
 namespace RalvaLia
 {
 	/// <summary>
 	/// Keeps the last streaming quote of each symbol subscribed through it. FreshQuoteReady tells,
-	/// once, that quotes came in since it was last asked.
+	/// once, that quotes came in since it was last asked. The windows of the program each have
+	/// one; the provider is told to stop a symbol only when no manager of it holds the symbol.
 	/// </summary>
 	public partial class StreamingQuoteManager
 	{
+		// per provider: how many subscriptions all its managers hold for each symbol
+		private static readonly ConditionalWeakTable<StreamingDataProvider, Dictionary<string, int>> _held = new ConditionalWeakTable<StreamingDataProvider, Dictionary<string, int>>();
 		private readonly QuoteList _quotes = new QuoteList();
 		private readonly List<string> _symbols = new List<string>();
 		private StreamingDataProvider _provider;
@@ -41,27 +45,62 @@ namespace RalvaLia
 			}
 		}
 
+		/// <summary>
+		/// Whether the provider streams now.
+		/// </summary>
+		public bool IsConnected
+		{
+			get { return _provider != null && _provider.IsConnected; }
+		}
+
 		public void Subscribe(string symbol)
 		{
 			lock (_symbols)
 				_symbols.Add(symbol);
-			if (_provider != null)
+			if (_provider != null && Hold(symbol, 1) == 1)
 				_provider.SubscribeQuotes(symbol);
 		}
 
 		/// <summary>
-		/// Ends one subscription; the provider is told when none is left for the symbol.
+		/// Ends one subscription; the provider is told when no manager holds the symbol any more.
 		/// </summary>
 		public void Unsubscribe(string symbol)
 		{
-			bool last;
+			bool held, last;
 			lock (_symbols)
-				last = _symbols.Remove(symbol) && !_symbols.Contains(symbol);
-			if (last)
 			{
+				held = _symbols.Remove(symbol);
+				last = held && !_symbols.Contains(symbol);
+			}
+			if (last)
 				_quotes.Remove(symbol);
-				if (_provider != null)
-					_provider.UnSubscribeQuotes(symbol);
+			if (held && _provider != null && Hold(symbol, -1) <= 0)
+				_provider.UnSubscribeQuotes(symbol);
+		}
+
+		/// <summary>
+		/// Asks the provider again for every symbol held here, as a new connection has none.
+		/// </summary>
+		public void Resubscribe()
+		{
+			List<string> symbols;
+			lock (_symbols)
+				symbols = new List<string>(_symbols);
+			if (_provider != null)
+				foreach (string symbol in new HashSet<string>(symbols))
+					_provider.SubscribeQuotes(symbol);
+		}
+
+		// Adds to the provider's count of the symbol's subscriptions; the new count.
+		private int Hold(string symbol, int change)
+		{
+			Dictionary<string, int> held = _held.GetOrCreateValue(_provider);
+			lock (held)
+			{
+				int count;
+				held.TryGetValue(symbol, out count);
+				held[symbol] = count += change;
+				return count;
 			}
 		}
 

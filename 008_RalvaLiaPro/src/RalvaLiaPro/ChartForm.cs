@@ -77,6 +77,7 @@ namespace RalvaLiaPro
 			lblState = new ToolStripStatusLabel();
 			statusBar.Items.AddRange(new ToolStripItem[] { lblStatus, lblState });
 			InitializeChartTools();
+			InitializeStreaming();
 			Controls.Add(tabs);
 			Controls.Add(statusBar);
 			ClientSize = new Size(720, 460);
@@ -201,8 +202,6 @@ namespace RalvaLiaPro
 
 		public bool IsBusy { get; private set; }
 		public bool IsOptimizing { get; set; }
-		public bool IsStreaming { get; set; }
-		public bool DisconnectedWhileStreaming { get; private set; }
 		public bool MultiSymbolMode { get; set; }
 		public bool LinkedToSymbol { get; set; }
 		public bool ResultsFromWFO { get; set; }
@@ -385,7 +384,7 @@ namespace RalvaLiaPro
 			{
 				using (SaveFileDialog dlg = new SaveFileDialog { Filter = "Strategies (*.xml)|*.xml", DefaultExt = "xml", FileName = strategy.Name })
 				{
-					dlg.InitialDirectory = MainModule.Instance.Strategies.Folder;
+					dlg.InitialDirectory = Directory.CreateDirectory(MainModule.Instance.Strategies.Folder).FullName;
 					if (dlg.ShowDialog(this) != DialogResult.OK)
 						return false;
 					file = dlg.FileName;
@@ -504,7 +503,7 @@ namespace RalvaLiaPro
 		}
 		#endregion
 
-		#region Login, auto-trading and streaming state
+		#region Login and auto-trading state
 		public void ShowLoggedInState(bool loggedIn)
 		{
 			lblStatus.ToolTipText = loggedIn ? "Logged in" : "Not logged in";
@@ -513,23 +512,6 @@ namespace RalvaLiaPro
 		public void ShowAutoTradingState(AutoTradingMode mode)
 		{
 			lblState.ToolTipText = "Auto-Trading: " + mode;
-		}
-
-		public void ResetStreaming()
-		{
-			DisconnectedWhileStreaming = false;
-		}
-
-		public void Connect(bool reconnect)
-		{
-			if (DisconnectedWhileStreaming)
-				IsStreaming = true;
-			DisconnectedWhileStreaming = false;
-		}
-
-		public void Disconnect()
-		{
-			DisconnectedWhileStreaming = IsStreaming;
 		}
 		#endregion
 

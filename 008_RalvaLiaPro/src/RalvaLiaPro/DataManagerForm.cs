@@ -13,6 +13,7 @@ namespace RalvaLiaPro
 			: base("Data Manager", "Data Set", "Provider", "Scale", "Count", "Symbols")
 		{
 			Instance = this;
+			list.Columns[1].Width = 140;
 			list.Columns[4].Width = 300;
 			Activated += delegate { FillList(); };
 			FormClosed += delegate { Instance = null; };

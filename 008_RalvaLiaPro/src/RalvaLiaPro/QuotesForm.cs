@@ -27,7 +27,7 @@ namespace RalvaLiaPro
 			statusAutoTrading = new ToolStripStatusLabel();
 			statusText.Owner.Items.Add(statusAutoTrading);
 			timer = new Timer { Interval = 1000 };
-			timer.Tick += (s, e) => { if (quotes.FreshQuoteReady) ShowQuotes(); };
+			timer.Tick += (s, e) => { ShowConnection(); if (quotes.FreshQuoteReady) ShowQuotes(); };
 			Load += delegate
 			{
 				if (MyMainForm != null)
@@ -73,12 +73,13 @@ namespace RalvaLiaPro
 		{
 			quotes.Provider = MainModule.Instance.StreamingProvider;
 			if (reconnect)
-				foreach (ListViewItem item in list.Items)
-				{
-					quotes.Unsubscribe(item.Text);
-					quotes.Subscribe(item.Text);
-				}
-			statusText.Text = quotes.Provider != null && quotes.Provider.IsConnected ? "Streaming from " + quotes.Provider.FriendlyName : "Streaming not connected";
+				quotes.Resubscribe();
+			ShowConnection();
+		}
+
+		private void ShowConnection()
+		{
+			statusText.Text = quotes.IsConnected ? "Streaming from " + quotes.Provider.FriendlyName : "Streaming not connected";
 		}
 
 		/// <summary>
@@ -130,7 +131,7 @@ namespace RalvaLiaPro
 				item.SubItems[2].Text = q.Bid.ToString("N2");
 				item.SubItems[3].Text = q.Ask.ToString("N2");
 				item.SubItems[4].Text = q.PreviousClose == 0 ? "" : (q.Price - q.PreviousClose).ToString("+0.00;-0.00;0.00");
-				item.SubItems[5].Text = q.TimeStamp.ToLongTimeString();
+				item.SubItems[5].Text = q.TimeStamp == DateTime.MinValue ? "" : q.TimeStamp.ToLongTimeString();
 			}
 		}
 	}

@@ -82,13 +82,13 @@ namespace RalvaLiaPro
                 SettingsManager settings = MainModule.Instance.Settings;
                 if (!settings.Get("WealthSignalsShowedLegalDisclaimer", false))
                 {
-                    settings.Set("WealthSignalsShowedLegalDisclaimer", true);
                     WealthSignalsLegalInformationForm form = new WealthSignalsLegalInformationForm();
                     if (form.ShowDialog(this) == DialogResult.Cancel)
                     {
                         // They don't accept the legal agreement.  Bail.
                         return;
                     }
+                    settings.Set("WealthSignalsShowedLegalDisclaimer", true);
                 }
                 if (loginForm == null)
                 {
@@ -320,7 +320,7 @@ namespace RalvaLiaPro
 
             Alert alert = null;
             IList<string> uiTradeTypes = null;
-            string account = "";
+            string account = null;
 
             foreach (ListViewItem item in this.lvSignals.SelectedItems)
             {
@@ -493,7 +493,7 @@ namespace RalvaLiaPro
 
         private void btnQuote_Click(object sender, EventArgs e)
         {
-            string account = "";
+            string account = null;
             IList<string> uiTradeTypes = null;
             MainForm myMainForm1 = (MainForm)MdiParent;
             if (!MainModule.Instance.IsAuthenticated)

@@ -233,8 +233,11 @@ namespace RalvaLia.Tests
 		[Fact]
 		public void NewDataSetIsSavedFromTypedSymbolsOrAWatchListAndShownInTheTree()
 		{
-			// without a session the import page has nothing to offer; typed symbols make the set
-			Assert.Equal(new[] { "No Dratefen Watchlists are available to import.", "" }, steps.NewDataSet("Mine", "msft, ibm", null));
+			// the import page answers (without a session, as in this class alone, with nothing to
+			// offer; the wininet stand-in keeps a session of earlier tests); typed symbols make the set
+			string[] r = steps.NewDataSet("Mine", "msft, ibm", null);
+			Assert.Contains(r[0], new[] { "No Dratefen Watchlists are available to import.", "Please double-click to select a Watchlist to import." });
+			Assert.Equal("", r[1]);
 			Assert.Equal("IBM,MSFT True Symbols=IBM,MSFT", steps.DataSet("Mine"));
 			// behind the entitlement check: the session a sign-in leaves, as in the provider tests
 			string list = "WL " + Guid.NewGuid().ToString("N").Substring(0, 6);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using System.Xml;
@@ -32,7 +33,9 @@ namespace RalvaLia
 
 		/// <summary>
 		/// Asks the update service about ApplicationVersion of this provider's product; when a
-		/// newer version is published the user is told which, and the result is true.
+		/// newer version is published the user is told which, and the result is true. If the user
+		/// wants it, its installer is downloaded to the temporary folder in the background, raising
+		/// OnInstallerDownloadProgressChanged and OnInstallerDownloadComplete.
 		/// </summary>
 		public virtual bool DoUpgradeCheck()
 		{
@@ -42,7 +45,20 @@ namespace RalvaLia
 			XmlElement update = doc.DocumentElement;
 			if (update.GetAttribute("available") != "true")
 				return false;
-			MessageBox.Show(MainControl, "Version " + update.GetAttribute("latest") + " of " + ApplicationName + " is available.", ApplicationName);
+			if (MessageBox.Show(MainControl, "Version " + update.GetAttribute("latest") + " of " + ApplicationName + " is available. Download it now?",
+				ApplicationName, MessageBoxButtons.YesNo) != DialogResult.Yes)
+				return true;
+			Uri installer = new Uri(update.GetAttribute("installer"));
+			string file = Path.Combine(Path.GetTempPath(), Path.GetFileName(installer.LocalPath));
+			WebClient download = new WebClient();
+			download.DownloadProgressChanged += (s, e) => OnInstallerDownloadProgressChanged?.Invoke(this, e);
+			download.DownloadFileCompleted += (s, e) =>
+			{
+				download.Dispose();
+				OnInstallerDownloadComplete?.Invoke(this, e);
+				MessageBox.Show(MainControl, e.Error == null ? "The installer was saved to " + file + "." : e.Error.Message, ApplicationName);
+			};
+			download.DownloadFileAsync(installer, file);
 			return true;
 		}
 	}

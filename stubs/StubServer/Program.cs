@@ -1,5 +1,6 @@
 // Stands in for the remote services the program calls: brokerage sign-in, accounts and trading,
-// quotes and history bars, research, metrics, the update check and the trading-signals service.
+// quotes and history bars, research, metrics, the update check with its installer and the
+// trading-signals service.
 // It is an HTTP proxy on 127.0.0.1 (port from the first argument or STUB_PORT, default 8877): it
 // answers CONNECT for the program's own host names with TLS (certificate server.pfx in
 // RALVALIA_STUB_DIR, made and trusted by env.sh), serves plain http requests sent through it too,
@@ -280,10 +281,13 @@ namespace StubServer
 			return new Resp( 200, "{\"status\":\"accepted\",\"event\":\"" + q[ "event_name" ] + "\",\"count\":" + count + "}", "application/json" );
 		}
 
-		// /ralvalia/update?product=P&version=V tells whether a newer version of P was published;
-		// /ralvalia/extensions lists what was published. Nothing is published unless a test does it.
+		// /ralvalia/update?product=P&version=V tells whether a newer version of P was published and
+		// where its installer is; /ralvalia/extensions lists what was published. Nothing is published
+		// unless a test does it.
 		static Resp Updates( Req q )
 		{
+			if( q.Path.StartsWith( "/ralvalia/installer/" ) )
+				return new Resp( 200, "MZ" + new string( '.', 300000 ), "application/octet-stream" );
 			if( q.Path == "/ralvalia/extensions" )
 				return new Resp( "<extensions>" + string.Concat( _published.Select( p => "<extension name=\"" + Util.Esc( p.Key ) + "\" version=\"" + p.Value + "\"/>" ) ) + "</extensions>" );
 			if( q.Path != "/ralvalia/update" )
@@ -294,7 +298,8 @@ namespace StubServer
 			if( !_published.TryGetValue( q[ "product" ], out latest ) || latest < installed )
 				latest = installed;
 			return new Resp( "<update product=\"" + Util.Esc( q[ "product" ] ) + "\" installed=\"" + installed + "\" latest=\"" + latest +
-				"\" available=\"" + ( latest > installed ? "true" : "false" ) + "\"/>" );
+				"\" available=\"" + ( latest > installed ? "true" : "false" ) +
+				"\" installer=\"https://updates.example/ralvalia/installer/" + Util.Esc( Uri.EscapeDataString( q[ "product" ] ) ) + "-" + latest + ".exe\"/>" );
 		}
 
 		// Test-only calls, reached only by requests sent straight to the server.

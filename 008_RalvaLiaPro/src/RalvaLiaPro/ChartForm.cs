@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.Drawing.Printing;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -481,24 +480,25 @@ namespace RalvaLiaPro
 			RefreshChart();
 		}
 
+		/// <summary>
+		/// Prints the chart's picture under the program's report header (the strategy's results are
+		/// marked hypothetical), with the print dialog and preview unless the settings hide them.
+		/// </summary>
 		public void Print()
 		{
-			using (PrintDocument doc = new PrintDocument())
-			using (PrintDialog dlg = new PrintDialog { Document = doc })
+			DataObject data = new DataObject();
+			data.SetData(PrintReport.fmtBaseTitle.Name, MainModule.Instance.AuthProvider.ApplicationName);
+			data.SetData(PrintReport.fmtTitle.Name, Text);
+			data.SetData(PrintReport.fmtSymbol.Name, Symbol);
+			data.SetData(PrintReport.fmtStrategy.Name, strategy == null ? "" : strategy.Name ?? "");
+			using (Bitmap bmp = new Bitmap(Math.Max(1, chart.Width), Math.Max(1, chart.Height)))
 			{
-				if (MyMainForm != null)
-					doc.DefaultPageSettings = MyMainForm.DefaultPageSettings;
-				doc.DocumentName = Text;
-				doc.PrintPage += (s, e) =>
-				{
-					using (Bitmap bmp = new Bitmap(Math.Max(1, chart.Width), Math.Max(1, chart.Height)))
-					{
-						chart.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
-						e.Graphics.DrawImage(bmp, e.MarginBounds.Location);
-					}
-				};
-				if (dlg.ShowDialog(this) == DialogResult.OK)
-					doc.Print();
+				chart.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
+				data.SetData(PrintReport.fmtGraphic.Name, bmp);
+				PrintReport report = new PrintReport(data, strategy != null);
+				report.ShowPrintDialog = !MainModule.Instance.Settings.Get("HidePrintDialog", false);
+				report.ShowPrintPreview = !MainModule.Instance.Settings.Get("HidePrintPreview", false);
+				report.PrintGraphicReport(MyMainForm == null ? null : MyMainForm.DefaultPageSettings);
 			}
 		}
 		#endregion

@@ -507,26 +507,29 @@ namespace RalvaLiaPro
 
 		#region Workspaces
 		// A workspace file has one line per window: kind, data set (quotes: auto-trading mode),
-		// symbol, strategy file and bounds "left,top,width,height", separated by tabs.
+		// symbol, strategy file, bounds "left,top,width,height" and, for charts, scale "scale,interval"
+		// and data range, separated by tabs.
 		private bool SaveWorkspaceTo(string fileName)
 		{
 			List<string> lines = new List<string>();
 			foreach (Form f in MdiChildren)
 			{
-				string kind = f.GetType().Name, data = "", symbol = "", file = "";
+				string kind = f.GetType().Name, data = "", symbol = "", file = "", scale = "", range = "";
 				if (f is ChartForm)
 				{
 					ChartForm cf = f as ChartForm;
 					data = cf.DataSource == null ? "" : cf.DataSource.Name;
 					symbol = cf.Symbol;
 					file = cf.Strategy == null ? "" : cf.Strategy.FileName;
+					scale = cf.BarDataScale.Scale + "," + cf.BarDataScale.BarInterval;
+					range = cf.DataRange.ToString();
 				}
 				else if (f is QuotesForm)
 					data = (f as QuotesForm).AutoTradingMode.ToString();
 				else if (!(f is OrdersAlertsForm || f is AccountsPositionsForm || f is StrategyCenterForm || f is DataManagerForm))
 					continue;
 				Rectangle b = f.WindowState == FormWindowState.Normal ? f.Bounds : f.RestoreBounds;
-				lines.Add(string.Join("\t", kind, data, symbol ?? "", file ?? "", b.Left + "," + b.Top + "," + b.Width + "," + b.Height));
+				lines.Add(string.Join("\t", kind, data, symbol ?? "", file ?? "", b.Left + "," + b.Top + "," + b.Width + "," + b.Height, scale, range));
 			}
 			try
 			{
@@ -572,8 +575,14 @@ namespace RalvaLiaPro
 							}
 							else
 								cf = CreateChartWindow(false);
+							if (parts.Length > 6 && parts[5] != "")
+							{
+								string[] sc = parts[5].Split(',');
+								cf.BarDataScale = new BarDataScale((BarScale)Enum.Parse(typeof(BarScale), sc[0]), int.Parse(sc[1]));
+								cf.DataRange = BarDataRange.Parse(parts[6]);
+							}
 							DataSource ds = MainModule.Instance.DataSources.FindDataSource(parts[1]);
-							if (ds != null && parts[2] != "")
+							if (ds != null)
 							{
 								cmbSymbol.Text = parts[2];
 								cf.DataSource = ds;
@@ -604,6 +613,9 @@ namespace RalvaLiaPro
 					if (f != null && b.Length == 4)
 						f.Bounds = new Rectangle(int.Parse(b[0]), int.Parse(b[1]), int.Parse(b[2]), int.Parse(b[3]));
 				}
+				// the data panel shows the scale and range the active chart was given
+				if (ActiveMdiChild != null)
+					MainForm_MdiChildActivate(this, EventArgs.Empty);
 			}
 			catch (Exception ex)
 			{
@@ -650,7 +662,7 @@ namespace RalvaLiaPro
 				mniWorkspaces = Mi("Wor&kspaces"), mniTools = Mi("&Tools"), mniWindow = Mi("&Window"), mniHelp = Mi("&Help") });
 			menuMain.MdiWindowListItem = mniWindow;
 			mniFile.DropDownItems.AddRange(new ToolStripItem[] { mniNew = Mi("&New"), mniOpenStrategy = Mi("&Open Strategy...", mniOpenStrategy_Click),
-				mniOpenWorkspace = Mi("Open &Workspace..."), mniSaveStrategy = Mi("&Save Strategy", mniSaveStrategy_Click), mniSaveStrategyAs = Mi("Save Strategy &As...", mniSaveStrategyAs_Click),
+				mniOpenWorkspace = Mi("Open &Workspace...", mniLoadWorkSpace_Click), mniSaveStrategy = Mi("&Save Strategy", mniSaveStrategy_Click), mniSaveStrategyAs = Mi("Save Strategy &As...", mniSaveStrategyAs_Click),
 				mniClose = Mi("&Close"), sepPreferences = Sep(), mniPrint = Mi("&Print...", mniPrint_Click), mniPreferences2 = Mi("Pre&ferences..."),
 				mniLogin = Mi("&Log In"), sepExit = Sep(), mniExit = Mi("E&xit", mniExit_Click) });
 			mniNew.DropDownItems.AddRange(new ToolStripItem[] { mniNewChart = Mi("&Chart Window", mniNewChartDD_Click),
@@ -669,7 +681,7 @@ namespace RalvaLiaPro
 				mniViewDrawingBar = Mi("Dra&wing Bar"), mniViewStatusBar = Mi("&Status Bar"), sepView = Sep(), mniHomePage = Mi("&Home Page", btnHome_Click),
 				mniDataWindow = Mi("Data &Window", btnDataWindow_Click) });
 			mniWorkspaces.DropDownItems.AddRange(new ToolStripItem[] { mniNewWorkspace3 = Mi("&New Workspace", mniNewWorkspaceTB_Click),
-				mniLoadWorkSpace = Mi("&Load Workspace..."), mniSaveWorkSpace = Mi("&Save Workspace..."), mniCloseWorkspace = Mi("&Close Workspace"),
+				mniLoadWorkSpace = Mi("&Load Workspace...", mniLoadWorkSpace_Click), mniSaveWorkSpace = Mi("&Save Workspace...", mniSaveWorkSpace_Click), mniCloseWorkspace = Mi("&Close Workspace"),
 				sepSaveWorkspace = Sep(), mniSetDefaultWorkspace = Mi("Set &Default Workspace", mniSetDefaultWorkspace_Click) });
 			mniTools.DropDownItems.AddRange(new ToolStripItem[] { mniAccounts = Mi("&Accounts && Positions", btnAcctsPositions_Click),
 				mniOrderManager = Mi("&Orders && Alerts", statusActive_Click), mniStrategyCenter = Mi("Strategy &Center"),

@@ -21,9 +21,10 @@ namespace RalvaLiaPro
 		{
 			txtSymbol = new ToolStripTextBox { ToolTipText = "Symbol to add" };
 			txtSymbol.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) AddSymbol(); };
+			// shown before the text box is added, so that its control is shown with it
+			toolbar.Visible = true;
 			toolbar.Items.AddRange(new ToolStripItem[] { new ToolStripLabel("Symbol:"), txtSymbol, new ToolStripButton("Add", null, (s, e) => AddSymbol()),
 				new ToolStripButton("Remove", null, (s, e) => RemoveSelected()) });
-			toolbar.Visible = true;
 			statusAutoTrading = new ToolStripStatusLabel();
 			statusText.Owner.Items.Add(statusAutoTrading);
 			timer = new Timer { Interval = 1000 };

@@ -46,6 +46,7 @@ namespace RalvaLia.Tests
 		{
 			bool done = false;
 			List<string> seen = new List<string>();
+			List<Form> answered = new List<Form>();	// Mono: a dialog shown again keeps its last DialogResult
 			Main.BeginInvoke(new Action(() =>
 			{
 				try { Get<ToolStripButton>(WealthSignalsForm.Instance, button).PerformClick(); }
@@ -54,10 +55,11 @@ namespace RalvaLia.Tests
 			}));
 			for (int i = 0; !done; i++, Thread.Sleep(100))
 			{
-				if (i >= 300) throw new Exception("timed out " + string.Join("|", seen) + " / " + (string)Ui(() => string.Join(",", Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name + ":" + x.Modal + x.Visible + x.DialogResult))));
+				if (i == 300)
+					throw new TimeoutException(string.Join("|", seen));
 				Ui(() =>
 				{
-					Form m = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible && x.DialogResult == DialogResult.None);
+					Form m = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible && !answered.Contains(x));
 					if (m == null)
 						return null;
 					if (m is WealthSignalsLoginForm)
@@ -67,6 +69,7 @@ namespace RalvaLia.Tests
 					}
 					if (m is StrategyAccountForm)
 						((StrategyAccountForm)m).AccountNumber = name;
+					answered.Add(m);
 					seen.Add(m.GetType().Name == "MessageBoxForm" ? Get<string>(m, "msgbox_text") : m.Text);
 					if (m.AcceptButton == null)
 						m.Close();

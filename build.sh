@@ -3,6 +3,8 @@
 # when there is no DISPLAY) and ends with a line "N passed, N failed".
 set -e
 cd "$(dirname "$0")"
+# the tests need a display: without one the whole run goes under Xvfb
+if [ "$1" = test ] && [ -z "$DISPLAY" ]; then exec xvfb-run -a -s "-screen 0 1280x1024x24" "$0" "$@"; fi
 dotnet build RalvaLia.sln -nologo -v q -clp:ErrorsOnly
 mkdir -p stubs/wininet/bin && gcc -shared -fPIC -O2 -o stubs/wininet/bin/libwininet.so stubs/wininet/wininet.c
 [ "$1" = test ] || exit 0
@@ -14,16 +16,33 @@ packages=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')
 # The runner is run from the tests' folder, which then is the program folder (Application.StartupPath)
 # whose files the providers read, as beside the exe.
 cp -u "$packages"/xunit.runner.console/2.9.3/tools/net472/* tests/RalvaLia.Tests/bin/Debug/
-run="mono tests/RalvaLia.Tests/bin/Debug/xunit.console.exe tests/RalvaLia.Tests/bin/Debug/RalvaLia.Tests.dll -noshadow -parallel none"
+cd tests/RalvaLia.Tests/bin/Debug
+# Each test class runs in a runner of its own: the classes that start the program start it in an
+# application domain of their own, and Mono does not always clean up after one in the same process.
+# A runner that ends without its summary (a crash or a hang) is run once more.
+classes=$(python3 -c '
+import re, sys, glob
+for path in sorted(glob.glob("../../**/*.cs", recursive=True)):
+    if "/bin/" in path or "/obj/" in path: continue
+    cls = None; seen = []
+    for line in open(path, encoding="utf-8-sig"):
+        m = re.match(r"(?:\t| {4})(?:(?:public|internal|sealed|static|partial) )*class (\w+)", line)
+        if m: cls = m.group(1)
+        if cls and re.search(r"\[(Fact|Theory)\b", line) and cls not in seen: seen.append(cls); print(cls)
+')
+tests() { for c in $classes; do
+	for try in 1 2; do
+		timeout 900 mono xunit.console.exe RalvaLia.Tests.dll -noshadow -parallel none -class "RalvaLia.Tests.$c" >/tmp/ralvalia-class.log 2>&1
+		grep -qE "Total: [0-9]+" /tmp/ralvalia-class.log && break
+	done
+	cat /tmp/ralvalia-class.log
+done; }
 set +e
-if [ -n "$DISPLAY" ]; then $run; else xvfb-run -a -s "-screen 0 1280x1024x24" $run; fi | tee /tmp/ralvalia-tests.log
+tests | tee /tmp/ralvalia-tests.log
 set -e
-summary=$(grep -E "Total: [0-9]+" /tmp/ralvalia-tests.log | tail -1)
-total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')
-failed=$(echo "$summary" | sed -E 's/.*Failed: ([0-9]+).*/\1/')
-errors=$(echo "$summary" | sed -E 's/.*Errors: ([0-9]+).*/\1/')
-skipped=$(echo "$summary" | sed -E 's/.*Skipped: ([0-9]+).*/\1/')
-total=${total:-0}; failed=${failed:-0}; errors=${errors:-0}; skipped=${skipped:-0}
-failed=$((failed + errors))
-echo "$((total - failed - skipped)) passed, $failed failed"
+sum() { grep -E "Total: [0-9]+" /tmp/ralvalia-tests.log | sed -E "s/.*$1: ([0-9]+).*/\1/" | awk '{ s += $1 } END { print s + 0 }'; }
+total=$(sum Total); failed=$(( $(sum Failed) + $(sum Errors) )); skipped=$(sum Skipped)
+crashed=$(( $(echo $classes | wc -w) - $(grep -cE "Total: [0-9]+" /tmp/ralvalia-tests.log) ))
+failed=$((failed + crashed))
+echo "$((total - failed + crashed - skipped)) passed, $failed failed"
 [ "$failed" -eq 0 ] && [ "$total" -gt 0 ]

@@ -6,8 +6,8 @@ using System.Xml.Serialization;
 namespace RalvaLia
 {
 	/// <summary>
-	/// How a strategy is written. A combination strategy is built in the combination builder,
-	/// so both names are one kind.
+	/// How a strategy is written. A combination strategy is built in the combination builder
+	/// and runs several strategies (multiple instruments), so the three names are one kind.
 	/// </summary>
 	public enum StrategyType
 	{
@@ -15,7 +15,7 @@ namespace RalvaLia
 		RulesBuilder,
 		Combination,
 		CombinationBuilder = Combination,
-		MultipleInstrument
+		MultipleInstrument = Combination
 	}
 
 	/// <summary>

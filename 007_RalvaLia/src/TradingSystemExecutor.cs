@@ -142,11 +142,17 @@ namespace RalvaLia
 		/// <summary>
 		/// Runs the script on each of the bars. The positions are added to MasterPositions, which
 		/// is emptied first unless appendPositions; those the script left unsized get PosSize.
+		/// A combination strategy's script runs the strategies it combines.
 		/// A script's exception is reported through WealthScriptException when ExceptionEvents
 		/// is set, and thrown otherwise.
 		/// </summary>
 		public void Execute(Strategy strategy, WealthScript ws, Bars chartBars, List<Bars> barsList, bool appendPositions)
 		{
+			if (ws is CombinationScript)
+			{
+				ExecuteCombination(strategy, (CombinationScript)ws, chartBars, barsList, appendPositions);
+				return;
+			}
 			Strategy = strategy;
 			if (!appendPositions)
 				MasterPositions.Clear();

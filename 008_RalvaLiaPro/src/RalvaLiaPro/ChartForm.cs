@@ -163,7 +163,10 @@ namespace RalvaLiaPro
 						InitEditor(value);
 						page.Controls.Add(editor);
 					}
+					else
+						InitRulesPage(page, value);
 					tabs.TabPages.Add(page);
+					AddWfoTab();
 				}
 				UpdateTitle();
 			}
@@ -245,7 +248,7 @@ namespace RalvaLiaPro
 			MultiSymbolMode = this.symbol == "" && strategy != null;
 			if (this.symbol == "" && !MultiSymbolMode)
 				return;
-			if (!CompileStrategy())
+			if (!CompileStrategy() || !MakeRulesScript())
 				return;
 			IsBusy = true;
 			Cursor = Cursors.WaitCursor;

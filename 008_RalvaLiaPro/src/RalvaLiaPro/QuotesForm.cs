@@ -20,11 +20,12 @@ namespace RalvaLiaPro
 			: base("Quotes", "Symbol", "Last", "Bid", "Ask", "Change", "Time", "Alert")
 		{
 			txtSymbol = new ToolStripTextBox { ToolTipText = "Symbol to add" };
+			// Mono lays out a tool strip's text box with no width unless it has a minimum one
+			txtSymbol.TextBox.MinimumSize = new System.Drawing.Size(80, 0);
 			txtSymbol.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) AddSymbol(); };
-			// shown before the text box is added, so that its control is shown with it
-			toolbar.Visible = true;
 			toolbar.Items.AddRange(new ToolStripItem[] { new ToolStripLabel("Symbol:"), txtSymbol, new ToolStripButton("Add", null, (s, e) => AddSymbol()),
 				new ToolStripButton("Remove", null, (s, e) => RemoveSelected()) });
+			toolbar.Visible = true;
 			statusAutoTrading = new ToolStripStatusLabel();
 			statusText.Owner.Items.Add(statusAutoTrading);
 			timer = new Timer { Interval = 1000 };

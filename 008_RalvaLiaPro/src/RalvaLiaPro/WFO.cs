@@ -551,7 +551,7 @@ namespace RalvaLiaPro
 
 			if (timeSpan.TotalDays >= 1)
 			{
-				text0 = timeSpan.TotalDays.ToString("N0") + " days ";
+				text0 = timeSpan.Days + " days ";
 			}
 			if (timeSpan.TotalDays >= 1 || timeSpan.Hours > 0)
 			{
@@ -753,7 +753,10 @@ namespace RalvaLiaPro
 					);
 
 				if (dr == DialogResult.No)
+				{
+					lvResults.EndUpdate();
 					return;
+				}
 			}
 
 			//reset the Cancel button state
@@ -1180,6 +1183,7 @@ namespace RalvaLiaPro
 				//raw profit, do all Symbols to mimic the RP mode optimization, do not perform portfolio-level backtest on this range
 				//create new results list
 				OptimizationResultList orl = new OptimizationResultList();
+				string tempStr = symbol;
 
 				foreach (Bars bars0 in slicedBars)
 				{
@@ -1204,6 +1208,8 @@ namespace RalvaLiaPro
 					{
 					}
 				}
+
+				symbol = tempStr;
 
 				//Replicate the results of the Raw Profit Optimization - this way we can list the Scorecard results
 				//by average into the WFOResults, just as we do in the optimization
@@ -1251,7 +1257,7 @@ namespace RalvaLiaPro
 			// minutes elapsed at 250 of 1000 runs gives 40 * 0.75 = 30 minutes.
 			double num0 = (double)progOpt.Value / (double)progOpt.Maximum;
 			double num1 = 1 - num0;
-			double num2 = 1 / num0;
+			double num2 = num0 > 0 ? 1 / num0 : 0;
 			long long1 = (long)((double)long0 * num2);
 			long long2 = (long)((double)long1 * num1);
 			TimeSpan timeSpan1 = new TimeSpan(long2);

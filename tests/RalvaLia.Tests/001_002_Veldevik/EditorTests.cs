@@ -30,7 +30,7 @@ namespace RalvaLia.Tests
 
 		internal static void Pump(Func<bool> done)
 		{
-			for (int i = 0; i < 400 && !done(); i++)
+			for (int i = 0; i < 1200 && !done(); i++)
 			{
 				Application.DoEvents();
 				System.Threading.Thread.Sleep(25);

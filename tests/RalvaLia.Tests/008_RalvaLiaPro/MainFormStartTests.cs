@@ -81,14 +81,22 @@ namespace RalvaLia.Tests
 	public class ProgramFixture : IDisposable
 	{
 		readonly string _config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-		readonly string _home = Path.Combine(Path.GetTempPath(), "ralvalia-" + Guid.NewGuid().ToString("N"));
+		readonly string _home;
+		readonly bool _keep;
 		readonly AppDomain _domain;
 		readonly Thread _main;
 		public readonly ProgramRun Run;
 		public readonly string[] Loaded;
 
-		public ProgramFixture()
+		public ProgramFixture() : this(null)
 		{
+		}
+
+		// home: a data folder kept after the run, so that a later run starts on what this one saved
+		internal ProgramFixture(string home)
+		{
+			_keep = home != null;
+			_home = home ?? Path.Combine(Path.GetTempPath(), "ralvalia-" + Guid.NewGuid().ToString("N"));
 			// Mono trusts the stand-in's CA from the config folder's .mono: the new folder gets a copy
 			string mono = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono");
 			if (Directory.Exists(mono))
@@ -96,7 +104,7 @@ namespace RalvaLia.Tests
 				{
 					string copy = Path.Combine(_home, file.Substring(Path.GetDirectoryName(mono).Length + 1));
 					Directory.CreateDirectory(Path.GetDirectoryName(copy));
-					File.Copy(file, copy);
+					File.Copy(file, copy, true);
 				}
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _home);
 			string bin = Path.GetDirectoryName(typeof(MainModule).Assembly.Location);
@@ -105,7 +113,8 @@ namespace RalvaLia.Tests
 			try
 			{
 				Run = (ProgramRun)_domain.CreateInstanceAndUnwrap(typeof(ProgramRun).Assembly.FullName, typeof(ProgramRun).FullName);
-				_main = new Thread(() => Run.Main(Path.Combine(bin, "RalvaLiaPro.exe")));
+				// a background thread, so that a program left hanging by a failed test cannot keep the run alive
+				_main = new Thread(() => Run.Main(Path.Combine(bin, "RalvaLiaPro.exe"))) { IsBackground = true };
 				_main.Start();
 				Loaded = Run.AfterLoad();
 			}
@@ -116,21 +125,29 @@ namespace RalvaLia.Tests
 			}
 		}
 
+		public bool Ended(int ms)
+		{
+			return _main.Join(ms);
+		}
+
 		public void Dispose()
 		{
+			bool ended = _main == null;
 			try
 			{
 				if (_main != null)
 				{
 					Run.Close();
-					Assert.True(_main.Join(60000));
+					Assert.True(ended = _main.Join(60000));
 				}
 			}
 			finally
 			{
-				AppDomain.Unload(_domain);
+				// unloading a domain whose program still runs hangs under Mono
+				if (ended)
+					AppDomain.Unload(_domain);
 				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _config);
-				if (Directory.Exists(_home))
+				if (!_keep && Directory.Exists(_home))
 					Directory.Delete(_home, true);
 			}
 		}

@@ -227,6 +227,8 @@ namespace RalvaLia.Tests
 				return null;
 			});
 			Answer();
+			// the setting is stored when the first hint has closed
+			for (int i = 0; i < 50 && Modal(1) != null; i++) { }
 			run.Post(f => Call(f, "ShowOptimizeHint", null, EventArgs.Empty));
 			Assert.Null(Modal(10));
 			Assert.Equal(true, run.Ui(f => MainModule.Instance.Settings.Get("DontShowOptMessage", false)));

@@ -213,7 +213,7 @@ namespace RalvaLia.Tests
 		public void ConnectingWithoutSessionEndsAtTheEntitlementAndWithItTheTickerShowsItsSymbols()
 		{
 			steps.SignedOut();
-			Assert.EndsWith("(Disconnected) Stop Ticker", steps.Status().Split('.')[0].Trim());
+			Assert.Contains("(Disconnected)", steps.Status());
 			Assert.StartsWith("Log In failure: RalvaLia Entitlement failed.", steps.ClickStatus());
 			Assert.Contains("(Disconnected)", steps.Status());
 

@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using RalvaLiaPro;
+using Xunit;
+
+namespace RalvaLia.Tests
+{
+	/// <summary>
+	/// Walk-forward optimisation in a strategy window (P10), Strategy Ranking and Strategy Center
+	/// (P11) in the started program, on the window's thread; the symbol is the tree's AA.
+	/// </summary>
+	public class WfoRankingTests : IClassFixture<ProgramFixture>
+	{
+		readonly ProgramRun run;
+
+		public WfoRankingTests(ProgramFixture program)
+		{
+			run = program.Run;
+		}
+
+		static T Get<T>(object o, string field)
+		{
+			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static IEnumerable<Control> All(Control c)
+		{
+			return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+		}
+
+		// a code strategy run on AA with its two parameters narrowed to 3 x 2 values
+		static ChartForm NewRun(MainForm f)
+		{
+			ChartForm cf = f.CreateNewStrategyWindow(true);
+			Get<Button>(f, "btnGo").PerformClick();
+			IList<StrategyParameter> ps = cf.WealthScript.Parameters;
+			ps[0].Start = 10; ps[0].Stop = 30; ps[0].Step = 10;
+			ps[1].Start = 2; ps[1].Stop = 4; ps[1].Step = 2;
+			return cf;
+		}
+
+		// waits for the message box and closes it; its text
+		string MessageShown()
+		{
+			for (int i = 0; i < 1200; i++, Thread.Sleep(100))
+			{
+				string text = (string)run.Ui(f =>
+				{
+					Form m = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
+					if (m == null)
+						return null;
+					string t = m.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(m) as string ?? m.Text;	// Mono's message box
+					m.DialogResult = DialogResult.OK;
+					return t;
+				});
+				if (text != null)
+					return text;
+			}
+			return null;
+		}
+
+		[Fact]
+		public void P10_WalkForwardOverThreeWindowsRunsEachWindowsBestInSampleParametersOutOfSample()
+		{
+			run.Ui(f =>
+			{
+				ChartForm cf = NewRun(f);
+				cf.SelectTab("Walk-Forward Optimization");
+				WFO w = All(cf).OfType<WFO>().Single();
+				Get<NumericUpDown>(w, "numIntervals").Value = 3;
+				Get<ComboBox>(w, "cmbWindowType").SelectedIndex = 1;	// Sliding
+				Get<Button>(w, "btnBegin").PerformClick();
+				return null;
+			});
+			Assert.Contains("Walk-Forward Optimization completed", MessageShown());
+			string[] r = (string[])run.Ui(f =>
+			{
+				ChartForm cf = f.ActiveChartWindow;
+				WFO w = All(cf).OfType<WFO>().Single();
+				WFOResultList wr = Get<WFOResultList>(w, "wfoResults");
+				OptimizationResultList last = Get<OptimizationResultList>(w, "optimizationResults");
+				List<string> errs = new List<string>();
+				for (int i = 0; i < wr.Results.Count; i++)
+				{
+					WFODateRange d = wr.Results[i];
+					if (!(d.InSampleStartDate < d.InSampleEndDate && d.InSampleEndDate < d.OutOfSampleStartDate && d.OutOfSampleStartDate <= d.OutOfSampleEndDate))
+						errs.Add("range " + i);
+					if (i > 0 && !(wr.Results[i - 1].OutOfSampleEndDate < d.OutOfSampleStartDate && wr.Results[i - 1].InSampleStartDate < d.InSampleStartDate))
+						errs.Add("order " + i);
+					if (!d.BestParameterValues.SequenceEqual(d.InSampleResult.ParameterValues) || d.OutOfSampleResult == null)
+						errs.Add("best " + i);
+				}
+				// the Current window's six in-sample runs are still held: its best has the highest net profit
+				double top = last.Results.Max(x => x.Results[0]);
+				string file = Path.GetTempFileName();
+				wr.SaveToFile(file);
+				WFOResultList back = WFOResultList.LoadFromFile(file);
+				File.Delete(file);
+				ListView lv = Get<ListView>(w, "lvResults");
+				return new[] { string.Join(",", errs), wr.Results.Count + " " + lv.Items.Count + " " + lv.Items[3].Text,
+					last.Results.Count + " " + (wr.CurrentResult.InSampleResult.Results[0] == top),
+					string.Join(";", wr.Results.Concat(new[] { wr.CurrentResult }).Select(d => string.Join(",", d.BestParameterValues))),
+					string.Join(";", back.Results.Concat(new[] { back.CurrentResult }).Select(d => string.Join(",", d.BestParameterValues))),
+					back.Results[2].OutOfSampleEndDate + " " + back.Results[2].OutOfSampleResult.AverageProfitAcrossTotalTimeSpan + " " + back.DataRange,
+					wr.Results[2].OutOfSampleEndDate + " " + wr.Results[2].OutOfSampleResult.AverageProfitAcrossTotalTimeSpan + " " + wr.DataRange,
+					cf.ResultsFromWFO + " " + cf.PrimaryExecutor.MasterPositions.All(p => p.EntryDate >= wr.Results[0].OutOfSampleStartDate)
+						+ " " + cf.WealthScript.Parameters[0].Value + " " + Get<Steema.TeeChart.TChart>(w, "graph").Series.Count };
+			});
+			Assert.Equal("", r[0]);
+			Assert.Equal("3 4 Current", r[1]);
+			Assert.Equal("6 True", r[2]);
+			Assert.Matches("^([123]0,[24];){3}[123]0,[24]$", r[3]);
+			Assert.Equal(r[3], r[4]);
+			Assert.Equal(r[6], r[5]);
+			Assert.Equal("True True 20 2", r[7]);
+		}
+
+		[Fact]
+		public void P10_ACancelledRunPutsNoTradesOnTheChartAndRestoresTheParameters()
+		{
+			run.Ui(f =>
+			{
+				WFO w = All(NewRun(f)).OfType<WFO>().Single();
+				f.ActiveChartWindow.SelectTab("Walk-Forward Optimization");
+				Get<Button>(w, "btnBegin").PerformClick();
+				Get<Button>(w, "btnCancel").PerformClick();
+				return null;
+			});
+			Assert.Equal("Optimization canceled.", MessageShown());
+			string r = (string)run.Ui(f =>
+			{
+				ChartForm cf = f.ActiveChartWindow;
+				WFO w = All(cf).OfType<WFO>().Single();
+				return cf.ResultsFromWFO + " " + (Get<WFOResultList>(w, "wfoResults").CurrentResult == null) + " " + Get<Button>(w, "btnBegin").Enabled + " " + cf.WealthScript.Parameters[0].Value;
+			});
+			Assert.Equal("False True True 20", r);
+		}
+
+		[Fact]
+		public void P11_RankingFromItsMenuOrdersTwoStrategiesByNetProfit()
+		{
+			string[] r = (string[])run.Ui(f =>
+			{
+				ChartForm a = NewRun(f), b = NewRun(f);
+				a.Strategy.Name = "A";
+				b.Strategy.Name = "B";
+				b.WealthScript.Parameters[0].Value = 50;
+				Get<ToolStripMenuItem>(f, "mniStrategyRanking").PerformClick();
+				StrategyRanking sr = (StrategyRanking)f.ActiveMdiChild;
+				ListView lv = All(sr).OfType<ListView>().Single();
+				foreach (ListViewItem i in lv.Items)
+					i.Checked = i.Text == "A" || i.Text == "B";
+				sr.ExecuteRankings();
+				ListViewItem[] ranked = lv.Items.Cast<ListViewItem>().Where(i => i.Checked).OrderBy(i => i.SubItems[1].Text).ToArray();
+				return new[] { string.Join(" ", ranked.Select(i => i.SubItems[1].Text)),
+					((double)ranked[0].SubItems[1].Tag > (double)ranked[1].SubItems[1].Tag).ToString() };
+			});
+			Assert.Equal(new[] { "1 2", "True" }, r);
+		}
+
+		[Fact]
+		public void P11_StrategyCenterFromItsButtonListsTheStrategiesAndOpensOne()
+		{
+			string r = (string)run.Ui(f =>
+			{
+				MainModule.Instance.Strategies.Strategies.Add(new Strategy { Name = "Centered", StrategyType = StrategyType.CodeBuilder, Code = MainModule.Instance.StrategyTemplateCode });
+				Get<ToolStripButton>(f, "btnStrategyCenter").PerformClick();
+				ListView lv = All(StrategyCenterForm.Instance).OfType<ListView>().Single();
+				lv.Items.Cast<ListViewItem>().Single(i => i.Text == "Centered").Selected = true;
+				StrategyCenterForm.Instance.GetType().GetMethod("OpenSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(StrategyCenterForm.Instance, null);
+				return lv.Items.Count + " " + MainModule.Instance.Strategies.Strategies.Count + " " + f.ActiveChartWindow.Strategy.Name;
+			});
+			Assert.Matches("^([0-9]+) \\1 Centered$", r);
+		}
+	}
+
+	public class WfoRulesTests
+	{
+		[Theory]
+		[InlineData(1000, 5, 40, "5 235 153 999")]
+		[InlineData(3, 5, 40, "ArgumentException")]	// fewer bars than windows
+		public void WindowsFollowEachOtherUpToTheLastDate(int count, int k, double oos, string expected)
+		{
+			List<DateTime> dates = Enumerable.Range(0, count).Select(i => new DateTime(2020, 1, 1).AddDays(i)).ToList();
+			string got;
+			try
+			{
+				List<WFODateRange> w = WFODateRangeCreator.CalculateDateRange(dates, k, oos).Results;
+				got = w.Count + " " + w[0].InSampleWindowSize + " " + dates.IndexOf(w[1].InSampleStartDate) + " " + dates.IndexOf(w[k - 1].OutOfSampleEndDate);
+				Assert.True(w.All(d => d.InSampleEndDate.AddDays(1) == d.OutOfSampleStartDate));
+			}
+			catch (ArgumentException)
+			{
+				got = "ArgumentException";
+			}
+			Assert.Equal(expected, got);
+		}
+
+		[Theory]
+		[InlineData("X", 1, "1")]
+		[InlineData("X", -1, "2")]	// lowest is best
+		[InlineData("(Average)", 1, "2")]
+		public void BestMetricIsTheHighestOrLowestOfTheSymbolOrTheAverage(string symbol, int highLow, string best)
+		{
+			OptimizationResultList l = new OptimizationResultList();
+			l.Names.Add("Net Profit");
+			foreach (var r in new[] { Tuple.Create("X", 1.0, 10.0), Tuple.Create("X", 2.0, 5.0), Tuple.Create("Y", 1.0, -20.0), Tuple.Create("Y", 2.0, 8.0) })
+			{
+				OptimizationResult o = new OptimizationResult(r.Item1);
+				o.ParameterValues.Add(r.Item2);
+				o.Results.Add(r.Item3);
+				l.Add(o);
+			}
+			Assert.Equal(best, string.Join(",", l.FindBestMetric(symbol, "Net Profit", highLow)));
+		}
+	}
+}

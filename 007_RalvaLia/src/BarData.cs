@@ -67,31 +67,7 @@ namespace RalvaLia
 		public static Bars ToIntradayCompressed(Bars source, BarScale scale, int barInterval)
 		{
 			Bars result = new Bars(source.Symbol, scale, barInterval);
-			DateTime end = DateTime.MinValue;
-			double o = 0, h = 0, l = 0, c = 0, v = 0;
-			for (int bar = 0; bar < source.Count; bar++)
-			{
-				DateTime d = source.Date[bar];
-				int minutes = (int)Math.Ceiling(d.TimeOfDay.TotalMinutes / barInterval) * barInterval;
-				DateTime barEnd = d.Date.AddMinutes(minutes);
-				if (barEnd != end)
-				{
-					if (end != DateTime.MinValue)
-						result.Add(end, o, h, l, c, v);
-					end = barEnd;
-					o = source.Open[bar];
-					h = source.High[bar];
-					l = source.Low[bar];
-					v = 0;
-				}
-				h = Math.Max(h, source.High[bar]);
-				l = Math.Min(l, source.Low[bar]);
-				c = source.Close[bar];
-				v += source.Volume[bar];
-			}
-			if (end != DateTime.MinValue)
-				result.Add(end, o, h, l, c, v);
-			return result;
+			return Join(source, result, d => d.Date.AddMinutes((int)Math.Ceiling(d.TimeOfDay.TotalMinutes / barInterval) * barInterval), (end, d) => end);
 		}
 
 		/// <summary>
@@ -105,16 +81,24 @@ namespace RalvaLia
 				return ToIntradayCompressed(source, BarScale.Minute, target.BarInterval);
 			Bars result = new Bars(source.Symbol, target.Scale, 0);
 			result.SecurityName = source.SecurityName;
+			return Join(source, result, d => target.Scale == BarScale.Weekly ? d.Date.AddDays(-(((int)d.DayOfWeek + 6) % 7)) : target.Scale == BarScale.Monthly ? d.Date.AddDays(1 - d.Day) : d.Date, (p, d) => d.Date);
+		}
+
+		/// <summary>
+		/// Joins each run of source bars of one period into a bar: the first open, the highest high,
+		/// the lowest low, the last close and the summed volume, dated by stamp(period, last bar's date).
+		/// </summary>
+		static Bars Join(Bars source, Bars result, Func<DateTime, DateTime> periodOf, Func<DateTime, DateTime, DateTime> stamp)
+		{
 			DateTime period = DateTime.MinValue, last = DateTime.MinValue;
 			double o = 0, h = 0, l = 0, c = 0, v = 0;
 			for (int bar = 0; bar < source.Count; bar++)
 			{
-				DateTime d = source.Date[bar].Date;
-				DateTime p = target.Scale == BarScale.Weekly ? d.AddDays(-(((int)d.DayOfWeek + 6) % 7)) : target.Scale == BarScale.Monthly ? d.AddDays(1 - d.Day) : d;
+				DateTime p = periodOf(source.Date[bar]);
 				if (p != period)
 				{
 					if (period != DateTime.MinValue)
-						result.Add(last, o, h, l, c, v);
+						result.Add(stamp(period, last), o, h, l, c, v);
 					period = p;
 					o = source.Open[bar];
 					h = source.High[bar];
@@ -125,10 +109,10 @@ namespace RalvaLia
 				l = Math.Min(l, source.Low[bar]);
 				c = source.Close[bar];
 				v += source.Volume[bar];
-				last = d;
+				last = source.Date[bar];
 			}
 			if (period != DateTime.MinValue)
-				result.Add(last, o, h, l, c, v);
+				result.Add(stamp(period, last), o, h, l, c, v);
 			return result;
 		}
 	}

@@ -7,6 +7,7 @@ using ControlLibrary;
 using RalvaLia.ChartControl;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -30,11 +31,6 @@ namespace RalvaLia.Tests
 				Get<BarDataRangeSelecter>(f, "dataRange").DataRange = new BarDataRange();
 				return null;
 			});
-		}
-
-		static T Get<T>(object o, string field)
-		{
-			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
 		static void Click(MainForm f, string item)

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using RalvaLia.ChartControl;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -26,11 +27,6 @@ namespace RalvaLia.Tests
 					c.Close();
 				return null;
 			});
-		}
-
-		static T Get<T>(object o, string field)
-		{
-			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
 		static Control[] All(Control c)

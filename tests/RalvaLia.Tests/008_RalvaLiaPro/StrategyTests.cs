@@ -9,6 +9,7 @@ using RalvaLia.ChartControl;
 using RalvaLiaPro;
 using Veldevik.Common.RichScriptEdit;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -29,11 +30,6 @@ namespace RalvaLia.Tests
 					c.Close();
 				return null;
 			});
-		}
-
-		static T Get<T>(object o, string field)
-		{
-			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
 		static void Call(object o, string method, params object[] args)

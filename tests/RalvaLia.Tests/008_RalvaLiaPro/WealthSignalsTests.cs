@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -19,11 +20,6 @@ namespace RalvaLia.Tests
 		static MainForm Main { get { return MainModule.Instance.FirstMainForm; } }
 
 		static object Ui(Func<object> f) { return Main.Invoke(f); }
-
-		static T Get<T>(object o, string field)
-		{
-			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
 
 		static ListView Orders() { return OrdersAlertsForm.Instance.Controls.OfType<ListView>().Single(); }
 

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -21,11 +22,6 @@ namespace RalvaLia.Tests
 		public WfoRankingTests(ProgramFixture program)
 		{
 			run = program.Run;
-		}
-
-		static T Get<T>(object o, string field)
-		{
-			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
 		static IEnumerable<Control> All(Control c)

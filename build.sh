@@ -11,7 +11,8 @@ mkdir -p stubs/wininet/bin && gcc -shared -fPIC -O2 -o stubs/wininet/bin/libwini
 
 source ./env.sh
 stub_start
-trap stub_stop EXIT
+logs=$(mktemp -d)
+trap 'stub_stop; rm -rf "$logs"' EXIT
 packages=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')
 # The runner is run from the tests' folder, which then is the program folder (Application.StartupPath)
 # whose files the providers read, as beside the exe.
@@ -19,7 +20,9 @@ cp -u "$packages"/xunit.runner.console/2.9.3/tools/net472/* tests/RalvaLia.Tests
 cd tests/RalvaLia.Tests/bin/Debug
 # Each test class runs in a runner of its own: the classes that start the program start it in an
 # application domain of their own, and Mono does not always clean up after one in the same process.
-# A runner that ends without its summary (a crash or a hang) is run once more.
+# A runner that ends without its summary (a crash or a hang) is run once more, after a RERUN line
+# that names the class; both runs stay in the log. A class whose summary shows no test (Total: 0)
+# counts as failed. The logs go to a temporary folder of the run.
 classes=$(python3 -c '
 import re, sys, glob
 for path in sorted(glob.glob("../../**/*.cs", recursive=True)):
@@ -32,17 +35,19 @@ for path in sorted(glob.glob("../../**/*.cs", recursive=True)):
 ')
 tests() { for c in $classes; do
 	for try in 1 2; do
-		timeout 900 mono xunit.console.exe RalvaLia.Tests.dll -noshadow -parallel none -class "RalvaLia.Tests.$c" >/tmp/ralvalia-class.log 2>&1
-		grep -qE "Total: [0-9]+" /tmp/ralvalia-class.log && break
+		timeout 900 mono xunit.console.exe RalvaLia.Tests.dll -noshadow -parallel none -class "RalvaLia.Tests.$c" >"$logs/class.log" 2>&1
+		rc=$?
+		cat "$logs/class.log"
+		grep -qE "Total: [0-9]+" "$logs/class.log" && break
+		[ $try = 1 ] && echo "RERUN $c: its runner ended with exit code $rc (124: timed out) and no summary"
 	done
-	cat /tmp/ralvalia-class.log
 done; }
 set +e
-tests | tee /tmp/ralvalia-tests.log
+tests | tee "$logs/tests.log"
 set -e
-sum() { grep -E "Total: [0-9]+" /tmp/ralvalia-tests.log | sed -E "s/.*$1: ([0-9]+).*/\1/" | awk '{ s += $1 } END { print s + 0 }'; }
+sum() { grep -E "Total: [0-9]+" "$logs/tests.log" | sed -E "s/.*$1: ([0-9]+).*/\1/" | awk '{ s += $1 } END { print s + 0 }'; }
 total=$(sum Total); failed=$(( $(sum Failed) + $(sum Errors) )); skipped=$(sum Skipped)
-crashed=$(( $(echo $classes | wc -w) - $(grep -cE "Total: [0-9]+" /tmp/ralvalia-tests.log) ))
+crashed=$(( $(echo $classes | wc -w) - $(grep -cE "Total: [1-9][0-9]*" "$logs/tests.log") ))
 failed=$((failed + crashed))
 echo "$((total - failed + crashed - skipped)) passed, $failed failed"
 [ "$failed" -eq 0 ] && [ "$total" -gt 0 ]

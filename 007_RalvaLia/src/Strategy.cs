@@ -151,9 +151,7 @@ namespace RalvaLia
 			{
 				try
 				{
-					Strategy s = Strategy.FromFile(file);
-					s.Folder = Path.GetFileName(Path.GetDirectoryName(Path.GetFullPath(file)));
-					Strategies.Add(s);
+					Register(Strategy.FromFile(file));
 				}
 				catch (InvalidOperationException)
 				{
@@ -165,20 +163,49 @@ namespace RalvaLia
 		public string Folder { get; private set; }
 		public List<Strategy> Strategies { get; } = new List<Strategy>();
 
+		/// <summary>
+		/// Lists a strategy read from or saved to its file (once), its file's folder being its group.
+		/// </summary>
+		public void Register(Strategy s)
+		{
+			s.Folder = Path.GetFileName(Path.GetDirectoryName(Path.GetFullPath(s.FileName)));
+			if (!Strategies.Contains(s))
+				Strategies.Add(s);
+		}
+
 		public Strategy LookupID(string id)
 		{
 			return Strategies.Find(s => s.ID.ToString() == id);
 		}
 
 		/// <summary>
-		/// Gives the script's parameters the strategy's saved values; false when none fit.
+		/// Gives the script's parameters the strategy's saved values, or its preferred values for
+		/// the symbol the script last ran on when it has them; false when none fit.
 		/// </summary>
 		public bool LoadStrategyParameters(Strategy strategy, WealthScript ws)
 		{
-			if (strategy == null || ws == null || strategy.ParameterValues.Count == 0 || strategy.ParameterValues.Count != ws.Parameters.Count)
+			if (strategy == null || ws == null)
 				return false;
-			for (int i = 0; i < ws.Parameters.Count; i++)
-				ws.Parameters[i].Value = strategy.ParameterValues[i];
+			bool saved = SetValues(ws, strategy.ParameterValues);
+			return ApplyPreferredValues(strategy, ws, ws.Bars == null ? "" : ws.Bars.Symbol) || saved;
+		}
+
+		/// <summary>
+		/// Gives the script's parameters the strategy's preferred values for the symbol; false
+		/// when it has none that fit.
+		/// </summary>
+		public bool ApplyPreferredValues(Strategy strategy, WealthScript ws, string symbol)
+		{
+			PreferredValues pv = strategy.PreferredValues.Find(p => p.Symbol == symbol);
+			return pv != null && SetValues(ws, pv.Values);
+		}
+
+		private static bool SetValues(WealthScript ws, List<double> values)
+		{
+			if (values.Count == 0 || values.Count != ws.Parameters.Count)
+				return false;
+			for (int i = 0; i < values.Count; i++)
+				ws.Parameters[i].Value = values[i];
 			return true;
 		}
 

@@ -79,39 +79,50 @@ namespace RalvaLiaPro
 		}
 
 		/// <summary>
-		/// Makes the script of a rules or combination strategy for a run: the rules, or the
-		/// scripts of the combined strategies (a code strategy compiled with its saved parameter
-		/// values). A combined strategy that is missing or does not compile stops the run with
-		/// its name in the status bar: then false.
+		/// Makes the script of a rules or combination strategy for a run. A combined strategy
+		/// that is missing or does not compile stops the run with its name in the status bar:
+		/// then false.
 		/// </summary>
 		private bool MakeRulesScript()
 		{
 			if (strategy == null || editor != null)
 				return true;
-			if (strategy.StrategyType == StrategyType.RulesBuilder)
-			{
-				wealthScript = new RulesScript(strategy.Rules);
+			string failed;
+			wealthScript = StrategyScript(strategy, out failed);
+			if (wealthScript != null)
 				return true;
-			}
+			performance = null;
+			PrimaryExecutor.Clear(true);
+			lblStatus.Text = "The combined strategy " + failed + " is missing or did not compile";
+			UpdateTitle();
+			RefreshChart();
+			return false;
+		}
+
+		/// <summary>
+		/// The script of a strategy as a strategy window makes it: the rules, the compiled code
+		/// (with its saved parameter values), or the scripts of the combined strategies. Null
+		/// when a code strategy does not compile, or a combined strategy (named in failed) is
+		/// missing or does not compile.
+		/// </summary>
+		internal static WealthScript StrategyScript(Strategy s, out string failed)
+		{
+			failed = s.Name;
+			if (s.StrategyType != StrategyType.Combination)
+				return ChildScript(s);
 			CombinationScript cs = new CombinationScript();
-			foreach (string id in strategy.ChildStrategyIDs)
+			foreach (string id in s.ChildStrategyIDs)
 			{
 				Strategy child = MainModule.Instance.Strategies.LookupID(id);
 				WealthScript ws = child == null ? null : ChildScript(child);
 				if (ws == null)
 				{
-					wealthScript = null;
-					performance = null;
-					PrimaryExecutor.Clear(true);
-					lblStatus.Text = "The combined strategy " + (child == null ? id : child.Name) + " is missing or did not compile";
-					UpdateTitle();
-					RefreshChart();
-					return false;
+					failed = child == null ? id : child.Name;
+					return null;
 				}
 				cs.Children[id] = ws;
 			}
-			wealthScript = cs;
-			return true;
+			return cs;
 		}
 
 		private static WealthScript ChildScript(Strategy child)

@@ -56,7 +56,7 @@ namespace RalvaLiaPro
 			PrimaryExecutor.ExternalSymbolRequested += method_39;
 			PrimaryExecutor.ExternalSymbolFromDataSetRequested += method_72;
 			PrimaryExecutor.TrendlineGetValue += method_51;
-			PrimaryExecutor.LookupStrategy += (s, e) => e.Strategy = MainModule.Instance.Strategies.LookupID(e.StrategyID);
+			PrimaryExecutor.LookupStrategy += LookupStrategy;
 			PrimaryExecutor.WealthScriptException += (s, e) => lblStatus.Text = e.Symbol + ": " + e.Exception.Message;
 		}
 
@@ -172,6 +172,11 @@ namespace RalvaLiaPro
 			}
 		}
 
+		private string StrategyName
+		{
+			get { return strategy.Name == "" ? "New Strategy" : strategy.Name; }
+		}
+
 		public WealthScript WealthScript
 		{
 			get { return wealthScript; }
@@ -260,9 +265,7 @@ namespace RalvaLiaPro
 				List<Bars> barsList = new List<Bars>();
 				foreach (string s in MultiSymbolMode ? DataSource.Symbols : new List<string> { this.symbol })
 					barsList.Add(barsLoader_0.GetData(DataSource, s));
-				bars = MultiSymbolMode ? null : barsList[0];
-				chart.Bars = bars;
-				PlotIndicatorsAndFundamentals();
+				ShowBars(barsList);
 				if (wealthScript != null)
 				{
 					ApplyPreferredValues();
@@ -270,6 +273,7 @@ namespace RalvaLiaPro
 					PrimaryExecutor.DataSet = DataSource;
 					PrimaryExecutor.Execute(strategy, wealthScript, bars, barsList, false);
 					performance = PrimaryExecutor.Performance;
+					wealthScript.Bars = bars;	// the window's symbol (none for a data set), whose preferred values apply
 				}
 			}
 			catch (Exception ex)
@@ -293,16 +297,22 @@ namespace RalvaLiaPro
 			sliderValueChanging = false;
 		}
 
+		// The chart shows the bars of the window's symbol (none for a data set), with its indicators
+		// and fundamentals.
+		private void ShowBars(List<Bars> barsList)
+		{
+			bars = MultiSymbolMode ? null : barsList[0];
+			chart.Bars = bars;
+			PlotIndicatorsAndFundamentals();
+		}
+
 		// A symbol's preferred parameter values apply when the window turns to that symbol.
 		private void ApplyPreferredValues()
 		{
 			if (symbol == lastSymbol)
 				return;
 			lastSymbol = symbol;
-			PreferredValues pv = strategy.PreferredValues.Find(p => p.Symbol == symbol);
-			if (pv != null && pv.Values.Count == wealthScript.Parameters.Count)
-				for (int i = 0; i < pv.Values.Count; i++)
-					wealthScript.Parameters[i].Value = pv.Values[i];
+			MainModule.Instance.Strategies.ApplyPreferredValues(strategy, wealthScript, symbol);
 		}
 
 		public void PositionSizeChanged(string symbol)
@@ -322,7 +332,7 @@ namespace RalvaLiaPro
 		{
 			string data = MultiSymbolMode ? DataSource.Name : symbol;
 			if (strategy != null)
-				Text = (strategy.Name == "" ? "New Strategy" : strategy.Name) + (data == "" ? "" : " - " + data);
+				Text = StrategyName + (data == "" ? "" : " - " + data);
 			else
 				Text = data == "" ? "Chart" : data + (DataSource == null ? "" : " - " + DataSource.Name);
 			if (bars != null)
@@ -344,6 +354,20 @@ namespace RalvaLiaPro
 			base.OnTextChanged(e);
 			if (tracker != null)
 				tracker.ItemChanged(this);
+		}
+
+		/// <summary>
+		/// A strategy with unsaved changes is saved, or dropped, as the user answers; Cancel, or a
+		/// save that does not happen, keeps the window open.
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (NeedSave && strategy != null && !e.Cancel)
+			{
+				DialogResult answer = MessageBox.Show(this, "Save the changes to the Strategy \"" + StrategyName + "\"?", "Close Strategy", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+				e.Cancel = answer == DialogResult.Cancel || (answer == DialogResult.Yes && !SaveStrategy());
+			}
+			base.OnFormClosing(e);
 		}
 
 		protected override void OnFormClosed(FormClosedEventArgs e)
@@ -375,7 +399,8 @@ namespace RalvaLiaPro
 
 		/// <summary>
 		/// Saves the strategy with the window's data settings to its file, asking for a file the
-		/// first time; false when there is no strategy or the user cancels.
+		/// first time; false when there is no strategy or the user cancels. A saved strategy is
+		/// listed among the program's strategies and in the recently used ones.
 		/// </summary>
 		public bool SaveStrategy()
 		{
@@ -400,6 +425,8 @@ namespace RalvaLiaPro
 			strategy.PositionSize = PositionSize;
 			strategy.DataRange = DataRange;
 			strategy.SaveToFile(file);
+			MainModule.Instance.Strategies.Register(strategy);
+			MainModule.Instance.AddStrategyToMRU(strategy);
 			NeedSave = false;
 			UpdateTitle();
 			return true;
@@ -537,9 +564,10 @@ namespace RalvaLiaPro
 		}
 
 		// After a walk-forward run: the out-of-sample trades now in the PrimaryExecutor are the
-		// chart's results.
+		// chart's results, drawn on the bars they were taken on.
 		public void method_10(List<Bars> barsList)
 		{
+			ShowBars(barsList);
 			performance = new SystemPerformance(PositionSize, barsList, PrimaryExecutor.MasterPositions);
 			ResultsFromWFO = true;
 			UpdateTitle();
@@ -572,6 +600,12 @@ namespace RalvaLiaPro
 			DataSource ds = MainModule.Instance.DataSources.FindDataSource(e.DataSetName);
 			if (ds != null)
 				e.Bars = barsLoader_0.GetData(ds, e.Symbol);
+		}
+
+		// The executor's requests for a combined strategy, by its ID.
+		internal static void LookupStrategy(object sender, StrategyEventArgs e)
+		{
+			e.Strategy = MainModule.Instance.Strategies.LookupID(e.StrategyID);
 		}
 
 		// The value of a line drawn on the chart, by its name.

@@ -1,11 +1,31 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using RalvaLia;
 
 namespace RalvaLiaPro
 {
 	public partial class MainForm
 	{
+		/// <summary>
+		/// File > Exit first closes the strategy windows with unsaved changes, each asking to save
+		/// them; one kept open keeps the program running (Mono's Application.Exit would close them
+		/// whatever they answer).
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (e.CloseReason == CloseReason.ApplicationExitCall)
+				foreach (ChartForm cf in MdiChildren.OfType<ChartForm>().Where(c => c.NeedSave))
+				{
+					cf.Close();
+					e.Cancel = !cf.IsDisposed;
+					if (e.Cancel)
+						break;
+				}
+			base.OnFormClosing(e);
+		}
+
 		private void mniOpenStrategy_Click(object sender, EventArgs e)
 		{
 			OpenStrategyExplorer();
@@ -24,7 +44,7 @@ namespace RalvaLiaPro
 		/// <summary>
 		/// The active strategy window saves its strategy, asking for a file the first time; Save
 		/// As always asks, and the copy gets an ID of its own while the file it came from stays
-		/// listed. A saved strategy is listed among the strategies and in the recently used ones.
+		/// listed.
 		/// </summary>
 		private void SaveActiveStrategy(bool saveAs)
 		{
@@ -45,17 +65,8 @@ namespace RalvaLiaPro
 				s.ID = id;
 				return;
 			}
-			StrategyManager strategies = MainModule.Instance.Strategies;
 			if (saveAs && File.Exists(file ?? ""))
-			{
-				Strategy old = Strategy.FromFile(file);
-				old.Folder = s.Folder;
-				strategies.Strategies.Add(old);
-			}
-			s.Folder = Path.GetFileName(Path.GetDirectoryName(Path.GetFullPath(s.FileName)));
-			if (!strategies.Strategies.Contains(s))
-				strategies.Strategies.Add(s);
-			MainModule.Instance.AddStrategyToMRU(s);
+				MainModule.Instance.Strategies.Register(Strategy.FromFile(file));
 		}
 	}
 }

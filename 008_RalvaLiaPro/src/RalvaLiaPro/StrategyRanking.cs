@@ -9,7 +9,8 @@ namespace RalvaLiaPro
 	/// <summary>
 	/// Runs the checked strategies over the data set or symbol of the main window, with the
 	/// window's scale, range and position size, and ranks them by net profit. A strategy runs with
-	/// the script of the strategy window it is open in.
+	/// the script of the strategy window it is open in, else with the script a strategy window
+	/// would make of it.
 	/// </summary>
 	public partial class StrategyRanking : ListWindow
 	{
@@ -27,6 +28,7 @@ namespace RalvaLiaPro
 			Symbol = "";
 			toolbar.Items.Add(new ToolStripButton("Rank", null, delegate { ExecuteRankings(); }));
 			toolbar.Visible = true;
+			executor.LookupStrategy += ChartForm.LookupStrategy;
 			Load += delegate
 			{
 				foreach (Strategy s in MainModule.Instance.Strategies.Strategies.Concat(OpenStrategies.Keys).Distinct())
@@ -108,11 +110,12 @@ namespace RalvaLiaPro
 				for (int i = 1; i < item.SubItems.Count; i++)
 					item.SubItems[i].Text = "";
 				WealthScript ws;
+				string failed;
 				if (!item.Checked)
 					continue;
-				if (!scripts.TryGetValue((Strategy)item.Tag, out ws))
+				if (!scripts.TryGetValue((Strategy)item.Tag, out ws) && (ws = ChartForm.StrategyScript((Strategy)item.Tag, out failed)) == null)
 				{
-					item.SubItems[1].Text = "(run it in a strategy window first)";
+					item.SubItems[1].Text = failed + " is missing or did not compile";
 					continue;
 				}
 				try

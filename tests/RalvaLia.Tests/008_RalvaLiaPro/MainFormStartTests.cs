@@ -60,7 +60,12 @@ namespace RalvaLia.Tests
 		{
 			MainForm form = MainModule.Instance == null ? null : MainModule.Instance.FirstMainForm;
 			if (form != null && form.IsHandleCreated)
-				form.Invoke(new Action(form.Close));
+				form.Invoke(new Action(() =>
+				{
+					foreach (ChartForm c in form.MdiChildren.OfType<ChartForm>())
+						c.NeedSave = false;	// closed without the question
+					form.Close();
+				}));
 		}
 
 		static IEnumerable<Control> All(Control parent)

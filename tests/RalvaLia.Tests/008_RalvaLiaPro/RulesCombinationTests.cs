@@ -24,7 +24,11 @@ namespace RalvaLia.Tests
 			run.Ui(f =>
 			{
 				foreach (Form c in f.MdiChildren.Where(c => !(c is HomeForm)))
+				{
+					if (c is ChartForm cf)
+						cf.NeedSave = false;	// closed without the question
 					c.Close();
+				}
 				return null;
 			});
 		}

@@ -134,9 +134,10 @@ namespace RalvaLia.Tests
 				ChartForm cf = NewRun(f);
 				cf.Strategy.Name = "Breakout";	// as the file dialog names it
 				cf.Strategy.FileName = Path.Combine(MainModule.Instance.Strategies.Folder, "Breakout.xml");
-				Get<ToolStripItem>(f, "mniSaveStrategy").PerformClick();
+				Call(f, "linkSaveParams_LinkClicked", null, null);	// the parameters' Save saves the strategy
 				cf.Close();
-				return File.Exists(cf.Strategy.FileName) + " " + MainModule.Instance.Strategies.Strategies.Contains(cf.Strategy);
+				return File.Exists(cf.Strategy.FileName) + " " + MainModule.Instance.Strategies.Strategies.Contains(cf.Strategy)
+					+ " " + MainModule.Instance.Settings.Get("StrategyMRU", "").StartsWith(cf.Strategy.FileName);
 			});
 			run.Post(f => Get<ToolStripItem>(f, "btnOpenStrategy").PerformClick());
 			Assert.Equal("Select one or more Strategies to Open", Modal());
@@ -158,7 +159,7 @@ namespace RalvaLia.Tests
 					f.CloseAndReopenStrategy(cf, cf.Strategy);
 					return shown + ", reopened " + cf.IsDisposed + " " + f.ActiveChartWindow.Strategy.Name + " " + f.ActiveChartWindow.CurrentTabName;
 				});
-			Assert.Equal("True True", saved);
+			Assert.Equal("True True True", saved);
 			Assert.Matches("^Breakout Chart True [1-9][0-9]*, reopened True Breakout Editor$", opened);
 		}
 
@@ -201,6 +202,11 @@ namespace RalvaLia.Tests
 				Get<ToolStripItem>(f, "mniStorePreferredValues").PerformClick();
 				PreferredValues pv = cf.Strategy.PreferredValues.Single();
 				steps.Add(pv.Symbol + " " + pv.Values[0] + " " + cf.NeedSave);
+				Slide(f, "Breakout Period", false);
+				Call(f, "linkSaveParams_LinkClicked", null, null);
+				MainModule.Instance.Strategies.LoadStrategyParameters(cf.Strategy, cf.WealthScript);	// as File > Open Strategy does
+				f.BuildParameterSliders();
+				steps.Add(All(f).OfType<ParameterSlider>().SelectMany(s => All(s)).OfType<Label>().Single(l => l.Text.StartsWith("Breakout")).Text);
 				return steps.ToArray();
 			});
 			string[] first = r[0].Split(' ');
@@ -210,6 +216,27 @@ namespace RalvaLia.Tests
 			Assert.Equal(r[0] + " False", r[2]);
 			Assert.Equal("50 50", r[3]);
 			Assert.Equal("AA 50 True", r[4]);
+			Assert.Equal("Breakout Period: 50", r[5]);	// saved 5, preferred for AA 50
+		}
+
+		[Fact]
+		public void P8_ClosingAStrategyWithUnsavedChangesAsksCancelKeepsItYesSavesIt()
+		{
+			run.Post(f =>
+			{
+				ChartForm cf = NewRun(f);
+				cf.Strategy.FileName = Path.Combine(MainModule.Instance.Strategies.Folder, "Asked.xml");
+				Get<ToolStripItem>(f, "mniStorePreferredValues").PerformClick();
+				cf.Close();
+			});
+			Assert.Equal("Close Strategy", Modal());
+			run.Ui(f => Application.OpenForms.Cast<Form>().Last(x => x.Modal).DialogResult = DialogResult.Cancel);
+			for (int i = 0; i < 50 && Modal(1) != null; i++) { }
+			run.Post(f => f.MdiChildren.OfType<ChartForm>().Single().Close());
+			Assert.Equal("Close Strategy", Modal());
+			Answer();	// Yes
+			for (int i = 0; i < 50 && Modal(1) != null; i++) { }
+			Assert.Equal("0 True", run.Ui(f => f.MdiChildren.OfType<ChartForm>().Count() + " " + Strategy.FromFile(Path.Combine(MainModule.Instance.Strategies.Folder, "Asked.xml")).PreferredValues.Any()));
 		}
 
 		[Fact]

@@ -77,6 +77,7 @@ namespace RalvaLia.Tests
 			string[] r = (string[])run.Ui(f =>
 			{
 				ChartForm cf = f.ActiveChartWindow;
+				RalvaLia.ChartControl.Chart chart = Get<RalvaLia.ChartControl.Chart>(cf, "chart");
 				WFO w = All(cf).OfType<WFO>().Single();
 				WFOResultList wr = Get<WFOResultList>(w, "wfoResults");
 				OptimizationResultList last = Get<OptimizationResultList>(w, "optimizationResults");
@@ -105,7 +106,8 @@ namespace RalvaLia.Tests
 					back.Results[2].OutOfSampleEndDate + " " + back.Results[2].OutOfSampleResult.AverageProfitAcrossTotalTimeSpan + " " + back.DataRange,
 					wr.Results[2].OutOfSampleEndDate + " " + wr.Results[2].OutOfSampleResult.AverageProfitAcrossTotalTimeSpan + " " + wr.DataRange,
 					cf.ResultsFromWFO + " " + cf.PrimaryExecutor.MasterPositions.All(p => p.EntryDate >= wr.Results[0].OutOfSampleStartDate)
-						+ " " + cf.WealthScript.Parameters[0].Value + " " + Get<Steema.TeeChart.TChart>(w, "graph").Series.Count };
+						+ " " + cf.WealthScript.Parameters[0].Value + " " + Get<Steema.TeeChart.TChart>(w, "graph").Series.Count,
+					chart.Positions.Count(p => p.Bars == chart.Bars) + " " + cf.PrimaryExecutor.MasterPositions.Count };
 			});
 			Assert.Equal("", r[0]);
 			Assert.Equal("3 4 Current", r[1]);
@@ -114,6 +116,7 @@ namespace RalvaLia.Tests
 			Assert.Equal(r[3], r[4]);
 			Assert.Equal(r[6], r[5]);
 			Assert.Equal("True True 20 2", r[7]);
+			Assert.Matches("^([1-9][0-9]*) \\1$", r[8]);	// the out-of-sample trades are drawn on the chart
 		}
 
 		[Fact]
@@ -146,17 +149,22 @@ namespace RalvaLia.Tests
 				a.Strategy.Name = "A";
 				b.Strategy.Name = "B";
 				b.WealthScript.Parameters[0].Value = 50;
+				// C: A's code saved, not opened; D: a combination of C
+				Strategy c = new Strategy { Name = "C", StrategyType = StrategyType.CodeBuilder, Code = a.Strategy.Code };
+				MainModule.Instance.Strategies.Strategies.AddRange(new[] { c, new Strategy { Name = "D", StrategyType = StrategyType.Combination, ChildStrategyIDs = { c.ID.ToString() } } });
 				Get<ToolStripMenuItem>(f, "mniStrategyRanking").PerformClick();
 				StrategyRanking sr = (StrategyRanking)f.ActiveMdiChild;
 				ListView lv = All(sr).OfType<ListView>().Single();
 				foreach (ListViewItem i in lv.Items)
-					i.Checked = i.Text == "A" || i.Text == "B";
+					i.Checked = new[] { "A", "B", "C", "D" }.Contains(i.Text);
 				sr.ExecuteRankings();
 				ListViewItem[] ranked = lv.Items.Cast<ListViewItem>().Where(i => i.Checked).OrderBy(i => i.SubItems[1].Text).ToArray();
+				Func<string, object> profit = n => ranked.Single(i => i.Text == n).SubItems[1].Tag;
 				return new[] { string.Join(" ", ranked.Select(i => i.SubItems[1].Text)),
-					((double)ranked[0].SubItems[1].Tag > (double)ranked[1].SubItems[1].Tag).ToString() };
+					ranked.Zip(ranked.Skip(1), (x, y) => (double)x.SubItems[1].Tag >= (double)y.SubItems[1].Tag).All(t => t) + " " + !Equals(profit("A"), profit("B")),
+					string.Join(" ", new[] { "C", "D" }.Select(n => Equals(profit(n), profit("A")) ? "=A" : ranked.Single(i => i.Text == n).SubItems[1].Text)) };
 			});
-			Assert.Equal(new[] { "1 2", "True" }, r);
+			Assert.Equal(new[] { "1 2 3 4", "True True", "=A =A" }, r);	// C and D ranked with A's net profit
 		}
 
 		[Fact]

@@ -66,17 +66,17 @@ namespace RalvaLia.Tests
 		}
 
 		[Theory]
-		[InlineData("Paint1.cs", "class Paint1 { string s = \"x\"; int n = nope; } // c", "class", "Paint1", "\"x\"", "// c")]
-		[InlineData("Paint2.vb", "Class Paint2\nDim s As String = \"x\"\nDim n As Integer = nope\nEnd Class ' c", "Class", "Paint2", "\"x\"", "' c")]
-		public void ColoursCodeAndUnderlinesErrorsUntilFixed(string name, string code, string keyword, string type, string str, string comment)
+		[InlineData("Paint1.cs", "class Paint1 { string s = \"x\"; int n = nope; int F() { return 1; } } // c", "class", "Paint1", "\"x\"", "// c", "return")]
+		[InlineData("Paint2.vb", "Class Paint2\nDim s As String = \"x\"\nDim n As Integer = nope\nFunction F() As Integer\nReturn 1\nEnd Function\nEnd Class ' c", "Class", "Paint2", "\"x\"", "' c", "Return")]
+		public void ColoursCodeAndUnderlinesErrorsUntilFixed(string name, string code, string keyword, string type, string str, string comment, string control)
 		{
 			Open(name, code);
 			edit.Select(2, 0);
 			Pump(() => edit.Underlines.Count > 0);
 			Assert.Equal(2, edit.SelectionStart);
 			Assert.Equal(Tuple.Create(code.IndexOf("nope"), 4, UnderlineColor.Red), edit.Underlines.Single());
-			Assert.Equal(new[] { Color.Blue, Color.Teal, Color.Maroon, Color.Green },
-				new[] { ColorOf(keyword), ColorOf(type), ColorOf(str), ColorOf(comment) });
+			Assert.Equal(new[] { Color.Blue, Color.Teal, Color.Maroon, Color.Green, Color.Blue },
+				new[] { ColorOf(keyword), ColorOf(type), ColorOf(str), ColorOf(comment), ColorOf(control) });
 
 			// a typed fix is reparsed after the parse interval: the underline goes
 			edit.Text = code.Replace("nope", "1");

@@ -93,6 +93,7 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
                     return IdentifierColor;
 
                 case ClassificationTypeNames.Keyword:
+                case ClassificationTypeNames.ControlKeyword:
                     return ReswordColor;
 
                 case ClassificationTypeNames.NumericLiteral:

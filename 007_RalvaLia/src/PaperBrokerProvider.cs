@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using Dratefen.Components;
 using RalvaLia.PaperTrading;
@@ -39,6 +40,13 @@ namespace RalvaLia.PaperProvider
 		{
 			Quote q = GetQuote(order.Symbol);
 			bool buying = order.AlertType == TradeType.Buy || order.AlertType == TradeType.Cover;
+			GetAccounts();
+			AccountPosition held = PaperFill.Position(_account, order);
+			if ((order.AlertType == TradeType.Sell || order.AlertType == TradeType.Cover) && (held == null || held.Quantity < order.Shares))
+			{
+				BrokerHost.OrderStatusUpdate(order.OrderID, OrderStatus.Rejected, DateTime.Now, 0, 0, 0, "Not enough shares of " + order.Symbol + " to " + order.AlertType.ToString().ToLower() + ": " + (held == null ? 0 : held.Quantity) + " held");
+				return;
+			}
 			if (q == null || q.Price <= 0)
 			{
 				BrokerHost.OrderStatusUpdate(order.OrderID, OrderStatus.Rejected, DateTime.Now, 0, 0, 0, "No quote for " + order.Symbol);
@@ -53,7 +61,6 @@ namespace RalvaLia.PaperProvider
 				BrokerHost.OrderStatusUpdate(order.OrderID, OrderStatus.Active, DateTime.Now, 0, 0, 0, "Order Active");
 				return;
 			}
-			GetAccounts();
 			PaperFill.Apply(_account, order, price);
 			BrokerHost.OrderStatusUpdate(order.OrderID, OrderStatus.FullyExecuted, DateTime.Now, price, order.Shares, 0, "Filled");
 		}
@@ -104,15 +111,21 @@ namespace RalvaLia.PaperProvider
 namespace RalvaLia.PaperTrading
 {
 	/// <summary>
-	/// Books a filled order on an account: its cash and the position in the symbol.
+	/// Books a filled order on an account: its cash, the position in the symbol and the account's value.
 	/// </summary>
 	internal static class PaperFill
 	{
+		public static AccountPosition Position(Account account, Order order)
+		{
+			PositionType side = order.AlertType == TradeType.Short || order.AlertType == TradeType.Cover ? PositionType.Short : PositionType.Long;
+			return account.Positions.Find(p => p.Symbol == order.Symbol && p.PositionType == side);
+		}
+
 		public static void Apply(Account account, Order order, double price)
 		{
 			bool shortSide = order.AlertType == TradeType.Short || order.AlertType == TradeType.Cover;
 			PositionType side = shortSide ? PositionType.Short : PositionType.Long;
-			AccountPosition pos = account.Positions.Find(p => p.Symbol == order.Symbol && p.PositionType == side);
+			AccountPosition pos = Position(account, order);
 			bool opening = order.AlertType == TradeType.Buy || order.AlertType == TradeType.Short;
 			if (opening)
 			{
@@ -135,6 +148,7 @@ namespace RalvaLia.PaperTrading
 			double cash = price * order.Shares;
 			account.AvailableCash += opening == shortSide ? cash : -cash;
 			account.BuyingPower = account.AvailableCash;
+			account.AccountValue = account.NetWorth = account.AvailableCash + account.Positions.Sum(p => p.Quantity * p.LastPrice * (p.PositionType == PositionType.Long ? 1 : -1));
 		}
 	}
 }

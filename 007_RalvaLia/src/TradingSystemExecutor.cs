@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.Linq;
 using RalvaLia.ChartControl;
 using RalvaLia.PosSizers;
 
@@ -156,7 +157,6 @@ namespace RalvaLia
 			Strategy = strategy;
 			if (!appendPositions)
 				MasterPositions.Clear();
-			double equity = PosSize.StartingCapital;
 			foreach (Bars bars in barsList)
 			{
 				try
@@ -174,11 +174,12 @@ namespace RalvaLia
 				{
 					if (ApplyWFODateRange && (p.EntryDate < WFOStartDate || p.EntryDate > WFOEndDate))
 						continue;
-					if (p.Shares == 0)
-						p.Shares = PositionSizer.CalcShares(PosSize, p.EntryPrice, equity, OverrideShareSize, RoundLots ? 100 : RoundLots50 ? 50 : 1);
 					MasterPositions.Add(p);
 				}
 			}
+			// in entry order, each on the starting capital plus the profit of the positions closed before it
+			foreach (Position p in MasterPositions.Where(p => p.Shares == 0).OrderBy(p => p.EntryDate).ToList())
+				p.Shares = PositionSizer.CalcShares(PosSize, p.EntryPrice, PosSize.StartingCapital + MasterPositions.Where(c => !c.Active && c.Bars.Date[c.ExitBar] < p.EntryDate).Sum(c => c.Profit), OverrideShareSize, RoundLots ? 100 : RoundLots50 ? 50 : 1);
 			Performance = new SystemPerformance(PosSize, barsList, MasterPositions);
 		}
 	}

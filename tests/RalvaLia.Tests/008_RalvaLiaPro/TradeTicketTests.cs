@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -64,9 +65,18 @@ namespace RalvaLia.Tests
 				Ticket(f, "10", "AA", "Market", "");
 				((Button)Field(f, "btnPlaceOrder")).PerformClick();
 				((ToolStripButton)Field(f, "btnAcctsPositions")).PerformClick();
-				return new[] { ((ComboBox)Field(f, "cmbAccount")).Text, Items(f, "cmbTradeOrder") + " " + Items(f, "cmbTradeRoute") + " " + Items(f, "cmbTradeTIF"),
+				string[] shown = { ((ComboBox)Field(f, "cmbAccount")).Text, Items(f, "cmbTradeOrder") + " " + Items(f, "cmbTradeRoute") + " " + Items(f, "cmbTradeTIF"),
 					((Label)Field(f, "lblLast")).Text, before, ((ToolStripItem)Field(f, "statusOrders")).Text, ((ToolStripItem)Field(f, "statusActive")).Text,
 					string.Join("\n", Rows(f.MdiChildren.OfType<AccountsPositionsForm>().Single())) };
+				// selling more shares than held is refused; the account's value is its cash and positions
+				((ComboBox)Field(f, "cmbTradeAction")).SelectedItem = "Sell";
+				Ticket(f, "20", "AA", "Market", "");
+				((Button)Field(f, "btnPlaceOrder")).PerformClick();
+				((ComboBox)Field(f, "cmbTradeAction")).SelectedItem = "Buy";
+				List<Order> orders = MainModule.Instance.TradeManager.Orders;
+				Account paper = MainModule.Instance.BrokerProvider.Accounts.Single(a => a.IsPaperAccount);
+				return shown.Concat(new[] { orders.Last().Status + " " + orders.Last().StatusMessage,
+					paper.AccountValue + " " + paper.NetWorth + " " + (paper.AvailableCash + 10 * orders[orders.Count - 2].FillPrice) }).ToArray();
 			}));
 			Assert.Equal("Paper Account", seen[0]);
 			Assert.Equal("Market,Limit,Stop Auto Day", seen[1]);
@@ -74,6 +84,8 @@ namespace RalvaLia.Tests
 			Assert.Equal("Orders: " + (int.Parse(seen[3].Split(' ')[1]) + 1), seen[4]);
 			Assert.Equal("Active Orders: 0", seen[5]);
 			Assert.StartsWith("AA|Long|10|" + price + "|" + price + "|", seen[6]);
+			Assert.Equal("Rejected Not enough shares of AA to sell: 10 held", seen[7]);
+			Assert.Single(seen[8].Split(' ').Distinct());
 		}
 
 		[Fact]

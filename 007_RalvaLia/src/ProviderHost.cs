@@ -39,10 +39,7 @@ namespace RalvaLia
 		/// </summary>
 		public virtual bool DoUpgradeCheck()
 		{
-			XmlDocument doc = new XmlDocument();
-			using (WebClient wc = new WebClient())
-				doc.LoadXml(wc.DownloadString(UpgradeCheckUrl + "?product=" + Uri.EscapeDataString(Name) + "&version=" + Uri.EscapeDataString(ApplicationVersion)));
-			XmlElement update = doc.DocumentElement;
+			XmlElement update = CheckUpdate(Name, ApplicationVersion);
 			if (update.GetAttribute("available") != "true")
 				return false;
 			if (MessageBox.Show(MainControl, "Version " + update.GetAttribute("latest") + " of " + ApplicationName + " is available. Download it now?",
@@ -60,6 +57,18 @@ namespace RalvaLia
 			};
 			download.DownloadFileAsync(installer, file);
 			return true;
+		}
+
+		/// <summary>
+		/// The update service's answer for a product at a version: whether a newer one is
+		/// "available", the "latest" version and its "installer".
+		/// </summary>
+		public static XmlElement CheckUpdate(string product, string version)
+		{
+			XmlDocument doc = new XmlDocument();
+			using (WebClient wc = new WebClient())
+				doc.LoadXml(wc.DownloadString(UpgradeCheckUrl + "?product=" + Uri.EscapeDataString(product) + "&version=" + Uri.EscapeDataString(version)));
+			return doc.DocumentElement;
 		}
 	}
 

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Dratefen.Components;
 using RalvaLia;
 using RalvaLia.DataProviders;
+using RalvaLia.Extensions;
 using Xunit;
 
 namespace RalvaLia.Tests
@@ -192,6 +195,39 @@ namespace RalvaLia.Tests
 			Assert.Contains(Service.Auth.LoginCookies.Cast<Cookie>(), c => c.Name == "SC");
 			Assert.Equal(RoadRunner.CookieMC.Value, Service.Host.Get("MC", ""));
 			Assert.False(string.IsNullOrEmpty(DratefenACTIVStreamingProvider.SessionID));
+		}
+	}
+
+	public class ExtensionUpdateTests
+	{
+		[Fact]
+		public void APublishedNewerExtensionIsDownloadedAndInstalledAtTheNextStart()
+		{
+			string folder = Path.Combine(Application.UserAppDataPath, "Extensions"), file = Path.Combine(folder, "ZExt.dll");
+			Directory.CreateDirectory(folder);
+			File.Copy(typeof(ExtensionManager).Assembly.Location, file, true);
+			try
+			{
+				Service.Stub("publish?product=ZExt.dll&version=99.0");
+				Task check = Task.Run(() => Service.OnUi(() => { new ExtensionManager().CheckForUpdates(null); return 0; }));
+				string told = null;
+				Service.WaitFor(() => (told = Service.OnUi(() =>
+				{
+					Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+					box?.Close();
+					return box == null ? null : TestAccess.Get<string>(box, "msgbox_text");
+				})) != null);
+				check.Wait();
+				Assert.EndsWith("at the next start:\nZExt.dll 99.0", told);
+				Assert.Equal(300002, new FileInfo(Path.Combine(folder, "Pending", "ZExt.dll")).Length);
+				new DratefenAuthenticationProvider().PreInitialize();
+				Assert.Empty(Directory.GetFiles(Path.Combine(folder, "Pending")));
+				Assert.Equal(300002, new FileInfo(file).Length);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
 		}
 	}
 

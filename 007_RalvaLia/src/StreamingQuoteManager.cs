@@ -79,6 +79,22 @@ namespace RalvaLia
 		}
 
 		/// <summary>
+		/// The symbol's streamed bars of the interval (the provider's BarReceived), held as
+		/// "symbol_interval" like a symbol's quotes.
+		/// </summary>
+		public void SubscribeBars(string symbol, int interval)
+		{
+			if (_provider != null && Hold(symbol + "_" + interval, 1) == 1)
+				_provider.SubscribeStreamingBars(symbol, interval);
+		}
+
+		public void UnsubscribeBars(string symbol, int interval)
+		{
+			if (_provider != null && Hold(symbol + "_" + interval, -1) <= 0)
+				_provider.UnSubscribeStreamingBars(symbol, interval);
+		}
+
+		/// <summary>
 		/// Asks the provider again for every symbol held here, as a new connection has none.
 		/// </summary>
 		public void Resubscribe()

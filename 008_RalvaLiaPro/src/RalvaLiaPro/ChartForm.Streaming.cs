@@ -7,12 +7,15 @@ namespace RalvaLiaPro
 	public partial class ChartForm
 	{
 		// Streaming mode: the streaming quotes of the chart's symbol update its last bar, or open
-		// the next bar once a quote's time is past the last one. The status bar's Streaming button
+		// the next bar once a quote's time is past the last one; a minute scale whose interval the
+		// provider streams takes its streamed bars instead. The status bar's Streaming button
 		// turns it on or off for the window, its menu for all charts.
 		private readonly StreamingQuoteManager streamingQuotes = new StreamingQuoteManager();
 		private ToolStripSplitButton btnStreaming;
 		private Timer timerStreaming;
 		private string streamingSymbol;
+		private int streamingBarInterval;	// 0 while the chart takes quotes
+		private BarData streamedBar;	// the last bar streamed, taken in at the next tick
 		private bool isStreaming;
 
 		public bool DisconnectedWhileStreaming { get; private set; }
@@ -73,7 +76,8 @@ namespace RalvaLiaPro
 			DisconnectedWhileStreaming = IsStreaming;
 		}
 
-		// Subscribes the symbol of the bars shown, and puts a fresh quote into the bars.
+		// Subscribes the symbol of the bars shown, its bars (starting from the current one) or its
+		// quotes, and puts the bar or fresh quote that came in into the bars.
 		private void StreamQuotes()
 		{
 			if (bars == null || bars.Count == 0)
@@ -81,12 +85,22 @@ namespace RalvaLiaPro
 			if (streamingSymbol != bars.Symbol)
 			{
 				StopStreaming();
-				streamingQuotes.Provider = MainModule.Instance.StreamingProvider;
+				StreamingDataProvider provider = streamingQuotes.Provider = MainModule.Instance.StreamingProvider;
 				streamingSymbol = bars.Symbol;
-				streamingQuotes.Subscribe(streamingSymbol);
+				streamingBarInterval = bars.Scale == BarScale.Minute && provider.SupportsStreamingBars && provider.StreamingBarIntervals.Contains(bars.BarInterval) ? bars.BarInterval : 0;
+				if (streamingBarInterval == 0)
+					streamingQuotes.Subscribe(streamingSymbol);
+				else
+				{
+					streamedBar = provider.GetMostRecentBar(streamingSymbol, streamingBarInterval, streamingBarInterval);
+					provider.BarReceived += BarReceived;
+					streamingQuotes.SubscribeBars(streamingSymbol, streamingBarInterval);
+				}
 			}
+			BarData bar = System.Threading.Interlocked.Exchange(ref streamedBar, null);
 			Quote q;
-			if (streamingQuotes.FreshQuoteReady && (q = streamingQuotes.GetLastQuote(streamingSymbol)) != null && UpdateLastBar(q))
+			if (bar != null ? UpdateLastBar(bar.Timestamp, bar.Open, bar.High, bar.Low, bar.Close, bar.Volume)
+				: streamingQuotes.FreshQuoteReady && (q = streamingQuotes.GetLastQuote(streamingSymbol)) != null && UpdateLastBar(q))
 			{
 				UpdateTitle();
 				RefreshChart();
@@ -95,9 +109,21 @@ namespace RalvaLiaPro
 
 		private void StopStreaming()
 		{
-			if (streamingSymbol != null)
+			if (streamingSymbol != null && streamingBarInterval > 0)
+			{
+				streamingQuotes.Provider.BarReceived -= BarReceived;
+				streamingQuotes.UnsubscribeBars(streamingSymbol, streamingBarInterval);
+			}
+			else if (streamingSymbol != null)
 				streamingQuotes.Unsubscribe(streamingSymbol);
 			streamingSymbol = null;
+		}
+
+		// on the provider's thread
+		private void BarReceived(string symbol, int interval, BarData bar)
+		{
+			if (symbol == streamingSymbol && interval == streamingBarInterval)
+				streamedBar = bar;
 		}
 
 		// The quote's price closes the last bar, or opens a new one when the quote's day (minute
@@ -110,15 +136,24 @@ namespace RalvaLiaPro
 			int interval = Math.Max(1, bars.BarInterval);
 			DateTime date = bars.Scale == BarScale.Minute ? time.Date.AddMinutes(Math.Ceiling(time.TimeOfDay.TotalMinutes / interval) * interval)
 				: bars.Scale == BarScale.Daily ? time.Date : bars.Date[last];
-			if (q.Price <= 0 || date < bars.Date[last])
+			return UpdateLastBar(date, q.Price, q.Price, q.Price, q.Price, 0);
+		}
+
+		// A bar of the last bar's date closes it and widens its range and volume, a later one
+		// follows it; an earlier one, or one without a price, is left out.
+		private bool UpdateLastBar(DateTime date, double open, double high, double low, double close, double volume)
+		{
+			int last = bars.Count - 1;
+			if (close <= 0 || date < bars.Date[last])
 				return false;
 			if (date > bars.Date[last])
-				bars.Add(date, q.Price, q.Price, q.Price, q.Price, 0);
+				bars.Add(date, open, high, low, close, volume);
 			else
 			{
-				bars.Close[last] = q.Price;
-				bars.High[last] = Math.Max(bars.High[last], q.Price);
-				bars.Low[last] = Math.Min(bars.Low[last], q.Price);
+				bars.Close[last] = close;
+				bars.High[last] = Math.Max(bars.High[last], high);
+				bars.Low[last] = Math.Min(bars.Low[last], low);
+				bars.Volume[last] = Math.Max(bars.Volume[last], volume);
 			}
 			return true;
 		}

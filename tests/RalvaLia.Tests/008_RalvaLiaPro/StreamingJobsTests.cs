@@ -47,8 +47,8 @@ namespace RalvaLia.Tests
 				.Select(n => Get<ToolStripItem>(Main, n)).Where(i => i.Available).Concat(Get<StatusStrip>(Main, "status").Items.Cast<ToolStripItem>().Where(i => i.Tag is string))));
 		}
 
-		// the root symbols the ACTIV gateway stand-in streams, once it streams those of has and
-		// none of hasNot
+		// the symbols the ACTIV gateway stand-in streams (bars as symbol_interval), once it streams
+		// those of has and none of hasNot
 		public string[] Gateway(string[] has, string[] hasNot)
 		{
 			string[] roots = null;
@@ -56,7 +56,7 @@ namespace RalvaLia.Tests
 			{
 				IDictionary subs = Get<IDictionary>(typeof(DratefenACTIVStreamingProvider).GetField("_activClient", Private).GetValue(null), "_subscriptions");
 				lock (subs)
-					roots = subs.Values.Cast<object>().Select(s => (string)s.GetType().GetProperty("Root").GetValue(s)).ToArray();
+					roots = subs.Values.Cast<object>().Select(s => Get<string>(s, "_symbol").Replace("@_", "")).ToArray();
 				return !has.Except(roots).Any() && !hasNot.Intersect(roots).Any();
 			});
 			return roots;
@@ -168,22 +168,43 @@ namespace RalvaLia.Tests
 			});
 		}
 
-		// a new chart of the symbol from the Dow 30 with the data range ending days ago, its
-		// Streaming button clicked: its last bars, the button, the data panel's range text
-		public string StreamChart(string symbol, int daysAgo)
+		// a new chart of the symbol from the data set (daily; else in 5-minute bars) with the data
+		// range ending days ago, its Streaming button clicked: its last bars, the button, the data
+		// panel's range text
+		public string StreamChart(string symbol, int daysAgo, string dataSet = "Dow 30")
 		{
 			ChartForm cf = (ChartForm)Ui(() =>
 			{
 				foreach (ChartForm f in Main.MdiChildren.OfType<ChartForm>())
 					f.Close();
 				Get<BarDataRangeSelecter>(Main, "dataRange").DataRange = new BarDataRange { Range = BarRange.Fixed, StartDate = DateTime.Today.AddDays(-daysAgo - 30), EndDate = DateTime.Today.AddDays(-daysAgo) };
-				Main.SelectTreeNode(MainModule.Instance.DataSources.FindDataSource("Dow 30"), symbol);
+				Main.SelectTreeNode(MainModule.Instance.DataSources.FindDataSource(dataSet), symbol);
+				Get<ComboBox>(Get<ScaleSelecter>(Main, "scale"), "cmbScale").SelectedIndex = dataSet == "Dow 30" ? 1 : 0;	// Daily, or Minute (5)
 				((ToolStripSplitButton)Item(Main.ActiveChartWindow, "Streaming")).PerformButtonClick();
 				return Main.ActiveChartWindow;
 			});
 			int count = (int)Ui(() => cf.Bars.Count);
 			WaitFor(() => cf.Bars.Count > count);
 			return (string)Ui(() => ChartBars(cf) + " | " + Get<Label>(Get<BarDataRangeSelecter>(Main, "dataRange"), "lblText").Text);
+		}
+
+		// a streaming chart of the symbol from a new data set of 5-minute bars: the date and close
+		// of its last bar, once they are those of the last bar the provider streamed for it
+		public string StreamBars(string symbol)
+		{
+			BarData streamed = null;
+			MainModule.Instance.StreamingProvider.BarReceived += (s, i, b) => { if (s == symbol && i == 5) streamed = b; };
+			Ui(() =>
+			{
+				MainModule.Instance.DataSources.AddDataSource(new DataSource { Name = "5-Minute", Provider = MainModule.Instance.DataSources.FindDataSource("Dow 30").Provider,
+					BarDataScale = new BarDataScale(BarScale.Minute, 5), Symbols = new List<string> { symbol } });
+				return null;
+			});
+			StreamChart(symbol, 1, "5-Minute");
+			Func<BarData, string> shown = b => b == null ? "" : b.Timestamp.ToString("yyyy-MM-dd HH:mm ") + b.Close;
+			Func<string> last = () => { Bars b = Main.ActiveChartWindow.Bars; return shown(new BarData { Timestamp = b.Date[b.Count - 1], Close = b.Close[b.Count - 1] }); };
+			WaitFor(() => last() == shown(streamed));
+			return (string)Ui(last);
 		}
 
 		static string ChartBars(ChartForm cf)
@@ -250,6 +271,14 @@ namespace RalvaLia.Tests
 			Match m = Regex.Match(steps.StreamChart("MSFT", 20), @"^\S+ [\d.,]+ [\d.,]+ [\d.,]+ [\d.,]+ (\S+) ([\d.,]+) \2 \2 \2 Streaming: On False \| .*\(streaming\)$");
 			Assert.True(m.Success);
 			Assert.InRange(DateTime.Parse(m.Groups[1].Value), DateTime.Today.AddDays(-5), DateTime.Today);
+		}
+
+		[Fact]
+		public void AMinuteStreamingChartTakesTheStreamedBarAsItsLastBar()
+		{
+			steps.Connected();
+			Assert.InRange(DateTime.Parse(steps.StreamBars("AA").Substring(0, 16)), DateTime.Today, DateTime.Today.AddDays(1));
+			steps.Gateway(new[] { "AA_5" }, new[] { "AA" });
 		}
 
 		[Fact]

@@ -135,6 +135,10 @@ namespace RalvaLia
 				child.WFOEndDate = WFOEndDate;
 				if (WealthScriptException != null)
 					child.WealthScriptException += (s, a) => WealthScriptException(this, a);
+				child.ExternalSymbolRequested += (s, a) => LoadExternalSymbol(a);
+				child.ExternalSymbolFromDataSetRequested += (s, a) => LoadExternalSymbol(a);
+				child.TrendlineGetValue += (s, a) => TrendLineValue(a);
+				child.DebugLine += PrintDebug;
 				child.Execute(e.Strategy, ws, chartBars, barsList, false);
 				MasterPositions.AddRange(child.MasterPositions);
 				children.Add(child);

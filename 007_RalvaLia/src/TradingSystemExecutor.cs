@@ -76,6 +76,7 @@ namespace RalvaLia
 		public event EventHandler<LoadSymbolFromDataSetEventArgs> ExternalSymbolFromDataSetRequested;
 		public event EventHandler<WSExceptionEventArgs> WealthScriptException;
 		public event EventHandler<TrendLineEventArgs> TrendlineGetValue;
+		public event Action<string> DebugLine;
 
 		/// <summary>
 		/// The executor's check value for the main window's watchdog, by the main window's own
@@ -98,6 +99,28 @@ namespace RalvaLia
 				DateTime now = DateTime.Now;
 				return now.Add(new TimeSpan(now.Day, now.Hour, now.Minute, now.Second)).ToOADate();
 			}
+		}
+
+		// A script's requests: another symbol's bars (from the script's data source, or from a
+		// named data set), a drawn line's value, a debug line.
+		internal Bars LoadExternalSymbol(LoadSymbolEventArgs e)
+		{
+			if (e is LoadSymbolFromDataSetEventArgs)
+				ExternalSymbolFromDataSetRequested?.Invoke(this, (LoadSymbolFromDataSetEventArgs)e);
+			else
+				ExternalSymbolRequested?.Invoke(this, e);
+			return e.Bars;
+		}
+
+		internal double TrendLineValue(TrendLineEventArgs e)
+		{
+			TrendlineGetValue?.Invoke(this, e);
+			return e.Value;
+		}
+
+		internal void PrintDebug(string line)
+		{
+			DebugLine?.Invoke(line);
 		}
 
 		/// <summary>
@@ -154,6 +177,7 @@ namespace RalvaLia
 				return;
 			}
 			Strategy = strategy;
+			ws.executor = this;
 			if (!appendPositions)
 				MasterPositions.Clear();
 			double equity = PosSize.StartingCapital;

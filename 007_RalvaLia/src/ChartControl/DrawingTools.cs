@@ -29,7 +29,7 @@ namespace RalvaLia.ChartControl
 			if (TypeOfObjectToDraw == null || e.Button != MouseButtons.Left || Bars == null || Bars.Count == 0 || !Renderer.PricePane.Contains(e.Location))
 				return;
 			drawing = (DrawingObject)Activator.CreateInstance(TypeOfObjectToDraw);
-			drawing.Name = TypeOfObjectToDraw.Name + (DrawingObjects.Count + 1);
+			drawing.Name = (drawing is TrendLine ? "Trendline " : TypeOfObjectToDraw.Name) + (DrawingObjects.Count + 1);
 			drawBar = Renderer.Bar(e.X);
 			drawPrice = Renderer.Price(e.Y);
 			drawing.Place(drawBar, drawPrice, drawBar, drawPrice);

@@ -436,6 +436,7 @@ namespace RalvaLiaPro
 			ChartForm ChildForm = new ChartForm();
 
 			ChildForm.MdiParent = this;
+			ChildForm.PrimaryExecutor.DebugLine += AddDebugLine;
 			// An empty ChartStyleSelected setting means no advanced style was chosen, so the
 			// standard style is used.
 			string style = MainModule.Instance.Settings.Get("ChartStyleSelected", "");

@@ -9,6 +9,7 @@ using ControlLibrary;
 using RalvaLia.ChartControl;
 using RalvaLia.DataProviders;
 using RalvaLiaPro;
+using Veldevik.Common.RichScriptEdit;
 using Xunit;
 
 namespace RalvaLia.Tests
@@ -96,14 +97,17 @@ namespace RalvaLia.Tests
 			});
 		}
 
-		// the Debug Window opened from the menu, then a line added the program's way
+		// the Debug Window opened from the menu, then a line printed by a code strategy's script
 		public string Debug(string line)
 		{
 			return (string)Ui(() =>
 			{
 				Menu("&Tools", "De&bug Window").PerformClick();
 				DebugForm window = DebugForm.Instance;
-				typeof(MainForm).GetMethod("AddDebugLine", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Main, new object[] { line });
+				ChartForm cf = Main.CreateNewStrategyWindow(true);
+				Find<RichScriptEdit>(cf).Text = "using RalvaLia; public class D : WealthScript { protected override void Execute() { PrintDebug(\"" + line + "\"); } }";
+				TestAccess.Get<Button>(Main, "btnGo").PerformClick();
+				cf.Close();
 				string r = window.Visible + " " + (DebugForm.Instance == window) + " " + Find<TextBox>(window).Text.Trim();
 				window.Close();
 				return r;

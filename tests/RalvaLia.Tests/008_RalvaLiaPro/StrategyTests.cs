@@ -49,6 +49,17 @@ namespace RalvaLia.Tests
 			return cf;
 		}
 
+		// a code strategy run that buys at the next open where the close crosses above the other
+		// symbol's close (its bars got through the script's GetExternalSymbol, synchronized)
+		static ChartForm CrossAbove(MainForm f, string other)
+		{
+			ChartForm cf = f.CreateNewStrategyWindow(true);
+			All(cf).OfType<RichScriptEdit>().Single().Text = "using RalvaLia; public class Cross : WealthScript { protected override void Execute() { Bars x = GetExternalSymbol(\"" + other
+				+ "\", true); for (int bar = 1; bar < Bars.Count - 1; bar++) if (Close[bar] > x.Close[bar] && Close[bar - 1] <= x.Close[bar - 1]) BuyAtMarket(bar + 1); } }";
+			Get<Button>(f, "btnGo").PerformClick();
+			return cf;
+		}
+
 		static int Trades(ChartForm cf)
 		{
 			return cf.Performance.Results.Positions.Count;
@@ -124,6 +135,27 @@ namespace RalvaLia.Tests
 			Assert.Equal("True", r[1]);
 			Assert.StartsWith("True Line ", r[2]);
 			Assert.Contains("CS1002", r[2]);
+		}
+
+		[Fact]
+		public void P6_AScriptTradesOnAnotherSymbolsBars()
+		{
+			string[] r = (string[])run.Ui(f =>
+			{
+				ChartForm cf = CrossAbove(f, "XOM");
+				Bars aa = cf.Bars, xom = Get<BarsLoader>(cf, "barsLoader_0").GetData(cf.DataSource, "XOM");
+				Func<int, double> other = bar => xom.Close[xom.Date.IndexOf(aa.Date[bar])];
+				return new[] { string.Join(",", cf.Performance.Results.Positions.Select(p => p.EntryDate.ToShortDateString())),
+					string.Join(",", Enumerable.Range(1, aa.Count - 2).Where(b => aa.Close[b] > other(b) && aa.Close[b - 1] <= other(b - 1)).Select(b => aa.Date[b + 1].ToShortDateString())) };
+			});
+			Assert.NotEqual("", r[1]);
+			Assert.Equal(r[1], r[0]);
+		}
+
+		[Fact]
+		public void P6_AnUnknownExternalSymbolEndsInTheScriptsError()
+		{
+			Assert.Equal("AA: No bars were found for the symbol ZZNONE.", run.Ui(f => Get<ToolStripStatusLabel>(CrossAbove(f, "ZZNONE"), "lblStatus").Text));
 		}
 
 		[Fact]

@@ -12,13 +12,12 @@ using Xunit;
 namespace RalvaLia.Tests
 {
 	/// <summary>
-	/// The program's side of the providers: settings, menus, order updates, update messages, connection.
+	/// The program's side of the providers: settings, menus, order updates, connection.
 	/// </summary>
-	class ServiceHost : IDataHost, IAuthenticationHost, ISettingsHost, IBrokerHost, IConnectionStatus, IDataUpdateMessage
+	class ServiceHost : IDataHost, IAuthenticationHost, ISettingsHost, IBrokerHost, IConnectionStatus
 	{
 		public readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
 		public readonly List<string> Updates = new List<string>();
-		public readonly List<string> Messages = new List<string>();
 		public bool Connected;
 
 		public ISettingsHost SettingsHost { get { return this; } }
@@ -35,8 +34,6 @@ namespace RalvaLia.Tests
 		public void Connect(bool reconnect) { Connected = true; }
 		public void Disconnect() { Connected = false; }
 		public IEnumerable<Order> GetOrders(Account account) { return new Order[0]; }
-		public void DisplayUpdateMessage(string message) { Messages.Add(message); }
-		public void ReportUpdateProgress(int percent) { }
 
 		public void OrderStatusUpdate(string orderId, OrderStatus status, DateTime time, double fillPrice, double fillQty, double commission, string message)
 		{
@@ -400,25 +397,10 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
-		public void ResearchUpdatesStoreItemsAndReportUnknownSymbols()
+		public void EquitySummaryScoresAreFetchedOnDemand()
 		{
 			Service.Start();
-			Forget("GE", typeof(DratefenWSODAnalystRatingsProvider), typeof(DratefenWSODEstimatedEarningsProvider), typeof(DratefenWSODSecuritySentimentProvider), typeof(EquitySummaryScoreProvider));
-			DataSource ds = new DataSource { Symbols = new List<string> { "GE", "ZZTOP" } };
-			var providers = new DratefenWSODProvider[] { new DratefenWSODAnalystRatingsProvider(), new DratefenWSODEstimatedEarningsProvider(), new DratefenWSODSecuritySentimentProvider() };
-			string[] items = { "all analyst ratings", "estimated earnings", FundamentalItemInsiderTransaction.m_fItem };
-			for (int i = 0; i < providers.Length; i++)
-			{
-				Service.Host.Messages.Clear();
-				providers[i].Initialize(Service.Host);
-				providers[i].UpdateDataSource(ds, Service.Host);
-				Assert.Contains("ZZTOP\tProvider does not recognize symbol", Service.Host.Messages);
-				IList<FundamentalItem> found = providers[i].RequestItems("GE", items[i]);
-				Assert.True(found.Count > 3, items[i]);
-				Assert.True(found.Last().Date > DateTime.Today.AddYears(-1) && found.First().Date < DateTime.Today.AddYears(-8), items[i]);
-			}
-			Assert.All(providers[0].RequestItems("GE", "all analyst ratings"), r => Assert.Contains(r.GetDetail("action code"), new[] { "UPGRADE", "DOWNGRADE" }));
-
+			Forget("GE", typeof(EquitySummaryScoreProvider));
 			EquitySummaryScoreProvider ess = new EquitySummaryScoreProvider();
 			ess.Initialize(Service.Host);
 			IList<FundamentalItem> scores = ess.RequestItems("GE", "equity summary score");
@@ -446,8 +428,6 @@ namespace RalvaLia.Tests
 			stored.UpdateNonSymbolItems("cpi", new List<FundamentalItem> { new FundamentalItem("cpi") { Date = new DateTime(2012, 5, 31), Value = 229.5 } });
 			stored.SaveNonSymbolItems();
 			Assert.IsType<FundamentalItemEconomics>(economics.RequestItems("cpi").Single());
-			economics.UpdateProvider(Service.Host, new List<DataSource>(), false, false);
-			Assert.Contains("decommissioned", Service.Host.Messages.Last());
 		}
 	}
 

@@ -165,6 +165,38 @@ namespace RalvaLia.Tests
 			});
 		}
 
+		// Data Manager > Update Data Set on the data set: the status texts shown meanwhile; then,
+		// with on-demand updates off (only stored items are read), a chart of each symbol with the
+		// items put on it: the kinds of items it draws
+		public string[] UpdateDataSet(string name, params string[] items)
+		{
+			return (string[])Ui(() =>
+			{
+				Menu("&Tools", "&Data Manager").PerformClick();
+				Form window = Main.ActiveMdiChild;
+				List<string> shown = new List<string>();
+				Find<StatusStrip>(window).Items[0].TextChanged += (s, e) => shown.Add(((ToolStripItem)s).Text);
+				Find<ListView>(window).Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
+				Find<ToolStrip>(window).Items[0].PerformClick();
+				window.Close();
+				DataSource ds = MainModule.Instance.DataSources.FindDataSource(name);
+				Main.SelectTreeNode(ds, ds.Symbols[0]);
+				ChartForm cf = (ChartForm)Main.ActiveMdiChild;
+				cf.GoButtonPressed(ds.Symbols[1], true);
+				MainModule.Instance.SetOnDemand(false);
+				foreach (string item in items)
+					cf.method_76(new DraggedFundamentalItem(item));
+				for (int i = 1; i >= 0; i--)
+				{
+					cf.GoButtonPressed(ds.Symbols[i], true);
+					shown.Add(ds.Symbols[i] + " " + string.Join(",", Find<Chart>(cf).FundamentalItems.Select(x => x.GetType().Name).Distinct().OrderBy(x => x)));
+				}
+				MainModule.Instance.SetOnDemand(true);
+				cf.Close();
+				return shown.ToArray();
+			});
+		}
+
 		// the data set's symbols, whether the tree shows it, and its saved symbols; null if none
 		public string DataSet(string name)
 		{
@@ -244,6 +276,16 @@ namespace RalvaLia.Tests
 			Assert.True(steps.SignInAndMakeWatchList(list, "KO", "PEP"));
 			Assert.Equal("", steps.NewDataSet("Drinks", "", list)[1]);
 			Assert.Equal("KO,PEP True Symbols=KO,PEP", steps.DataSet("Drinks"));
+		}
+
+		[Fact]
+		public void UpdateDataSetFromTheDataManagerStoresTheResearchItemsOfItsSymbols()
+		{
+			Assert.Equal("", steps.NewDataSet("Research", "GE KO ZZTOP", null)[1]);
+			string[] r = steps.UpdateDataSet("Research", "all analyst ratings", "estimated earnings", "insider transactions", "equity summary score");
+			Assert.Contains(r, s => s.EndsWith("ZZTOP\tProvider does not recognize symbol"));
+			string kinds = " FundamentalItemAnalystRating,FundamentalItemESS,FundamentalItemEstimatedEarnings,FundamentalItemInsiderTransaction";
+			Assert.Equal(new[] { "KO" + kinds, "GE" + kinds }, r.Skip(r.Length - 2));
 		}
 
 		[Theory]

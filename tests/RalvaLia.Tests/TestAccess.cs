@@ -1,15 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using RalvaLiaPro;
+using Xunit;
 
 namespace RalvaLia.Tests
 {
 	/// <summary>
-	/// Reads the program's private fields for the tests.
+	/// Shared by the tests: the program's private fields, its first main window and that window's
+	/// thread (in the program's domain), the controls of a window, and waiting for a state.
 	/// </summary>
 	static class TestAccess
 	{
+		// the field of o, or MainForm's static field when o is null
 		internal static T Get<T>(object o, string field)
 		{
-			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+			return (T)(o?.GetType() ?? typeof(MainForm)).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(o);
+		}
+
+		internal static MainForm Main { get { return MainModule.Instance.FirstMainForm; } }
+
+		internal static object Ui(Func<object> f) { return Main.Invoke(f); }
+
+		internal static IEnumerable<Control> All(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))); }
+
+		// waits up to 30 seconds for done
+		internal static void WaitFor(Func<bool> done)
+		{
+			for (DateTime end = DateTime.Now.AddSeconds(30); !done(); Thread.Sleep(100))
+				Assert.True(DateTime.Now < end, "timed out");
 		}
 	}
 }

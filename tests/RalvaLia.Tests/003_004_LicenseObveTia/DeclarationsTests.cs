@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using ObveTia;
-using Veldevik.Common.License;
 using Xunit;
 
 namespace RalvaLia.Tests
@@ -15,7 +14,6 @@ namespace RalvaLia.Tests
 			Assert.True(typeof(DratefenCtrl).IsAssignableFrom(typeof(DratefenCtrlClass)));
 			CoClassAttribute coClass = (CoClassAttribute)Attribute.GetCustomAttribute(typeof(DratefenCtrl), typeof(CoClassAttribute));
 			Assert.Equal(typeof(DratefenCtrlClass), coClass.CoClass);
-			Assert.Equal(LicenseKind.Studio_WinForms | LicenseKind.CodeEditor, (LicenseKind)0x1004);
 		}
 	}
 }

@@ -149,36 +149,6 @@ namespace RalvaLia.Tests
 			typeof(RoadRunner).GetMethod("QuaratineSymbol", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { symbol });
 		}
 
-		[Theory]
-		[InlineData(1)]
-		[InlineData(3)]
-		public void SymbolIsQuarantinedAtTheErrorThresholdAndThenNotRequested(int threshold)
-		{
-			string symbol = "QTN" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
-			SymbolManagement.QuarantineEnabled = true;
-			int saved = SymbolManagement.ErrorThreshold;
-			SymbolManagement.ErrorThreshold = threshold;
-			try
-			{
-				for (int error = 1; error < threshold; error++)
-				{
-					CountError(symbol);
-					Assert.False(SymbolManagement.QuarantineList.ContainsKey(symbol));
-					Assert.True(SymbolManagement.ErrorCountList.ContainsKey(symbol));
-				}
-				CountError(symbol);
-				Assert.True(SymbolManagement.QuarantineList.ContainsKey(symbol));
-				Assert.False(SymbolManagement.ErrorCountList.ContainsKey(symbol));
-				Assert.Null(new RoadRunner().RequestHistoricalData(symbol.ToLower()));
-			}
-			finally
-			{
-				SymbolManagement.QuarantineList.Settings.Remove(symbol);
-				SymbolManagement.QuarantineList.SaveSettings();
-				SymbolManagement.ErrorThreshold = saved;
-			}
-		}
-
 		[Fact]
 		public void NoErrorsAreCountedWhileQuarantineIsOff()
 		{

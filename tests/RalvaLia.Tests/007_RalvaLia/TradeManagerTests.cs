@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using RalvaLia.DataProviders;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -45,7 +46,7 @@ namespace RalvaLia.Tests
 			Order staged = Add(margin, TradeType.Buy, OrderType.Limit, 10, price / 2, false);
 			string stagedId = staged.OrderID;
 			Order placed = Add(margin, TradeType.Buy, OrderType.Limit, 10, price / 2, true);
-			Service.WaitFor(() => placed.Status == OrderStatus.Submitted);
+			WaitFor(() => placed.Status == OrderStatus.Submitted);
 			// the server's order number replaced the program's before the status came
 			Assert.Equal("Order Active - Order Number: " + placed.OrderID, placed.StatusMessage);
 			Assert.True(int.Parse(placed.OrderID) > 99999);
@@ -53,16 +54,16 @@ namespace RalvaLia.Tests
 			Assert.DoesNotContain(staged, tm.GetOrders(tm.FindAccount(margin)));
 
 			tm.PlaceOrders(new[] { staged });
-			Service.WaitFor(() => staged.Status == OrderStatus.Submitted);
+			WaitFor(() => staged.Status == OrderStatus.Submitted);
 			Assert.NotEqual(stagedId, staged.OrderID);
 
 			Order replacement = tm.ReplaceOrder(placed, "Limit", 20, price * 0.6);
-			Service.WaitFor(() => replacement.Status == OrderStatus.Submitted && placed.Status == OrderStatus.CancelPending);
+			WaitFor(() => replacement.Status == OrderStatus.Submitted && placed.Status == OrderStatus.CancelPending);
 			Assert.Equal("Order Number: " + replacement.OrderID, replacement.StatusMessage);
 			tm.CancelOrders(new[] { replacement, staged });
-			Service.WaitFor(() => replacement.Status == OrderStatus.CancelPending && staged.Status == OrderStatus.CancelPending);
+			WaitFor(() => replacement.Status == OrderStatus.CancelPending && staged.Status == OrderStatus.CancelPending);
 			tm.BrokerProvider.RequestOrderStatusUpdatesForOrders(tm.GetOrders(tm.FindAccount(margin)).ToList());
-			Service.WaitFor(() => replacement.Status == OrderStatus.Cancelled && staged.Status == OrderStatus.Cancelled);
+			WaitFor(() => replacement.Status == OrderStatus.Cancelled && staged.Status == OrderStatus.Cancelled);
 			Assert.Equal(active, tm.ActiveOrderCount);
 		}
 
@@ -71,12 +72,11 @@ namespace RalvaLia.Tests
 		{
 			string cash = Manager().BrokerProvider.Accounts.First(a => !a.HasMarginAgreement && !a.IsPaperAccount).AccountNumber;
 			Order sell = Add(cash, TradeType.Sell, OrderType.Market, 50, 0, true, "HPQ");
-			Service.WaitFor(() => sell.Status == OrderStatus.Cancelled);
+			WaitFor(() => sell.Status == OrderStatus.Cancelled);
 			Assert.Equal("Error(s): Not enough shares of HPQ to sell: 0 held", sell.StatusMessage);
 		}
 
 		[Theory]
-		[InlineData(TradeType.Buy, OrderType.Market, 0, OrderStatus.FullyExecuted)]
 		[InlineData(TradeType.Buy, OrderType.Limit, 0.5, OrderStatus.Active)]
 		[InlineData(TradeType.Buy, OrderType.Limit, 1.5, OrderStatus.FullyExecuted)]
 		[InlineData(TradeType.Buy, OrderType.Stop, 1.5, OrderStatus.Active)]

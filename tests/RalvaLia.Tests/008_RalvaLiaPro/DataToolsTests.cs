@@ -1,15 +1,14 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using ControlLibrary;
 using RalvaLia.ChartControl;
 using RalvaLia.DataProviders;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -19,19 +18,6 @@ namespace RalvaLia.Tests
 	/// </summary>
 	public class DataToolsRun : MarshalByRefObject
 	{
-		static MainForm Main { get { return MainModule.Instance.FirstMainForm; } }
-
-		static object Ui(Func<object> f) { return Main.Invoke(f); }
-
-		static void WaitFor(Func<bool> done)
-		{
-			for (int i = 0; !done(); i++, Thread.Sleep(100))
-				if (i == 300)
-					throw new TimeoutException();
-		}
-
-		static IEnumerable<Control> All(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))); }
-
 		static T Find<T>(Control c, string name = null) where T : Control { return All(c).OfType<T>().First(x => name == null || x.Name == name); }
 
 		static ToolStripMenuItem Menu(params string[] path)

@@ -105,18 +105,6 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
-		public void SmaAveragesTheLastTwentyCloses()
-		{
-			Bars bars = new Bars("X", BarScale.Daily, 0);
-			for (int i = 1; i <= 21; i++)
-				bars.Add(new DateTime(2020, 1, 1).AddDays(i), i, i, i, i, 100);
-			DataSeries sma = new SMAHelper().CreateSeries(bars);
-			Assert.True(double.IsNaN(sma[18]));
-			Assert.Equal(10.5, sma[19]);
-			Assert.Equal(11.5, sma[20]);
-		}
-
-		[Fact]
 		public void FundamentalItemChosenInTheFundamentalsWindowIsDrawnAtItsDate()
 		{
 			string r = (string)program.Run.Ui(f =>

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using ControlLibrary;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -61,16 +62,6 @@ namespace RalvaLia.Tests
 			MainForm form = MainModule.Instance == null ? null : MainModule.Instance.FirstMainForm;
 			if (form != null && form.IsHandleCreated)
 				form.Invoke(new Action(form.Close));
-		}
-
-		static IEnumerable<Control> All(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				yield return c;
-				foreach (Control child in All(c))
-					yield return child;
-			}
 		}
 	}
 

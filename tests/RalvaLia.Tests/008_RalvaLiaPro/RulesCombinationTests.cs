@@ -29,11 +29,6 @@ namespace RalvaLia.Tests
 			});
 		}
 
-		static Control[] All(Control c)
-		{
-			return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))).ToArray();
-		}
-
 		// the tab, and whether the data panel greys the position size (as for combinations only)
 		static string Opened(MainForm f, ChartForm cf)
 		{

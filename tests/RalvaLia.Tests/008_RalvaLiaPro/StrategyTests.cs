@@ -37,11 +37,6 @@ namespace RalvaLia.Tests
 			o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
 		}
 
-		static IEnumerable<Control> All(Control c)
-		{
-			return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
-		}
-
 		static ChartForm NewRun(MainForm f)
 		{
 			ChartForm cf = f.CreateNewStrategyWindow(true);

@@ -10,6 +10,7 @@ using ControlLibrary;
 using RalvaLia.DataProviders;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -21,19 +22,6 @@ namespace RalvaLia.Tests
 	public class StreamingRun : MarshalByRefObject
 	{
 		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-
-		static MainForm Main { get { return MainModule.Instance.FirstMainForm; } }
-
-		static object Ui(Func<object> f) { return Main.Invoke(f); }
-
-		static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, Private).GetValue(o); }
-
-		static void WaitFor(Func<bool> done)
-		{
-			for (int i = 0; !(bool)Ui(() => done()); i++, Thread.Sleep(100))
-				if (i == 300)
-					throw new TimeoutException((string)Ui(() => Texts(Get<StatusStrip>(Main, "status").Items)));
-		}
 
 		static string Texts(IEnumerable items) { return string.Join(" ", items.Cast<object>().Select(i => i is ToolStripItem ? ((ToolStripItem)i).Text : string.Join("|", ((ListViewItem)i).SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)))); }
 
@@ -52,13 +40,13 @@ namespace RalvaLia.Tests
 		public string[] Gateway(string[] has, string[] hasNot)
 		{
 			string[] roots = null;
-			WaitFor(() =>
+			WaitFor(() => (bool)Ui(() =>
 			{
 				IDictionary subs = Get<IDictionary>(typeof(DratefenACTIVStreamingProvider).GetField("_activClient", Private).GetValue(null), "_subscriptions");
 				lock (subs)
 					roots = subs.Values.Cast<object>().Select(s => (string)s.GetType().GetProperty("Root").GetValue(s)).ToArray();
 				return !has.Except(roots).Any() && !hasNot.Intersect(roots).Any();
-			});
+			}));
 			return roots;
 		}
 
@@ -111,8 +99,8 @@ namespace RalvaLia.Tests
 				new OLTXActivSessionRequest().RunSynchronously();
 				ClickStatus();
 			}
-			WaitFor(() => Get<ToolStripItem>(Main, "statusStreamingStatus").Text == "(Connected)" &&
-				Get<StatusStrip>(Main, "status").Items.Cast<ToolStripItem>().Where(i => i.Tag != null).All(i => i.Text.Any(char.IsDigit)));
+			WaitFor(() => (bool)Ui(() => Get<ToolStripItem>(Main, "statusStreamingStatus").Text == "(Connected)" &&
+				Get<StatusStrip>(Main, "status").Items.Cast<ToolStripItem>().Where(i => i.Tag != null).All(i => i.Text.Any(char.IsDigit))));
 		}
 
 		public void Disconnect()
@@ -151,8 +139,8 @@ namespace RalvaLia.Tests
 		public string Quotes(AutoTradingMode mode, string status = "Streaming from")
 		{
 			QuotesForm q = (QuotesForm)Ui(() => Main.GetQuoteForm(mode));
-			WaitFor(() => q.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().All(i => i.Text == "ZZTOP" || i.SubItems[1].Text != "") &&
-				q.Controls.OfType<StatusStrip>().Single().Items[0].Text.StartsWith(status));
+			WaitFor(() => (bool)Ui(() => q.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().All(i => i.Text == "ZZTOP" || i.SubItems[1].Text != "") &&
+				q.Controls.OfType<StatusStrip>().Single().Items[0].Text.StartsWith(status)));
 			return (string)Ui(() => q.Text + " " + Texts(q.Controls.OfType<ListView>().Single().Items) + " " + Texts(q.Controls.OfType<StatusStrip>().Single().Items));
 		}
 
@@ -182,7 +170,7 @@ namespace RalvaLia.Tests
 				return Main.ActiveChartWindow;
 			});
 			int count = (int)Ui(() => cf.Bars.Count);
-			WaitFor(() => cf.Bars.Count > count);
+			WaitFor(() => (bool)Ui(() => cf.Bars.Count > count));
 			return (string)Ui(() => ChartBars(cf) + " | " + Get<Label>(Get<BarDataRangeSelecter>(Main, "dataRange"), "lblText").Text);
 		}
 

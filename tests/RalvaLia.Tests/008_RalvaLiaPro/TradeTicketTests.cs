@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -19,24 +20,19 @@ namespace RalvaLia.Tests
 			_run = program.Run;
 		}
 
-		static object Field(object o, string name)
-		{
-			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
 		static string Items(MainForm f, string combo)
 		{
-			return string.Join(",", ((ComboBox)Field(f, combo)).Items.Cast<object>());
+			return string.Join(",", Get<ComboBox>(f, combo).Items.Cast<object>());
 		}
 
 		// fills in the ticket and leaves the symbol box, as a user does
 		static void Ticket(MainForm f, string shares, string symbol, string orderType, string price)
 		{
-			((Control)Field(f, "numTradeQty")).Text = shares;
-			((Control)Field(f, "txtTradeSymbol")).Text = symbol;
+			Get<Control>(f, "numTradeQty").Text = shares;
+			Get<Control>(f, "txtTradeSymbol").Text = symbol;
 			typeof(MainForm).GetMethod("txtTradeSymbol_Leave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { null, EventArgs.Empty });
-			((ComboBox)Field(f, "cmbTradeOrder")).SelectedItem = orderType;
-			((Control)Field(f, "numTradePrice")).Text = price;
+			Get<ComboBox>(f, "cmbTradeOrder").SelectedItem = orderType;
+			Get<Control>(f, "numTradePrice").Text = price;
 		}
 
 		// the rows of the window's list, cells separated by "|"
@@ -60,12 +56,12 @@ namespace RalvaLia.Tests
 			string[] seen = null;
 			Service.InOneMinute(() => seen = (string[])_run.Ui(f =>
 			{
-				string before = ((ToolStripItem)Field(f, "statusOrders")).Text;
+				string before = Get<ToolStripItem>(f, "statusOrders").Text;
 				Ticket(f, "10", "AA", "Market", "");
-				((Button)Field(f, "btnPlaceOrder")).PerformClick();
-				((ToolStripButton)Field(f, "btnAcctsPositions")).PerformClick();
-				return new[] { ((ComboBox)Field(f, "cmbAccount")).Text, Items(f, "cmbTradeOrder") + " " + Items(f, "cmbTradeRoute") + " " + Items(f, "cmbTradeTIF"),
-					((Label)Field(f, "lblLast")).Text, before, ((ToolStripItem)Field(f, "statusOrders")).Text, ((ToolStripItem)Field(f, "statusActive")).Text,
+				Get<Button>(f, "btnPlaceOrder").PerformClick();
+				Get<ToolStripButton>(f, "btnAcctsPositions").PerformClick();
+				return new[] { Get<ComboBox>(f, "cmbAccount").Text, Items(f, "cmbTradeOrder") + " " + Items(f, "cmbTradeRoute") + " " + Items(f, "cmbTradeTIF"),
+					Get<Label>(f, "lblLast").Text, before, Get<ToolStripItem>(f, "statusOrders").Text, Get<ToolStripItem>(f, "statusActive").Text,
 					string.Join("\n", Rows(f.MdiChildren.OfType<AccountsPositionsForm>().Single())) };
 			}));
 			Assert.Equal("Paper Account", seen[0]);
@@ -82,11 +78,11 @@ namespace RalvaLia.Tests
 			_run.Ui(f =>
 			{
 				Ticket(f, "5", "GE", "Limit", (MainModule.Instance.BrokerProvider.GetQuote("GE").Price / 2).ToString("F2"));
-				((Button)Field(f, "btnStageOrder")).PerformClick();
-				((ToolStripButton)Field(f, "btnOrdersAlerts")).PerformClick();
+				Get<Button>(f, "btnStageOrder").PerformClick();
+				Get<ToolStripButton>(f, "btnOrdersAlerts").PerformClick();
 				return null;
 			});
-			Func<MainForm, object> last = f => Rows(OrdersAlertsForm.Instance).Last() + "|" + ((ToolStripItem)Field(f, "statusActive")).Text;
+			Func<MainForm, object> last = f => Rows(OrdersAlertsForm.Instance).Last() + "|" + Get<ToolStripItem>(f, "statusActive").Text;
 			string staged = (string)_run.Ui(last);
 			Assert.Matches(@"^\d+\|Staged\|Paper Account\|Buy\|5\|GE\|Limit\|[\d.]+\|Day\|0\|\|.*\|\|\|Active Orders: 0$", staged);
 			_run.Ui(f => { Press(OrdersAlertsForm.Instance, "Place", OrdersAlertsForm.Instance.Controls.OfType<ListView>().Single().Items.Count - 1); return null; });

@@ -17,10 +17,6 @@ namespace RalvaLia.Tests
 	/// </summary>
 	public class SignalsRun : MarshalByRefObject
 	{
-		static MainForm Main { get { return MainModule.Instance.FirstMainForm; } }
-
-		static object Ui(Func<object> f) { return Main.Invoke(f); }
-
 		static ListView Orders() { return OrdersAlertsForm.Instance.Controls.OfType<ListView>().Single(); }
 
 		// a new window from the Tools menu, for a user who has not accepted the terms yet

@@ -24,11 +24,6 @@ namespace RalvaLia.Tests
 			run = program.Run;
 		}
 
-		static IEnumerable<Control> All(Control c)
-		{
-			return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
-		}
-
 		// a code strategy run on AA with its two parameters narrowed to 3 x 2 values
 		static ChartForm NewRun(MainForm f)
 		{

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using ControlLibrary;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -20,15 +21,6 @@ namespace RalvaLia.Tests
 	/// </summary>
 	public class CommandsRun : MarshalByRefObject
 	{
-		static MainForm Main { get { return MainModule.Instance.FirstMainForm; } }
-
-		static object Ui(Func<object> f) { return Main.Invoke(f); }
-
-		static T Get<T>(object o, string field)
-		{
-			return (T)(o?.GetType() ?? typeof(MainForm)).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(o);
-		}
-
 		static void Go(string symbol)
 		{
 			Get<ComboBox>(Main, "cmbSymbol").Text = symbol;
@@ -111,7 +103,7 @@ namespace RalvaLia.Tests
 					if (m is PrintPreviewDialog)
 						seen.Add(Render(((PrintPreviewDialog)m).Document));
 					else if (m != null)
-						seen.Add((string)m.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m));
+						seen.Add(Get<string>(m, "msgbox_text"));
 					if (m != null && queue.Count > 0 && !(m is PrintPreviewDialog))
 						m.DialogResult = queue.Dequeue();
 					else
@@ -208,14 +200,21 @@ namespace RalvaLia.Tests
 		{
 			string market = run.Press("&Market Data Workspace", 0);
 			string loaded = run.Windows();
+			// a year of daily bars: each weekday from a year ago to the date of the last bar
+			int year = (int)program.Run.Ui(f =>
+			{
+				Bars b = f.MdiChildren.OfType<ChartForm>().First().Bars;
+				DateTime start = DateTime.Today.AddYears(-1);
+				return Enumerable.Range(0, (b.Date[b.Count - 1] - start).Days + 1).Count(d => (int)start.AddDays(d).DayOfWeek % 6 != 0);
+			});
 			run.CloseWindows();
 			File.WriteAllText(workspaces + "Trading Workspace.ws", "ChartForm\tDeleted Set\tAA\t\t0,0,400,300\tDaily,0\tAllData,0,2000-01-01T00:00:00,2000-01-01T00:00:00\n" +
 				"OrdersAlertsForm\t\t\t\t0,300,400,300\t\t\n");
 			string trading = run.Press("&Trading Workspace", 0) + run.Windows();
 			File.Delete(workspaces + "Trading Workspace.ws");
 			string missing = run.Press("&Trading Workspace", 1);
-			Assert.Equal("QuotesForm | .DJI - Market Indexes Daily Most Recent 1 Years 260 | .IXIC - Market Indexes Daily Most Recent 1 Years 260 | " +
-				".SPX - Market Indexes Daily Most Recent 1 Years 260", market + loaded);
+			Assert.Equal(string.Format("QuotesForm | .DJI - Market Indexes Daily Most Recent 1 Years {0} | .IXIC - Market Indexes Daily Most Recent 1 Years {0} | " +
+				".SPX - Market Indexes Daily Most Recent 1 Years {0}", year), market + loaded);
 			Assert.Equal("Chart Daily All Data 0 | OrdersAlertsForm", trading);
 			Assert.Matches("^The workspace \".*Trading Workspace.ws\" was not found.$", missing);
 		}

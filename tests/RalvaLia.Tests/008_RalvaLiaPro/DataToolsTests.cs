@@ -93,7 +93,7 @@ namespace RalvaLia.Tests
 				DebugForm window = DebugForm.Instance;
 				ChartForm cf = Main.CreateNewStrategyWindow(true);
 				Find<RichScriptEdit>(cf).Text = "using RalvaLia; public class D : WealthScript { protected override void Execute() { PrintDebug(\"" + line + "\"); } }";
-				TestAccess.Get<Button>(Main, "btnGo").PerformClick();
+				Get<Button>(Main, "btnGo").PerformClick();
 				cf.Close();
 				string r = window.Visible + " " + (DebugForm.Instance == window) + " " + Find<TextBox>(window).Text.Trim();
 				window.Close();

@@ -71,27 +71,25 @@ namespace RalvaLia.DataProviders
 
 			// The store hands out new item objects on each request, so the dividends are adjusted
 			// on every "dividend" request.
+			if (itemName == "dividend")
 			{
-				if (itemName == "dividend")
-				{
-					_currentSymbol = symbol;
+				_currentSymbol = symbol;
 
-					List<FundamentalItem> dividends = _fds.RequestSymbolItems(symbol, itemName);
-					List<FundamentalItem> splits = _fds.RequestSymbolItems(symbol, "split");
+				List<FundamentalItem> dividends = _fds.RequestSymbolItems(symbol, itemName);
+				List<FundamentalItem> splits = _fds.RequestSymbolItems(symbol, "split");
 
-					// Each dividend dated on or before a split is divided by that split's ratio,
-					// e.g. a 2.0 dividend before a 2:1 split becomes 1.0. The inner break assumes
-					// dividends are in ascending date order. Splits later than today are skipped.
-					for (int s = 0; s < splits.Count; s++)
-						for (int d = 0; d < dividends.Count; d++)
-						{
-							if (splits[s].Date < dividends[d].Date) break;
-							if (splits[s].Date.Date > DateTime.Now.Date) break;
-							dividends[d].Value /= splits[s].Value;
-						}
+				// Each dividend dated on or before a split is divided by that split's ratio,
+				// e.g. a 2.0 dividend before a 2:1 split becomes 1.0. The inner break assumes
+				// dividends are in ascending date order. Splits later than today are skipped.
+				for (int s = 0; s < splits.Count; s++)
+					for (int d = 0; d < dividends.Count; d++)
+					{
+						if (splits[s].Date < dividends[d].Date) break;
+						if (splits[s].Date.Date > DateTime.Now.Date) break;
+						dividends[d].Value /= splits[s].Value;
+					}
 
-					return dividends;
-				}
+				return dividends;
 			}
 
 			return _fds.RequestSymbolItems(symbol, itemName);

@@ -53,13 +53,12 @@ namespace RalvaLia
 
 	/// <summary>
 	/// A source of streaming quotes and bars. The host asks for symbols with SubscribeQuotes and
-	/// SubscribeStreamingBars and receives QuoteReceived, BarReceived and HeartbeatReceived.
+	/// SubscribeStreamingBars and receives QuoteReceived and BarReceived.
 	/// </summary>
 	public abstract class StreamingDataProvider
 	{
 		public event Action<Quote> QuoteReceived;
 		public event Action<string, int, BarData> BarReceived;
-		public event Action<DateTime> HeartbeatReceived;
 
 		public IDataHost DataHost { get; private set; }
 		public IConnectionStatus ConnectionStatus { get; private set; }
@@ -157,11 +156,11 @@ namespace RalvaLia
 				handler(symbol, barInterval, new BarData { Open = open, High = high, Low = low, Close = close, Volume = volume, Timestamp = timestamp });
 		}
 
+		/// <summary>
+		/// The provider's report of the server time; the program keeps no clock of it.
+		/// </summary>
 		protected void Heartbeat(DateTime serverTime)
 		{
-			Action<DateTime> handler = HeartbeatReceived;
-			if (handler != null)
-				handler(serverTime);
 		}
 	}
 }

@@ -360,14 +360,7 @@ namespace RalvaLia
 		public PositionSize(PosSizeMode mode, double size) : this()
 		{
 			Mode = mode;
-			switch (mode)
-			{
-				case PosSizeMode.RawProfitDollar: RawProfitDollarSize = size; break;
-				case PosSizeMode.RawProfitShare: RawProfitShareSize = size; break;
-				case PosSizeMode.SharesModel: ShareSize = size; break;
-				case PosSizeMode.DollarModel: DollarSize = size; break;
-				case PosSizeMode.PctEquityModel: PctSize = size; break;
-			}
+			Size = size;
 		}
 
 		public PosSizeMode Mode { get; set; }
@@ -388,18 +381,46 @@ namespace RalvaLia
 			get { return Mode == PosSizeMode.RawProfitDollar || Mode == PosSizeMode.RawProfitShare; }
 		}
 
-		public string Text
+		public bool SharesMode
+		{
+			get { return Mode == PosSizeMode.RawProfitShare || Mode == PosSizeMode.SharesModel; }
+		}
+
+		/// <summary>
+		/// The size of the mode: dollars, shares or percent of equity per position.
+		/// </summary>
+		public double Size
 		{
 			get
 			{
 				switch (Mode)
 				{
-					case PosSizeMode.RawProfitDollar: return "Raw Profit, " + RawProfitDollarSize.ToString("C0") + " per position";
-					case PosSizeMode.RawProfitShare: return "Raw Profit, " + RawProfitShareSize.ToString("N0") + " shares per position";
-					case PosSizeMode.SharesModel: return ShareSize.ToString("N0") + " shares per position";
-					case PosSizeMode.DollarModel: return DollarSize.ToString("C0") + " per position";
-					default: return PctSize.ToString("N2") + "% of equity per position";
+					case PosSizeMode.RawProfitDollar: return RawProfitDollarSize;
+					case PosSizeMode.RawProfitShare: return RawProfitShareSize;
+					case PosSizeMode.SharesModel: return ShareSize;
+					case PosSizeMode.DollarModel: return DollarSize;
+					default: return PctSize;
 				}
+			}
+			set
+			{
+				switch (Mode)
+				{
+					case PosSizeMode.RawProfitDollar: RawProfitDollarSize = value; break;
+					case PosSizeMode.RawProfitShare: RawProfitShareSize = value; break;
+					case PosSizeMode.SharesModel: ShareSize = value; break;
+					case PosSizeMode.DollarModel: DollarSize = value; break;
+					default: PctSize = value; break;
+				}
+			}
+		}
+
+		public string Text
+		{
+			get
+			{
+				return (RawProfitMode ? "Raw Profit, " : "") + (Mode == PosSizeMode.PctEquityModel ? Size.ToString("N2") + "% of equity" :
+					SharesMode ? Size.ToString("N0") + " shares" : Size.ToString("C0")) + " per position";
 			}
 		}
 	}
@@ -488,15 +509,7 @@ namespace RalvaLia.PosSizers
 				return overrideShareSize;
 			if (price <= 0)
 				return 0;
-			double shares;
-			switch (ps.Mode)
-			{
-				case PosSizeMode.RawProfitDollar: shares = ps.RawProfitDollarSize / price; break;
-				case PosSizeMode.RawProfitShare: shares = ps.RawProfitShareSize; break;
-				case PosSizeMode.SharesModel: shares = ps.ShareSize; break;
-				case PosSizeMode.DollarModel: shares = ps.DollarSize / price; break;
-				default: shares = equity * ps.PctSize / 100 / price; break;
-			}
+			double shares = ps.Mode == PosSizeMode.PctEquityModel ? equity * ps.Size / 100 / price : ps.SharesMode ? ps.Size : ps.Size / price;
 			return Math.Floor(shares / lot) * lot;
 		}
 	}

@@ -20,7 +20,8 @@ namespace Tellevex.Kali.Common.Service
 	}
 
 	/// <summary>
-	/// A call to a service: its input, and what to do with the result when the service completes it.
+	/// A call to a service (its input is not kept: no caller reads it), and what to do with the result
+	/// when the service completes it.
 	/// </summary>
 	public class Request<TIn, TOut>
 	{
@@ -28,11 +29,8 @@ namespace Tellevex.Kali.Common.Service
 
 		public Request(TIn input, Action<TOut> complete)
 		{
-			Input = input;
 			_complete = complete;
 		}
-
-		public TIn Input { get; private set; }
 
 		public void Invoke(IService<TIn, TOut> service)
 		{

@@ -307,8 +307,6 @@ namespace StubServer
 		{
 			switch( q.Path )
 			{
-				case "/_stub/ping":
-					return new Resp( 200, "ok" );
 				case "/_stub/user":
 					Broker.AddUser( q[ "name" ], q[ "password" ] );
 					return new Resp( 200, "ok" );

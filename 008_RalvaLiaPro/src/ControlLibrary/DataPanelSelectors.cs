@@ -188,23 +188,11 @@ namespace ControlLibrary
 			}
 		}
 
-		private static double SizeOf(PositionSize ps)
-		{
-			switch (ps.Mode)
-			{
-				case PosSizeMode.RawProfitDollar: return ps.RawProfitDollarSize;
-				case PosSizeMode.RawProfitShare: return ps.RawProfitShareSize;
-				case PosSizeMode.SharesModel: return ps.ShareSize;
-				case PosSizeMode.DollarModel: return ps.DollarSize;
-				default: return ps.PctSize;
-			}
-		}
-
 		private void ShowSize()
 		{
 			showing = true;
 			cmbMode.SelectedIndex = (int)positionSize.Mode;
-			numSize.Value = (decimal)Math.Min(SizeOf(positionSize), (double)numSize.Maximum);
+			numSize.Value = (decimal)Math.Min(positionSize.Size, (double)numSize.Maximum);
 			numCapital.Value = (decimal)Math.Min(positionSize.StartingCapital, (double)numCapital.Maximum);
 			pnlCapital.Visible = !positionSize.RawProfitMode;
 			showing = false;
@@ -216,7 +204,7 @@ namespace ControlLibrary
 				return;
 			PosSizeMode mode = (PosSizeMode)cmbMode.SelectedIndex;
 			// a new mode starts from its own size, the other fields from the sizing before
-			PositionSize ps = new PositionSize(mode, sender == cmbMode ? SizeOf(new PositionSize { Mode = mode }) : (double)numSize.Value);
+			PositionSize ps = new PositionSize(mode, sender == cmbMode ? new PositionSize { Mode = mode }.Size : (double)numSize.Value);
 			ps.StartingCapital = (double)numCapital.Value;
 			ps.MarginFactor = positionSize.MarginFactor;
 			PositionSize = ps;

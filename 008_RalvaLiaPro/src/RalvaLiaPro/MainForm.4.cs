@@ -36,9 +36,6 @@ namespace RalvaLiaPro
 		/// window.
 		/// </summary>
 		private static List<MainForm> openForms = new List<MainForm>();
-		/// <summary>
-		/// Built once when the type initializes and shared by all instances.
-		/// </summary>
 		private static int firstCounter = 0;
 		private static int secondCounter = 0;
 

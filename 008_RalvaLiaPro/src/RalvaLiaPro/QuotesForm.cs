@@ -5,8 +5,8 @@ using RalvaLia;
 namespace RalvaLiaPro
 {
 	/// <summary>
-	/// A quotes window: symbols with their last streaming quote, and the alerts watched on them.
-	/// Its auto-trading mode says what becomes of those alerts.
+	/// A quotes window: symbols with their last streaming quote, and the alert added for each shown
+	/// in its row; the title shows the auto-trading mode set on it.
 	/// </summary>
 	public partial class QuotesForm : ListWindow
 	{

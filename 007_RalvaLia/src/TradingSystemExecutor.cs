@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.Linq;
 using RalvaLia.ChartControl;
 using RalvaLia.PosSizers;
 
@@ -76,6 +77,7 @@ namespace RalvaLia
 		public event EventHandler<LoadSymbolFromDataSetEventArgs> ExternalSymbolFromDataSetRequested;
 		public event EventHandler<WSExceptionEventArgs> WealthScriptException;
 		public event EventHandler<TrendLineEventArgs> TrendlineGetValue;
+		public event Action<string> DebugLine;
 
 		/// <summary>
 		/// The executor's check value for the main window's watchdog, by the main window's own
@@ -98,6 +100,28 @@ namespace RalvaLia
 				DateTime now = DateTime.Now;
 				return now.Add(new TimeSpan(now.Day, now.Hour, now.Minute, now.Second)).ToOADate();
 			}
+		}
+
+		// A script's requests: another symbol's bars (from the script's data source, or from a
+		// named data set), a drawn line's value, a debug line.
+		internal Bars LoadExternalSymbol(LoadSymbolEventArgs e)
+		{
+			if (e is LoadSymbolFromDataSetEventArgs)
+				ExternalSymbolFromDataSetRequested?.Invoke(this, (LoadSymbolFromDataSetEventArgs)e);
+			else
+				ExternalSymbolRequested?.Invoke(this, e);
+			return e.Bars;
+		}
+
+		internal double TrendLineValue(TrendLineEventArgs e)
+		{
+			TrendlineGetValue?.Invoke(this, e);
+			return e.Value;
+		}
+
+		internal void PrintDebug(string line)
+		{
+			DebugLine?.Invoke(line);
 		}
 
 		/// <summary>
@@ -154,9 +178,9 @@ namespace RalvaLia
 				return;
 			}
 			Strategy = strategy;
+			ws.executor = this;
 			if (!appendPositions)
 				MasterPositions.Clear();
-			double equity = PosSize.StartingCapital;
 			foreach (Bars bars in barsList)
 			{
 				try
@@ -174,11 +198,12 @@ namespace RalvaLia
 				{
 					if (ApplyWFODateRange && (p.EntryDate < WFOStartDate || p.EntryDate > WFOEndDate))
 						continue;
-					if (p.Shares == 0)
-						p.Shares = PositionSizer.CalcShares(PosSize, p.EntryPrice, equity, OverrideShareSize, RoundLots ? 100 : RoundLots50 ? 50 : 1);
 					MasterPositions.Add(p);
 				}
 			}
+			// in entry order, each on the starting capital plus the profit of the positions closed before it
+			foreach (Position p in MasterPositions.Where(p => p.Shares == 0).OrderBy(p => p.EntryDate).ToList())
+				p.Shares = PositionSizer.CalcShares(PosSize, p.EntryPrice, PosSize.StartingCapital + MasterPositions.Where(c => !c.Active && c.Bars.Date[c.ExitBar] < p.EntryDate).Sum(c => c.Profit), OverrideShareSize, RoundLots ? 100 : RoundLots50 ? 50 : 1);
 			Performance = new SystemPerformance(PosSize, barsList, MasterPositions);
 		}
 	}
@@ -335,14 +360,7 @@ namespace RalvaLia
 		public PositionSize(PosSizeMode mode, double size) : this()
 		{
 			Mode = mode;
-			switch (mode)
-			{
-				case PosSizeMode.RawProfitDollar: RawProfitDollarSize = size; break;
-				case PosSizeMode.RawProfitShare: RawProfitShareSize = size; break;
-				case PosSizeMode.SharesModel: ShareSize = size; break;
-				case PosSizeMode.DollarModel: DollarSize = size; break;
-				case PosSizeMode.PctEquityModel: PctSize = size; break;
-			}
+			Size = size;
 		}
 
 		public PosSizeMode Mode { get; set; }
@@ -363,18 +381,46 @@ namespace RalvaLia
 			get { return Mode == PosSizeMode.RawProfitDollar || Mode == PosSizeMode.RawProfitShare; }
 		}
 
-		public string Text
+		public bool SharesMode
+		{
+			get { return Mode == PosSizeMode.RawProfitShare || Mode == PosSizeMode.SharesModel; }
+		}
+
+		/// <summary>
+		/// The size of the mode: dollars, shares or percent of equity per position.
+		/// </summary>
+		public double Size
 		{
 			get
 			{
 				switch (Mode)
 				{
-					case PosSizeMode.RawProfitDollar: return "Raw Profit, " + RawProfitDollarSize.ToString("C0") + " per position";
-					case PosSizeMode.RawProfitShare: return "Raw Profit, " + RawProfitShareSize.ToString("N0") + " shares per position";
-					case PosSizeMode.SharesModel: return ShareSize.ToString("N0") + " shares per position";
-					case PosSizeMode.DollarModel: return DollarSize.ToString("C0") + " per position";
-					default: return PctSize.ToString("N2") + "% of equity per position";
+					case PosSizeMode.RawProfitDollar: return RawProfitDollarSize;
+					case PosSizeMode.RawProfitShare: return RawProfitShareSize;
+					case PosSizeMode.SharesModel: return ShareSize;
+					case PosSizeMode.DollarModel: return DollarSize;
+					default: return PctSize;
 				}
+			}
+			set
+			{
+				switch (Mode)
+				{
+					case PosSizeMode.RawProfitDollar: RawProfitDollarSize = value; break;
+					case PosSizeMode.RawProfitShare: RawProfitShareSize = value; break;
+					case PosSizeMode.SharesModel: ShareSize = value; break;
+					case PosSizeMode.DollarModel: DollarSize = value; break;
+					default: PctSize = value; break;
+				}
+			}
+		}
+
+		public string Text
+		{
+			get
+			{
+				return (RawProfitMode ? "Raw Profit, " : "") + (Mode == PosSizeMode.PctEquityModel ? Size.ToString("N2") + "% of equity" :
+					SharesMode ? Size.ToString("N0") + " shares" : Size.ToString("C0")) + " per position";
 			}
 		}
 	}
@@ -463,15 +509,7 @@ namespace RalvaLia.PosSizers
 				return overrideShareSize;
 			if (price <= 0)
 				return 0;
-			double shares;
-			switch (ps.Mode)
-			{
-				case PosSizeMode.RawProfitDollar: shares = ps.RawProfitDollarSize / price; break;
-				case PosSizeMode.RawProfitShare: shares = ps.RawProfitShareSize; break;
-				case PosSizeMode.SharesModel: shares = ps.ShareSize; break;
-				case PosSizeMode.DollarModel: shares = ps.DollarSize / price; break;
-				default: shares = equity * ps.PctSize / 100 / price; break;
-			}
+			double shares = ps.Mode == PosSizeMode.PctEquityModel ? equity * ps.Size / 100 / price : ps.SharesMode ? ps.Size : ps.Size / price;
 			return Math.Floor(shares / lot) * lot;
 		}
 	}

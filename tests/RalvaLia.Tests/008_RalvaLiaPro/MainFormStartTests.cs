@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using ControlLibrary;
 using RalvaLiaPro;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -66,16 +67,6 @@ namespace RalvaLia.Tests
 						c.NeedSave = false;	// closed without the question
 					form.Close();
 				}));
-		}
-
-		static IEnumerable<Control> All(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				yield return c;
-				foreach (Control child in All(c))
-					yield return child;
-			}
 		}
 	}
 

@@ -96,7 +96,7 @@ namespace RalvaLia
 				item.SubItems.Add(Value(name, performance).ToString(GetFormatCode(name)));
 		}
 
-		private static double Value(string metric, SystemPerformance performance)
+		public static double Value(string metric, SystemPerformance performance)
 		{
 			SystemResults r = performance.Results;
 			int trades = r.Positions.Count;

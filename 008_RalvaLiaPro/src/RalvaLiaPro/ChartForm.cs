@@ -516,19 +516,15 @@ namespace RalvaLiaPro
 		/// </summary>
 		public void Print()
 		{
-			DataObject data = new DataObject();
-			data.SetData(PrintReport.fmtBaseTitle.Name, MainModule.Instance.AuthProvider.ApplicationName);
-			data.SetData(PrintReport.fmtTitle.Name, Text);
-			data.SetData(PrintReport.fmtSymbol.Name, Symbol);
-			data.SetData(PrintReport.fmtStrategy.Name, strategy == null ? "" : strategy.Name ?? "");
 			using (Bitmap bmp = new Bitmap(Math.Max(1, chart.Width), Math.Max(1, chart.Height)))
 			{
 				chart.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
-				data.SetData(PrintReport.fmtGraphic.Name, bmp);
-				PrintReport report = new PrintReport(data, strategy != null);
-				report.ShowPrintDialog = !MainModule.Instance.Settings.Get("HidePrintDialog", false);
-				report.ShowPrintPreview = !MainModule.Instance.Settings.Get("HidePrintPreview", false);
-				report.PrintGraphicReport(MyMainForm == null ? null : MyMainForm.DefaultPageSettings);
+				MainModule.Instance.PrintReport(Text, strategy != null, MyMainForm, data =>
+				{
+					data.SetData(PrintReport.fmtSymbol.Name, Symbol);
+					data.SetData(PrintReport.fmtStrategy.Name, strategy == null ? "" : strategy.Name ?? "");
+					data.SetData(PrintReport.fmtGraphic.Name, bmp);
+				});
 			}
 		}
 		#endregion

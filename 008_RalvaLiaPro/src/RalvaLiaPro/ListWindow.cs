@@ -45,14 +45,7 @@ namespace RalvaLiaPro
 
 		public void Print()
 		{
-			DataObject data = new DataObject();
-			data.SetData(PrintReport.fmtBaseTitle.Name, MainModule.Instance.AuthProvider.ApplicationName);
-			data.SetData(PrintReport.fmtTitle.Name, Text);
-			data.SetData(PrintReport.fmtListView.Name, list);
-			PrintReport report = new PrintReport(data, false);
-			report.ShowPrintDialog = !MainModule.Instance.Settings.Get("HidePrintDialog", false);
-			report.ShowPrintPreview = !MainModule.Instance.Settings.Get("HidePrintPreview", false);
-			report.PrintGraphicReport(MyMainForm == null ? null : MyMainForm.DefaultPageSettings);
+			MainModule.Instance.PrintReport(Text, false, MyMainForm, data => data.SetData(PrintReport.fmtListView.Name, list));
 		}
 	}
 }

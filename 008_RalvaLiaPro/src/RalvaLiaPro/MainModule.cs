@@ -258,6 +258,22 @@ namespace RalvaLiaPro
 		}
 
 		/// <summary>
+		/// Prints a report: the program's name and the title over what fill adds, with the print
+		/// dialog and preview unless the settings hide them, on the main window's page settings.
+		/// </summary>
+		public void PrintReport(string title, bool hypothetical, MainForm mainForm, Action<DataObject> fill)
+		{
+			DataObject data = new DataObject();
+			data.SetData(RalvaLia.PrintReport.fmtBaseTitle.Name, AuthProvider.ApplicationName);
+			data.SetData(RalvaLia.PrintReport.fmtTitle.Name, title);
+			fill(data);
+			RalvaLia.PrintReport report = new RalvaLia.PrintReport(data, hypothetical);
+			report.ShowPrintDialog = !Settings.Get("HidePrintDialog", false);
+			report.ShowPrintPreview = !Settings.Get("HidePrintPreview", false);
+			report.PrintGraphicReport(mainForm == null ? null : mainForm.DefaultPageSettings);
+		}
+
+		/// <summary>
 		/// An account number in the form it is stored in the settings.
 		/// </summary>
 		public string method_9(string account)

@@ -18,6 +18,7 @@ namespace RalvaLiaPro
 		private bool activating;
 		private BarDataRange dataRange = new BarDataRange();
 		private PositionSize positionSize = new PositionSize();
+		private readonly BasicScorecard scorecard = new BasicScorecard();
 
 		public StrategyRanking()
 			: base("Strategy Ranking", "Strategy", "Rank", "Net Profit", "Profit per Year", "Trades", "Win Rate %")
@@ -129,12 +130,10 @@ namespace RalvaLiaPro
 					item.SubItems[1].Text = ex.Message;
 					continue;
 				}
-				SystemResults r = executor.Performance.Results;
-				item.SubItems[2].Text = r.NetProfit.ToString("C2");
-				item.SubItems[3].Text = r.AverageProfitAcrossTotalTimeSpan.ToString("C2");
-				item.SubItems[4].Text = r.Positions.Count.ToString();
-				item.SubItems[5].Text = r.Positions.Count == 0 ? "" : (r.Positions.Count(p => p.Profit > 0) * 100.0 / r.Positions.Count).ToString("N2");
-				item.SubItems[1].Tag = r.NetProfit;
+				// the columns after the rank are metrics of the basic scorecard
+				for (int i = 2; i < item.SubItems.Count; i++)
+					item.SubItems[i].Text = BasicScorecard.Value(list.Columns[i].Text, executor.Performance).ToString(scorecard.GetFormatCode(list.Columns[i].Text));
+				item.SubItems[1].Tag = executor.Performance.Results.NetProfit;
 				ranked.Add(item);
 			}
 			ranked.Sort((a, b) => ((double)b.SubItems[1].Tag).CompareTo((double)a.SubItems[1].Tag));

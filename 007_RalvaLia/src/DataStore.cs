@@ -109,13 +109,14 @@ namespace RalvaLia
 	/// <summary>
 	/// Reads a data source's bars of one symbol from its provider's store, limited to StartDate ..
 	/// EndDate and to the last MaxBars bars (0: all). With on-demand updates on, bars missing
-	/// from the store or not up to today are first requested from the provider (once per symbol
-	/// and scale in a session). Bars of another scale than the data source's are read at that
+	/// from the store, not up to today or starting after the start wanted are first requested
+	/// from the provider; in a session, a symbol and scale is asked again only for an earlier
+	/// start than asked before. Bars of another scale than the data source's are read at that
 	/// scale, or made from the data source's bars when those convert to it.
 	/// </summary>
 	public partial class BarsLoader
 	{
-		private static readonly HashSet<string> updated = new HashSet<string>();
+		private static readonly Dictionary<string, DateTime> requestedFrom = new Dictionary<string, DateTime>();
 
 		public BarDataScale BarDataScale { get; set; }
 		public DateTime StartDate { get; set; } = DateTime.MinValue;
@@ -142,11 +143,14 @@ namespace RalvaLia
 			BarFile.Read(bars, ds.Provider.DataStore.FileNameForBars(bars));
 			IDataHost host = ds.Provider.DataHost;
 			string key = ds.Provider.GetType().Name + "|" + scale.Scale + scale.BarInterval + "|" + symbol;
-			if (!scale.Equals(ds.BarDataScale) || host == null || !host.OnDemandUpdateEnabled || (bars.Count > 0 && bars.Date[bars.Count - 1] >= DateTime.Today) || !updated.Add(key))
-				return bars;
 			DateTime start = StartDate != DateTime.MinValue ? StartDate : DateTime.Today.AddYears(scale.IsIntraday ? 0 : -10).AddDays(scale.IsIntraday ? -30 : 0);
+			DateTime from;
+			bool asked = requestedFrom.TryGetValue(key, out from) ? from <= start : bars.Count > 0 && bars.Date[bars.Count - 1] >= DateTime.Today && bars.Date[0] <= start;
+			if (!scale.Equals(ds.BarDataScale) || host == null || !host.OnDemandUpdateEnabled || asked)
+				return bars;
 			if (bars.Count > 0 && bars.Date[0] < start)
 				start = bars.Date[0];
+			requestedFrom[key] = start;
 			Bars requested = ds.Provider.RequestData(ds, symbol, start, DateTime.Now);
 			return requested ?? bars;
 		}

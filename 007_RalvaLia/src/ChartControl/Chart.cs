@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Windows.Forms;
 using RalvaLia.ChartStyles;
 
@@ -24,6 +25,7 @@ namespace RalvaLia.ChartControl
 
 		public static Type TypeOfObjectToDraw { get; set; }
 		public static bool DisplayCrossHair { get; set; }
+		public static DrawingObjectManager DrawingManager { get; set; } = new DrawingObjectManager();
 
 		public ChartRenderer Renderer { get; private set; }
 		public Bars Bars { get; set; }
@@ -216,11 +218,84 @@ namespace RalvaLia.ChartControl
 	}
 
 	/// <summary>
-	/// Keeps the drawing objects of the charts under RootPath.
+	/// Keeps the objects drawn on the charts, per symbol: under RootPath, in the text file
+	/// DrawingObjects/&lt;symbol&gt;.txt (in memory only while RootPath is not set), one line per
+	/// object with its type, its name and its two points as date and price, written when they
+	/// change. So an object shows again on any bars of the symbol that hold its dates.
 	/// </summary>
 	public partial class DrawingObjectManager
 	{
+		private const string DateFormat = "yyyyMMddHHmmss";
+		private readonly Dictionary<string, List<string>> lines = new Dictionary<string, List<string>>();
+
 		public string RootPath { get; set; }
+
+		public List<DrawingObject> Load(Bars bars)
+		{
+			List<DrawingObject> list = new List<DrawingObject>();
+			CultureInfo ci = CultureInfo.InvariantCulture;
+			foreach (string line in LinesOf(bars.Symbol))
+			{
+				string[] f = line.Split('\t');
+				Type type = Type.GetType(f[0]);
+				int bar1 = BarAt(bars, DateTime.ParseExact(f[2], DateFormat, ci)), bar2 = BarAt(bars, DateTime.ParseExact(f[4], DateFormat, ci));
+				if (type == null || bar1 < 0 || bar2 < 0)
+					continue;
+				DrawingObject d = (DrawingObject)Activator.CreateInstance(type);
+				d.Name = f[1];
+				d.Place(bar1, double.Parse(f[3], ci), bar2, double.Parse(f[5], ci));
+				list.Add(d);
+			}
+			return list;
+		}
+
+		// the object placed from (bar1, price1) to (bar2, price2) on the bars
+		public void Add(Bars bars, DrawingObject d, int bar1, double price1, int bar2, double price2)
+		{
+			CultureInfo ci = CultureInfo.InvariantCulture;
+			Func<int, string> date = bar => bars.Date[Math.Max(0, Math.Min(bars.Count - 1, bar))].ToString(DateFormat, ci);
+			LinesOf(bars.Symbol).Add(string.Join("\t", d.GetType().FullName + ", " + d.GetType().Assembly.GetName().Name, d.Name,
+				date(bar1), price1.ToString("R", ci), date(bar2), price2.ToString("R", ci)));
+			Write(bars.Symbol);
+		}
+
+		public void Clear(string symbol)
+		{
+			LinesOf(symbol).Clear();
+			Write(symbol);
+		}
+
+		// the last bar at or before the date; -1 before the first bar
+		private static int BarAt(Bars bars, DateTime date)
+		{
+			int i = bars.Date.BinarySearch(date);
+			return i >= 0 ? i : ~i - 1;
+		}
+
+		private string FileName(string symbol)
+		{
+			return RootPath == null ? null : Path.Combine(RootPath, "DrawingObjects", SymbolFileNameConverter.SymbolToFileName(symbol) + ".txt");
+		}
+
+		private List<string> LinesOf(string symbol)
+		{
+			List<string> list;
+			if (!lines.TryGetValue(symbol, out list))
+			{
+				string file = FileName(symbol);
+				lines[symbol] = list = file != null && File.Exists(file) ? new List<string>(File.ReadAllLines(file)) : new List<string>();
+			}
+			return list;
+		}
+
+		private void Write(string symbol)
+		{
+			string file = FileName(symbol);
+			if (file == null)
+				return;
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllLines(file, lines[symbol]);
+		}
 	}
 
 	/// <summary>

@@ -8,12 +8,13 @@ namespace RalvaLia.ChartControl
 	/// <summary>
 	/// Drawing with the mouse: while a drawing tool is chosen (TypeOfObjectToDraw), pressing the
 	/// left button in the price pane starts an object of that type and dragging places its end;
-	/// releasing it adds the object and ends the tool's use. The objects belong to the symbol and
-	/// scale of the bars they were drawn on, and show again with them.
+	/// releasing it adds the object and ends the tool's use. The objects belong to the symbol of
+	/// the bars they were drawn on, and show again with its bars (DrawingManager keeps them).
 	/// </summary>
 	public partial class Chart
 	{
-		private readonly Dictionary<string, List<DrawingObject>> drawings = new Dictionary<string, List<DrawingObject>>();
+		private Bars drawingsBars;
+		private List<DrawingObject> drawings = new List<DrawingObject>();
 		private DrawingObject drawing;
 		private int drawBar;
 		private double drawPrice;
@@ -38,11 +39,19 @@ namespace RalvaLia.ChartControl
 
 		private List<DrawingObject> DrawingsOf(Bars bars)
 		{
-			string key = bars == null ? "" : bars.Symbol + " " + bars.Scale + bars.BarInterval;
-			List<DrawingObject> list;
-			if (!drawings.TryGetValue(key, out list))
-				drawings[key] = list = new List<DrawingObject>();
-			return list;
+			if (bars != drawingsBars)
+			{
+				drawingsBars = bars;
+				drawings = bars == null ? new List<DrawingObject>() : DrawingManager.Load(bars);
+			}
+			return drawings;
+		}
+
+		public void ClearDrawingObjects()
+		{
+			DrawingObjects.Clear();
+			if (Bars != null)
+				DrawingManager.Clear(Bars.Symbol);
 		}
 
 		private bool MoveDrawing(Point p)
@@ -58,6 +67,7 @@ namespace RalvaLia.ChartControl
 			base.OnMouseUp(e);
 			if (!MoveDrawing(e.Location))
 				return;
+			DrawingManager.Add(Bars, drawing, drawBar, drawPrice, Renderer.Bar(e.X), Renderer.Price(e.Y));
 			drawing = null;
 			TypeOfObjectToDraw = null;
 			Invalidate();

@@ -479,7 +479,7 @@ namespace RalvaLiaPro
 
 		public void ClearDrawingObjects()
 		{
-			chart.DrawingObjects.Clear();
+			chart.ClearDrawingObjects();
 			RefreshChart();
 		}
 

@@ -25,7 +25,7 @@ namespace RalvaLiaPro
         {
             ToolStripMenuItem s = sender as ToolStripMenuItem;
             QuotesForm qf = (QuotesForm)s.Tag;
-            qf.BringToFront();
+            qf.Activate();
             qf.WindowState = FormWindowState.Normal;
         }
 

@@ -354,6 +354,7 @@ namespace RalvaLiaPro
 	using System.Collections.Generic;
 	using System.Drawing;
 	using System.IO;
+	using System.Linq;
 	using System.Reflection;
 	using Dratefen.Components;
 	using RalvaLia;
@@ -373,6 +374,7 @@ namespace RalvaLiaPro
 		private System.Windows.Forms.Timer timerStreamingTick;
 		private System.Windows.Forms.Timer timerTree;
 		private System.Windows.Forms.Timer timer_2;
+		private Form activatedChild;	// the child the last MdiChildActivate was for
 
 		internal static MainForm SharedMainForm { get; set; }
 		internal bool QuickSwitch { get; set; }
@@ -446,8 +448,21 @@ namespace RalvaLiaPro
 		{
 			ToolStripMenuItem s = sender as ToolStripMenuItem;
 			ChartForm cf = (ChartForm)s.Tag;
-			cf.BringToFront();
+			cf.Activate();
 			cf.WindowState = FormWindowState.Normal;
+		}
+
+		// Mono raises MdiChildActivate only from Form.Activate (and Show): a child it brings forward
+		// itself (a click in it, its title bar, the Window menu, the next child when one closes)
+		// raises only the child's Activated. Then the child is activated once more, so that
+		// MdiChildActivate runs as it does on Windows.
+		private void MdiChild_Activated(object sender, EventArgs e)
+		{
+			BeginInvoke(new Action(() =>
+			{
+				if (ActiveMdiChild == sender && activatedChild != sender)
+					ActiveMdiChild.Activate();
+			}));
 		}
 
 		// After a scale change the range selector shows the active chart's range again.
@@ -638,7 +653,7 @@ namespace RalvaLiaPro
 
 			components = new System.ComponentModel.Container();
 			SuspendLayout();
-			drawingObjectManager = new DrawingObjectManager();
+			Chart.DrawingManager = drawingObjectManager = new DrawingObjectManager();
 			assemblyLoader = new AssemblyLoader();
 			assemblyLoader.BaseClass = "ChartStyle";
 			streamingQuoteManager = new RalvaLia.StreamingQuoteManager();
@@ -878,7 +893,10 @@ namespace RalvaLiaPro
 			ClientSize = new Size(1000, 700);
 			Text = "RalvaLia Pro";
 			Load += MainForm_Load;
+			FormClosing += (s, e) => MainModule.Instance.SaveSettings();	// the settings changed in the session are kept (Application.Exit raises no FormClosed under Mono)
 			MdiChildActivate += MainForm_MdiChildActivate;
+			MdiChildActivate += (s, e) => activatedChild = ActiveMdiChild;
+			Controls.OfType<MdiClient>().Single().ControlAdded += (s, e) => ((Form)e.Control).Activated += MdiChild_Activated;
 			ResumeLayout(false);
 			PerformLayout();
 		}

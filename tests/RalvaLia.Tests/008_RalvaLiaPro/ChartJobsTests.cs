@@ -80,38 +80,59 @@ namespace RalvaLia.Tests
 			Assert.Equal("AA - Dow 30 Daily many | MSFT - Dow 30 Daily many, linked: MSFT - Dow 30 Daily many | Market Indexes MSFT | ZZTOP - Market Indexes Daily 0 ZZTOP", shown);
 		}
 
-		[Fact]
-		public void P3_ChartToolbarChangesTheActiveChartAndDrawsATrendLineWithTheMouse()
+		// the one line drawn on the chart, by its name and its points' dates and prices
+		static string Line(Chart chart)
 		{
-			string set = (string)run.Ui(f =>
+			TrendLine l = (TrendLine)chart.DrawingObjects.Single();
+			return l.Name + " " + chart.Bars.Date[l.Bar1] + " " + l.Price1 + " " + chart.Bars.Date[l.Bar2] + " " + l.Price2;
+		}
+
+		[Fact]
+		public void P3_ChartToolbarChangesTheActiveChartAndDrawsATrendLineWithTheMouseKeptForTheNextStart()
+		{
+			string[] r = ProgramFixture.NextStart(run =>
 			{
-				ChartForm a = Pick(f, 0, "AA");
-				foreach (string b in new[] { "btnLineChart", "btnLog", "btnIncreaseSpacing", "btnIncreaseSpacing", "btnLabelsVisible", "btnStatusBarVisible", "btnCrossHair" })
-					Click(f, b);
-				string toolbar = a.ChartStyle.GetType().Name + " log " + a.Renderer.LogScale + " spacing " + a.Renderer.BarSpacing + " labels " + a.Renderer.IndicatorLabelsVisible +
-					" panels " + a.StatusPanelsVisible + " cross " + Chart.DisplayCrossHair;
-				Click(f, "btnRestoreSpacing");
-				Get<ToolStrip>(f, "toolbarDrawing").Items.OfType<ToolStripButton>().Single(b => b.Text == "Trend Line").PerformClick();
-				return toolbar + " | tool " + Chart.TypeOfObjectToDraw.Name + " cross " + Chart.DisplayCrossHair + " spacing " + a.Renderer.BarSpacing;
-			});
-			Thread.Sleep(500);	// the chart is painted
-			string drawn = (string)run.Ui(f =>
+				string set = (string)run.Ui(f =>
+				{
+					ChartForm a = Pick(f, 0, "AA");
+					foreach (string b in new[] { "btnLineChart", "btnLog", "btnIncreaseSpacing", "btnIncreaseSpacing", "btnLabelsVisible", "btnStatusBarVisible", "btnCrossHair" })
+						Click(f, b);
+					string toolbar = a.ChartStyle.GetType().Name + " log " + a.Renderer.LogScale + " spacing " + a.Renderer.BarSpacing + " labels " + a.Renderer.IndicatorLabelsVisible +
+						" panels " + a.StatusPanelsVisible + " cross " + Chart.DisplayCrossHair;
+					Click(f, "btnRestoreSpacing");
+					Get<ToolStrip>(f, "toolbarDrawing").Items.OfType<ToolStripButton>().Single(b => b.Text == "Trend Line").PerformClick();
+					return toolbar + " | tool " + Chart.TypeOfObjectToDraw.Name + " cross " + Chart.DisplayCrossHair + " spacing " + a.Renderer.BarSpacing;
+				});
+				Thread.Sleep(500);	// the chart is painted
+				string drawn = (string)run.Ui(f =>
+				{
+					Chart chart = Get<Chart>(f.ActiveChartWindow, "chart");
+					foreach (string m in new[] { "OnMouseDown", "OnMouseMove", "OnMouseUp" })
+						typeof(Chart).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] {
+							new MouseEventArgs(MouseButtons.Left, 1, m == "OnMouseDown" ? 100 : 300, m == "OnMouseDown" ? 200 : 50, 0) });
+					TrendLine line = (TrendLine)chart.DrawingObjects.Single();
+					string s = "line up " + (line.Price2 > line.Price1 && line.Bar2 > line.Bar1) + " tool " + (Chart.TypeOfObjectToDraw != null || Get<ToolStrip>(f, "toolbarDrawing").Items.OfType<ToolStripButton>().Any(b => b.Checked));
+					Go(f, "KO");	// the line belongs to AA's chart
+					s += " KO " + chart.DrawingObjects.Count;
+					Go(f, "AA");
+					s += " AA " + chart.DrawingObjects.Count;
+					return s + " | " + Line(chart);
+				});
+				return set + " || " + drawn;
+			}, run => (string)run.Ui(f =>
 			{
-				Chart chart = Get<Chart>(f.ActiveChartWindow, "chart");
-				foreach (string m in new[] { "OnMouseDown", "OnMouseMove", "OnMouseUp" })
-					typeof(Chart).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] {
-						new MouseEventArgs(MouseButtons.Left, 1, m == "OnMouseDown" ? 100 : 300, m == "OnMouseDown" ? 200 : 50, 0) });
-				TrendLine line = (TrendLine)chart.DrawingObjects.Single();
-				string s = "line up " + (line.Price2 > line.Price1 && line.Bar2 > line.Bar1) + " tool " + (Chart.TypeOfObjectToDraw != null || Get<ToolStrip>(f, "toolbarDrawing").Items.OfType<ToolStripButton>().Any(b => b.Checked));
-				Go(f, "KO");	// the line belongs to AA's chart
-				s += " KO " + chart.DrawingObjects.Count;
-				Go(f, "AA");
-				s += " AA " + chart.DrawingObjects.Count;
+				// the line is drawn again on AA after the new start, until it is cleared
+				Chart chart = Get<Chart>(Pick(f, 0, "AA"), "chart");
+				string kept = Line(chart);
 				Click(f, "btnClearDrawingObjects");
-				return s + " | " + chart.DrawingObjects.Count;
-			});
-			Assert.Equal("LineChartStyle log True spacing 8 labels False panels False cross True | tool TrendLine cross False spacing 6", set);
-			Assert.Equal("line up True tool False KO 0 AA 1 | 0", drawn);
+				Go(f, "KO");
+				Go(f, "AA");
+				return kept + " | " + chart.DrawingObjects.Count;
+			}));
+			string[] first = r[0].Split(new[] { " || " }, StringSplitOptions.None);
+			Assert.Equal("LineChartStyle log True spacing 8 labels False panels False cross True | tool TrendLine cross False spacing 6", first[0]);
+			Assert.StartsWith("line up True tool False KO 0 AA 1 | ", first[1]);
+			Assert.Equal(first[1].Split('|')[1].Trim() + " | 0", r[1]);
 		}
 
 		[Fact]
@@ -122,15 +143,28 @@ namespace RalvaLia.Tests
 				ChartForm a = Pick(f, 0, "AA");
 				Get<ComboBox>(Get<ScaleSelecter>(f, "scale"), "cmbScale").SelectedIndex = 2;	// Weekly
 				string weekly = a.BarDataScale.Scale + " " + a.Bars.Scale + " " + (a.Bars.Count > 250 && a.Bars.Count < 270);
+				NumericUpDown years = Get<NumericUpDown>(Get<BarDataRangeSelecter>(f, "dataRange"), "numValue");
+				years.Value = 8;	// a longer range than the 5 years loaded is fetched
+				weekly += " " + (a.Bars.Count > 400);
+				years.Value = 5;
 				Get<ComboBox>(Get<BarDataRangeSelecter>(f, "dataRange"), "cmbRange").SelectedIndex = 1;	// the most recent 5 bars
 				Get<NumericUpDown>(Get<PositionSizeSelecter>(f, "posSize"), "numSize").Value = 1234;
 				string set = Shows(a) + " size " + a.PositionSize.RawProfitDollarSize + " " + MainModule.Instance.Executor.PosSize.RawProfitDollarSize;
 				Click(f, "mniNewChartDD");
 				Get<ComboBox>(Get<ScaleSelecter>(f, "scale"), "cmbScale").SelectedIndex = 1;	// the new chart in Daily
-				a.Activate();
-				return string.Join(" | ", weekly, set, Shows(f.ActiveChartWindow) + " panel " + f.BarDataScale.Scale + " " + Get<BarDataRangeSelecter>(f, "dataRange").DataRange.Text);
+				Go(f, "MSFT");
+				Get<ToolStripDropDownButton>(f, "dropdownCharts").DropDownItems.Cast<ToolStripItem>().Single(i => i.Tag == a).PerformClick();
+				return string.Join(" | ", weekly, set, Shows(f.ActiveChartWindow) + " panel " + Get<ComboBox>(f, "cmbSymbol").Text + " " + f.BarDataScale.Scale + " " +
+					Get<BarDataRangeSelecter>(f, "dataRange").DataRange.Text);
 			});
-			Assert.Equal("Weekly Weekly True | AA - Dow 30 Weekly 5 size 1234 1234 | AA - Dow 30 Weekly 5 panel Weekly Most Recent 5 Bars", shown);
+			Assert.Equal("Weekly Weekly True True | AA - Dow 30 Weekly 5 size 1234 1234 | AA - Dow 30 Weekly 5 panel AA Weekly Most Recent 5 Bars", shown);
+			// the Window menu's entry brings the chart forward (Mono raises no MdiChildActivate there)
+			run.Ui(f =>
+			{
+				Get<ToolStripMenuItem>(f, "mniWindow").DropDownItems.Cast<ToolStripItem>().Last(i => i.Text.EndsWith("MSFT - Dow 30")).PerformClick();
+				return null;
+			});
+			Assert.Equal("MSFT Daily", run.Ui(f => Get<ComboBox>(f, "cmbSymbol").Text + " " + f.BarDataScale.Scale));
 		}
 
 		[Fact]

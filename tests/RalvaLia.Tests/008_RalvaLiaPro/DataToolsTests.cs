@@ -224,10 +224,10 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
-		public void OnDemandToggleIsTheFlagTheProvidersRead()
+		public void OnDemandToggleIsTheFlagTheProvidersReadAndTheNextStartKeepsIt()
 		{
-			Assert.Equal("False False False", steps.ToggleOnDemand());
-			Assert.Equal("True True True", steps.ToggleOnDemand());
+			Func<ProgramRun, string> toggle = run => ((DataToolsRun)run.Ui(f => new DataToolsRun())).ToggleOnDemand();
+			Assert.Equal(new[] { "False False False", "True True True" }, ProgramFixture.NextStart(toggle, toggle));
 		}
 
 		[Fact]

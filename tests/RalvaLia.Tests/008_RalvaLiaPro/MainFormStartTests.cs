@@ -130,6 +130,29 @@ namespace RalvaLia.Tests
 			return _main.Join(ms);
 		}
 
+		// first in the program started as a new user's, File > Exit, then next in the program
+		// started again on the data folder the first kept: what each returned
+		internal static string[] NextStart(Func<ProgramRun, string> first, Func<ProgramRun, string> next)
+		{
+			string home = Path.Combine(Path.GetTempPath(), "ralvalia-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				string before;
+				using (ProgramFixture one = new ProgramFixture(home))
+				{
+					before = first(one.Run);
+					one.Run.Post(f => TestAccess.Get<ToolStripItem>(f, "mniExit").PerformClick());
+					Assert.True(one.Ended(30000));
+				}
+				using (ProgramFixture two = new ProgramFixture(home))
+					return new[] { before, next(two.Run) };
+			}
+			finally
+			{
+				Directory.Delete(home, true);
+			}
+		}
+
 		public void Dispose()
 		{
 			bool ended = _main == null;

@@ -82,11 +82,6 @@ namespace RalvaLia.Tests
 			});
 		}
 
-		public void Exit()
-		{
-			Main.BeginInvoke(new Action(() => Get<ToolStripItem>(Main, "mniExit").PerformClick()));
-		}
-
 		// clicks the item of the main window (or of its Workspaces menu, by text) and answers what
 		// it opens, messages in order from answers (else closed), until the click is done and as
 		// many dialogs were seen; a print preview is rendered into a page of its own, then closed.
@@ -179,28 +174,15 @@ namespace RalvaLia.Tests
 		[Fact]
 		public void P13_DefaultWorkspaceKeepsTheWindowsForTheNextStartAndExitEndsTheProgram()
 		{
-			string home = Path.Combine(Path.GetTempPath(), "ralvalia-ws-" + Guid.NewGuid().ToString("N"));
-			try
+			string[] windows = ProgramFixture.NextStart(run =>
 			{
-				string opened, reopened;
-				using (ProgramFixture first = new ProgramFixture(home))
-				{
-					CommandsRun steps = (CommandsRun)first.Run.Ui(f => new CommandsRun());
-					steps.OpenWindows();
-					opened = steps.Windows();
-					Assert.Equal("Default Workspace saved", steps.Press("mniSetDefaultWorkspace", 1));
-					steps.Exit();
-					Assert.True(first.Ended(30000));
-				}
-				using (ProgramFixture second = new ProgramFixture(home))
-					reopened = ((CommandsRun)second.Run.Ui(f => new CommandsRun())).Windows();
-				Assert.Equal("AA - Dow 30 Weekly Most Recent 5 Bars 5 | MSFT - Dow 30 Daily Most Recent 5 Bars 5 | Kept - KO Daily Most Recent 5 Bars 5 | QuotesForm", opened);
-				Assert.Equal(opened, reopened);
-			}
-			finally
-			{
-				Directory.Delete(home, true);
-			}
+				CommandsRun steps = (CommandsRun)run.Ui(f => new CommandsRun());
+				steps.OpenWindows();
+				Assert.Equal("Default Workspace saved", steps.Press("mniSetDefaultWorkspace", 1));
+				return steps.Windows();
+			}, run => ((CommandsRun)run.Ui(f => new CommandsRun())).Windows());
+			Assert.Equal("AA - Dow 30 Weekly Most Recent 5 Bars 5 | MSFT - Dow 30 Daily Most Recent 5 Bars 5 | Kept - KO Daily Most Recent 5 Bars 5 | QuotesForm", windows[0]);
+			Assert.Equal(windows[0], windows[1]);
 		}
 
 		[Fact]

@@ -454,15 +454,16 @@ namespace RalvaLiaPro
 
 		// Mono raises MdiChildActivate only from Form.Activate (and Show): a child it brings forward
 		// itself (a click in it, its title bar, the Window menu, the next child when one closes)
-		// raises only the child's Activated. Then the child is activated once more, so that
-		// MdiChildActivate runs as it does on Windows.
+		// raises only the child's Activated, and the last child's closing (sender null) nothing.
+		// Then MdiChildActivate is raised here, as on Windows.
 		private void MdiChild_Activated(object sender, EventArgs e)
 		{
-			BeginInvoke(new Action(() =>
-			{
-				if (ActiveMdiChild == sender && activatedChild != sender)
-					ActiveMdiChild.Activate();
-			}));
+			if (IsHandleCreated && !Disposing)
+				BeginInvoke(new Action(() =>
+				{
+					if (!IsDisposed && !Disposing && ActiveMdiChild == sender && activatedChild != sender)
+						OnMdiChildActivate(EventArgs.Empty);
+				}));
 		}
 
 		// After a scale change the range selector shows the active chart's range again.
@@ -896,7 +897,9 @@ namespace RalvaLiaPro
 			FormClosing += (s, e) => MainModule.Instance.SaveSettings();	// the settings changed in the session are kept (Application.Exit raises no FormClosed under Mono)
 			MdiChildActivate += MainForm_MdiChildActivate;
 			MdiChildActivate += (s, e) => activatedChild = ActiveMdiChild;
-			Controls.OfType<MdiClient>().Single().ControlAdded += (s, e) => ((Form)e.Control).Activated += MdiChild_Activated;
+			MdiClient mdiClient = Controls.OfType<MdiClient>().Single();
+			mdiClient.ControlAdded += (s, e) => ((Form)e.Control).Activated += MdiChild_Activated;
+			mdiClient.ControlRemoved += (s, e) => MdiChild_Activated(null, e);
 			ResumeLayout(false);
 			PerformLayout();
 		}

@@ -187,6 +187,12 @@ namespace RalvaLiaPro
 			get { return performance; }
 		}
 
+		// the code strategy's editor (the Edit menu acts on it), null in other windows
+		internal RichTextBox Editor
+		{
+			get { return editor; }
+		}
+
 		public string EditorCode
 		{
 			get { return editor != null ? editor.Text : strategy != null ? strategy.Code : ""; }
@@ -484,6 +490,16 @@ namespace RalvaLiaPro
 		}
 
 		/// <summary>
+		/// The chart as it is shown, printed and copied (Edit > Copy on the Chart tab).
+		/// </summary>
+		internal Bitmap ChartPicture()
+		{
+			Bitmap bmp = new Bitmap(Math.Max(1, chart.Width), Math.Max(1, chart.Height));
+			chart.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
+			return bmp;
+		}
+
+		/// <summary>
 		/// Prints the chart's picture under the program's report header (the strategy's results are
 		/// marked hypothetical), with the print dialog and preview unless the settings hide them.
 		/// </summary>
@@ -494,9 +510,8 @@ namespace RalvaLiaPro
 			data.SetData(PrintReport.fmtTitle.Name, Text);
 			data.SetData(PrintReport.fmtSymbol.Name, Symbol);
 			data.SetData(PrintReport.fmtStrategy.Name, strategy == null ? "" : strategy.Name ?? "");
-			using (Bitmap bmp = new Bitmap(Math.Max(1, chart.Width), Math.Max(1, chart.Height)))
+			using (Bitmap bmp = ChartPicture())
 			{
-				chart.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
 				data.SetData(PrintReport.fmtGraphic.Name, bmp);
 				PrintReport report = new PrintReport(data, strategy != null);
 				report.ShowPrintDialog = !MainModule.Instance.Settings.Get("HidePrintDialog", false);

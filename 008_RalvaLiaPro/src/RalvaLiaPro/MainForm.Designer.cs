@@ -679,17 +679,17 @@ namespace RalvaLiaPro
 			menuMain.MdiWindowListItem = mniWindow;
 			mniFile.DropDownItems.AddRange(new ToolStripItem[] { mniNew = Mi("&New"), mniOpenStrategy = Mi("&Open Strategy...", mniOpenStrategy_Click),
 				mniOpenWorkspace = Mi("Open &Workspace...", mniLoadWorkSpace_Click), mniSaveStrategy = Mi("&Save Strategy", mniSaveStrategy_Click), mniSaveStrategyAs = Mi("Save Strategy &As...", mniSaveStrategyAs_Click),
-				mniClose = Mi("&Close"), sepPreferences = Sep(), mniPrint = Mi("&Print...", mniPrint_Click), mniPreferences2 = Mi("Pre&ferences..."),
-				mniLogin = Mi("&Log In"), sepExit = Sep(), mniExit = Mi("E&xit", mniExit_Click) });
+				mniClose = Mi("&Close", mniClose_Click), sepPreferences = Sep(), mniPrint = Mi("&Print...", mniPrint_Click), mniPreferences2 = Mi("Pre&ferences..."),
+				mniLogin = Mi("&Log In", btnLogin_Click), sepExit = Sep(), mniExit = Mi("E&xit", mniExit_Click) });
 			mniNew.DropDownItems.AddRange(new ToolStripItem[] { mniNewChart = Mi("&Chart Window", mniNewChartDD_Click),
 				mniNewBuilder = Mi("&Rules-Based Strategy", mniNewStrategyRulesDD_Click),
 				mniNewEditor = Mi("Strategy from C&ode", newStrategyFromCodeToolStripMenuItem_Click),
 				mniNewMultiStrategyBuilder = Mi("Co&mbination Strategy", mniNewCombinationStrategy_Click), sepNewStrategy = Sep(),
 				mniNewQuote = Mi("&Quotes Window", mniNewQuote_Click), sepNewQuote = Sep(), mniNewDataSet = Mi("&Data Set...", linkNewDataSet_Click),
 				mniNewWorkspace2 = Mi("&Workspace Window", mniNewWorkspaceTB_Click) });
-			mniEdit.DropDownItems.AddRange(new ToolStripItem[] { mniUndoDelete = Mi("&Undo"), toolStripSeparator1 = Sep(), mniCut = Mi("Cu&t"),
-				mniCopy = Mi("&Copy"), mniPaste = Mi("&Paste"), mniDelete = Mi("&Delete"), toolStripSeparator4 = Sep(), mniSelectAll = Mi("Select &All"),
-				sepSelectAll = Sep(), mniFind = Mi("&Find..."), mniFindReplace = Mi("Find and &Replace..."), toolStripSeparator5 = Sep(),
+			mniEdit.DropDownItems.AddRange(new ToolStripItem[] { mniUndoDelete = Mi("&Undo", EditMenu_Click), toolStripSeparator1 = Sep(), mniCut = Mi("Cu&t", EditMenu_Click),
+				mniCopy = Mi("&Copy", EditMenu_Click), mniPaste = Mi("&Paste", EditMenu_Click), mniDelete = Mi("&Delete", EditMenu_Click), toolStripSeparator4 = Sep(), mniSelectAll = Mi("Select &All", EditMenu_Click),
+				sepSelectAll = Sep(), mniFind = Mi("&Find...", EditMenu_Click), mniFindReplace = Mi("Find and &Replace...", EditMenu_Click), toolStripSeparator5 = Sep(),
 				mniSetTemplate = Mi("Set as Default &Template Code", mniSetTemplate_Click), executeStrategyHiddenMenuItem = Mi("E&xecute Strategy") });
 			executeStrategyHiddenMenuItem.Visible = false;
 			mniView.DropDownItems.AddRange(new ToolStripItem[] { mniViewTradeTicket = Mi("&Trade Ticket", TradeTicketToggle_Click), mniViewNavBar = Mi("&Navigation Bar"),
@@ -697,7 +697,7 @@ namespace RalvaLiaPro
 				mniViewDrawingBar = Mi("Dra&wing Bar"), mniViewStatusBar = Mi("&Status Bar"), sepView = Sep(), mniHomePage = Mi("&Home Page", btnHome_Click),
 				mniDataWindow = Mi("Data &Window", btnDataWindow_Click) });
 			mniWorkspaces.DropDownItems.AddRange(new ToolStripItem[] { mniNewWorkspace3 = Mi("&New Workspace", mniNewWorkspaceTB_Click),
-				mniLoadWorkSpace = Mi("&Load Workspace...", mniLoadWorkSpace_Click), mniSaveWorkSpace = Mi("&Save Workspace...", mniSaveWorkSpace_Click), mniCloseWorkspace = Mi("&Close Workspace"),
+				mniLoadWorkSpace = Mi("&Load Workspace...", mniLoadWorkSpace_Click), mniSaveWorkSpace = Mi("&Save Workspace...", mniSaveWorkSpace_Click), mniCloseWorkspace = Mi("&Close Workspace", mniCloseWorkspace_Click),
 				sepSaveWorkspace = Sep(), mniSetDefaultWorkspace = Mi("Set &Default Workspace", mniSetDefaultWorkspace_Click) });
 			mniTools.DropDownItems.AddRange(new ToolStripItem[] { mniAccounts = Mi("&Accounts && Positions", btnAcctsPositions_Click),
 				mniOrderManager = Mi("&Orders && Alerts", statusActive_Click), mniStrategyCenter = Mi("Strategy &Center", (s, e) => OpenStrategyCenter()),
@@ -716,7 +716,7 @@ namespace RalvaLiaPro
 				mniLanguageGuide = Mi("WealthScript Programming Guide", mniLanguageGuide_Click), mniQuickRef = Mi("&QuickRef"), sepQuickRef = Sep(),
 				mniQuickRef2 = Mi("QuickRef &Index"), sepHelp = Sep(), mniSoftwareUpgrade = Mi("Software Upgrade", mniSoftwareUpgrade_Click),
 				sepUpgrade = Sep(), mniDratefenCom = Mi("&Dratefen Web Site"), mniRalvaLiaCom = Mi("&RalvaLia Web Site"), sepHelp2 = Sep(),
-				mniAbout = Mi("&About ...") });
+				mniAbout = Mi("&About ...", mniAbout_Click) });
 			popupPreferredValues = new ContextMenuStrip(components);
 			popupPreferredValues.Items.Add(mniStorePreferredValues = Mi("&Assign Preferred Values for this Symbol", mniStorePreferredValues_Click));
 
@@ -729,7 +729,7 @@ namespace RalvaLiaPro
 				btnDataManager = Tb("Data Manager", btnDataManager_Click), btnTrade = Tb("Trade", TradeTicketToggle_Click), sepDataManager = Sep(),
 				btnIndicators = Tb("Indicators", btnIndicatorsTB2_Click), btnFundamental = Tb("Fundamentals", btnFundamentalsTB2_Click),
 				btnDataWindow = Tb("Data Window", btnDataWindow_Click), sepChartFile = Sep(), btnPreferences = Tb("Preferences"),
-				btnHelp = Tb("Help"), btnLogin = Tb("Log In") });
+				btnHelp = Tb("Help"), btnLogin = Tb("Log In", btnLogin_Click) });
 			for (int i = 0; toolbarNav.Items[i] != sepDataManager; i++)
 				toolbarNav.Items[i].Tag = toolbarNav.Items[i] is ToolStripSeparator ? "" : "P";
 			btnLogin.Alignment = ToolStripItemAlignment.Right;
@@ -870,6 +870,7 @@ namespace RalvaLiaPro
 			btnStageOrder = new Button { Text = "Stage Order", AutoSize = true, Enabled = false };
 			btnStageOrder.Click += btnStageOrder_Click;
 			btnLoginTradeTicket = new Button { Text = "Log In", AutoSize = true };
+			btnLoginTradeTicket.Click += btnLogin_Click;
 			FlowLayoutPanel flowTrade = new FlowLayoutPanel { Dock = DockStyle.Fill };
 			flowTrade.Controls.AddRange(new Control[] { lblTradeAcct = Lbl("Account:"), cmbAccount, lblAcctType = Lbl("Type:"), accountTypeSelector1,
 				lblTradeAction = Lbl("Action:"), cmbTradeAction, lblTradeQty = Lbl("Shares:"), numTradeQty, lblTradeSymbol = Lbl("Symbol:"),
@@ -893,6 +894,12 @@ namespace RalvaLiaPro
 			MainMenuStrip = menuMain;
 			ClientSize = new Size(1000, 700);
 			Text = "RalvaLia Pro";
+			ViewToggle(mniViewNavBar, "ShowNavBar", toolbarNav);
+			ViewToggle(mniNavIcons, "ShowNavBarIcons", null);
+			ViewToggle(mniViewToolbar, "ShowToolbar", toolbar);
+			ViewToggle(mniViewDataPanel, "ShowDataPanel", pnlTree);
+			ViewToggle(mniViewDrawingBar, "ShowDrawingBar", toolbarDrawing);
+			ViewToggle(mniViewStatusBar, "ShowStatusBar", status);
 			Load += MainForm_Load;
 			FormClosing += (s, e) => MainModule.Instance.SaveSettings();	// the settings changed in the session are kept (Application.Exit raises no FormClosed under Mono)
 			MdiChildActivate += MainForm_MdiChildActivate;

@@ -191,5 +191,28 @@ namespace RalvaLia.Tests
 			// the provider's workspace items are added at the end of Load
 			Assert.Contains("&Trading Workspace", loaded[3].Split(','));
 		}
+
+		// each View item's check and whether its bar shows (the navigation bar's icons: its Home
+		// button shows its image)
+		static string View(MainForm f)
+		{
+			string[] bars = { "mniViewNavBar", "toolbarNav", "mniViewToolbar", "toolbar", "mniViewDataPanel", "pnlTree", "mniViewDrawingBar", "toolbarDrawing", "mniViewStatusBar", "status" };
+			return string.Join(" ", Enumerable.Range(0, 5).Select(i => TestAccess.Get<ToolStripMenuItem>(f, bars[2 * i]).Checked + "/" + TestAccess.Get<Control>(f, bars[2 * i + 1]).Visible)) + " " +
+				TestAccess.Get<ToolStripMenuItem>(f, "mniNavIcons").Checked + "/" + TestAccess.Get<ToolStripItem>(f, "btnHome").DisplayStyle;
+		}
+
+		[Fact]
+		public void ViewItemsHideTheirBarsAndTheNextStartShowsTheSame()
+		{
+			string[] r = ProgramFixture.NextStart(run => (string)run.Ui(f =>
+			{
+				string shown = View(f);
+				foreach (ToolStripItem item in TestAccess.Get<ToolStripMenuItem>(f, "mniView").DropDownItems.OfType<ToolStripMenuItem>().Skip(1).Take(6))
+					item.PerformClick();
+				return shown + " | " + View(f);
+			}), run => (string)run.Ui(View));
+			Assert.Equal("True/True True/True True/True True/True True/True False/Text | False/False False/False False/False False/False False/False True/ImageAndText", r[0]);
+			Assert.Equal(r[0].Split('|')[1].Trim(), r[1]);
+		}
 	}
 }

@@ -107,6 +107,28 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
+		public void P6_EditMenuCutsAndPastesInTheEditorAndFindsTheNextOccurrence()
+		{
+			string moved = (string)run.Ui(f =>
+			{
+				RichScriptEdit edit = All(f.CreateNewStrategyWindow(true)).OfType<RichScriptEdit>().Single();
+				edit.Text = "alpha beta gamma beta";
+				edit.Select(0, 6);
+				Get<ToolStripItem>(f, "mniCut").PerformClick();
+				edit.Select(edit.TextLength, 0);
+				Get<ToolStripItem>(f, "mniPaste").PerformClick();
+				edit.Select(1, 0);
+				return edit.Text;
+			});
+			run.Post(f => Get<ToolStripItem>(f, "mniFind").PerformClick());
+			Assert.Equal("Find", Modal());
+			run.Ui(f => Application.OpenForms.Cast<Form>().Last(x => x.Modal).Controls.OfType<TextBox>().Single().Text = "beta");
+			Answer();
+			Assert.Equal("beta gamma betaalpha ", moved);
+			Assert.Equal("11 beta", run.Ui(f => All(f.ActiveChartWindow).OfType<RichScriptEdit>().Select(e => e.SelectionStart + " " + e.SelectedText).Single()));
+		}
+
+		[Fact]
 		public void P6_ACompileErrorIsListedUnderTheEditorAndStopsTheRun()
 		{
 			string[] r = (string[])run.Ui(f =>

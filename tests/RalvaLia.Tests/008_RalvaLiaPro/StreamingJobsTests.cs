@@ -62,13 +62,13 @@ namespace RalvaLia.Tests
 			return roots;
 		}
 
-		// a click on the "(Disconnected)" label; the sign-in form it opens is answered as the user
-		// demo; the messages shown on the way are returned, each closed
-		public string ClickStatus()
+		// a click on the "(Disconnected)" label (or another item that signs in); the sign-in form it
+		// opens is answered as the user demo; the messages shown on the way are returned, each closed
+		public string ClickStatus(string item = "statusStreamingStatus")
 		{
 			bool done = false;
 			List<string> seen = new List<string>();
-			Main.BeginInvoke(new Action(() => { Get<ToolStripItem>(Main, "statusStreamingStatus").PerformClick(); done = true; }));
+			Main.BeginInvoke(new Action(() => { Get<ToolStripItem>(Main, item).PerformClick(); done = true; }));
 			for (int i = 0; !done; i++, Thread.Sleep(100))
 			{
 				if (i == 300)
@@ -220,6 +220,13 @@ namespace RalvaLia.Tests
 			steps.Setting("StreamingSymbols", ".SPX,KO");
 			steps.Connected();
 			Assert.Matches(@"^Northwind Brokerage Streaming Data \(Connected\) Stop Ticker \.SPX [\d,]+\.\d\d \([+-][\d,]+\.\d\d\) KO [\d,]+\.\d\d \([+-][\d,]+\.\d\d\)$", steps.Status());
+		}
+
+		[Fact]
+		public void LogInFromTheFileMenuEndsAtTheEntitlement()
+		{
+			steps.SignedOut();
+			Assert.StartsWith("RalvaLia Entitlement failed.", steps.ClickStatus("mniLogin"));
 		}
 
 		[Fact]

@@ -132,7 +132,7 @@ namespace RalvaLia.Tests
 				using (ProgramFixture one = new ProgramFixture(home))
 				{
 					before = first(one.Run);
-					one.Run.Post(f => TestAccess.Get<ToolStripItem>(f, "mniExit").PerformClick());
+					one.Run.Post(f => Get<ToolStripItem>(f, "mniExit").PerformClick());
 					Assert.True(one.Ended(30000));
 				}
 				using (ProgramFixture two = new ProgramFixture(home))
@@ -188,8 +188,8 @@ namespace RalvaLia.Tests
 		static string View(MainForm f)
 		{
 			string[] bars = { "mniViewNavBar", "toolbarNav", "mniViewToolbar", "toolbar", "mniViewDataPanel", "pnlTree", "mniViewDrawingBar", "toolbarDrawing", "mniViewStatusBar", "status" };
-			return string.Join(" ", Enumerable.Range(0, 5).Select(i => TestAccess.Get<ToolStripMenuItem>(f, bars[2 * i]).Checked + "/" + TestAccess.Get<Control>(f, bars[2 * i + 1]).Visible)) + " " +
-				TestAccess.Get<ToolStripMenuItem>(f, "mniNavIcons").Checked + "/" + TestAccess.Get<ToolStripItem>(f, "btnHome").DisplayStyle;
+			return string.Join(" ", Enumerable.Range(0, 5).Select(i => Get<ToolStripMenuItem>(f, bars[2 * i]).Checked + "/" + Get<Control>(f, bars[2 * i + 1]).Visible)) + " " +
+				Get<ToolStripMenuItem>(f, "mniNavIcons").Checked + "/" + Get<ToolStripItem>(f, "btnHome").DisplayStyle;
 		}
 
 		[Fact]
@@ -198,7 +198,7 @@ namespace RalvaLia.Tests
 			string[] r = ProgramFixture.NextStart(run => (string)run.Ui(f =>
 			{
 				string shown = View(f);
-				foreach (ToolStripItem item in TestAccess.Get<ToolStripMenuItem>(f, "mniView").DropDownItems.OfType<ToolStripMenuItem>().Skip(1).Take(6))
+				foreach (ToolStripItem item in Get<ToolStripMenuItem>(f, "mniView").DropDownItems.OfType<ToolStripMenuItem>().Skip(1).Take(6))
 					item.PerformClick();
 				return shown + " | " + View(f);
 			}), run => (string)run.Ui(View));

@@ -192,6 +192,12 @@ namespace RalvaLiaPro
 			get { return performance; }
 		}
 
+		// the code strategy's editor (the Edit menu acts on it), null in other windows
+		internal RichTextBox Editor
+		{
+			get { return editor; }
+		}
+
 		public string EditorCode
 		{
 			get { return editor != null ? editor.Text : strategy != null ? strategy.Code : ""; }
@@ -506,8 +512,18 @@ namespace RalvaLiaPro
 
 		public void ClearDrawingObjects()
 		{
-			chart.DrawingObjects.Clear();
+			chart.ClearDrawingObjects();
 			RefreshChart();
+		}
+
+		/// <summary>
+		/// The chart as it is shown, printed and copied (Edit > Copy on the Chart tab).
+		/// </summary>
+		internal Bitmap ChartPicture()
+		{
+			Bitmap bmp = new Bitmap(Math.Max(1, chart.Width), Math.Max(1, chart.Height));
+			chart.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
+			return bmp;
 		}
 
 		/// <summary>
@@ -516,9 +532,8 @@ namespace RalvaLiaPro
 		/// </summary>
 		public void Print()
 		{
-			using (Bitmap bmp = new Bitmap(Math.Max(1, chart.Width), Math.Max(1, chart.Height)))
+			using (Bitmap bmp = ChartPicture())
 			{
-				chart.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
 				MainModule.Instance.PrintReport(Text, strategy != null, MyMainForm, data =>
 				{
 					data.SetData(PrintReport.fmtSymbol.Name, Symbol);

@@ -126,6 +126,29 @@ namespace RalvaLia.Tests
 			return _main.Join(ms);
 		}
 
+		// first in the program started as a new user's, File > Exit, then next in the program
+		// started again on the data folder the first kept: what each returned
+		internal static string[] NextStart(Func<ProgramRun, string> first, Func<ProgramRun, string> next)
+		{
+			string home = Path.Combine(Path.GetTempPath(), "ralvalia-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				string before;
+				using (ProgramFixture one = new ProgramFixture(home))
+				{
+					before = first(one.Run);
+					one.Run.Post(f => Get<ToolStripItem>(f, "mniExit").PerformClick());
+					Assert.True(one.Ended(30000));
+				}
+				using (ProgramFixture two = new ProgramFixture(home))
+					return new[] { before, next(two.Run) };
+			}
+			finally
+			{
+				Directory.Delete(home, true);
+			}
+		}
+
 		public void Dispose()
 		{
 			bool ended = _main == null;
@@ -163,6 +186,29 @@ namespace RalvaLia.Tests
 			Assert.Contains("AA", loaded[2].Split(','));
 			// the provider's workspace items are added at the end of Load
 			Assert.Contains("&Trading Workspace", loaded[3].Split(','));
+		}
+
+		// each View item's check and whether its bar shows (the navigation bar's icons: its Home
+		// button shows its image)
+		static string View(MainForm f)
+		{
+			string[] bars = { "mniViewNavBar", "toolbarNav", "mniViewToolbar", "toolbar", "mniViewDataPanel", "pnlTree", "mniViewDrawingBar", "toolbarDrawing", "mniViewStatusBar", "status" };
+			return string.Join(" ", Enumerable.Range(0, 5).Select(i => Get<ToolStripMenuItem>(f, bars[2 * i]).Checked + "/" + Get<Control>(f, bars[2 * i + 1]).Visible)) + " " +
+				Get<ToolStripMenuItem>(f, "mniNavIcons").Checked + "/" + Get<ToolStripItem>(f, "btnHome").DisplayStyle;
+		}
+
+		[Fact]
+		public void ViewItemsHideTheirBarsAndTheNextStartShowsTheSame()
+		{
+			string[] r = ProgramFixture.NextStart(run => (string)run.Ui(f =>
+			{
+				string shown = View(f);
+				foreach (ToolStripItem item in Get<ToolStripMenuItem>(f, "mniView").DropDownItems.OfType<ToolStripMenuItem>().Skip(1).Take(6))
+					item.PerformClick();
+				return shown + " | " + View(f);
+			}), run => (string)run.Ui(View));
+			Assert.Equal("True/True True/True True/True True/True True/True False/Text | False/False False/False False/False False/False False/False True/ImageAndText", r[0]);
+			Assert.Equal(r[0].Split('|')[1].Trim(), r[1]);
 		}
 	}
 }

@@ -133,14 +133,7 @@ namespace RalvaLia
 		public Order ReplaceOrder(Order order, string orderType, double shares, double price)
 		{
 			Order replacement = order.Staged ? order : NewOrder(order);
-			replacement.ExtendedOrderType = "";
-			if (orderType == "Market" || orderType == "Limit" || orderType == "Stop")
-				replacement.OrderType = (OrderType)Enum.Parse(typeof(OrderType), orderType);
-			else
-			{
-				replacement.OrderType = OrderType.Stop;
-				replacement.ExtendedOrderType = orderType;
-			}
+			replacement.OrderTypeString = orderType;
 			replacement.Shares = shares;
 			replacement.Price = replacement.OrderType == OrderType.Market ? 0 : price;
 			if (!order.Staged)

@@ -64,6 +64,21 @@ namespace RalvaLia
 		public double Price { get; set; }
 
 		/// <summary>
+		/// The order type as the trade ticket lists it: Market, Limit, Stop, or one of the broker's
+		/// extended types (trailing stops), which are stop orders that name the type.
+		/// </summary>
+		public string OrderTypeString
+		{
+			get { return string.IsNullOrEmpty(ExtendedOrderType) ? OrderType.ToString() : ExtendedOrderType; }
+			set
+			{
+				bool basic = value == "Market" || value == "Limit" || value == "Stop";
+				OrderType = basic ? (OrderType)Enum.Parse(typeof(OrderType), value) : OrderType.Stop;
+				ExtendedOrderType = basic ? "" : value;
+			}
+		}
+
+		/// <summary>
 		/// True when both name the same account trade type, an empty one matching an empty one.
 		/// </summary>
 		public static bool AccountTradeTypeMatch(string type1, string type2)
@@ -89,11 +104,6 @@ namespace RalvaLia
 		public bool RequestStatus { get; set; }
 		public object BrokerResponse { get; set; }
 		public object BrokerTag { get; set; }
-
-		public string OrderTypeString
-		{
-			get { return string.IsNullOrEmpty(ExtendedOrderType) ? OrderType.ToString() : ExtendedOrderType; }
-		}
 
 		public bool IsActiveAtBackEnd
 		{

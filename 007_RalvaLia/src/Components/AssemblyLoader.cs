@@ -65,7 +65,11 @@ namespace Dratefen.Components
 			return Activator.CreateInstance(type);
 		}
 
-		private static Assembly Load(string file)
+		/// <summary>
+		/// The assembly of the file, the one already loaded when the program holds it; null when
+		/// the file is no assembly the program can load.
+		/// </summary>
+		public static Assembly Load(string file)
 		{
 			try
 			{

@@ -6,7 +6,7 @@ namespace RalvaLiaPro
 	public partial class MainForm
 	{
 		// Home (nav bar, View menu, and at start when ShowHomePage is set): the workspace's home
-		// page window, made as CreateHomePageWindow makes it when there is none.
+		// page window, made when there is none (CreateHomePageWindow makes it this way too).
 		private void btnHome_Click(object sender, EventArgs e)
 		{
 			Form home = Array.Find(MdiChildren, f => f is HomeForm);

@@ -60,12 +60,7 @@ namespace RalvaLiaPro
 					else
 						cmbTradeOrder.SelectedIndex = 0;
 
-					string lastTif = cmbTradeTIF.Text;
-					cmbTradeTIF.Items.Clear();
-					foreach (string tif in MainModule.Instance.BrokerProvider.TifsAllowed(cmbAccount.Text, cmbTradeRoute.Text, cmbTradeOrder.Text))
-						cmbTradeTIF.Items.Add(tif);
-					if (cmbTradeTIF.Items.Count > 0)
-						cmbTradeTIF.SelectedIndex = Math.Max(0, cmbTradeTIF.Items.IndexOf(lastTif));
+					MainModule.Instance.BrokerProvider.TifsAllowed(cmbAccount.Text, cmbTradeRoute.Text, cmbTradeOrder.Text);
 
 					accountTypeSelector1.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
 				}
@@ -355,7 +350,6 @@ namespace RalvaLiaPro
 	using System.Drawing;
 	using System.IO;
 	using System.Linq;
-	using System.Reflection;
 	using Dratefen.Components;
 	using RalvaLia;
 	using RalvaLia.ChartControl;
@@ -425,11 +419,8 @@ namespace RalvaLiaPro
 		private void CreateHomePageWindow(string mode)
 		{
 			SetToolbarMode(mode);
-			if (mode != "G" || MdiChildren.Length > 0 || Disposing || IsDisposed)
-				return;
-			HomeForm home = new HomeForm();
-			home.MdiParent = this;
-			home.Show();
+			if (mode == "G" && MdiChildren.Length == 0 && !Disposing && !IsDisposed)
+				btnHome_Click(this, EventArgs.Empty);
 		}
 
 		// The strategy commands are shown only while a strategy window is active ("S").
@@ -481,18 +472,7 @@ namespace RalvaLiaPro
 			if (!isFirstMainForm)
 				return;
 			foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Application.ExecutablePath), "*.dll"))
-			{
-				try
-				{
-					Assembly.LoadFrom(file);
-				}
-				catch (BadImageFormatException)
-				{
-				}
-				catch (FileLoadException)
-				{
-				}
-			}
+				AssemblyLoader.Load(file);
 		}
 
 		private Alert GetTradeTicketOrder()
@@ -503,16 +483,7 @@ namespace RalvaLiaPro
 			alert.Symbol = txtTradeSymbol.Text;
 			alert.AlertType = (TradeType)Enum.Parse(typeof(TradeType), cmbTradeAction.Text);
 			alert.Shares = (double)numTradeQty.Value;
-			alert.ExtendedOrderType = "";
-			string ordType = cmbTradeOrder.Text;
-			if (ordType == "Market" || ordType == "Limit" || ordType == "Stop")
-				alert.OrderType = (OrderType)Enum.Parse(typeof(OrderType), ordType);
-			else
-			{
-				// the broker's extended order types (trailing stops) are stop orders that name the type
-				alert.OrderType = OrderType.Stop;
-				alert.ExtendedOrderType = ordType;
-			}
+			alert.OrderTypeString = cmbTradeOrder.Text;
 			if (alert.OrderType != OrderType.Market)
 				alert.Price = (double)numTradePrice.Value;
 			alert.Route = cmbTradeRoute.Text;

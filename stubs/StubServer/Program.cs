@@ -281,15 +281,13 @@ namespace StubServer
 			return new Resp( 200, "{\"status\":\"accepted\",\"event\":\"" + q[ "event_name" ] + "\",\"count\":" + count + "}", "application/json" );
 		}
 
-		// /ralvalia/update?product=P&version=V tells whether a newer version of P was published and
-		// where its installer is; /ralvalia/extensions lists what was published. Nothing is published
+		// /ralvalia/update?product=P&version=V tells whether a newer version of P (the program, or an
+		// extension by its file name) was published and where its installer is. Nothing is published
 		// unless a test does it.
 		static Resp Updates( Req q )
 		{
 			if( q.Path.StartsWith( "/ralvalia/installer/" ) )
 				return new Resp( 200, "MZ" + new string( '.', 300000 ), "application/octet-stream" );
-			if( q.Path == "/ralvalia/extensions" )
-				return new Resp( "<extensions>" + string.Concat( _published.Select( p => "<extension name=\"" + Util.Esc( p.Key ) + "\" version=\"" + p.Value + "\"/>" ) ) + "</extensions>" );
 			if( q.Path != "/ralvalia/update" )
 				return new Resp( 404, "Unknown service " + q.Path );
 			Version installed, latest;

@@ -98,24 +98,26 @@ namespace RalvaLia.Tests
 
 		public static T OnUi<T>(Func<T> call)
 		{
-			if (_main == null)
-			{
-				var ready = new ManualResetEvent(false);
-				var thread = new Thread(() =>
+			// two threads may ask first at once (a test waits on the UI while a task uses it)
+			lock (typeof(Service))
+				if (_main == null)
 				{
-					_main = new Form();
-					_main.Handle.ToInt64();
-					var timer = new System.Windows.Forms.Timer { Interval = 100 };
-					timer.Tick += SignInForms;
-					timer.Start();
-					ready.Set();
-					Application.Run();
-				}) { IsBackground = true };
-				thread.SetApartmentState(ApartmentState.STA);
-				thread.Start();
-				ready.WaitOne();
-				AuthenticationProvider.MainControl = _main;
-			}
+					var ready = new ManualResetEvent(false);
+					var thread = new Thread(() =>
+					{
+						_main = new Form();
+						_main.Handle.ToInt64();
+						var timer = new System.Windows.Forms.Timer { Interval = 100 };
+						timer.Tick += SignInForms;
+						timer.Start();
+						ready.Set();
+						Application.Run();
+					}) { IsBackground = true };
+					thread.SetApartmentState(ApartmentState.STA);
+					thread.Start();
+					ready.WaitOne();
+					AuthenticationProvider.MainControl = _main;
+				}
 			T result = default(T);
 			Exception error = null;
 			_main.Invoke(new Action(() =>

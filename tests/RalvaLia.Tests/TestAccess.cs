@@ -27,6 +27,17 @@ namespace RalvaLia.Tests
 
 		internal static IEnumerable<Control> All(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))); }
 
+		// closes the windows of f but the home window, their unsaved changes dropped without the question
+		internal static void CloseWindows(MainForm f)
+		{
+			foreach (Form c in f.MdiChildren.Where(c => !(c is HomeForm)))
+			{
+				if (c is ChartForm cf)
+					cf.NeedSave = false;
+				c.Close();
+			}
+		}
+
 		// waits up to 30 seconds for done
 		internal static void WaitFor(Func<bool> done)
 		{

@@ -37,6 +37,8 @@ namespace RalvaLiaPro
 		private string lastSymbol = "";
 		private bool sliderValueChanging;
 		private SystemPerformance performance;
+		private bool needSave;
+		private string savedCode;	// the editor's code as opened or last saved
 
 		internal BarsLoader barsLoader_0 = new BarsLoader();
 		internal FundamentalsLoader fundamentalsLoader_0 = new FundamentalsLoader();
@@ -160,6 +162,7 @@ namespace RalvaLiaPro
 					{
 						editor = new RichScriptEdit { Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9), AcceptsTab = true, WordWrap = false };
 						editor.Text = value.Code;
+						savedCode = editor.Text;
 						InitEditor(value);
 						page.Controls.Add(editor);
 					}
@@ -219,7 +222,21 @@ namespace RalvaLiaPro
 		public bool LinkedToSymbol { get; set; }
 		public bool ResultsFromWFO { get; set; }
 		public bool ParametersNeedSave { get; set; }
-		public bool NeedSave { get; set; }
+
+		/// <summary>
+		/// The strategy has changes to save: marked so, or its code edited since it was opened or
+		/// saved (or its changes dropped: set false).
+		/// </summary>
+		public bool NeedSave
+		{
+			get { return needSave || (editor != null && editor.Text != savedCode); }
+			set
+			{
+				needSave = value;
+				if (!value && editor != null)
+					savedCode = editor.Text;
+			}
+		}
 
 		/// <summary>
 		/// Set when a parameter slider causes the next run, which then keeps the sliders.
@@ -602,15 +619,21 @@ namespace RalvaLiaPro
 		// The executor's requests for another symbol's bars.
 		public void method_39(object sender, LoadSymbolEventArgs e)
 		{
-			if (DataSource != null)
-				e.Bars = barsLoader_0.GetData(DataSource, e.Symbol);
+			LoadSymbol(barsLoader_0, DataSource, e);
 		}
 
 		public void method_72(object sender, LoadSymbolFromDataSetEventArgs e)
 		{
-			DataSource ds = MainModule.Instance.DataSources.FindDataSource(e.DataSetName);
+			LoadSymbol(barsLoader_0, DataSource, e);
+		}
+
+		// Another symbol's bars for a script: from the data source, or from the data set named.
+		internal static void LoadSymbol(BarsLoader loader, DataSource dataSource, LoadSymbolEventArgs e)
+		{
+			LoadSymbolFromDataSetEventArgs fromSet = e as LoadSymbolFromDataSetEventArgs;
+			DataSource ds = fromSet == null ? dataSource : MainModule.Instance.DataSources.FindDataSource(fromSet.DataSetName);
 			if (ds != null)
-				e.Bars = barsLoader_0.GetData(ds, e.Symbol);
+				e.Bars = loader.GetData(ds, e.Symbol);
 		}
 
 		// The executor's requests for a combined strategy, by its ID.

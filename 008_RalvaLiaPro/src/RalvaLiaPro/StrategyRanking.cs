@@ -19,6 +19,7 @@ namespace RalvaLiaPro
 		private BarDataRange dataRange = new BarDataRange();
 		private PositionSize positionSize = new PositionSize();
 		private readonly BasicScorecard scorecard = new BasicScorecard();
+		private BarsLoader loader;
 
 		public StrategyRanking()
 			: base("Strategy Ranking", "Strategy", "Rank", "Net Profit", "Profit per Year", "Trades", "Win Rate %")
@@ -30,6 +31,8 @@ namespace RalvaLiaPro
 			toolbar.Items.Add(new ToolStripButton("Rank", null, delegate { ExecuteRankings(); }));
 			toolbar.Visible = true;
 			executor.LookupStrategy += ChartForm.LookupStrategy;
+			executor.ExternalSymbolRequested += (s, e) => ChartForm.LoadSymbol(loader, DataSet, e);
+			executor.ExternalSymbolFromDataSetRequested += (s, e) => ChartForm.LoadSymbol(loader, DataSet, e);
 			Load += delegate
 			{
 				foreach (Strategy s in MainModule.Instance.Strategies.Strategies.Concat(OpenStrategies.Keys).Distinct())
@@ -98,7 +101,7 @@ namespace RalvaLiaPro
 			}
 			DataSet = MyMainForm.DataSource;
 			Symbol = MyMainForm.Symbol ?? "";
-			BarsLoader loader = new BarsLoader { BarDataScale = BarDataScale };
+			loader = new BarsLoader { BarDataScale = BarDataScale };
 			DataRange.ConfigureBarsLoader(loader);
 			List<Bars> barsList = new List<Bars>();
 			foreach (string symbol in MultiSymbolMode ? DataSet.Symbols : new List<string> { Symbol })

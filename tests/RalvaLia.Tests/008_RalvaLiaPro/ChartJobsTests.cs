@@ -25,8 +25,7 @@ namespace RalvaLia.Tests
 			// each job starts from the data tree with no chart open, in the daily scale
 			run.Ui(f =>
 			{
-				foreach (Form c in f.MdiChildren.Where(c => !(c is HomeForm)))
-					c.Close();
+				CloseWindows(f);
 				f.BarDataScale = new BarDataScale(BarScale.Daily, 0);
 				Get<BarDataRangeSelecter>(f, "dataRange").DataRange = new BarDataRange();
 				return null;

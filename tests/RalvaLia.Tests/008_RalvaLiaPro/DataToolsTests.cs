@@ -94,6 +94,7 @@ namespace RalvaLia.Tests
 				ChartForm cf = Main.CreateNewStrategyWindow(true);
 				Find<RichScriptEdit>(cf).Text = "using RalvaLia; public class D : WealthScript { protected override void Execute() { PrintDebug(\"" + line + "\"); } }";
 				Get<Button>(Main, "btnGo").PerformClick();
+				cf.NeedSave = false;	// closed without the question
 				cf.Close();
 				string r = window.Visible + " " + (DebugForm.Instance == window) + " " + Find<TextBox>(window).Text.Trim();
 				window.Close();

@@ -23,12 +23,7 @@ namespace RalvaLia.Tests
 			run = program.Run;
 			run.Ui(f =>
 			{
-				foreach (Form c in f.MdiChildren.Where(c => !(c is HomeForm)))
-				{
-					if (c is ChartForm cf)
-						cf.NeedSave = false;	// closed without the question
-					c.Close();
-				}
+				CloseWindows(f);
 				return null;
 			});
 		}

@@ -26,8 +26,7 @@ namespace RalvaLia.Tests
 			run = program.Run;
 			run.Ui(f =>
 			{
-				foreach (Form c in f.MdiChildren.Where(c => !(c is HomeForm)))
-					c.Close();
+				CloseWindows(f);
 				return null;
 			});
 		}
@@ -275,17 +274,25 @@ namespace RalvaLia.Tests
 			{
 				ChartForm cf = NewRun(f);
 				cf.Strategy.FileName = Path.Combine(MainModule.Instance.Strategies.Folder, "Asked.xml");
-				Get<ToolStripItem>(f, "mniStorePreferredValues").PerformClick();
+				All(cf).OfType<RichScriptEdit>().Single().Text += "// edited";	// code edited, not pushed
 				cf.Close();
 			});
 			Assert.Equal("Close Strategy", Modal());
 			run.Ui(f => Application.OpenForms.Cast<Form>().Last(x => x.Modal).DialogResult = DialogResult.Cancel);
 			for (int i = 0; i < 50 && Modal(1) != null; i++) { }
-			run.Post(f => f.MdiChildren.OfType<ChartForm>().Single().Close());
+			run.Post(f =>
+			{
+				Get<ToolStripItem>(f, "mniStorePreferredValues").PerformClick();
+				f.MdiChildren.OfType<ChartForm>().Single().Close();
+			});
 			Assert.Equal("Close Strategy", Modal());
 			Answer();	// Yes
 			for (int i = 0; i < 50 && Modal(1) != null; i++) { }
-			Assert.Equal("0 True", run.Ui(f => f.MdiChildren.OfType<ChartForm>().Count() + " " + Strategy.FromFile(Path.Combine(MainModule.Instance.Strategies.Folder, "Asked.xml")).PreferredValues.Any()));
+			Assert.Equal("0 True True", run.Ui(f =>
+			{
+				Strategy saved = Strategy.FromFile(Path.Combine(MainModule.Instance.Strategies.Folder, "Asked.xml"));
+				return f.MdiChildren.OfType<ChartForm>().Count() + " " + saved.PreferredValues.Any() + " " + saved.Code.EndsWith("// edited");
+			}));
 		}
 
 		[Fact]

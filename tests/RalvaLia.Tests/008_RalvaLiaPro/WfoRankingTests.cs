@@ -144,14 +144,15 @@ namespace RalvaLia.Tests
 				a.Strategy.Name = "A";
 				b.Strategy.Name = "B";
 				b.WealthScript.Parameters[0].Value = 50;
-				// C: A's code saved, not opened; D: a combination of C
+				// C: A's code saved, not opened; D: a combination of C; E: saved, asks for another symbol's bars
 				Strategy c = new Strategy { Name = "C", StrategyType = StrategyType.CodeBuilder, Code = a.Strategy.Code };
-				MainModule.Instance.Strategies.Strategies.AddRange(new[] { c, new Strategy { Name = "D", StrategyType = StrategyType.Combination, ChildStrategyIDs = { c.ID.ToString() } } });
+				MainModule.Instance.Strategies.Strategies.AddRange(new[] { c, new Strategy { Name = "D", StrategyType = StrategyType.Combination, ChildStrategyIDs = { c.ID.ToString() } },
+					new Strategy { Name = "E", StrategyType = StrategyType.CodeBuilder, Code = "using RalvaLia; public class E : WealthScript { protected override void Execute() { if (GetExternalSymbol(\"MSFT\", true).Count == Bars.Count) BuyAtMarket(1); } }" } });
 				Get<ToolStripMenuItem>(f, "mniStrategyRanking").PerformClick();
 				StrategyRanking sr = (StrategyRanking)f.ActiveMdiChild;
 				ListView lv = All(sr).OfType<ListView>().Single();
 				foreach (ListViewItem i in lv.Items)
-					i.Checked = new[] { "A", "B", "C", "D" }.Contains(i.Text);
+					i.Checked = new[] { "A", "B", "C", "D", "E" }.Contains(i.Text);
 				sr.ExecuteRankings();
 				ListViewItem[] ranked = lv.Items.Cast<ListViewItem>().Where(i => i.Checked).OrderBy(i => i.SubItems[1].Text).ToArray();
 				Func<string, object> profit = n => ranked.Single(i => i.Text == n).SubItems[1].Tag;
@@ -159,7 +160,7 @@ namespace RalvaLia.Tests
 					ranked.Zip(ranked.Skip(1), (x, y) => (double)x.SubItems[1].Tag >= (double)y.SubItems[1].Tag).All(t => t) + " " + !Equals(profit("A"), profit("B")),
 					string.Join(" ", new[] { "C", "D" }.Select(n => Equals(profit(n), profit("A")) ? "=A" : ranked.Single(i => i.Text == n).SubItems[1].Text)) };
 			});
-			Assert.Equal(new[] { "1 2 3 4", "True True", "=A =A" }, r);	// C and D ranked with A's net profit
+			Assert.Equal(new[] { "1 2 3 4 5", "True True", "=A =A" }, r);	// C and D ranked with A's net profit
 		}
 
 		[Fact]

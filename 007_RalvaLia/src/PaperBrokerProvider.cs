@@ -115,16 +115,20 @@ namespace RalvaLia.PaperTrading
 	/// </summary>
 	internal static class PaperFill
 	{
+		private static PositionType Side(Order order)
+		{
+			return order.AlertType == TradeType.Short || order.AlertType == TradeType.Cover ? PositionType.Short : PositionType.Long;
+		}
+
 		public static AccountPosition Position(Account account, Order order)
 		{
-			PositionType side = order.AlertType == TradeType.Short || order.AlertType == TradeType.Cover ? PositionType.Short : PositionType.Long;
-			return account.Positions.Find(p => p.Symbol == order.Symbol && p.PositionType == side);
+			return account.Positions.Find(p => p.Symbol == order.Symbol && p.PositionType == Side(order));
 		}
 
 		public static void Apply(Account account, Order order, double price)
 		{
-			bool shortSide = order.AlertType == TradeType.Short || order.AlertType == TradeType.Cover;
-			PositionType side = shortSide ? PositionType.Short : PositionType.Long;
+			PositionType side = Side(order);
+			bool shortSide = side == PositionType.Short;
 			AccountPosition pos = Position(account, order);
 			bool opening = order.AlertType == TradeType.Buy || order.AlertType == TradeType.Short;
 			if (opening)

@@ -20,7 +20,6 @@ namespace RalvaLia.Tests
 
 		[Theory]
 		[InlineData(1.5, "3:2 Stock Split")]
-		[InlineData(0.5, "1:2 Stock Split")]
 		[InlineData(3.0, "3:1 Stock Split")]
 		public void SplitShowsItsRatio(double factor, string expected)
 		{

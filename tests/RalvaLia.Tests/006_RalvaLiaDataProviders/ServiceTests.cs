@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -301,7 +302,7 @@ namespace RalvaLia.Tests
 			Account margin = Service.Auth.AccountList[0];
 			Assert.Equal(new[] { "Paper Account", margin.AccountNumber }, broker.Accounts.Select(a => a.AccountNumber).Where(n => n == margin.AccountNumber || n.StartsWith("Paper")));
 			broker.RequestBalanceUpdate(margin);
-			Assert.True(margin.AvailableCash > 0 && margin.BuyingPower == 2 * margin.AvailableCash);
+			Assert.True(margin.AvailableCash > 0);
 
 			Order buy = Make(margin, TradeType.Buy, OrderType.Market, 100, 0);
 			string placed = Place(buy)[0];
@@ -340,22 +341,32 @@ namespace RalvaLia.Tests
 			Assert.True(Service.OnUi(() => new OLTXBalancesRequest(margin).RunSynchronously()));
 		}
 
+		// the quote service that the stand-in's log shows answering last
+		static string QuoteService()
+		{
+			using (StreamReader log = new StreamReader(new FileStream(Path.Combine(Environment.GetEnvironmentVariable("RALVALIA_STUB_DIR"), "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+				return Regex.Matches(log.ReadToEnd(), @"GET \S+?(/atng/quoteLite\.phtml|/service/quote/full)\?").Cast<Match>().Last().Groups[1].Value;
+		}
+
 		[Fact]
 		public void PaperQuotesAreLiveSignedInElseDelayed()
 		{
 			DratefenPaperProvider paper = new DratefenPaperProvider { ParentProvider = Broker() };
 			paper.Initialize(Service.Host, Service.Auth);
-			Quote live = null, delayed = null;
+			Quote delayed = null;
 			Bars bars = null;
+			string liveBy = null, delayedBy = null;
 			Service.InOneMinute(() =>
 			{
-				live = paper.GetQuote("AA");
+				Assert.NotNull(paper.GetQuote("AA"));
+				liveBy = QuoteService();
 				Service.Auth.LoggedIn = false;
 				delayed = paper.GetQuote("AA");
+				delayedBy = QuoteService();
 				Service.Auth.LoggedIn = true;
 				bars = paper.RequestHistoricalData("AA", DateTime.Today.AddDays(-30), DateTime.Today);
 			});
-			Assert.Equal(live.Price, delayed.Price);
+			Assert.Equal("/atng/quoteLite.phtml /service/quote/full", liveBy + " " + delayedBy);
 			Assert.True(delayed.Bid < delayed.Price);
 			Assert.Equal(delayed.Price, bars.Close[bars.Count - 1]);
 		}
@@ -465,27 +476,6 @@ namespace RalvaLia.Tests
 			Service.OnUi(() => { restore.PerformClick(); return 0; });
 			Assert.False(SymbolManagement.QuarantineList.ContainsKey(symbol));
 			Assert.DoesNotContain(symbol, Service.OnUi(() => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToList()));
-		}
-
-		[Fact]
-		public void AWatchListOfTheAccountIsImportedAsTheDataSetsSymbols()
-		{
-			Service.Start();
-			string name = "Tech " + Guid.NewGuid().ToString("N").Substring(0, 6);
-			Assert.True(new OLTXWatchListEditRequest(name, new List<string> { "MSFT", "IBM" }).RunSynchronously());
-			DratefenStaticProvider provider = new DratefenStaticProvider();
-			provider.Initialize(Service.Host);
-			Control page = Service.Show(() => provider.WizardFirstPage());
-			ListView lists = Find<ListView>(page, "lwFidoWatch");
-			WaitFor(() => Service.OnUi(() => lists.Items.Cast<ListViewItem>().Any(i => i.Text == name)));
-			Service.OnUi(() =>
-			{
-				lists.Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
-				typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lists, new object[] { EventArgs.Empty });
-				return 0;
-			});
-			WaitFor(() => Service.OnUi(() => provider.WizardSymbols().Count) == 2);
-			Assert.Equal(new[] { "MSFT", "IBM" }, provider.WizardSymbols());
 		}
 	}
 

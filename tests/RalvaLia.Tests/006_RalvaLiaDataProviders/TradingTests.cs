@@ -99,12 +99,15 @@ namespace RalvaLia.Tests
 			request.ResponseXml = Xml("<OrderDetails><txnStatus><errorMsgs><message/></errorMsgs></txnStatus><orders><order><orderStatus>" + code +
 				"</orderStatus><averagePrice>-1</averagePrice><executedQty>40</executedQty><displayOrderDescription>Filled at $12.50</displayOrderDescription>" +
 				"<displayOrderEntryTime>2020-01-02 10:11:12</displayOrderEntryTime></order></orders></OrderDetails>");
+			DateTime before = DateTime.Today;
 			request.ProcessCompletedRequest();
 			OrderStatusResponse response = request.OrderStatusResponse;
 			Assert.Equal(expected, response.OrderStatus);
 			Assert.Equal(12.5, response.FillPrice);
 			Assert.Equal(40, response.SharesFilled);
-			Assert.Equal(DateTime.Today.AddHours(10).AddMinutes(11).AddSeconds(12), response.TimeStamp);
+			// the reply's time of day on the day it is read
+			Assert.Equal(new TimeSpan(10, 11, 12), response.TimeStamp.TimeOfDay);
+			Assert.InRange(response.TimeStamp.Date, before, DateTime.Today);
 			Assert.False(response.HasError);
 		}
 

@@ -129,8 +129,11 @@ namespace RalvaLia.Tests
 			Assert.Equal("Find", Modal());
 			run.Ui(f => Application.OpenForms.Cast<Form>().Last(x => x.Modal).Controls.OfType<TextBox>().Single().Text = "beta");
 			Answer();
+			// the handler selects what it found once the dialog has closed
+			string found = null;
+			WaitFor(() => (found = (string)run.Ui(f => All(f.ActiveChartWindow).OfType<RichScriptEdit>().Select(e => e.SelectionLength == 0 ? null : e.SelectionStart + " " + e.SelectedText).Single())) != null);
 			Assert.Equal("beta gamma betaalpha ", moved);
-			Assert.Equal("11 beta", run.Ui(f => All(f.ActiveChartWindow).OfType<RichScriptEdit>().Select(e => e.SelectionStart + " " + e.SelectedText).Single()));
+			Assert.Equal("11 beta", found);
 		}
 
 		[Fact]

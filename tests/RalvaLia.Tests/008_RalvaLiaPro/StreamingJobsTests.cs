@@ -161,6 +161,7 @@ namespace RalvaLia.Tests
 		// panel's range text
 		public string StreamChart(string symbol, int daysAgo, string dataSet = "Dow 30")
 		{
+			int count = 0;
 			ChartForm cf = (ChartForm)Ui(() =>
 			{
 				foreach (ChartForm f in Main.MdiChildren.OfType<ChartForm>())
@@ -168,10 +169,10 @@ namespace RalvaLia.Tests
 				Get<BarDataRangeSelecter>(Main, "dataRange").DataRange = new BarDataRange { Range = BarRange.Fixed, StartDate = DateTime.Today.AddDays(-daysAgo - 30), EndDate = DateTime.Today.AddDays(-daysAgo) };
 				Main.SelectTreeNode(MainModule.Instance.DataSources.FindDataSource(dataSet), symbol);
 				Get<ComboBox>(Get<ScaleSelecter>(Main, "scale"), "cmbScale").SelectedIndex = dataSet == "Dow 30" ? 1 : 0;	// Daily, or Minute (5)
+				count = Main.ActiveChartWindow.Bars.Count;	// before streaming: a streamed bar is taken in at once
 				((ToolStripSplitButton)Item(Main.ActiveChartWindow, "Streaming")).PerformButtonClick();
 				return Main.ActiveChartWindow;
 			});
-			int count = (int)Ui(() => cf.Bars.Count);
 			WaitFor(() => (bool)Ui(() => cf.Bars.Count > count));
 			return (string)Ui(() => ChartBars(cf) + " | " + Get<Label>(Get<BarDataRangeSelecter>(Main, "dataRange"), "lblText").Text);
 		}
@@ -216,6 +217,12 @@ namespace RalvaLia.Tests
 		public StreamingJobsTests(ProgramFixture program)
 		{
 			steps = (StreamingRun)program.Run.Ui(f => new StreamingRun());
+		}
+
+		// the stand-in's date: its clock is US Eastern
+		static DateTime StandInToday
+		{
+			get { return TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Eastern Standard Time").Date; }
 		}
 
 		[Fact]
@@ -265,14 +272,14 @@ namespace RalvaLia.Tests
 			steps.Connected();
 			Match m = Regex.Match(steps.StreamChart("MSFT", 20), @"^\S+ [\d.,]+ [\d.,]+ [\d.,]+ [\d.,]+ (\S+) ([\d.,]+) \2 \2 \2 Streaming: On False \| .*\(streaming\)$");
 			Assert.True(m.Success);
-			Assert.InRange(DateTime.Parse(m.Groups[1].Value), DateTime.Today.AddDays(-5), DateTime.Today);
+			Assert.InRange(DateTime.Parse(m.Groups[1].Value), StandInToday.AddDays(-5), StandInToday);
 		}
 
 		[Fact]
 		public void AMinuteStreamingChartTakesTheStreamedBarAsItsLastBar()
 		{
 			steps.Connected();
-			Assert.InRange(DateTime.Parse(steps.StreamBars("AA").Substring(0, 16)), DateTime.Today, DateTime.Today.AddDays(1));
+			Assert.InRange(DateTime.Parse(steps.StreamBars("AA").Substring(0, 16)), StandInToday, StandInToday.AddDays(1));
 			steps.Gateway(new[] { "AA_5" }, new[] { "AA" });
 		}
 

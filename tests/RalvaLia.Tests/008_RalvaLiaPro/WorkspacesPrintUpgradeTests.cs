@@ -182,11 +182,12 @@ namespace RalvaLia.Tests
 		{
 			string market = run.Press("&Market Data Workspace", 0);
 			string loaded = run.Windows();
-			// a year of daily bars: each weekday from a year ago to the date of the last bar
+			// a year of daily bars: each weekday from the start of the chart's range to the date of the last bar
 			int year = (int)program.Run.Ui(f =>
 			{
-				Bars b = f.MdiChildren.OfType<ChartForm>().First().Bars;
-				DateTime start = DateTime.Today.AddYears(-1);
+				ChartForm cf = f.MdiChildren.OfType<ChartForm>().First();
+				Bars b = cf.Bars;
+				DateTime start = Get<BarsLoader>(cf, "barsLoader_0").StartDate;
 				return Enumerable.Range(0, (b.Date[b.Count - 1] - start).Days + 1).Count(d => (int)start.AddDays(d).DayOfWeek % 6 != 0);
 			});
 			run.CloseWindows();

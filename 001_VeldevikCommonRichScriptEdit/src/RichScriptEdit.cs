@@ -72,7 +72,9 @@ namespace Veldevik.Common.RichScriptEdit
         }
 
         /// <summary>
-        /// Setting the file name picks the tokenizer for its extension and colours the text.
+        /// Setting the file name picks the tokenizer for its extension and colours the text, once
+        /// the handle exists: colours given before are lost, and leave Mono's text box with runs
+        /// that put a click past a line's end on the next line.
         /// </summary>
         public string FileName
         {
@@ -86,7 +88,8 @@ namespace Veldevik.Common.RichScriptEdit
                 {
                     tokenizer = (Tokenizer)Activator.CreateInstance(type, this);
                     tokenizer.Update(value, Text);
-                    Reparse();
+                    if (IsHandleCreated)
+                        Reparse();
                 }
             }
         }
@@ -155,6 +158,13 @@ namespace Veldevik.Common.RichScriptEdit
                 Underlines.Add(Tuple.Create(start, end - start, color));
             if (updateCount == 0)
                 Invalidate();
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (tokenizer != null)
+                BeginInvoke(new Action(() => FileName = FileName));
         }
 
         protected override void OnTextChanged(EventArgs e)

@@ -28,9 +28,8 @@ namespace RalvaLiaPro
 
 		/// <summary>
 		/// The editor of a code strategy colours its C# through the library's workspace, in which
-		/// the code is a document named by the strategy's ID while the window is open (coloured
-		/// again once the editor is on screen, as colours given before are lost); the strategy's
-		/// positions are drawn on the chart.
+		/// the code is a document named by the strategy's ID while the window is open; the
+		/// strategy's positions are drawn on the chart.
 		/// </summary>
 		private void InitEditor(Strategy value)
 		{
@@ -38,7 +37,6 @@ namespace RalvaLiaPro
 			IScriptEditExtensions.RegisterAssemblies(".cs", StrategyReferences, TechnologyEnvironment.WinForms);
 			RichScriptEdit edit = editor;
 			edit.FileName = value.ID + ".cs";
-			edit.HandleCreated += (s, e) => edit.BeginInvoke(new Action(() => edit.FileName = edit.FileName));
 			FormClosed += (s, e) => edit.UnregisterCode(edit.FileName);
 			lstErrors = null;
 			chart.Positions = PrimaryExecutor.MasterPositions;

@@ -381,11 +381,12 @@ namespace RalvaLiaPro
 
 		/// <summary>
 		/// A strategy with unsaved changes is saved, or dropped, as the user answers; Cancel, or a
-		/// save that does not happen, keeps the window open.
+		/// save that does not happen, keeps the window open. A window already closed (Mono's
+		/// Application.Exit raises closing again for it) asks no more.
 		/// </summary>
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
-			if (NeedSave && strategy != null && !e.Cancel)
+			if (NeedSave && strategy != null && !e.Cancel && !IsDisposed)
 			{
 				DialogResult answer = MessageBox.Show(this, "Save the changes to the Strategy \"" + StrategyName + "\"?", "Close Strategy", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
 				e.Cancel = answer == DialogResult.Cancel || (answer == DialogResult.Yes && !SaveStrategy());

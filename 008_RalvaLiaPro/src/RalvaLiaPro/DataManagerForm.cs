@@ -42,6 +42,7 @@ namespace RalvaLiaPro
 			foreach (DataSource ds in MainModule.Instance.DataSources.DataSources)
 				AddRow(ds, ds.Name, ds.Provider == null ? "" : ds.Provider.FriendlyName, ds.BarDataScale.IsIntraday ? ds.BarDataScale.BarInterval + "-" + ds.BarDataScale.Scale : ds.BarDataScale.Scale.ToString(), ds.Symbols.Count.ToString(), string.Join(", ", ds.Symbols));
 			list.EndUpdate();
+			btnUpdate.Enabled = updating == null && list.SelectedItems.Count == 1;
 			statusText.Text = list.Items.Count + " Data Sets";
 		}
 

@@ -443,18 +443,38 @@ namespace RalvaLiaPro
 			cf.WindowState = FormWindowState.Normal;
 		}
 
-		// Mono raises MdiChildActivate only from Form.Activate (and Show): a child it brings forward
-		// itself (a click in it, its title bar, the Window menu, the next child when one closes)
-		// raises only the child's Activated, and the last child's closing (sender null) nothing.
-		// Then MdiChildActivate is raised here, as on Windows.
-		private void MdiChild_Activated(object sender, EventArgs e)
+		// Mono raises MdiChildActivate only from Form.Activate (and Show), after the focus has moved,
+		// and a child's Activated only when the focus was outside that child: a child brought
+		// forward otherwise (a click in it, its title bar, the Window menu, BringToFront, the next
+		// child when one closes) may raise neither. Each of these makes another child the front one,
+		// which Mono takes as the active child, and lays out the MDI client: MdiChildActivate is
+		// raised there, before the focus moves, and a child brought forward without the focus is
+		// activated, as on Windows.
+		private void MdiClient_Layout(object sender, LayoutEventArgs e)
 		{
-			if (IsHandleCreated && !Disposing)
-				BeginInvoke(new Action(() =>
-				{
-					if (!IsDisposed && !Disposing && ActiveMdiChild == sender && activatedChild != sender)
-						OnMdiChildActivate(EventArgs.Empty);
-				}));
+			Form front = ActiveMdiChild;
+			if (!IsHandleCreated || Disposing || front == activatedChild)
+				return;
+			if (front != null)
+				OnMdiChildActivate(EventArgs.Empty);
+			BeginInvoke(new Action(() =>
+			{
+				if (IsDisposed || Disposing || ActiveMdiChild != front)
+					return;
+				if (front != null && !front.ContainsFocus)
+					front.Activate();
+				else if (front == null && activatedChild != null)
+					OnMdiChildActivate(EventArgs.Empty);
+			}));
+		}
+
+		// raised once for each change of the active child
+		protected override void OnMdiChildActivate(EventArgs e)
+		{
+			if (ActiveMdiChild != null && ActiveMdiChild == activatedChild)
+				return;
+			activatedChild = ActiveMdiChild;
+			base.OnMdiChildActivate(e);
 		}
 
 		// After a scale change the range selector shows the active chart's range again.
@@ -874,10 +894,8 @@ namespace RalvaLiaPro
 			Load += MainForm_Load;
 			FormClosing += (s, e) => MainModule.Instance.SaveSettings();	// the settings changed in the session are kept (Application.Exit raises no FormClosed under Mono)
 			MdiChildActivate += MainForm_MdiChildActivate;
-			MdiChildActivate += (s, e) => activatedChild = ActiveMdiChild;
 			MdiClient mdiClient = Controls.OfType<MdiClient>().Single();
-			mdiClient.ControlAdded += (s, e) => ((Form)e.Control).Activated += MdiChild_Activated;
-			mdiClient.ControlRemoved += (s, e) => MdiChild_Activated(null, e);
+			mdiClient.Layout += MdiClient_Layout;
 			ResumeLayout(false);
 			PerformLayout();
 		}

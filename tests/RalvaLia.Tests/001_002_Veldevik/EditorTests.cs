@@ -13,12 +13,13 @@ namespace RalvaLia.Tests
 	public class EditorTests : IDisposable
 	{
 		readonly string dir = Path.Combine(Path.GetTempPath(), "veldevik-tests-" + Guid.NewGuid().ToString("N"));
-		readonly RichScriptEdit edit = new RichScriptEdit();
+		readonly RichScriptEdit edit = new RichScriptEdit { WordWrap = false, Width = 2000 };
 
 		public EditorTests()
 		{
 			Directory.CreateDirectory(dir);
 			IScriptEditExtensions.InitSyntax();
+			edit.CreateControl();	// the editor colours once its handle exists, as on screen
 		}
 
 		public void Dispose()
@@ -66,7 +67,7 @@ namespace RalvaLia.Tests
 		}
 
 		[Theory]
-		[InlineData("Paint1.cs", "class Paint1 { string s = \"x\"; int n = nope; int F() { return 1; } } // c", "class", "Paint1", "\"x\"", "// c", "return")]
+		[InlineData("Paint1.cs", "class Paint1 { string s = \"x\";\nint n = nope; int F() { return 1; } } // c", "class", "Paint1", "\"x\"", "// c", "return")]
 		[InlineData("Paint2.vb", "Class Paint2\nDim s As String = \"x\"\nDim n As Integer = nope\nFunction F() As Integer\nReturn 1\nEnd Function\nEnd Class ' c", "Class", "Paint2", "\"x\"", "' c", "Return")]
 		public void ColoursCodeAndUnderlinesErrorsUntilFixed(string name, string code, string keyword, string type, string str, string comment, string control)
 		{
@@ -79,10 +80,13 @@ namespace RalvaLia.Tests
 				new[] { ColorOf(keyword), ColorOf(type), ColorOf(str), ColorOf(comment), ColorOf(control) });
 
 			// a typed fix is reparsed after the parse interval: the underline goes
-			edit.Text = code.Replace("nope", "1");
+			edit.Select(code.IndexOf("nope"), 4);
+			edit.SelectedText = "1";
 			Pump(() => edit.Underlines.Count == 0);
 			Assert.Empty(edit.Underlines);
 			Assert.Equal(Color.Blue, ColorOf(keyword));
+			// recoloured, a point past the first line's end (a click there) is that line's end
+			Assert.Equal(code.IndexOf('\n'), edit.GetCharIndexFromPosition(new Point(1900, edit.GetPositionFromCharIndex(0).Y + 2)));
 		}
 
 		[Fact]

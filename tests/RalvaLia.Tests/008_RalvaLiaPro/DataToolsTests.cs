@@ -169,6 +169,11 @@ namespace RalvaLia.Tests
 				List<string> shown = new List<string>();
 				Find<StatusStrip>(window).Items[0].TextChanged += (s, e) => shown.Add(((ToolStripItem)s).Text);
 				Find<ListView>(window).Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
+				// another window, then this one again: its list is filled anew, with nothing to update
+				Main.MdiChildren.OfType<HomeForm>().Single().Activate();
+				window.Activate();
+				shown.Add("Update Data Set " + Find<ToolStrip>(window).Items[0].Enabled);
+				Find<ListView>(window).Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
 				Find<ToolStrip>(window).Items[0].PerformClick();
 				window.Close();
 				DataSource ds = MainModule.Instance.DataSources.FindDataSource(name);
@@ -275,6 +280,7 @@ namespace RalvaLia.Tests
 		{
 			Assert.Equal("", steps.NewDataSet("Research", "GE KO ZZTOP", null)[1]);
 			string[] r = steps.UpdateDataSet("Research", "all analyst ratings", "estimated earnings", "insider transactions", "equity summary score");
+			Assert.Contains("Update Data Set False", r);
 			Assert.Contains(r, s => s.EndsWith("ZZTOP\tProvider does not recognize symbol"));
 			string kinds = " FundamentalItemAnalystRating,FundamentalItemESS,FundamentalItemEstimatedEarnings,FundamentalItemInsiderTransaction";
 			Assert.Equal(new[] { "KO" + kinds, "GE" + kinds }, r.Skip(r.Length - 2));

@@ -50,11 +50,15 @@ namespace RalvaLia.Tests
 			return form.Invoke(new Func<object>(() => f(form)));
 		}
 
-		// the same without waiting, for a step that opens a modal window
+		// the same without waiting, for a step that opens a modal window (its error is one of the errors)
 		public void Post(Action<MainForm> f)
 		{
 			MainForm form = MainModule.Instance.FirstMainForm;
-			form.BeginInvoke(new Action(() => f(form)));
+			form.BeginInvoke(new Action(() =>
+			{
+				try { f(form); }
+				catch (Exception e) { _errors.Add(e.ToString()); }
+			}));
 		}
 
 		public void Close()

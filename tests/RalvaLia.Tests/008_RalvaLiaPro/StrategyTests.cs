@@ -271,7 +271,7 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
-		public void P8_ClosingAStrategyWithUnsavedChangesAsksCancelKeepsItYesSavesIt()
+		public void P8_ClosingAStrategyWithUnsavedChangesAsksCancelKeepsItYesSavesItNoDropsIt()
 		{
 			run.Post(f =>
 			{
@@ -296,6 +296,19 @@ namespace RalvaLia.Tests
 				Strategy saved = Strategy.FromFile(Path.Combine(MainModule.Instance.Strategies.Folder, "Asked.xml"));
 				return f.MdiChildren.OfType<ChartForm>().Count() + " " + saved.PreferredValues.Any() + " " + saved.Code.EndsWith("// edited");
 			}));
+
+			// answered No, it closes, and asks no more when Mono's Application.Exit raises closing again
+			run.Post(f =>
+			{
+				ChartForm cf = NewRun(f);
+				All(cf).OfType<RichScriptEdit>().Single().Text += "// edited";
+				cf.Close();
+				Call(cf, "OnFormClosing", new FormClosingEventArgs(CloseReason.ApplicationExitCall, false));
+			});
+			Assert.Equal("Close Strategy", Modal());
+			run.Ui(f => Application.OpenForms.Cast<Form>().Last(x => x.Modal).DialogResult = DialogResult.No);
+			Assert.Null(Modal(20));
+			Assert.Equal("", run.AfterLoad()[0]);
 		}
 
 		[Fact]

@@ -164,7 +164,7 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
-		public void P11_StrategyCenterFromItsButtonListsTheStrategiesAndOpensOne()
+		public void P11_StrategyCenterFromItsButtonListsTheStrategiesOpensOneAndComesForwardAgain()
 		{
 			string r = (string)run.Ui(f =>
 			{
@@ -176,6 +176,14 @@ namespace RalvaLia.Tests
 				return lv.Items.Count + " " + MainModule.Instance.Strategies.Strategies.Count + " " + f.ActiveChartWindow.Strategy.Name;
 			});
 			Assert.Matches("^([0-9]+) \\1 Centered$", r);
+			// pressed again, the open Center comes forward as the active window and lists the strategies added since
+			run.Ui(f =>
+			{
+				MainModule.Instance.Strategies.Strategies.Add(new Strategy { Name = "Later", StrategyType = StrategyType.CodeBuilder, Code = MainModule.Instance.StrategyTemplateCode });
+				Get<ToolStripButton>(f, "btnStrategyCenter").PerformClick();
+				return null;
+			});
+			WaitFor(() => (bool)run.Ui(f => All(StrategyCenterForm.Instance).OfType<ListView>().Single().Items.Cast<ListViewItem>().Any(i => i.Text == "Later")));
 		}
 	}
 

@@ -177,9 +177,20 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
                 try
                 {
                     // Formatting is reset to black with no underline first, so colours from the
-                    // previous pass do not remain on text that changed.
-                    TextBox.SelectAll();
-                    TextBox.SelectionColor = Color.Black;
+                    // previous pass do not remain on text that changed. The colour is reset line
+                    // by line without the line endings: Mono's text box recoloured whole keeps an
+                    // empty run past a line's end, and a click there puts the caret on the next line.
+                    int start = 0;
+                    foreach (string line in TextBox.Text.Split('\n'))
+                    {
+                        if (line.Length > 0)
+                        {
+                            TextBox.Select(start, line.Length);
+                            TextBox.SelectionColor = Color.Black;
+                        }
+                        start += line.Length + 1;
+                    }
+                    TextBox.Select(0, TextBox.TextLength);
                     TextBox.SetUnderlineStyle(UnderlineStyle.None, UnderlineColor.None);
                     AddSyntaxTokens(spans);
                 }

@@ -163,8 +163,11 @@ namespace Veldevik.Common.RichScriptEdit
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            if (tokenizer != null)
-                BeginInvoke(new Action(() => FileName = FileName));
+            BeginInvoke(new Action(() =>
+            {
+                if (tokenizer != null)
+                    Reparse();
+            }));
         }
 
         protected override void OnTextChanged(EventArgs e)

@@ -27,7 +27,7 @@ namespace RalvaLiaPro
 			btnCancel = new ToolStripButton("Cancel", null, delegate { Cancel(); }) { Enabled = false };
 			toolbar.Items.AddRange(new ToolStripItem[] { btnUpdate, btnUpdateAll, btnCancel, progress });
 			toolbar.Visible = true;
-			list.SelectedIndexChanged += delegate { btnUpdate.Enabled = updating == null && list.SelectedItems.Count == 1; };
+			list.SelectedIndexChanged += delegate { EnableUpdate(); };
 			Activated += delegate { FillList(); };
 			FormClosed += delegate { Cancel(); Instance = null; };
 			FillList();
@@ -42,8 +42,14 @@ namespace RalvaLiaPro
 			foreach (DataSource ds in MainModule.Instance.DataSources.DataSources)
 				AddRow(ds, ds.Name, ds.Provider == null ? "" : ds.Provider.FriendlyName, ds.BarDataScale.IsIntraday ? ds.BarDataScale.BarInterval + "-" + ds.BarDataScale.Scale : ds.BarDataScale.Scale.ToString(), ds.Symbols.Count.ToString(), string.Join(", ", ds.Symbols));
 			list.EndUpdate();
-			btnUpdate.Enabled = updating == null && list.SelectedItems.Count == 1;
+			EnableUpdate();
 			statusText.Text = list.Items.Count + " Data Sets";
+		}
+
+		// Update Data Set is for one selected data set, while no update runs.
+		private void EnableUpdate()
+		{
+			btnUpdate.Enabled = updating == null && list.SelectedItems.Count == 1;
 		}
 
 		/// <summary>
@@ -76,7 +82,7 @@ namespace RalvaLiaPro
 			updating = null;
 			if (IsDisposed)
 				return;
-			btnUpdate.Enabled = list.SelectedItems.Count == 1;
+			EnableUpdate();
 			btnUpdateAll.Enabled = true;
 			btnCancel.Enabled = false;
 			if (cancelled)

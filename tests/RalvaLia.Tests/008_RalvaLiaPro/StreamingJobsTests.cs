@@ -272,14 +272,16 @@ namespace RalvaLia.Tests
 			steps.Connected();
 			Match m = Regex.Match(steps.StreamChart("MSFT", 20), @"^\S+ [\d.,]+ [\d.,]+ [\d.,]+ [\d.,]+ (\S+) ([\d.,]+) \2 \2 \2 Streaming: On False \| .*\(streaming\)$");
 			Assert.True(m.Success);
-			Assert.InRange(DateTime.Parse(m.Groups[1].Value), StandInToday.AddDays(-5), StandInToday);
+			// a first snapshot has the last trading day's date, a streamed quote this machine's date
+			Assert.InRange(DateTime.Parse(m.Groups[1].Value), StandInToday.AddDays(-5), DateTime.Today);
 		}
 
 		[Fact]
 		public void AMinuteStreamingChartTakesTheStreamedBarAsItsLastBar()
 		{
 			steps.Connected();
-			Assert.InRange(DateTime.Parse(steps.StreamBars("AA").Substring(0, 16)), StandInToday, StandInToday.AddDays(1));
+			// the bar's end time of day arrives alone: the program dates it on this machine's date
+			Assert.InRange(DateTime.Parse(steps.StreamBars("AA").Substring(0, 16)), DateTime.Today, DateTime.Today.AddDays(1));
 			steps.Gateway(new[] { "AA_5" }, new[] { "AA" });
 		}
 

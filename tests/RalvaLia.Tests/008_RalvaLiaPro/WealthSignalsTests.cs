@@ -148,7 +148,8 @@ namespace RalvaLia.Tests
 				steps.Orders(null).Select(r => string.Join("|", r.Split('|').Where((c, i) => i != 2 && i != 4))));
 			string[] orders = steps.Orders("Paper Account");
 			Assert.StartsWith("Staged|", orders[0]);
-			Assert.All(orders.Skip(1), r => Assert.Matches(@"^(Active|FullyExecuted)\|Paper Account\|(Buy|Sell)\|\w+\|Limit\|Trend Rider$", r));
+			// the signal's side follows the day's bars: a buy is placed, a sell of shares the account does not hold is rejected
+			Assert.All(orders.Skip(1), r => Assert.Matches(@"^((Active|FullyExecuted)\|Paper Account\|Buy|Rejected\|Paper Account\|Sell)\|\w+\|Limit\|Trend Rider$", r));
 		}
 
 		[Fact]

@@ -121,7 +121,10 @@ namespace ControlLibrary
 			showing = true;
 			cmbRange.SelectedIndex = (int)dataRange.Range;
 			numValue.Visible = dataRange.Range == BarRange.RecentBars || dataRange.Range == BarRange.RecentYears;
-			numValue.Value = Math.Max(numValue.Minimum, Math.Min(numValue.Maximum, dataRange.Value));
+			// the box would take in a number typed and left unconfirmed when its value is set: its text is set first
+			decimal value = Math.Max(numValue.Minimum, Math.Min(numValue.Maximum, dataRange.Value));
+			numValue.Text = value.ToString();
+			numValue.Value = value;
 			pnlDates.Visible = dataRange.Range == BarRange.Fixed;
 			dtStart.Value = Clamp(dataRange.StartDate);
 			dtEnd.Value = Clamp(dataRange.EndDate);

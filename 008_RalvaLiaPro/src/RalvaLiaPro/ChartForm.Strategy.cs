@@ -28,8 +28,8 @@ namespace RalvaLiaPro
 
 		/// <summary>
 		/// The editor of a code strategy colours its C# through the library's workspace, in which
-		/// the code is a document named by the strategy's ID while the window is open; the
-		/// strategy's positions are drawn on the chart.
+		/// the code is a document named by the strategy's ID while the window is the active one;
+		/// the strategy's positions are drawn on the chart.
 		/// </summary>
 		private void InitEditor(Strategy value)
 		{
@@ -40,6 +40,25 @@ namespace RalvaLiaPro
 			FormClosed += (s, e) => edit.UnregisterCode(edit.FileName);
 			lstErrors = null;
 			chart.Positions = PrimaryExecutor.MasterPositions;
+			ActivateCode();
+		}
+
+		/// <summary>
+		/// Only the active window's strategy code is in the workspace, which is one for all C#
+		/// editors: strategies from the same template declare the same class, and each editor
+		/// would underline the others' members as duplicates, though a strategy is compiled from
+		/// its own code alone. The other windows' code leaves the workspace, and this window's
+		/// comes in again and is coloured anew, when the editor is made and when the window
+		/// becomes the active one.
+		/// </summary>
+		internal void ActivateCode()
+		{
+			if (editor == null || MdiParent == null)
+				return;
+			foreach (ChartForm cf in MdiParent.MdiChildren.OfType<ChartForm>())
+				if (cf != this && cf.editor != null)
+					cf.editor.UnregisterCode(cf.editor.FileName);
+			editor.FileName = editor.FileName;
 		}
 
 		/// <summary>

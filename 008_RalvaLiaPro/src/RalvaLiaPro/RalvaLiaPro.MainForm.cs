@@ -583,6 +583,7 @@ namespace RalvaLiaPro
 				// Controls are disabled while the chart is busy; this is done again at the end
 				// because the updates in between can re-enable them.
 				EnableControls(!chartWindow.IsBusy);
+				chartWindow.ActivateCode();
 				dropdownCharts.BackColor = NavBarActiveColor;
 				IEnumerator enumerator = default(IEnumerator);
 				try

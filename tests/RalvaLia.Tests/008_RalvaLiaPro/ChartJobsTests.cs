@@ -152,11 +152,12 @@ namespace RalvaLia.Tests
 				Click(f, "mniNewChartDD");
 				Get<ComboBox>(Get<ScaleSelecter>(f, "scale"), "cmbScale").SelectedIndex = 1;	// the new chart in Daily
 				Go(f, "MSFT");
+				years.Controls.OfType<TextBox>().Single().Text = "7";	// typed and left unconfirmed
 				Get<ToolStripDropDownButton>(f, "dropdownCharts").DropDownItems.Cast<ToolStripItem>().Single(i => i.Tag == a).PerformClick();
 				return string.Join(" | ", weekly, set, Shows(f.ActiveChartWindow) + " panel " + Get<ComboBox>(f, "cmbSymbol").Text + " " + f.BarDataScale.Scale + " " +
-					Get<BarDataRangeSelecter>(f, "dataRange").DataRange.Text);
+					Get<BarDataRangeSelecter>(f, "dataRange").DataRange.Text + " " + years.Text);
 			});
-			Assert.Equal("Weekly Weekly True True | AA - Dow 30 Weekly 5 size 1234 1234 | AA - Dow 30 Weekly 5 panel AA Weekly Most Recent 5 Bars", shown);
+			Assert.Equal("Weekly Weekly True True | AA - Dow 30 Weekly 5 size 1234 1234 | AA - Dow 30 Weekly 5 panel AA Weekly Most Recent 5 Bars 5", shown);
 			// the Window menu's entry brings the chart forward (Mono raises no MdiChildActivate there)
 			run.Ui(f =>
 			{

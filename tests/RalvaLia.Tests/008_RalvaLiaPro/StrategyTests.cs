@@ -141,9 +141,10 @@ namespace RalvaLia.Tests
 		{
 			string[] r = (string[])run.Ui(f =>
 			{
+				f.CreateNewStrategyWindow(true);	// another strategy from the template stays open
 				ChartForm cf = NewRun(f);
 				RichScriptEdit edit = All(cf).OfType<RichScriptEdit>().Single();
-				edit.Text = edit.Text.Replace("int n = (int)period.Value;", "int n = (int)period.Value");
+				edit.Text = edit.Text.Replace("int n = (int)period.Value;", "int n = (int)period.Valu;");
 				cf.SelectTab("Chart");
 				Get<Button>(f, "btnGo").PerformClick();
 				ListBox errors = Get<ListBox>(cf, "lstErrors");
@@ -153,7 +154,11 @@ namespace RalvaLia.Tests
 			Assert.Equal("Editor", r[0]);
 			Assert.Equal("True", r[1]);
 			Assert.StartsWith("True Line ", r[2]);
-			Assert.Contains("CS1002", r[2]);
+			Assert.Contains("CS1061", r[2]);
+			// the editor underlines this strategy's error alone, not the other's class as declared twice
+			string waves = null;
+			WaitFor(() => (waves = (string)run.Ui(f => All(f.ActiveChartWindow).OfType<RichScriptEdit>().Select(e => string.Join(",", e.Underlines.Select(u => e.Text.Substring(u.Item1, u.Item2)))).Single())) != "");
+			Assert.Equal("Valu", waves);
 		}
 
 		[Fact]

@@ -172,15 +172,12 @@ namespace Veldevik.Common.UI
 				}
 			}
 
-			/// <summary>
-			/// startExternalProgram is not cleared, so it carries over into the next Load when the
-			/// new file has no StartAction.
-			/// </summary>
 			public virtual void Reset()
 			{
 				this.settingsFileName = string.Empty;
 				this.commandLineArgs = null;
 				this.startProgram = string.Empty;
+				this.startExternalProgram = false;
 			}
 
 			private XmlNode FindConfigNode(XmlDocument document, string configName)
@@ -297,12 +294,12 @@ namespace Veldevik.Common.UI
 			/// <summary>
 			/// The path to the referenced project.
 			/// </summary>
-			private string ProjectPath { get; set; }
+			public string ProjectPath { get; set; }
 
 			/// <summary>
 			/// The GUID of the referenced project.
 			/// </summary>
-			private string ProjectGUID { get; set; }
+			public string ProjectGUID { get; set; }
 		}
 
 		/// <summary>

@@ -74,7 +74,7 @@ namespace Veldevik.Common.UI
 					selNode = node;
 				if (treeNode == null && nodePath == topNode)
 					treeNode = node;
-				if (node.Nodes.Count > 0)
+				if (node.Nodes.Count > 0 && list.IndexOf(nodePath) >= 0)
 					node.Expand();
 				AfterRefresh(list, node.Nodes, ref selNode, ref treeNode);
 			}

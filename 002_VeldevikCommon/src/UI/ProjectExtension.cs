@@ -14,11 +14,13 @@ namespace Veldevik.Common.UI
 			{
 				// A fresh collection loads the project file from disk. Changes are applied to that
 				// copy and saved.
-				ProjectCollection projCol = new ProjectCollection();
-				Microsoft.Build.Evaluation.Project proj =
-					projCol.LoadProject(project.ProjectFileName);
-				UpdateProject(proj, project);
-				proj.Save();
+				using (ProjectCollection projCol = new ProjectCollection())
+				{
+					Microsoft.Build.Evaluation.Project proj =
+						projCol.LoadProject(project.ProjectFileName);
+					UpdateProject(proj, project);
+					proj.Save();
+				}
 				// Cleared only after Save returns, so a failed save leaves the project marked
 				// modified.
 				project.IsModified = false;

@@ -115,6 +115,19 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
+		public void AssemblyFoldersSetBeforeFirstUseAreKept()
+		{
+			string lib = Directory.CreateDirectory(Path.Combine(dir, "lib")).FullName;
+			File.Copy(typeof(FactAttribute).Assembly.Location, Path.Combine(dir, "Near.dll"));
+			File.Copy(typeof(FactAttribute).Assembly.Location, Path.Combine(lib, "Far.dll"));
+			var solution = (RoslynSolution)Activator.CreateInstance(typeof(RoslynSolution).Assembly.GetType("Veldevik.Common.RichScriptEdit.Roslyn.CsSolution"), SourceCodeKind.Regular);
+			solution.BaseDirectory = dir;
+			solution.AssemblySearchPaths = new[] { lib, solution.FrameworkPath };
+			Assert.True(solution.RegisterAssembly("Near"));
+			Assert.True(solution.RegisterAssembly("Far"));
+		}
+
+		[Fact]
 		public void VbGlobalImportsKeepScriptResolvers()
 		{
 			Open("Imports.vbx", "#r \"System.Xml\"\nDim b As New StringBuilder()\nDim d As New System.Xml.XmlDocument()");

@@ -86,6 +86,12 @@ namespace RalvaLia.Tests
 			Assert.Equal("run.exe", settings.StartProgram);
 			Assert.True(settings.StartExternalProgram);
 			Assert.Equal(new[] { "-a", "b" }, settings.CommandLineArgs);
+
+			// the next project loaded, whose user file has no start action, starts itself
+			File.Copy(file, Path.Combine(dir, "Other.csproj"));
+			Project project = Load();
+			project.Load(Path.Combine(dir, "Other.csproj"));
+			Assert.False(project.UserSettings.StartExternalProgram);
 		}
 
 		[Fact]
@@ -94,13 +100,20 @@ namespace RalvaLia.Tests
 			Project project = Load();
 			project.AddFile("Util.cs");
 			var tree = new TreeView();
-			new ProjectExplorer { ExplorerTree = tree }.UpdateExplorer(project);
+			var explorer = new ProjectExplorer { ExplorerTree = tree };
+			explorer.UpdateExplorer(project);
 
 			Assert.Equal("App*(Forms(Main.cs(Main,Main.Designer.cs,Main.resx)),References(Lib,System),Util.cs)", EditorTests.Dump(tree.Nodes));
 			Assert.Same(project, tree.Nodes[0].Tag);
 			TreeNode form = tree.Nodes[0].Nodes[0].Nodes[0];
 			Assert.Equal(FormOpenMode.Design, ((FormNodeData)form.Tag).OpenMode);
 			Assert.Equal(FormOpenMode.Code, ((FormNodeData)form.Nodes[0].Tag).OpenMode);
+
+			// a refresh keeps the nodes the user expanded, and the others collapsed
+			tree.Nodes[0].Expand();
+			explorer.UpdateExplorer(project);
+			Assert.True(tree.Nodes[0].IsExpanded);
+			Assert.False(tree.Nodes[0].Nodes[0].IsExpanded);
 		}
 	}
 }

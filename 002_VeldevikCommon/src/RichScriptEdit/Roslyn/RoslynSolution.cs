@@ -31,7 +31,8 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
         private SourceCodeKind sourceKind;
         /// <summary>
         /// Empty arrays rather than null so the search loops can run before the workspace exists;
-        /// InitWorkspace replaces these with the framework folder and its WPF subfolder.
+        /// InitWorkspace sets the assembly search paths, if still empty, to the framework folder and
+        /// its WPF subfolder.
         /// </summary>
         private string[] assemblySearchPaths = new string[0];
         private string[] scriptSearchPaths = new string[0];
@@ -146,8 +147,8 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
             set
             {
                 assemblySearchPaths = value;
-                // Reading Project here can itself create the workspace, and InitWorkspace
-                // overwrites assemblySearchPaths, so a value set before first use is replaced.
+                // Reading Project here can itself create the workspace; InitWorkspace keeps the
+                // value just set.
                 if (SourceKind == SourceCodeKind.Script && Project != null && ProjectId != null)
                 {
                     ApplySolutionChanges((s) =>
@@ -233,9 +234,10 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
                 // the current Project.
                 foreach (var project in Solution.Projects.OrderBy(p => p == Project))
                 {
-                    // SingleOrDefault throws if two documents in one project match, for example
-                    // "a.cs" and "a.csx" both reducing to "a".
-                    result = project.Documents.SingleOrDefault(x => x.Name == fileName ||
+                    // Two documents in one project can match, for example "a.cs" and "a.csx" both
+                    // reducing to "a"; an exact name is taken first.
+                    result = project.Documents.OrderBy(x => x.Name != fileName)
+                        .FirstOrDefault(x => x.Name == fileName ||
                         RemoveExtension(x.Name) == RemoveExtension(fileName));
                     if (result != null)
                         break;
@@ -802,12 +804,15 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
             try
             {
                 workspace = new AdhocWorkspace();
-                assemblySearchPaths = new string[]
-                {
-                    FrameworkPath,
-                    Path.Combine(FrameworkPath, "WPF"),
-                };
-                baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                // Folders a caller set before first use are kept.
+                if (assemblySearchPaths == null || assemblySearchPaths.Length == 0)
+                    assemblySearchPaths = new string[]
+                    {
+                        FrameworkPath,
+                        Path.Combine(FrameworkPath, "WPF"),
+                    };
+                if (string.IsNullOrEmpty(baseDirectory))
+                    baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
                 // Returns null here, and then projectId stays null and most operations return
                 // early.

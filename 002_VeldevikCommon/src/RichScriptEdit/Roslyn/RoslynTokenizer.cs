@@ -207,6 +207,7 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
                 var model = await document.GetSemanticModelAsync(cancellationToken);
                 if (model == null)
                     return;
+                cancellationToken.ThrowIfCancellationRequested();
 
                 modified = TextBox.Modified;
                 TextBox.BeginUpdate();

@@ -209,10 +209,10 @@ namespace DalraRel.Components
                 }                
             }
 
-            // The sums are divided by Period rather than by the count used. For example, Period 10
-            // and 10 trades with stop distances summing to 25 gives 2.5.
-            Orders.StopLoss = Orders.StopLoss / _period;
-            Orders.TakeProfit = Orders.TakeProfit / _period;
+            // The sums are divided by the count used. For example, Period 10 and 2 trades with
+            // stop distances summing to 5 gives 2.5.
+            Orders.StopLoss = Orders.StopLoss / n;
+            Orders.TakeProfit = Orders.TakeProfit / n;
  
             return Orders;
         }

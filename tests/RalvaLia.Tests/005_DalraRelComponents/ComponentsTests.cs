@@ -78,9 +78,9 @@ namespace RalvaLia.Tests
 			mmd.UpdateMMD(53, 43);
 			mmd.UpdateMMD(54, 40);
 			MMD.MMDOrders orders = mmd.GetNewOrders();
-			// sums over the trades there are, divided by Period
-			Assert.Equal(1 / 2.0, orders.StopLoss, 9);
-			Assert.Equal(7 / 2.0, orders.TakeProfit, 9);
+			// averaged over the trades there are, fewer than Period
+			Assert.Equal(1, orders.StopLoss, 9);
+			Assert.Equal(7, orders.TakeProfit, 9);
 		}
 	}
 }

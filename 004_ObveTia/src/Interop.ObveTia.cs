@@ -489,8 +489,28 @@ namespace ObveTia
             this.m_ConnectionPointContainer = (IConnectionPointContainer)channel;
         }
 
+        /// <summary>
+        /// Unadvises every sink still advised and releases the connection point, as the last
+        /// remove does.
+        /// </summary>
         public void Dispose()
         {
+            Monitor.Enter(this);
+            try
+            {
+                if (this.m_ConnectionPoint != null)
+                {
+                    foreach (_DDratefenCtrlEvents_SinkHelper sinkHelper in this.m_aEventSinkHelpers)
+                        this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                    this.m_ConnectionPoint = null;
+                    this.m_aEventSinkHelpers = null;
+                }
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
             GC.SuppressFinalize(this);
         }
     }

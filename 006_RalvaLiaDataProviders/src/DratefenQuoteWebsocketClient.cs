@@ -85,7 +85,7 @@ namespace RalvaLia.DataProviders
                     // The stored time is treated as UTC and shifted to Eastern, e.g. 14:30 UTC
                     // becomes 10:30 in summer (UTC-4) or 09:30 in winter (UTC-5). With no time
                     // stored, the current UTC time is used.
-                    DateTime lastDateTime = TimeZoneInfo.ConvertTimeFromUtc( (Data.ContainsKey((int)SubscriptionField.LastDateTime) ? Convert.ToDateTime(Data[(int)SubscriptionField.LastDateTime]) : DateTime.UtcNow), _easternZone); // Interval Bar Label only supports Exchange Time
+                    DateTime lastDateTime = TimeZoneInfo.ConvertTimeFromUtc( (Data.ContainsKey((int)SubscriptionField.LastDateTime) ? Convert.ToDateTime(Data[(int)SubscriptionField.LastDateTime], CI) : DateTime.UtcNow), _easternZone); // Interval Bar Label only supports Exchange Time
 
                     Quote quote = new Quote
                     {
@@ -173,15 +173,17 @@ namespace RalvaLia.DataProviders
         }
 
         /// <summary>
-        /// A symbol already in _subscriptions only gets its count raised; no request is sent. A
-        /// symbol's entry is created only when its Initial response arrives. Until then, every call
+        /// A symbol already in _subscriptions with a count above 0 only gets its count raised; no
+        /// request is sent. A symbol's entry is created only when its Initial response arrives. Until
+        /// then, and while an entry at count 0 waits for its unsubscribe confirmation, every call
         /// sends another subscribe request.
         /// </summary>
         public void Subscribe(string symbol)
         {
+            lock (_subscriptions)
             try
             {
-                if (_subscriptions.ContainsKey(symbol))
+                if (_subscriptions.ContainsKey(symbol) && _subscriptions[symbol].NumberOfSubscriptions > 0)
                 {                    
                     _subscriptions[symbol].NumberOfSubscriptions += 1;
                     return;                    
@@ -214,6 +216,7 @@ namespace RalvaLia.DataProviders
         /// </summary>
         public void UnSubscribe(String symbol)
         {
+            lock (_subscriptions)
             try
             {
                 // TFSMDDS-3743: Decrement subscription and issue Unsubscribe only when Number of subscriptions goes to 0
@@ -262,33 +265,37 @@ namespace RalvaLia.DataProviders
                     var symbol = (string)responseData[(int)SubscriptionField.Symbol];
 
                     SubscribedQuoteSymbol subscribedQuoteSymbol = null;
-                    if (_subscriptions.ContainsKey(symbol))
-                        subscribedQuoteSymbol = _subscriptions[symbol];
+                    lock (_subscriptions)
+                        if (_subscriptions.ContainsKey(symbol))
+                            subscribedQuoteSymbol = _subscriptions[symbol];
 
                     if (response.Type == ResponseTypes.Initial)
                     {
                         // The first Initial response stores its field set as the base data, with a
                         // count of 1. The RequestID kept here is the one later sent with the
-                        // unsubscribe request.
-                        if (subscribedQuoteSymbol == null)
+                        // unsubscribe request. The entry is looked up again under the lock, so
+                        // of two Initial responses handled at once only the first adds it.
+                        lock (_subscriptions)
                         {
-                            // TFSMDDS-3743: reusing the requestID here.
-                            subscribedQuoteSymbol = new SubscribedQuoteSymbol
+                            _subscriptions.TryGetValue(symbol, out subscribedQuoteSymbol);
+                            if (subscribedQuoteSymbol == null)
                             {
-                                Data = responseData,
-                                RequestID = response.Request,
-                                NumberOfSubscriptions = 1
-                            };
+                                // TFSMDDS-3743: reusing the requestID here.
+                                subscribedQuoteSymbol = new SubscribedQuoteSymbol
+                                {
+                                    Data = responseData,
+                                    RequestID = response.Request,
+                                    NumberOfSubscriptions = 1
+                                };
 
-                            lock (_subscriptions)
-                             _subscriptions.Add(symbol, subscribedQuoteSymbol);
-                            // TFSMDDS-3743: No need to setup a new event handler, as this object will be shared across all new requests
-                        }
-                        else
-                        {
-                            // TFSMDDS-3743: Already subscribed, second connection to stream quotes
-                            lock (subscribedQuoteSymbol)
+                                _subscriptions.Add(symbol, subscribedQuoteSymbol);
+                                // TFSMDDS-3743: No need to setup a new event handler, as this object will be shared across all new requests
+                            }
+                            else
+                            {
+                                // TFSMDDS-3743: Already subscribed, second connection to stream quotes
                                 subscribedQuoteSymbol.NumberOfSubscriptions += 1;
+                            }
                         }
 
                         if (OnUpdate != null)
@@ -363,10 +370,10 @@ namespace RalvaLia.DataProviders
                                 existingSubscriptionData[(int)SubscriptionField.PrevClose] = Convert.ToDouble(responseData[(int)SubscriptionField.PrevClose], CI);                            
 
                             if (responseData.ContainsKey((int)SubscriptionField.LastDateTime))                            
-                                existingSubscriptionData[(int)SubscriptionField.LastDateTime] = Convert.ToDateTime(responseData[(int)SubscriptionField.LastDateTime]);                            
+                                existingSubscriptionData[(int)SubscriptionField.LastDateTime] = Convert.ToDateTime(responseData[(int)SubscriptionField.LastDateTime], CI);                            
                             else if (responseData.ContainsKey((int)SubscriptionField.TradeDate))
                             {
-                                var tradeDate = Convert.ToDateTime(responseData[(int)SubscriptionField.TradeDate]);
+                                var tradeDate = Convert.ToDateTime(responseData[(int)SubscriptionField.TradeDate], CI);
 
                                 if (tradeDate > subscribedQuoteSymbol.Quote.TimeStamp)
                                 {
@@ -408,13 +415,10 @@ namespace RalvaLia.DataProviders
                     {
                         // Unsubscribe logic
                         var symbol = (string)responseData[(int)SubscriptionField.Symbol];
-                        if (_subscriptions.ContainsKey(symbol))
+                        lock (_subscriptions)
                         {
-                            lock (_subscriptions)
-                            {
+                            if (_subscriptions.ContainsKey(symbol))
                                 _subscriptions.Remove(symbol);                                
-                            }
-
                         }
                     }
                     else
@@ -430,7 +434,8 @@ namespace RalvaLia.DataProviders
                 
         /// <summary>
         /// Every text message is parsed first as a connection status. A non-null Status marks it as
-        /// a status message, and a successful one supplies the session id used by later requests.
+        /// a status message, and a successful one supplies the session id used by later requests and
+        /// asks again for each subscription kept from an earlier connection.
         /// </summary>
         private async void OnMessage(object sender, MessageEventArgs e)
         {
@@ -445,7 +450,21 @@ namespace RalvaLia.DataProviders
             var connactionStatusResponse = JsonConvert.DeserializeObject<DratefenWebsocketClient.ConnectionStatusResponse>(e.Data);
             if (connactionStatusResponse.Status != null) {
                 if (connactionStatusResponse.IsSuccess)
+                {
                     _sessionID = connactionStatusResponse.SessionId;
+
+                    // The kept entries are dropped and each subscription is sent again, so their
+                    // Initial responses rebuild the entries with the same counts.
+                    Dictionary<string, SubscribedQuoteSymbol> keptSubscriptions;
+                    lock (_subscriptions)
+                    {
+                        keptSubscriptions = new Dictionary<string, SubscribedQuoteSymbol>(_subscriptions);
+                        _subscriptions.Clear();
+                    }
+                    foreach (var keptSubscription in keptSubscriptions)
+                        for (int i = 0; i < keptSubscription.Value.NumberOfSubscriptions; i++)
+                            Subscribe(keptSubscription.Key);
+                }
                 else
                     Console.WriteLine("Quote Websocket: ErrorOnOpen - {0}. {1}", connactionStatusResponse.Status, connactionStatusResponse.Message);
 
@@ -470,7 +489,7 @@ namespace RalvaLia.DataProviders
 
         /// <summary>
         /// Only an unclean close reconnects. Subscriptions are not sent again here; _subscriptions
-        /// keeps its entries and counts across the reconnect.
+        /// keeps its entries and counts until the new connection's status message sends them again.
         /// </summary>
         private void OnClose(object sender, CloseEventArgs e)
         {

@@ -90,9 +90,9 @@ namespace RalvaLia.DataProviders
                         
                         if (!string.IsNullOrWhiteSpace(lastUpdatetimeObject) && !string.IsNullOrWhiteSpace(lastDateObject))
                         {
-                            // Parsed with the current culture, joining the date and the time with
-                            // a space.
-                            lastUpdatetime = DateTime.Parse($"{lastDateObject} {lastUpdatetimeObject}");
+                            // Parsed with the format provider used for the numbers, joining the
+                            // date and the time with a space.
+                            lastUpdatetime = DateTime.Parse($"{lastDateObject} {lastUpdatetimeObject}", CI);
                         } 
                     }
                     
@@ -170,10 +170,11 @@ namespace RalvaLia.DataProviders
 
         /// <summary>
         /// A symbol has one bar subscription at a time. Subscribing again first sends an
-        /// unsubscribe when the count falls to 0, then replaces the entry with a new interval.
+        /// unsubscribe when the count falls to 0 or below, then replaces the entry with a new interval.
         /// </summary>
         public void Subscribe(string symbol, int barInterval)
         {
+            lock (_subscriptions)
             try
             {
                 string str = string.Format("streamingbars-{0}-{1}", symbol, barInterval);
@@ -218,11 +219,12 @@ namespace RalvaLia.DataProviders
         }
 
         /// <summary>
-        /// Same counting rule as the quote client: the request is sent only when the count reaches
-        /// exactly 0.
+        /// Same counting rule as the quote client: the request is sent when the count reaches 0,
+        /// or falls below it for an entry that Subscribe made and no message has filled yet.
         /// </summary>
         public void UnSubscribe(String symbol)
         {
+            lock (_subscriptions)
             try
             {
                 if (!_subscriptions.ContainsKey(symbol))
@@ -232,7 +234,7 @@ namespace RalvaLia.DataProviders
 
                 subscribedSymbol.NumberOfSubscriptions -= 1;                                
 
-                if (subscribedSymbol.NumberOfSubscriptions == 0)
+                if (subscribedSymbol.NumberOfSubscriptions <= 0)
                 {
                     DratefenWebsocketClient.UnsubscribeRequest request = new DratefenWebsocketClient.UnsubscribeRequest()
                     {
@@ -272,29 +274,32 @@ namespace RalvaLia.DataProviders
                     var symbol = (string)responseData[(int)SubscriptionField.BarSymbol];
 
                     SubscribedBarSymbol subscribedBarSymbol = null;
-                    if (_subscriptions.ContainsKey(symbol))
-                        subscribedBarSymbol = _subscriptions[symbol];
-                    else
-                    {                        
-                        subscribedBarSymbol = new SubscribedBarSymbol
-                        {
-                            Data = responseData,
-                            RequestID = response.Request,
-                            NumberOfSubscriptions = 1
-                        };
-
-                        lock(_subscriptions)                        
-                         _subscriptions.Add(symbol, subscribedBarSymbol);                        
-                        // TFSMDDS-3743: No need to setup a new event handler, as this object will be shared across all new requests
-                    }
-
-                    // TFSMDDS-3743: In a disconnection situation the user will need to reconnect/resubscribe
-                    if (subscribedBarSymbol.NumberOfSubscriptions == 0)
+                    lock (_subscriptions)
                     {
-                        subscribedBarSymbol.Data = responseData;
-                        subscribedBarSymbol.NumberOfSubscriptions = 1;
-                        subscribedBarSymbol.RequestID = response.Request;
-                    }                        
+                        if (_subscriptions.ContainsKey(symbol))
+                            subscribedBarSymbol = _subscriptions[symbol];
+                        else
+                        {                        
+                            subscribedBarSymbol = new SubscribedBarSymbol
+                            {
+                                Data = responseData,
+                                RequestID = response.Request,
+                                NumberOfSubscriptions = 1,
+                                Symbol = symbol
+                            };
+
+                            _subscriptions.Add(symbol, subscribedBarSymbol);                        
+                            // TFSMDDS-3743: No need to setup a new event handler, as this object will be shared across all new requests
+                        }
+
+                        // TFSMDDS-3743: In a disconnection situation the user will need to reconnect/resubscribe
+                        if (subscribedBarSymbol.NumberOfSubscriptions == 0)
+                        {
+                            subscribedBarSymbol.Data = responseData;
+                            subscribedBarSymbol.NumberOfSubscriptions = 1;
+                            subscribedBarSymbol.RequestID = response.Request;
+                        }                        
+                    }
 
                     if (subscribedBarSymbol == null)
                     {
@@ -368,11 +373,10 @@ namespace RalvaLia.DataProviders
                         // The entry is removed only when the confirmation's request id matches the
                         // stored one, so a late confirmation for a replaced subscription does not
                         // remove its successor.
-                        if (_subscriptions.ContainsKey(symbol) && (_subscriptions[symbol].RequestID == response.Request) )
+                        lock (_subscriptions)
                         {
-                            lock (_subscriptions)
+                            if (_subscriptions.ContainsKey(symbol) && (_subscriptions[symbol].RequestID == response.Request) )
                                 _subscriptions.Remove(symbol);                            
-
                         }
                     }
                     else

@@ -141,7 +141,8 @@ namespace RalvaLia.DataProviders
             {
                 List<DateTime> dates = parseDateStrings(getXMLText(fromNode, "RatingEffectiveData"));
                 // Records are capped at the number of parsed dates so dates[i] stays in range; the
-                // other field lists may still be shorter, which the try block below handles.
+                // other field lists may still be shorter, which the check on the action codes and
+                // the try block below handle.
                 if (recordCount > dates.Count)
                     recordCount = dates.Count;
                 List<string> firmNames = parseXMLText(getXMLText(fromNode, m_elementNames[FN]));
@@ -155,6 +156,9 @@ namespace RalvaLia.DataProviders
                 List<FundamentalItem> items = new List<FundamentalItem>();
                 for (int i = 0; i < recordCount; i++)
                 {
+                    // A record with no action code is dropped like one missing any other field.
+                    if (i >= actionCodes.Count)
+                        continue;
                     // An action code that is neither UPGRADE nor DOWNGRADE, compared
                     // case-sensitively, files the record under "analyst ratings".
                     string attrItem = "";
@@ -177,7 +181,7 @@ namespace RalvaLia.DataProviders
                         thisItem.SetDetail(attrAnalystName, analystNames[i].Replace("&nbsp;", " "));
                         // The value is parsed as float and then widened to double, so it carries
                         // only float precision.
-                        thisItem.Value = (double)float.Parse(normNumRatings[i]);
+                        thisItem.Value = (double)float.Parse(normNumRatings[i], CULTURE);
                     }
                     catch
                     {

@@ -153,7 +153,7 @@ namespace RalvaLia.DataProviders
 						try
 						{
 							ee.Date = d;
-							ee.Value = (double)float.Parse(listEPS[i]);
+							ee.Value = (double)float.Parse(listEPS[i], CULTURE);
 							ee.SetDetail("period", "quarterly");
 							ee.SetDetail(attrCalYear, listCY[i]);
 							ee.SetDetail("fiscal year", listFY[i]);

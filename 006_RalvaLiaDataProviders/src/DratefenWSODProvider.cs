@@ -23,10 +23,10 @@ namespace RalvaLia.DataProviders
 		protected MarketHours _hrs = new MarketHours();
 		protected static string m_url;
 		/// <summary>
-		/// Fixed en-US culture so parseWSODdate reads month/day/year the same way whatever the
-		/// user's regional settings are.
+		/// Fixed en-US culture so parseWSODdate reads month/day/year, and the providers read numbers
+		/// with a decimal point, the same way whatever the user's regional settings are.
 		/// </summary>
-		protected static CultureInfo CULTURE = new CultureInfo("en-US"); // to parse dates
+		protected static CultureInfo CULTURE = new CultureInfo("en-US"); // to parse dates and numbers
 
 		protected DratefenWSODProvider() : base()
 		{
@@ -399,6 +399,8 @@ namespace RalvaLia.DataProviders
 		/// <param name="symbols"></param>
 		protected virtual void UpdateSymbolFundamentals(List<string> symbols)
 		{
+			// A cancel ends only the update it was made in.
+			this._cancel = false;
 			// get the dates that symbols were last updated
 			string upToDateSyms = "";
 			int upToDateCount = 0;

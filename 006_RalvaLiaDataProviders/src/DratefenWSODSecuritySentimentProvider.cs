@@ -293,6 +293,10 @@ namespace RalvaLia.DataProviders
 									}
 									currentDate = dates[i];
 								}
+								// Read before a count is raised, so a record whose shares do not
+								// parse, or that has no insider or title, adds nothing.
+								float recordShares = float.Parse(shares[i], CULTURE);
+								string recordInsider = insiders[i], recordTitle = insiderTitles[i];
 								// mark 'S' and 'B' only, ignore everything else here
 								if ("S" == transType[i]) {
 									if (insiderSell == null) {
@@ -306,10 +310,10 @@ namespace RalvaLia.DataProviders
 									// Entries are numbered from 1 within the date, and the item
 									// Value totals the shares. For example, sells of 100 and 250
 									// on one day give Value 350 and a count of 2.
-									insiderSell.SetDetail(FundamentalItemInsiderTransaction.attrInsider + sellCount.ToString(), insiders[i]);
-									insiderSell.SetDetail(FundamentalItemInsiderTransaction.attrTitle + sellCount.ToString(), insiderTitles[i]);
+									insiderSell.SetDetail(FundamentalItemInsiderTransaction.attrInsider + sellCount.ToString(), recordInsider);
+									insiderSell.SetDetail(FundamentalItemInsiderTransaction.attrTitle + sellCount.ToString(), recordTitle);
 									insiderSell.SetDetail(FundamentalItemInsiderTransaction.attrShares + sellCount.ToString(), shares[i]);
-									insiderSell.Value += float.Parse(shares[i]);
+									insiderSell.Value += recordShares;
 								}
 								else if ("B" == transType[i]) {
 									if (insiderBuy == null) {
@@ -320,10 +324,10 @@ namespace RalvaLia.DataProviders
 										insiderBuy.Value = 0.0;
 									}
 									++buyCount;
-									insiderBuy.SetDetail(FundamentalItemInsiderTransaction.attrInsider + buyCount.ToString(), insiders[i]);
-									insiderBuy.SetDetail(FundamentalItemInsiderTransaction.attrTitle + buyCount.ToString(), insiderTitles[i]);
+									insiderBuy.SetDetail(FundamentalItemInsiderTransaction.attrInsider + buyCount.ToString(), recordInsider);
+									insiderBuy.SetDetail(FundamentalItemInsiderTransaction.attrTitle + buyCount.ToString(), recordTitle);
 									insiderBuy.SetDetail(FundamentalItemInsiderTransaction.attrShares + buyCount.ToString(), shares[i]);
-									insiderBuy.Value += float.Parse(shares[i]);
+									insiderBuy.Value += recordShares;
 								}
 							} catch (Exception) {
 								// do nothing, just skip

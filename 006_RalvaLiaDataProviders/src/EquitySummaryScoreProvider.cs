@@ -288,7 +288,7 @@ namespace RalvaLia.DataProviders
                                                 {
                                                     try
                                                     {
-                                                        score = double.Parse(node5.InnerText);
+                                                        score = double.Parse(node5.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                                                     }
                                                     catch
                                                     {
@@ -464,10 +464,13 @@ namespace RalvaLia.DataProviders
                     if (list.Count > 0)
                         dataUpdateMsg.DisplayUpdateMessage(list.Count + " Scores added to " + newsymbol + ".");
 					
-					// Cancelling between symbols returns early. _updatingDataSet and _dum stay
-					// set.
+					// Cancelling between symbols returns early and ends the dataset updating;
+					// _dum stays set.
 					if (_cancel)
+					{
+						_updatingDataSet = false;
 						return;
+					}
 
                     count++;
                     dataUpdateMsg.ReportUpdateProgress((count * 100) / ds.Symbols.Count);

@@ -199,9 +199,9 @@ namespace RalvaLia.DataProviders
         /// <param name="request">OLTX request object</param>
         private void recieveCancelReplaceResponse(OLTXRequest request, bool success)
         {
-            // On failure only a verify-stage request can be reported, and it marks the replacement
-            // order (Order2) cancelled; the original order keeps its current status.
-            if (!success)
+            // A failed verify marks the replacement order (Order2) cancelled here; a failed confirm
+            // does so below. The original order keeps its current status.
+            if (!success && !(request is OLTXReplaceConfirmRequest))
             {
                 if (request is OLTXReplaceVerifyRequest)
                 {
@@ -211,9 +211,8 @@ namespace RalvaLia.DataProviders
                 return;
             }
 
-            // A successful callback is taken to carry the confirm request, not the verify request
-            // that was started, so the cast assumes the verify step hands off to a confirm before
-            // this handler runs.
+            // From here the callback carries the confirm request, not the verify request that was
+            // started: the verify step hands off to a confirm before this handler runs.
             OLTXReplaceConfirmRequest orid = (OLTXReplaceConfirmRequest)request;
             String originalID = orid.Order.OrderID;
             String replaceID = orid.NewOrder.OrderID;
@@ -773,9 +772,8 @@ namespace RalvaLia.DataProviders
             {
                 try
                 {
-                    // A null ExtendedOrderType still counts as not empty and matches neither
-                    // trailing type, so the price is left unrounded.
-                    if (((Alert)orders[i]).ExtendedOrderType != "")
+                    // Any extended type other than the trailing ones is rounded by its base order type.
+                    if ((((Alert)orders[i]).ExtendedOrderType == TrailingStopDollar) || (((Alert)orders[i]).ExtendedOrderType == TrailingStopPercent))
                     {
                         if (((Alert)orders[i]).ExtendedOrderType == TrailingStopDollar)
                         {

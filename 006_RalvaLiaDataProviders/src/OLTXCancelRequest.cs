@@ -57,7 +57,7 @@ namespace RalvaLia.DataProviders
 				default: throw new ArgumentException("Unknown value for Acct Type: " + _order.AccountTradeType);
 			}
 			// Uses the local machine date, in month/day/year format.
-			ReplaceTag("FBSI_DATE", DateTime.Now.ToString("MM/dd/yyyy"));
+			ReplaceTag("FBSI_DATE", DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture));
 			// The share quantity is sent empty.
 			ReplaceTag("CANCELLED_SHARE_QUANTITY", "");
 			ReplaceTag("SYMBOL", _order.Symbol);
@@ -86,7 +86,7 @@ namespace RalvaLia.DataProviders
 				response.Quantity = GetNodeValueDouble(tradeNode, "ORIG_QTY");
 				response.QuantityExecuted = GetNodeValueDouble(tradeNode, "EXECUTED_QTY");
 				response.QuantityRemaining = GetNodeValueDouble(tradeNode, "REMAIN_QTY");
-				response.Desctiption = GetNodeValue(tradeNode, "/CONTINGENT_SEC_DESC_2");
+				response.Desctiption = GetNodeValue(tradeNode, "CONTINGENT_SEC_DESC_2");
 				break;
 			}
 			_cancelResponse = response;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 
 namespace RalvaLia.DataProviders
@@ -64,8 +65,8 @@ namespace RalvaLia.DataProviders
 			ReplaceTag("QTY_B", _order2.Shares.ToString());
 			ReplaceTag("PRICE_TYPE_A", _order1.GetPriceType());
 			ReplaceTag("PRICE_TYPE_B", _order2.GetPriceType());
-			ReplaceTag("AMOUNT_A", _order1.Price.ToString("F2"));
-			ReplaceTag("AMOUNT_B", _order2.Price.ToString("F2"));
+			ReplaceTag("AMOUNT_A", _order1.Price.ToString("F2", CultureInfo.InvariantCulture));
+			ReplaceTag("AMOUNT_B", _order2.Price.ToString("F2", CultureInfo.InvariantCulture));
 			// Both legs are day orders; the 160000 expiry time is sent even though no GTC date is
 			// given.
 			ReplaceTag("TIME_IN_FORCE_A", "D");

@@ -1,5 +1,6 @@
 using RalvaLia.PaperTrading;
 using System;
+using System.Globalization;
 using RalvaLia;
 
 namespace RalvaLia.DataProviders
@@ -185,8 +186,8 @@ namespace RalvaLia.DataProviders
 
 			// Prices are sent with exactly two decimals, e.g. 12.345 becomes "12.35", so the
 			// server may see a price that differs slightly from Order.Price.
-			ReplaceTag("AMOUNT_A", _order1.Price.ToString("F2"));
-			ReplaceTag("AMOUNT_B", _order2.Price.ToString("F2"));
+			ReplaceTag("AMOUNT_A", _order1.Price.ToString("F2", CultureInfo.InvariantCulture));
+			ReplaceTag("AMOUNT_B", _order2.Price.ToString("F2", CultureInfo.InvariantCulture));
 
 			// Both legs are day orders. The GTC expiry time below is still filled with today's
 			// close time.

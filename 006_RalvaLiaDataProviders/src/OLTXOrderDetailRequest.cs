@@ -144,7 +144,7 @@ namespace RalvaLia.DataProviders
 							displayOrderDesc = displayOrderDesc.Substring(1);  
 							double fillPrice = 0.0;
 
-							Double.TryParse(displayOrderDesc, out fillPrice);
+							Double.TryParse(displayOrderDesc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fillPrice);
 
 							if (fillPrice > 0.0)
 							{

@@ -104,9 +104,9 @@ namespace RalvaLia.DataProviders
 				if (acct != null)
 				{
 					XmlNodeList posNodes = n.SelectNodes("positions/position");
-					// Positions are cleared only when the reply lists at least one position, so an
-					// account whose reply has none keeps its old positions.
-					if ((posNodes != null) && (posNodes.Count != 0))
+					// Positions are cleared for every listed account, so one whose reply has none is
+					// left with none.
+					if (posNodes != null)
 					{
 						acct.Positions.Clear();
 						foreach(XmlNode p in posNodes)

@@ -114,9 +114,8 @@ namespace RalvaLia.DataProviders
 			base.ReplaceTemplateTags();
 			ReplaceTag("symbol", _symbols.ToDelimitedString(","));
 			
-			// Template-wide replace: any "ATBT" text in the filled template, including inside a
-			// symbol, becomes "wealth".
-			Template = Template.Replace("ATBT", "wealth");
+			// Only the product id "ATBT" becomes "wealth"; symbols are left as they are.
+			Template = Template.Replace("productid=ATBT", "productid=wealth");
 			
 		}
 		

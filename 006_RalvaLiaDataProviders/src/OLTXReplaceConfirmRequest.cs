@@ -1,5 +1,6 @@
 using RalvaLia.PaperTrading;
 using System;
+using System.Globalization;
 using System.Xml;
 using RalvaLia;
 
@@ -144,9 +145,8 @@ namespace RalvaLia.DataProviders
 				limitPrice = _newOrder.RoundPriceOrPercent(OrderTypeOptions.Stop);
 			}
 
-			// The double is formatted with the current culture's ToString, so the decimal
-			// separator follows the machine's locale.
-			ReplaceTag("LIMIT_STOP_PRICE_A", (limitPrice == 0) ? "" : limitPrice.ToString());
+			// The double is formatted with a dot as decimal separator, whatever the machine's locale.
+			ReplaceTag("LIMIT_STOP_PRICE_A", (limitPrice == 0) ? "" : limitPrice.ToString(CultureInfo.InvariantCulture));
 			ReplaceTag("STOP_PRICE_A", "");
 
 			OrderTypeOptions orderType = _newOrder.GetOrderType();
@@ -172,7 +172,7 @@ namespace RalvaLia.DataProviders
 
 			ReplaceTag("TRAILING_VALUE_TYPE", limitType);
 			ReplaceTag("TRAILING_VALUE_IND", trailInd);
-			ReplaceTag("TRAILING_VALUE", (trailVal == 0) ? "" : trailVal.ToString());
+			ReplaceTag("TRAILING_VALUE", (trailVal == 0) ? "" : trailVal.ToString(CultureInfo.InvariantCulture));
 			ReplaceTag("CANCELLED_ORDER_NUMBER", _order.OrderID);
 			ReplaceTag("FBSI_CUSIP_ID", _order.CUSIP);
 			ReplaceTag("OPTION_TYPE", "");
@@ -189,17 +189,15 @@ namespace RalvaLia.DataProviders
 			// The account number is read before the error check, so it is set even when the reply
 			// carries an error.
 			_tradeResponse.AccountNumber = GetNodeValue(ResponseXml, "tradeequityverify/order/account");
+
+			// Any error throws, also from a reply with no order node.
+			string status = GetNodeValue("tradeequityverify/txnStatus/errorMsgs/message");
+
+			if (status != "")
+				throw new InvalidOperationException(status);
 						
 			foreach (XmlNode n in ResponseXml.SelectNodes("tradeequityverify/order"))
 			{
-				// The error message is read from the document root, not from the order node. Any
-				// error throws on the first iteration, but a reply with no order node never
-				// reaches this check.
-				string status = GetNodeValue("tradeequityverify/txnStatus/errorMsgs/message");
-
-				if (status != "")
-					throw new InvalidOperationException(status);
-
 				_tradeResponse.OrderNumber = GetNodeValue(n,"orderNum");
 				_tradeResponse.Action = GetNodeValue(n,"orderAction");
 				_tradeResponse.Quantity = GetNodeValueDouble(n,"qty");

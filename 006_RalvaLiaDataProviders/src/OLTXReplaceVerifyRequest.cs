@@ -1,5 +1,6 @@
 using System;
 using System.Dynamic;
+using System.Globalization;
 
 namespace RalvaLia.DataProviders
 {
@@ -101,7 +102,7 @@ namespace RalvaLia.DataProviders
 				price = _newOrder.RoundPriceOrPercent( OrderTypeOptions.Limit );
 			else if( _newOrder.OrderType == OrderType.Stop )
 				price = _newOrder.RoundPriceOrPercent( OrderTypeOptions.Stop );
-			ReplaceTag( "LIMIT_STOP_PRICE_A", price == 0 ? "" : price.ToString() );
+			ReplaceTag( "LIMIT_STOP_PRICE_A", price == 0 ? "" : price.ToString( CultureInfo.InvariantCulture ) );
 
 			ReplaceTag( "STOP_PRICE_A", "" );
 
@@ -125,7 +126,7 @@ namespace RalvaLia.DataProviders
 			}
 			ReplaceTag( "TRAILING_VALUE_TYPE", trailValueType );
 			ReplaceTag( "TRAILING_VALUE_IND", trailValueInd );
-			ReplaceTag( "TRAILING_VALUE", trailValue == 0 ? "" : trailValue.ToString() );
+			ReplaceTag( "TRAILING_VALUE", trailValue == 0 ? "" : trailValue.ToString( CultureInfo.InvariantCulture ) );
 
 			ReplaceTag( "CANCELLED_ORDER_NUMBER", _order.OrderID );
 			ReplaceTag( "FBSI_CUSIP_ID", _order.CUSIP );

@@ -336,7 +336,9 @@ namespace RalvaLia.DataProviders
 			DratefenAuthenticationProvider.Instance.SaveResponseCookies( response.Cookies );
 
 			var reader = new StreamReader( response.GetResponseStream() );
-			ResponseString = reader.ReadToEnd();
+			// The body of a 500 that got this far was read above already.
+			if( response.StatusCode != System.Net.HttpStatusCode.InternalServerError )
+				ResponseString = reader.ReadToEnd();
 			response.Close();
 
 			if( _writeLogs )

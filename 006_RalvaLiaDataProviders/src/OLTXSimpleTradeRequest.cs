@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace RalvaLia.DataProviders
@@ -156,13 +157,13 @@ namespace RalvaLia.DataProviders
 				case OrderTypeOptions.TrailStopLossDollar:
 					ReplaceTag( "PRICE_TYPE", "TS" );
 					ReplaceTag( "TRAILING_VALUE_IND", "D" );
-					ReplaceTag( "TRAILING_VALUE", _tradeRequest.TrailingValue.ToString( "F2" ) );
+					ReplaceTag( "TRAILING_VALUE", _tradeRequest.TrailingValue.ToString( "F2", CultureInfo.InvariantCulture ) );
 					ReplaceTag( "TRAILING_VALUE_TYPE", "T" );
 					break;
 				case OrderTypeOptions.TrailStopLossPercent:
 					ReplaceTag( "PRICE_TYPE", "TS" );
 					ReplaceTag( "TRAILING_VALUE_IND", "P" );
-					ReplaceTag( "TRAILING_VALUE", _tradeRequest.TrailingValue.ToString( "F2" ) );
+					ReplaceTag( "TRAILING_VALUE", _tradeRequest.TrailingValue.ToString( "F2", CultureInfo.InvariantCulture ) );
 					ReplaceTag( "TRAILING_VALUE_TYPE", "T" );
 					break;
 				default:
@@ -174,13 +175,13 @@ namespace RalvaLia.DataProviders
 			string limit = "";
 			if( _tradeRequest.OrderType == OrderTypeOptions.Limit ||
 				_tradeRequest.OrderType == OrderTypeOptions.Stop )
-				limit = _tradeRequest.Price.ToString( "F2" );
+				limit = _tradeRequest.Price.ToString( "F2", CultureInfo.InvariantCulture );
 
 			ReplaceTag( "LIMIT_STOP_PRICE", limit );
 
 			string stop = "";
 			if( _tradeRequest.OrderType == OrderTypeOptions.Stop )
-				stop = _tradeRequest.Price.ToString( "F2" );
+				stop = _tradeRequest.Price.ToString( "F2", CultureInfo.InvariantCulture );
 
 			ReplaceTag( "STOP_PRICE", stop );
 			ReplaceTag( "QTY", _tradeRequest.Quantity.ToString() );
@@ -206,15 +207,15 @@ namespace RalvaLia.DataProviders
 		}
 
 		/// <summary>
-		/// A differing account number throws; a server error message is only recorded as severity
-		/// "E" and does not throw.
+		/// A differing account number throws (a reply with none, such as an error reply, is read
+		/// on); a server error message is only recorded as severity "E" and does not throw.
 		/// </summary>
 		public override void ProcessCompletedRequest()
 		{
 			_tradeResponse = new TradeResponse();
 
 			var acctNum = GetNodeValue( "tradeequityconfirm/order/account" );
-			if( acctNum != _tradeRequest.AcctNum )
+			if( acctNum != "" && acctNum != _tradeRequest.AcctNum )
 				throw new InvalidOperationException( "Account number mismatch: " + _tradeRequest.AcctNum + ", " + acctNum );
 
 			// Only the first order node is read; the loop exits after one pass.

@@ -170,10 +170,8 @@ namespace RalvaLia.DataProviders
     public static OrderTypeOptions GetOrderType( this Order order )
     {
       // ExtendedOrderType will override the OrderType for Dratefen specific orders
-      if( order.ExtendedOrderType != "" )
+      if( order.ExtendedOrderType == "Trailing Stop $" || order.ExtendedOrderType == "Trailing Stop %" )
       {
-        // An extended type that matches neither trailing string skips the OrderType switch and
-        // falls through to Market.
         if( order.ExtendedOrderType == "Trailing Stop $" )
         { 
           return OrderTypeOptions.TrailStopLossDollar;

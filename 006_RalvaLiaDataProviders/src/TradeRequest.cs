@@ -48,10 +48,8 @@ namespace RalvaLia.DataProviders
       Quantity = ( long )order.Shares;
 
       //Order type using extended order types first and then if not within them we should use the base.
-      if( order.ExtendedOrderType != "" )
+      if( order.ExtendedOrderType == "Trailing Stop $" || order.ExtendedOrderType == "Trailing Stop %" )
       {
-        // An extended type matching neither string leaves OrderType at its default value rather
-        // than falling back to the base order type.
         if( order.ExtendedOrderType == "Trailing Stop $" )
         {
           OrderType = OrderTypeOptions.TrailStopLossDollar;

@@ -331,6 +331,29 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
+		public void ARefusedReplaceConfirmComesBackWithTheServersReason()
+		{
+			Account margin = Broker().Accounts.First(a => a.HasMarginAgreement);
+			Order old = Make(margin, TradeType.Buy, OrderType.Limit, 1, 1, "KO"), replacement = Make(margin, TradeType.Buy, OrderType.Limit, 1, 2, "KO");
+			Place(old);
+			var handler = typeof(DratefenBrokerProvider).GetMethod("recieveCancelReplaceResponse", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			new OLTXReplaceConfirmRequest(old, replacement).RunAsynchronously((OLTXRequest.OLTXRequestCallback)Delegate.CreateDelegate(typeof(OLTXRequest.OLTXRequestCallback), Broker(), handler));
+			Assert.EndsWith(" of order " + old.OrderID + " was not verified", Service.Host.Update(replacement.OrderID + " Cancelled"));
+		}
+
+		[Fact]
+		public void AnAccountWithNoPositionsLeftIsEmptied()
+		{
+			Account cash = Broker().Accounts.First(a => !a.HasMarginAgreement && !a.IsPaperAccount);
+			cash.Positions.Add(new AccountPosition { Account = cash, Symbol = "SOLD", Quantity = 5 });
+			OLTXPositionsRequest request = new OLTXPositionsRequest(cash.AccountNumber);
+			request.ResponseXml = new System.Xml.XmlDocument();
+			request.ResponseXml.LoadXml("<portfoliopositions><accounts><account><number>" + cash.AccountNumber + "</number><positions/></account></accounts></portfoliopositions>");
+			request.ProcessCompletedRequest();
+			Assert.Empty(cash.Positions);
+		}
+
+		[Fact]
 		public void AnExpiredSessionAsksForSignInAgainAndGoesOn()
 		{
 			Account margin = Broker().Accounts.First(a => a.HasMarginAgreement);

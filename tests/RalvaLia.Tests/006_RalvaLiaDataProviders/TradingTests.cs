@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using System.Xml;
 using RalvaLia;
 using RalvaLia.DataProviders;
@@ -16,7 +18,11 @@ namespace RalvaLia.Tests
 
 		static string PostedTemplate(Order order)
 		{
-			OLTXSimpleTradeRequest request = new OLTXSimpleTradeRequest(new TradeRequest(order));
+			return Filled(new OLTXSimpleTradeRequest(new TradeRequest(order)));
+		}
+
+		static string Filled(OLTXRequest request)
+		{
 			request.ReplaceTemplateTags();
 			return request.Template.Replace("&amp;", "&") + "&";
 		}
@@ -45,6 +51,39 @@ namespace RalvaLia.Tests
 			Order order = MakeOrder(TradeType.Buy, OrderType.Limit, "Cash", 10);
 			order.Route = "NYSE";
 			Assert.Throws<ArgumentException>(() => new TradeRequest(order));
+		}
+
+		[Fact]
+		public void AnExtendedTypeOtherThanTrailingKeepsTheBaseOrderType()
+		{
+			Order order = MakeOrder(TradeType.Buy, OrderType.Limit, "Cash", 10, null);
+			Assert.Equal(OrderTypeOptions.Limit, order.GetOrderType());
+			foreach (string field in new[] { "PRICE_TYPE=L&", "LIMIT_STOP_PRICE=10.00&" })
+				Assert.Contains(field, PostedTemplate(order));
+		}
+
+		[Fact]
+		public void PricesAndDatesGoOutInTheServersFormatUnderACommaLocale()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Order old = MakeOrder(TradeType.Buy, OrderType.Limit, "Cash", 10), limit = MakeOrder(TradeType.Buy, OrderType.Limit, "Cash", 12.5),
+					trail = MakeOrder(TradeType.Sell, OrderType.Stop, "Cash", 1.25, "Trailing Stop $");
+				Assert.Contains("LIMIT_STOP_PRICE=12.50&", PostedTemplate(limit));
+				Assert.Contains("TRAILING_VALUE=1.25&", PostedTemplate(trail));
+				foreach (OLTXRequest request in new OLTXRequest[] { new OLTXReplaceVerifyRequest(old, limit), new OLTXReplaceConfirmRequest(old, limit) })
+					Assert.Contains("LIMIT_STOP_PRICE_A=12.5&", Filled(request));
+				foreach (OLTXRequest request in new OLTXRequest[] { new OLTXReplaceVerifyRequest(old, trail), new OLTXReplaceConfirmRequest(old, trail) })
+					Assert.Contains("TRAILING_VALUE=1.25&", Filled(request));
+				Assert.Contains("AMOUNT_A=12.50&", Filled(new OLTXConditionalConfirmRequest(limit, old)));
+				Assert.Contains("FBSI_DATE=" + DateTime.Now.ToString("MM'/'dd'/'yyyy") + "&", Filled(new OLTXCancelRequest(old)));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Theory]
@@ -100,7 +139,10 @@ namespace RalvaLia.Tests
 				"</orderStatus><averagePrice>-1</averagePrice><executedQty>40</executedQty><displayOrderDescription>Filled at $12.50</displayOrderDescription>" +
 				"<displayOrderEntryTime>2020-01-02 10:11:12</displayOrderEntryTime></order></orders></OrderDetails>");
 			DateTime before = DateTime.Today;
-			request.ProcessCompletedRequest();
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try { request.ProcessCompletedRequest(); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
 			OrderStatusResponse response = request.OrderStatusResponse;
 			Assert.Equal(expected, response.OrderStatus);
 			Assert.Equal(12.5, response.FillPrice);
@@ -144,6 +186,19 @@ namespace RalvaLia.Tests
 
 			request.ResponseXml = Xml(string.Format(confirm, "", "X2"));
 			Assert.Throws<InvalidOperationException>(() => request.ProcessCompletedRequest());
+
+			// an error reply with no order in it
+			request.ResponseXml = Xml("<tradeequityconfirm><txnStatus><errorMsgs><message>Account locked</message></errorMsgs></txnStatus></tradeequityconfirm>");
+			request.ProcessCompletedRequest();
+			Assert.Equal("E", request.TradeResponse.Severity);
+		}
+
+		[Fact]
+		public void AReplaceConfirmErrorWithNoOrderFails()
+		{
+			OLTXReplaceConfirmRequest request = new OLTXReplaceConfirmRequest(new Order(), new Order());
+			request.ResponseXml = Xml("<tradeequityverify><txnStatus><errorMsgs><message>Order 5 cannot be replaced</message></errorMsgs></txnStatus></tradeequityverify>");
+			Assert.Equal("Order 5 cannot be replaced", Assert.Throws<InvalidOperationException>(() => request.ProcessCompletedRequest()).Message);
 		}
 	}
 }

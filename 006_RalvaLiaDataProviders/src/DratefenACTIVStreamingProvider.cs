@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -806,7 +807,7 @@ namespace RalvaLia.DataProviders
         /// <summary>
         /// This returns success without reconnecting when a connection is already up or pending.
         /// _WaitingToConnect is set as the first attempt starts (OnConnect may come before it
-        /// returns) and cleared only by OnConnect.
+        /// returns) and cleared by OnConnect, or when the attempt or its connect fails.
         /// </summary>
         static StatusCode Connect()
         {
@@ -866,6 +867,11 @@ namespace RalvaLia.DataProviders
 
                     retryCount--;
                 }
+            }
+
+            if (status != StatusCode.StatusCodeSuccess)
+            {
+                _WaitingToConnect = false;
             }
 
             if (log.IsDebugEnabled)
@@ -1138,6 +1144,7 @@ namespace RalvaLia.DataProviders
         internal void OnConnectFailed()
         {
             _Connected = false;
+            _WaitingToConnect = false;
             try
             {
                 ConnectionStatus.Disconnect();
@@ -1796,11 +1803,11 @@ namespace RalvaLia.DataProviders
                         }
                         else
                         {
-                            // On the first sighting there is no earlier total, so Size keeps the
-                            // raw, undivided value. Later sightings report only the difference.
+                            // On the first sighting there is no earlier total, so Size is the
+                            // whole total. Later sightings report only the difference.
                             volCacheEquity.PrevVolTotal = 0;
                             volCacheEquity.NewVolTotal = Math.Round(volumeReceived / 100, 2, MidpointRounding.ToEven);
-                            volCacheEquity.Size = volumeReceived;
+                            volCacheEquity.Size = volCacheEquity.NewVolTotal;
 
                             _TotalVolCache.Add(q.Symbol, volCacheEquity);
                         }
@@ -2269,7 +2276,7 @@ namespace RalvaLia.DataProviders
                                             }
 
 
-                                            q.Price = Convert.ToDouble(strValue);
+                                            q.Price = pClose;
 
 
                                             if (!_symbolPrices.ContainsKey(q.Symbol))
@@ -2321,7 +2328,7 @@ namespace RalvaLia.DataProviders
                                     // snapshot that has a last time.
                                     if (bMarket && sl.Contains((int)UniversalFieldID.PrimaryLastTime) || sl.Contains((int)UniversalFieldID.PrimaryLast))
                                     {
-                                        if (q.Price == 0)
+                                        if (q.Price == 0 && sl.Contains((int)UniversalFieldID.PrimaryLast))
                                         {
                                             double close = 0;
                                             double pClose = 0;
@@ -2345,7 +2352,7 @@ namespace RalvaLia.DataProviders
                                             }
 
 
-                                            q.Price = Convert.ToDouble(strValue);
+                                            q.Price = pClose;
 
 
                                             if (!_symbolPrices.ContainsKey(q.Symbol))
@@ -2371,7 +2378,7 @@ namespace RalvaLia.DataProviders
                                             // When the date is missing, only the time is parsed,
                                             // and DateTime.Parse then uses today's date.
                                             strValue = strValue.Trim() + " " + sl[(int)UniversalFieldID.PrimaryLastTime].ToString();
-                                            q.TimeStamp = DateTime.Parse(strValue);
+                                            q.TimeStamp = DateTime.Parse(strValue, CultureInfo.InvariantCulture);
                                             q.TimeStamp = ConvertTimeToEST(q.TimeStamp, tzExchange);
                                             ResetHeartBeatTimer(q);
                                             iCount++;
@@ -2402,7 +2409,7 @@ namespace RalvaLia.DataProviders
                                                 {
                                                     volCacheIndex.PrevVolTotal = 0;
                                                     volCacheIndex.NewVolTotal = volumeRequested / 100;
-                                                    volCacheIndex.Size = volumeRequested;
+                                                    volCacheIndex.Size = volCacheIndex.NewVolTotal;
 
                                                     _TotalVolCache.Add(q.Symbol, volCacheIndex);
                                                 }
@@ -2443,13 +2450,12 @@ namespace RalvaLia.DataProviders
                                                 }
                                                 iCount++;
 
-                                                // This branch reads NetChangeTime only. The inner
-                                                // test is always true, so the string becomes the
-                                                // time value twice, joined by a space, before it is
+                                                // The last date is joined with the net-change
+                                                // time, or else with the last time, before it is
                                                 // parsed.
-                                                if (sl.Contains((int)UniversalFieldID.NetChangeTime))
+                                                if (sl.Contains((int)UniversalFieldID.PrimaryLastDate))
                                                 {
-                                                    strValue = sl[(int)UniversalFieldID.NetChangeTime].ToString();
+                                                    strValue = sl[(int)UniversalFieldID.PrimaryLastDate].ToString();
 
                                                     if (sl.Contains((int)UniversalFieldID.NetChangeTime))
                                                     {
@@ -2460,7 +2466,7 @@ namespace RalvaLia.DataProviders
                                                         strValue = strValue.Trim() + " " + sl[(int)UniversalFieldID.PrimaryLastTime].ToString();
                                                     }
 
-                                                    q.TimeStamp = DateTime.Parse(strValue);
+                                                    q.TimeStamp = DateTime.Parse(strValue, CultureInfo.InvariantCulture);
                                                     q.TimeStamp = ConvertTimeToEST(q.TimeStamp, tzExchange);
                                                     iCount++;
                                                 }
@@ -2488,7 +2494,7 @@ namespace RalvaLia.DataProviders
                                                         {
                                                             volCacheIndex.PrevVolTotal = 0;
                                                             volCacheIndex.NewVolTotal = volumeRequested / 100;
-                                                            volCacheIndex.Size = volumeRequested;
+                                                            volCacheIndex.Size = volCacheIndex.NewVolTotal;
 
                                                             _TotalVolCache.Add(q.Symbol, volCacheIndex);
                                                         }
@@ -2496,17 +2502,19 @@ namespace RalvaLia.DataProviders
                                                 }
 
                                             }
-                                            else if (sl.Contains((int)UniversalFieldID.NetChange))
+                                            else if (sl.Contains((int)UniversalFieldID.NetChange) && q.PreviousClose != 0)
                                             {
+                                                // With no last price, the price is the close plus
+                                                // the net change.
                                                 strValue = sl[(int)UniversalFieldID.NetChange].ToString();
 
                                                 if (strValue.Contains("<"))
                                                 {
-                                                    q.Price = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
+                                                    q.Price = Math.Round(q.PreviousClose + Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<"))), 4, MidpointRounding.ToEven);
                                                 }
                                                 else
                                                 {
-                                                    q.Price = Convert.ToDouble(strValue);
+                                                    q.Price = Math.Round(q.PreviousClose + Convert.ToDouble(strValue), 4, MidpointRounding.ToEven);
                                                 }
 
 
@@ -2542,7 +2550,7 @@ namespace RalvaLia.DataProviders
                                                         {
                                                             volCacheIndex.PrevVolTotal = 0;
                                                             volCacheIndex.NewVolTotal = volumeRequested / 100;
-                                                            volCacheIndex.Size = volumeRequested;
+                                                            volCacheIndex.Size = volCacheIndex.NewVolTotal;
 
                                                             _TotalVolCache.Add(q.Symbol, volCacheIndex);
                                                         }
@@ -2567,7 +2575,7 @@ namespace RalvaLia.DataProviders
                                             strValue = sl[(int)UniversalFieldID.PrimaryLastDate].ToString();
                                             strValue = strValue.Trim() + " " + sl[(int)UniversalFieldID.PrimaryLastTime].ToString();
 
-                                            q.TimeStamp = DateTime.Parse(strValue);
+                                            q.TimeStamp = DateTime.Parse(strValue, CultureInfo.InvariantCulture);
                                             q.TimeStamp = ConvertTimeToEST(q.TimeStamp, tzExchange);
                                             ResetHeartBeatTimer(q);
                                             iCount++;
@@ -2583,7 +2591,7 @@ namespace RalvaLia.DataProviders
                                             strValue = sl[(int)UniversalFieldID.PrimaryOpenDate].ToString();
                                             strValue = strValue.Trim() + " " + sl[(int)UniversalFieldID.PrimaryOpenTime].ToString();
 
-                                            q.TimeStamp = DateTime.Parse(strValue);
+                                            q.TimeStamp = DateTime.Parse(strValue, CultureInfo.InvariantCulture);
                                             q.TimeStamp = ConvertTimeToEST(q.TimeStamp, tzExchange);
                                             ResetHeartBeatTimer(q);
                                             iCount++;
@@ -2594,14 +2602,16 @@ namespace RalvaLia.DataProviders
                                     {
                                         strValue = sl[(int)UniversalFieldID.QuoteLastTime].ToString();
 
+                                        // The quote time is no price: it stamps the quote.
                                         if (strValue.Contains("<"))
                                         {
-                                            q.Price = Convert.ToDouble(strValue.Substring(0, strValue.IndexOf("<")));
+                                            q.TimeStamp = DateTime.Parse(strValue.Substring(0, strValue.IndexOf("<")));
                                         }
                                         else
                                         {
-                                            q.Price = Convert.ToDouble(strValue);
+                                            q.TimeStamp = DateTime.Parse(strValue);
                                         }
+                                        q.TimeStamp = ConvertTimeToEST(q.TimeStamp, tzExchange);
 
 
                                         if (!_symbolPrices.ContainsKey(q.Symbol))

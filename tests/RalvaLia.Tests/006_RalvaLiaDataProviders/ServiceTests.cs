@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,6 +15,8 @@ using RalvaLia.DataProviders;
 using RalvaLia.Extensions;
 using Xunit;
 using static RalvaLia.Tests.TestAccess;
+using Activ = ActivFinancial.ContentPlatform.ContentGatewayApi;
+using ActivFields = ActivFinancial.Middleware.FieldTypes;
 
 namespace RalvaLia.Tests
 {
@@ -374,6 +378,51 @@ namespace RalvaLia.Tests
 
 	public class StreamingTests
 	{
+		static void Connect(DratefenACTIVStreamingProvider streaming)
+		{
+			Service.OnUi(() => { streaming.ConnectStreaming(Service.Host); return 0; });
+		}
+
+		static T Set<T>(T o, string property, object value)
+		{
+			typeof(T).GetProperty(property).SetValue(o, value);
+			return o;
+		}
+
+		// runs the call on the gateway stand-in's application thread, after what is queued there,
+		// as the stand-in raises its callbacks
+		static void OnGateway(Action<Activ.ClientCallbacks.RealtimeResponsesCallbackAdapter> call)
+		{
+			Exception error = null;
+			var done = new ManualResetEvent(false);
+			var client = (Activ.ContentGatewayClient)typeof(DratefenACTIVStreamingProvider).GetField("_activClient", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			client.Application.GetType().GetMethod("Post", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client.Application, new object[] { new Action(() =>
+			{
+				try { call(client.RealtimeResponsesCallback); }
+				catch (Exception e) { error = e; }
+				done.Set();
+			}) });
+			done.WaitOne();
+			if (error != null)
+				throw new Exception(error.Message, error);
+		}
+
+		// the fields (id, value, ...) of the symbol as asked ("@_" + symbol): a snapshot, or with an
+		// event type a live update
+		static void Send(string symbol, Activ.Consts.EventTypeEnum? update, params object[] fields)
+		{
+			var data = new Activ.Common.FieldData();
+			for (int i = 0; i < fields.Length; i += 2)
+				Get<List<Activ.Common.FieldListValidator.Field>>(data, "Fields").Add(Set(Set(new Activ.Common.FieldListValidator.Field(), "FieldId", Convert.ToInt32(fields[i])), "FieldType", fields[i + 1]));
+			var key = new Activ.Common.SymbolId("@_" + symbol);
+			var response = new Activ.GetEqual.ResponseParameters();
+			response.ResponseBlockList.Add(Set(Set(Set(Set(new Activ.Common.ResponseBlock(), "RequestedKey", key), "ResponseKey", key), "ResolvedKey", key), "FieldData", data));
+			var record = Set(Set(Set(new Activ.Common.RecordUpdate(), "SymbolId", key), "EventType", update.GetValueOrDefault()), "FieldData", data);
+			var message = (ActivFinancial.Middleware.HeapMessage)Activator.CreateInstance(typeof(ActivFinancial.Middleware.HeapMessage), BindingFlags.NonPublic | BindingFlags.Instance, null,
+				new object[] { update == null ? (object)response : record }, null);
+			OnGateway(callback => { if (update == null) callback.OnGetEqualResponse(message); else callback.OnRecordUpdate(message); });
+		}
+
 		[Fact]
 		public void QuotesAndBarsStreamOnceConnected()
 		{
@@ -384,7 +433,7 @@ namespace RalvaLia.Tests
 			var bars = new List<string>();
 			streaming.QuoteReceived += q => { lock (quotes) quotes.Add(q); };
 			streaming.BarReceived += (symbol, interval, bar) => { lock (bars) bars.Add(symbol + " " + interval + " " + bar.Close); };
-			Service.OnUi(() => { streaming.ConnectStreaming(Service.Host); return 0; });
+			Connect(streaming);
 			WaitFor(() => Service.Host.Connected && streaming.IsConnected);
 
 			double price = new RoadRunner().GetQuote("GE", true).Price;
@@ -397,6 +446,44 @@ namespace RalvaLia.Tests
 
 			streaming.DisconnectStreaming(Service.Host);
 			Assert.False(Service.Host.Connected);
+		}
+
+		[Fact]
+		public void AFailedConnectCanBeRetriedAndEachFieldIsTakenForWhatItIs()
+		{
+			Service.Start();
+			string session = DratefenACTIVStreamingProvider.SessionID;
+			DratefenACTIVStreamingProvider streaming = new DratefenACTIVStreamingProvider();
+			streaming.Initialize(Service.Host);
+			var quotes = new List<string>();
+			streaming.QuoteReceived += q => { if (q.Symbol.StartsWith("ZQ")) quotes.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4} {5} {6:yyyy-MM-dd HH:mm}",
+				q.Symbol, q.Price, q.PreviousClose, q.Bid, q.Ask, q.Size, q.TimeStamp)); };
+			// with no session the gateway refuses the login and reports the connect failed; once it
+			// has, a connect is tried again
+			DratefenACTIVStreamingProvider.SessionID = null;
+			Connect(streaming);
+			OnGateway(callback => { });
+			DratefenACTIVStreamingProvider.SessionID = session;
+			Connect(streaming);
+			WaitFor(() => Service.Host.Connected && streaming.IsConnected);
+
+			var time = new ActivFields.Time(10 * 3600 + 30 * 60, 0);
+			Send("ZQA", null, Activ.UniversalFieldID.PrimaryLast, new ActivFields.TRational(101.25), Activ.UniversalFieldID.NetChange, new ActivFields.Rational(1.5),
+				Activ.UniversalFieldID.BidPrice, new ActivFields.Rational(101.2), Activ.UniversalFieldID.OfferPrice, new ActivFields.Rational(101.3));
+			Send("ZQB", null, Activ.UniversalFieldID.PrimaryClose, new ActivFields.Rational(99), Activ.UniversalFieldID.PrimaryLast, new ActivFields.TRational(101.25),
+				Activ.UniversalFieldID.NetChange, new ActivFields.Rational(1.5));
+			// a trade time with no last price, a quote time with no price: no quote from either
+			Send("ZQC", null, Activ.UniversalFieldID.PrimaryLastTime, time);
+			Send("ZQF", null, Activ.UniversalFieldID.QuoteLastTime, time);
+			// a future: its date and time of the last trade
+			Send("ZQD", null, Activ.UniversalFieldID.EntityType, new ActivFields.Rational((int)Activ.Consts.EntityTypeEnum.FutureType), Activ.UniversalFieldID.PrimaryLast,
+				new ActivFields.TRational(50), Activ.UniversalFieldID.PrimaryLastDate, new ActivFields.BinaryString("03/02/2026"), Activ.UniversalFieldID.PrimaryLastTime, time);
+			// out of the market: a net change and the close it is from, then the first total volume
+			Send("ZQE", null, Activ.UniversalFieldID.PrimaryClose, new ActivFields.Rational(40), Activ.UniversalFieldID.NetChange, new ActivFields.Rational(0.5));
+			Send("ZQE", Activ.Consts.EventTypeEnum.EventIdMarketVolume, Activ.UniversalFieldID.CumulativeVolume, new ActivFields.Rational(120000));
+			Assert.Equal(new[] { "ZQA 101.25 99.75 101.2 101.3 0 0001-01-01 00:00", "ZQB 101.25 99.75 0 0 0 0001-01-01 00:00", "ZQD 50 50 0 0 0 2026-03-02 10:30",
+				"ZQE 40.5 40 0 0 1200 0001-01-01 00:00" }, quotes);
+			streaming.DisconnectStreaming(Service.Host);
 		}
 	}
 

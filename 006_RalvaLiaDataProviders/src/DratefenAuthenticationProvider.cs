@@ -463,8 +463,9 @@ namespace RalvaLia.DataProviders
                 var OltxUrl = TransformUrl("https://oltx.brokerage.example");
                 string domainname = OltxUrl.Substring(8); // strip off https://
                 // Cookies for the OLTX host are read from the WinINet store, including HttpOnly
-                // ones, because the login form holds only cookies for the login host.
-                CookieCollection p = GetUriCookieContainer(new Uri(OltxUrl)).GetCookies(new Uri(OltxUrl));
+                // ones, because the login form holds only cookies for the login host. A store with
+                // none for that host leaves only the form's cookies.
+                CookieCollection p = GetUriCookieContainer(new Uri(OltxUrl))?.GetCookies(new Uri(OltxUrl)) ?? new CookieCollection();
 
                 LoginCookieContainer = new CookieContainer();
                 List<Cookie> newCookies = new List<Cookie>();

@@ -174,21 +174,29 @@ namespace RalvaLia.DataProviders
         }
 
         /// <summary>
-        /// Both accessors need _quarantineSettings to exist. Unlike QuarantineEnabled, they don't
-        /// create it.
+        /// Like QuarantineEnabled, both accessors create _quarantineSettings when needed. Under the
+        /// web service there is none: the default 3 is read and a set value is kept in this
+        /// process only.
         /// </summary>
         public static int ErrorThreshold
         {
             get
             {
+                if (_quarantineSettings == null)
+                    InitializeQuarantineSettings();
+
                 if (_errorThreshold == -1)
-                    return _quarantineSettings.Get("ErrorThreshold", 3);
+                    return _quarantineSettings == null ? 3 : _quarantineSettings.Get("ErrorThreshold", 3);
                 else
                     return _errorThreshold;
             }
             set
             {
                 _errorThreshold = value;
+                if (_quarantineSettings == null)
+                    InitializeQuarantineSettings();
+                if (_quarantineSettings == null)
+                    return;
                 _quarantineSettings.Set("ErrorThreshold", value);
                 _quarantineSettings.SaveSettings();
             }
@@ -230,7 +238,8 @@ namespace RalvaLia.DataProviders
 
         private void SymQuarListView_ItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
         {
-            if (e.IsSelected)
+            // Deselecting one item of several leaves the others selected, so the count decides.
+            if (((ListView)sender).SelectedItems.Count > 0)
             {
                 SymQuarDeleteSym.Enabled = true;
                 SymQuarRestoreSym.Enabled = true;
@@ -240,7 +249,7 @@ namespace RalvaLia.DataProviders
                 if (((ListView)sender).SelectedItems.Count == 1)
                 {
                     SymQuarChangeSym.Enabled = true;
-                    SymQuarOldSym.Text = e.Item.Text;
+                    SymQuarOldSym.Text = ((ListView)sender).SelectedItems[0].Text;
                     SymQuarNewSym.Enabled = true;
                 }
                 else

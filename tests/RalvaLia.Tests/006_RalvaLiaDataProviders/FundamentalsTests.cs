@@ -164,5 +164,28 @@ namespace RalvaLia.Tests
 				SymbolManagement.QuarantineEnabled = true;
 			}
 		}
+
+		[Fact]
+		public void TheThresholdNeedsNoPageFirstAndThePageOpensUnderTheWebService()
+		{
+			FieldInfo settings = typeof(SymbolManagement).GetField("_quarantineSettings", BindingFlags.NonPublic | BindingFlags.Static);
+			FieldInfo threshold = typeof(SymbolManagement).GetField("_errorThreshold", BindingFlags.NonPublic | BindingFlags.Static);
+			object keptSettings = settings.GetValue(null), keptThreshold = threshold.GetValue(null);
+			try
+			{
+				settings.SetValue(null, null);
+				threshold.SetValue(null, -1);
+				Assert.InRange(SymbolManagement.ErrorThreshold, 0, 100);
+				settings.SetValue(null, null);
+				SymbolManagement.comingFromWebService = true;
+				new SymbolManagement().Dispose();
+			}
+			finally
+			{
+				SymbolManagement.comingFromWebService = false;
+				settings.SetValue(null, keptSettings);
+				threshold.SetValue(null, keptThreshold);
+			}
+		}
 	}
 }

@@ -191,6 +191,27 @@ namespace RalvaLia.Tests
 			Assert.Equal(RoadRunner.CookieMC.Value, Service.Host.Get("MC", ""));
 			Assert.False(string.IsNullOrEmpty(DratefenACTIVStreamingProvider.SessionID));
 		}
+
+		[Fact]
+		public void SignInKeepsTheFormsCookiesWhenTheCookieStoreHasNone()
+		{
+			Service.Start();
+			string store = Path.Combine(Environment.GetEnvironmentVariable("RALVALIA_STUB_DIR"), "cookies.txt"), kept = File.ReadAllText(store);
+			CookieContainer session = Service.Auth.LoginCookieContainer;
+			LoginForm form = Service.OnUi(() => new LoginForm());
+			form.Cookies.Add(new Cookie("SC", "formsession", "/", "login.brokerage.example"));
+			File.WriteAllText(store, "");
+			try
+			{
+				typeof(DratefenAuthenticationProvider).GetMethod("SaveCookies", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Service.Auth, new object[] { form });
+				Assert.Equal("formsession", Service.Auth.LoginCookies["SC"].Value);
+			}
+			finally
+			{
+				File.WriteAllText(store, kept);
+				Service.Auth.LoginCookieContainer = session;
+			}
+		}
 	}
 
 	public class ExtensionUpdateTests

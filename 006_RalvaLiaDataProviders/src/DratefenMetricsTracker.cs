@@ -29,8 +29,8 @@ namespace RalvaLia.DataProviders
 
         private void InitClient(bool isTest = false)
         {
-            // Setup runs once. If reading the login cookies throws, MidRequestClient is set but
-            // MetricsClient stays null, so later calls skip setup.
+            // Setup runs until it completes. If reading the login cookies throws, MidRequestClient
+            // is dropped again, so the next call repeats setup.
             if (MidRequestClient == null)
             {
                 switch (DratefenAuthenticationProvider.EnvironmentToken)
@@ -75,6 +75,7 @@ namespace RalvaLia.DataProviders
                 catch (Exception)
                 {
                     //just skip it and return...
+                    MidRequestClient = null;
                     return;
                 }
 
@@ -116,8 +117,8 @@ namespace RalvaLia.DataProviders
 
         private string GetMemberID()
         {
-            // An HttpWebRequest can be sent only once. After a failure, a second GetResponse on
-            // the same object throws, so the value can stay null.
+            // An HttpWebRequest can be sent only once. After a failure it is dropped, so the next
+            // SendMetric sets up a new one and asks again.
             if (_MID == null)
             {
                 try
@@ -135,7 +136,7 @@ namespace RalvaLia.DataProviders
                 }
                 catch (Exception e)
                 {
-
+                    MidRequestClient = null;
                 }
             }
             return _MID;

@@ -76,7 +76,8 @@ namespace RalvaLia.DataProviders
         OLTXWatchListGetRequest wlGet = new OLTXWatchListGetRequest(id);
         wlGet.RunAsynchronously(recieveWatchListGetResponse);
       }
-      UseWaitCursor = false;
+      else
+        UseWaitCursor = false;
     }
 
     private void recieveWatchListGetResponse(OLTXRequest request, bool success)
@@ -128,6 +129,7 @@ namespace RalvaLia.DataProviders
       {
         _requestInFlight = false;
         lwFidoWatch.Clear();
+        lwFidoWatch.Groups.Clear();
         // Create groups for ListView using default grouping style
         ListViewGroup groupCreated = new ListViewGroup("Customer Created");
         lwFidoWatch.Groups.Add(groupCreated);
@@ -156,7 +158,7 @@ namespace RalvaLia.DataProviders
           item.Tag = wlReq;
           lwFidoWatch.Items.Add(item);
         }
-        if (wlGet.WatchLists.Count < 1 && accs.Count < 1)
+        if (lwFidoWatch.Items.Count < 1)
         {
           StatusLabel.Text = "No Dratefen Watchlists are available to import.";
         }

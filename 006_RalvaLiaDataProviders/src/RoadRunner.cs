@@ -950,7 +950,7 @@ namespace RalvaLia.DataProviders
 
             try
             {
-                string url = "https://fastquote.contoso.example/service/quote/full?productid=wealth&symbols=" + symbol;
+                string url = "https://fastquote.contoso.example/service/quote/full?productid=wealth&symbols=" + UrlEncode(symbol);
                 url = DratefenAuthenticationProvider.Instance.TransformUrl(url);
 
                 var httpGetRequest = (HttpWebRequest)WebRequest.Create(url);

@@ -3,7 +3,8 @@
 // (the research API) and the equity summary score. Prices come from a deterministic generator
 // seeded by the symbol: every symbol has a whole daily history from 1970 to today, and each day a
 // minute path from its open to its close, so any range and scale can be asked for. Symbols starting
-// with "ZZ" are unknown to every service and get its error answer.
+// with "ZZ" are unknown to every service and get its error answer; a history of a symbol ending in
+// "-NC" comes without its CLOSE series.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -277,7 +278,7 @@ namespace StubServer
 					}
 					x.Append( El( "DESCRIPTION", Name( s ) ) + El( "SC_CODE", IsFund( s ) ? "M" : "E" ) + El( "TIMESTAMPS", string.Join( " ", bars.Select( b => Unix( b.D ) ) ) ) +
 						"<VALUES>" + El( "OPEN", string.Join( " ", bars.Select( b => F( b.O ) ) ) ) + El( "HIGH", string.Join( " ", bars.Select( b => F( b.H ) ) ) ) +
-						El( "LOW", string.Join( " ", bars.Select( b => F( b.L ) ) ) ) + El( "CLOSE", string.Join( " ", bars.Select( b => F( b.C ) ) ) ) +
+						El( "LOW", string.Join( " ", bars.Select( b => F( b.L ) ) ) ) + ( s.EndsWith( "-NC" ) ? "" : El( "CLOSE", string.Join( " ", bars.Select( b => F( b.C ) ) ) ) ) +
 						El( "VOLUME", string.Join( " ", bars.Select( b => F( b.V ) ) ) ) + "</VALUES>" );
 					if( q[ "corpStart" ] != "" )
 						x.Append( Actions( s, Date( q[ "corpStart" ], "yyyy/MM/dd-HH:mm:ss", DateTime.MinValue ), Date( q[ "corpEnd" ], "yyyy/MM/dd-HH:mm:ss", Now ) ) );

@@ -258,6 +258,8 @@ namespace RalvaLia.Tests
 			Assert.Equal("MSFT", daily.Symbol);
 			Assert.Equal(22, daily.Count);
 			Assert.Equal(new DateTime(2024, 1, 31), daily.Date[21]);
+			// a later symbol whose reply has no closes gets no bars of the one before
+			Assert.Equal(new[] { 22, 0 }, rr.RequestHistoricalDataMulti("MSFT", "IBM-NC").Select(b => b.Count));
 
 			rr = new RoadRunner { Scale = BarScale.Minute, BarInterval = 5, StartDate = new DateTime(2024, 1, 3), EndDate = new DateTime(2024, 1, 3, 23, 0, 0) };
 			Bars minutes = rr.RequestHistoricalData("MSFT");

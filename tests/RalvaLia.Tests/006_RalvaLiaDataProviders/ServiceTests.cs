@@ -195,6 +195,27 @@ namespace RalvaLia.Tests
 			Assert.Equal(RoadRunner.CookieMC.Value, Service.Host.Get("MC", ""));
 			Assert.False(string.IsNullOrEmpty(DratefenACTIVStreamingProvider.SessionID));
 		}
+
+		[Fact]
+		public void SignInKeepsTheFormsCookiesWhenTheCookieStoreHasNone()
+		{
+			Service.Start();
+			string store = Path.Combine(Environment.GetEnvironmentVariable("RALVALIA_STUB_DIR"), "cookies.txt"), kept = File.ReadAllText(store);
+			CookieContainer session = Service.Auth.LoginCookieContainer;
+			LoginForm form = Service.OnUi(() => new LoginForm());
+			form.Cookies.Add(new Cookie("SC", "formsession", "/", "login.brokerage.example"));
+			File.WriteAllText(store, "");
+			try
+			{
+				typeof(DratefenAuthenticationProvider).GetMethod("SaveCookies", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Service.Auth, new object[] { form });
+				Assert.Equal("formsession", Service.Auth.LoginCookies["SC"].Value);
+			}
+			finally
+			{
+				File.WriteAllText(store, kept);
+				Service.Auth.LoginCookieContainer = session;
+			}
+		}
 	}
 
 	public class ExtensionUpdateTests
@@ -241,6 +262,8 @@ namespace RalvaLia.Tests
 			Assert.Equal("MSFT", daily.Symbol);
 			Assert.Equal(22, daily.Count);
 			Assert.Equal(new DateTime(2024, 1, 31), daily.Date[21]);
+			// a later symbol whose reply has no closes gets no bars of the one before
+			Assert.Equal(new[] { 22, 0 }, rr.RequestHistoricalDataMulti("MSFT", "IBM-NC").Select(b => b.Count));
 
 			rr = new RoadRunner { Scale = BarScale.Minute, BarInterval = 5, StartDate = new DateTime(2024, 1, 3), EndDate = new DateTime(2024, 1, 3, 23, 0, 0) };
 			Bars minutes = rr.RequestHistoricalData("MSFT");

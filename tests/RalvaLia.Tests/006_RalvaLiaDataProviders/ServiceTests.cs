@@ -576,6 +576,80 @@ namespace RalvaLia.Tests
 			stored.SaveNonSymbolItems();
 			Assert.IsType<FundamentalItemEconomics>(economics.RequestItems("cpi").Single());
 		}
+
+		/// <summary>
+		/// The program's side of a dataset update, with on-demand downloads off; a message holding
+		/// CancelAt cancels the update, as the user's Cancel would.
+		/// </summary>
+		class Host : IDataHost, ISettingsHost, IDataUpdateMessage
+		{
+			public readonly string Folder = Path.Combine(Path.GetTempPath(), "research-" + Guid.NewGuid().ToString("N"));
+			public FundamentalDataProvider Provider;
+			public string CancelAt;
+			public ISettingsHost SettingsHost { get { return this; } }
+			public AuthenticationProvider AuthProvider { get { return null; } }
+			public bool OnDemandUpdateEnabled { get { return false; } }
+			public IEnumerable<DataSource> DataSources { get { return new DataSource[0]; } }
+			public string BaseDataFolder { get { return Folder; } }
+			public void DeleteSymbolFromDataSets(string symbol, StaticDataProvider provider) { }
+			public string Get(string key, string defaultValue) { return defaultValue; }
+			public void Set(string key, string value) { }
+			public void DisplayUpdateMessage(string message) { if (CancelAt != null && message.Contains(CancelAt)) Provider.CancelUpdate(); }
+			public void ReportUpdateProgress(int percent) { }
+		}
+
+		static void UnderCommaCulture(Action update)
+		{
+			CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				update();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = saved;
+			}
+		}
+
+		static string NewSymbol()
+		{
+			return "R" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+		}
+
+		[Fact]
+		public void EstimatesAreFetchedAfterACancelledUpdateAndReadWithTheirPoint()
+		{
+			Host host = new Host();
+			DratefenWSODEstimatedEarningsProvider ee = new DratefenWSODEstimatedEarningsProvider();
+			ee.Initialize(host);
+			string symbol = NewSymbol();
+			ee.CancelUpdate();
+			UnderCommaCulture(() => ee.UpdateDataSource(new DataSource { Symbols = new List<string> { symbol } }, host));
+			IList<FundamentalItem> items = ee.RequestItems(symbol, "estimated earnings");
+			File.Delete(SymbolManagement.DefaultDataLocation + "DratefenWSODEstimatedEarningsProvider\\" + symbol + ".txt");
+			Assert.True(items.Count > 4);
+			// the trailing sum, passed on as text, adds up the last four quarters' estimates
+			double ttm = double.Parse(items[items.Count - 1].GetDetail(DratefenWSODEstimatedEarningsProvider.attrSumTTM), CultureInfo.InvariantCulture);
+			Assert.Equal(ttm, items.Skip(items.Count - 4).Sum(i => i.Value), 2);
+		}
+
+		[Fact]
+		public void ACancelledDatasetUpdateKeepsScoresToScaleAndDownloadsNoMore()
+		{
+			Host host = new Host();
+			EquitySummaryScoreProvider ess = new EquitySummaryScoreProvider();
+			ess.Initialize(host);
+			host.Provider = ess;
+			string first = NewSymbol(), second = NewSymbol();
+			host.CancelAt = "Scores added to " + first;
+			UnderCommaCulture(() => ess.UpdateDataSource(new DataSource { Symbols = new List<string> { first, second } }, host));
+			IList<FundamentalItem> scores = ess.RequestItems(first, "equity summary score");
+			Assert.NotEmpty(scores);
+			Assert.All(scores, score => Assert.InRange(score.Value, 1, 10));
+			Assert.Null(ess.RequestItems(second, "equity summary score"));
+			Directory.Delete(host.Folder, true);
+		}
 	}
 
 	public class DataPageTests

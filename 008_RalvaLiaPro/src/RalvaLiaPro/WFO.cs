@@ -294,11 +294,11 @@ namespace RalvaLiaPro
 			dataObject0.SetData(RalvaLia.PrintReport.fmtBaseTitle.Name, MainModule.Instance.AuthProvider.ApplicationName);
 			dataObject0.SetData(RalvaLia.PrintReport.fmtTitle.Name, title);
 			// In multi-symbol mode there is no single symbol, so the DataSet name is used instead.
-			// Otherwise barsList must hold at least one Bars.
+			// Before any run or load barsList is empty and the chart's symbol is used.
 			if (multiSymbolMode)
 				dataObject0.SetData(RalvaLia.PrintReport.fmtSymbol.Name, dataSource.Name);
 			else
-				dataObject0.SetData(RalvaLia.PrintReport.fmtSymbol.Name, barsList[0].Symbol);
+				dataObject0.SetData(RalvaLia.PrintReport.fmtSymbol.Name, barsList.Count > 0 ? barsList[0].Symbol : ChartForm.Symbol);
 
 			if (chartForm.Strategy != null)
 				dataObject0.SetData(RalvaLia.PrintReport.fmtStrategy.Name, (string)chartForm.Strategy.Name);
@@ -330,10 +330,12 @@ namespace RalvaLiaPro
 
 			stringBuilder0.AppendLine();
 
-			// posSize is captured when Estimate or Begin is clicked. If neither has run yet, the
-			// chart's current sizing is used so the report can still be built.
+			// posSize and dataSource are captured when Estimate or Begin is clicked. If neither has
+			// run yet, the chart's current sizing and DataSet are used so the report can still be built.
 			if (posSize == null)
 				posSize = ChartForm.PositionSize;
+			if (dataSource == null)
+				dataSource = ChartForm.DataSource;
 
 			if (posSize.RawProfitMode)
 				stringBuilder0.Append("Raw Profit Mode");
@@ -1760,8 +1762,6 @@ namespace RalvaLiaPro
 		{
 			ListViewItem lvi;
 
-			Control.CheckForIllegalCrossThreadCalls = false;
-
 			lvi = lvErrors.Items.Add(symbolName);
 
 			//build the parameter info
@@ -1778,8 +1778,6 @@ namespace RalvaLiaPro
 			lvi.SubItems.Add(sParameters);
 
 			lvi.SubItems.Add(exception.Message);
-
-			Control.CheckForIllegalCrossThreadCalls = true;
 
 			return lvi;
 		}
@@ -1856,6 +1854,14 @@ namespace RalvaLiaPro
 				
 				//attempt to load the list
 				temp = WFOResultList.LoadFromFile(openDialog.FileName);
+
+				// A canceled run saves no Current window and no in-sample results for the windows
+				// it did not reach, so its set cannot be shown.
+				if (temp.CurrentResult == null || temp.Results.Exists(r => r.InSampleResult == null))
+				{
+					MessageBox.Show("These Results come from a canceled Optimization.  Cannot load the Results.");
+					return;
+				}
 
 				//flag whether this is an expanding-window WFO
 				expandingWindow = temp.UsedExpandingWindow;
@@ -2020,7 +2026,9 @@ namespace RalvaLiaPro
 
 		private void executor_WealthScriptException(object sender, RalvaLia.WSExceptionEventArgs e)
 		{
-			AddErrorItem(e.Exception, e.Symbol);
+			// Raised on the worker thread during a run: the row is added on the window's thread,
+			// which the run waits for, so the parameter values listed are those of the failed run.
+			this.Invoke((MethodInvoker)delegate { AddErrorItem(e.Exception, e.Symbol); });
 		}
 
 		#region Component Designer generated code

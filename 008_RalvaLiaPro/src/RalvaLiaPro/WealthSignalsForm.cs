@@ -432,11 +432,14 @@ namespace RalvaLiaPro
             }
             accountForm.AccountNumber = account;
             accountForm.SetStrategyName("\"" + tag.Name.Trim() + "\"");
-            if (accountForm.ShowDialog() != DialogResult.OK)
+            using (accountForm)
             {
-                return;
+                if (accountForm.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
+                account = MainModule.Instance.method_9(accountForm.AccountNumber);
             }
-            account = MainModule.Instance.method_9(accountForm.AccountNumber);
             settings.Set(strongName, account);
             settings.SaveSettings();
             UpdateAccountColumn();

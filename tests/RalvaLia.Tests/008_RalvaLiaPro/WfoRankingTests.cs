@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using ControlLibrary;
 using RalvaLiaPro;
 using Xunit;
 using static RalvaLia.Tests.TestAccess;
@@ -24,10 +25,13 @@ namespace RalvaLia.Tests
 			run = program.Run;
 		}
 
-		// a code strategy run on AA with its two parameters narrowed to 3 x 2 values
-		static ChartForm NewRun(MainForm f)
+		// a code strategy run on AA with its two parameters narrowed to 3 x 2 values (failing: it
+		// throws when its first parameter is 30)
+		static ChartForm NewRun(MainForm f, bool failing = false)
 		{
 			ChartForm cf = f.CreateNewStrategyWindow(true);
+			if (failing)
+				Get<Control>(cf, "editor").Text = cf.EditorCode.Replace("int n = (int)period.Value;", "int n = (int)period.Value; if (n == 30) throw new Exception(\"thirty\");");
 			Get<Button>(f, "btnGo").PerformClick();
 			IList<StrategyParameter> ps = cf.WealthScript.Parameters;
 			ps[0].Start = 10; ps[0].Stop = 30; ps[0].Step = 10;
@@ -35,7 +39,7 @@ namespace RalvaLia.Tests
 			return cf;
 		}
 
-		// waits for the message box and closes it; its text
+		// waits for the message box and closes it; its text, once the code after the box has run
 		string MessageShown()
 		{
 			for (int i = 0; i < 1200; i++, Thread.Sleep(100))
@@ -50,7 +54,11 @@ namespace RalvaLia.Tests
 					return t;
 				});
 				if (text != null)
+				{
+					// the code after the box runs once the box has left the window's loop
+					WaitFor(() => (bool)run.Ui(f => !Application.OpenForms.Cast<Form>().Any(x => x.Modal)));
 					return text;
+				}
 			}
 			return null;
 		}
@@ -115,16 +123,57 @@ namespace RalvaLia.Tests
 		}
 
 		[Fact]
-		public void P10_ACancelledRunPutsNoTradesOnTheChartAndRestoresTheParameters()
+		public void P10_ARawProfitRunOnADataSetTakesEachWindowsBestFromTheAverageOfItsSymbols()
 		{
 			run.Ui(f =>
 			{
-				WFO w = All(NewRun(f)).OfType<WFO>().Single();
-				f.ActiveChartWindow.SelectTab("Walk-Forward Optimization");
+				ChartForm cf = NewRun(f);
+				DataSourceTreeView tree = Get<DataSourceTreeView>(f, "treeDataSources");
+				tree.SelectedNode = tree.Nodes[1];	// Market Indexes
+				cf.SelectTab("Walk-Forward Optimization");
+				WFO w = All(cf).OfType<WFO>().Single();
+				Get<NumericUpDown>(w, "numIntervals").Value = 2;
 				Get<Button>(w, "btnBegin").PerformClick();
-				Get<Button>(w, "btnCancel").PerformClick();
 				return null;
 			});
+			Assert.Contains("Walk-Forward Optimization completed", MessageShown());
+			Assert.Equal("(Average) (Average) (Average)", run.Ui(f =>
+			{
+				WFOResultList wr = Get<WFOResultList>(All(f.ActiveChartWindow).OfType<WFO>().Single(), "wfoResults");
+				return string.Join(" ", wr.Results.Concat(new[] { wr.CurrentResult }).Select(d => d.InSampleResult.Symbol));
+			}));
+		}
+
+		[Fact]
+		public void P10_AnErrorInARunIsListedOnTheWindowsThreadLeavingItsCrossThreadCheckAsItWas()
+		{
+			run.Ui(f =>
+			{
+				Control.CheckForIllegalCrossThreadCalls = false;
+				ChartForm cf = NewRun(f, true);
+				cf.SelectTab("Walk-Forward Optimization");
+				Get<Button>(All(cf).OfType<WFO>().Single(), "btnBegin").PerformClick();
+				return null;
+			});
+			Assert.Contains("Walk-Forward Optimization completed", MessageShown());
+			Assert.Equal("thirty False", run.Ui(f => string.Join(",", Get<ListView>(All(f.ActiveChartWindow).OfType<WFO>().Single(), "lvErrors").Items.Cast<ListViewItem>()
+				.Select(i => i.SubItems[2].Text).Distinct()) + " " + Control.CheckForIllegalCrossThreadCalls));
+		}
+
+		[Fact]
+		public void P10_ACancelledRunPutsNoTradesOnTheChartAndRestoresTheParametersAndItsSavedResultsAreRefused()
+		{
+			string printed = (string)run.Ui(f =>
+			{
+				WFO w = All(NewRun(f)).OfType<WFO>().Single();
+				f.ActiveChartWindow.SelectTab("Walk-Forward Optimization");
+				// the print header, before any run or load
+				string symbol = (string)w.GetReportTemplate("before any run").GetData(PrintReport.fmtSymbol.Name);
+				Get<Button>(w, "btnBegin").PerformClick();
+				Get<Button>(w, "btnCancel").PerformClick();
+				return symbol;
+			});
+			Assert.Equal("AA", printed);
 			Assert.Equal("Optimization canceled.", MessageShown());
 			string r = (string)run.Ui(f =>
 			{
@@ -133,6 +182,18 @@ namespace RalvaLia.Tests
 				return cf.ResultsFromWFO + " " + (Get<WFOResultList>(w, "wfoResults").CurrentResult == null) + " " + Get<Button>(w, "btnBegin").Enabled + " " + cf.WealthScript.Parameters[0].Value;
 			});
 			Assert.Equal("False True True 20", r);
+			// the canceled run's results saved, then loaded from the results' menu
+			run.Post(f =>
+			{
+				WFO w = All(f.ActiveChartWindow).OfType<WFO>().Single();
+				string file = Path.Combine(MainModule.Instance.DataPath, "Canceled.xml");
+				Get<WFOResultList>(w, "wfoResults").SaveToFile(file);
+				Get<OpenFileDialog>(w, "openDialog").FileName = file;
+				Get<ToolStripMenuItem>(w, "mniLoadResults").PerformClick();
+			});
+			WaitFor(() => (bool)run.Ui(f => Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal)?.Text == "Open Saved WFO Results"));
+			run.Ui(f => { Application.OpenForms.Cast<Form>().Last(x => x.Modal).AcceptButton.PerformClick(); return null; });
+			Assert.Equal("These Results come from a canceled Optimization.  Cannot load the Results.", MessageShown());
 		}
 
 		[Fact]

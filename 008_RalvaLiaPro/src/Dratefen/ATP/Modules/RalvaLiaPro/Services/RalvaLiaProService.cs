@@ -90,6 +90,7 @@ namespace Dratefen.ATP.Modules.RalvaLiaPro.Services
                 p.StartInfo = startInfo;
                 p.EnableRaisingEvents = true;
                 p.Start();
+                p.Dispose();
             }
             // Install RalvaLia
             else
@@ -128,6 +129,7 @@ namespace Dratefen.ATP.Modules.RalvaLiaPro.Services
                             Model.WLPExecutablePath = wlpInstallPath;
                         }
                     }
+                    openSubKey.Close();
                 }
                 // Fall back to the install folder relative to the application directory
                 if( !Model.IsInstalled )

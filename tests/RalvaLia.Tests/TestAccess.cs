@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -35,6 +36,21 @@ namespace RalvaLia.Tests
 				if (c is ChartForm cf)
 					cf.NeedSave = false;
 				c.Close();
+			}
+		}
+
+		// runs the call under a culture whose decimal separator is a comma
+		internal static void UnderCommaCulture(Action call)
+		{
+			CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				call();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = saved;
 			}
 		}
 

@@ -207,7 +207,7 @@ namespace RalvaLia.Tests
 			File.WriteAllText(store, "");
 			try
 			{
-				typeof(DratefenAuthenticationProvider).GetMethod("SaveCookies", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Service.Auth, new object[] { form });
+				typeof(DratefenAuthenticationProvider).GetMethod("SaveCookies", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Service.Auth, new object[] { form });
 				Assert.Equal("formsession", Service.Auth.LoginCookies["SC"].Value);
 			}
 			finally
@@ -363,7 +363,7 @@ namespace RalvaLia.Tests
 			Account margin = Broker().Accounts.First(a => a.HasMarginAgreement);
 			Order old = Make(margin, TradeType.Buy, OrderType.Limit, 1, 1, "KO"), replacement = Make(margin, TradeType.Buy, OrderType.Limit, 1, 2, "KO");
 			Place(old);
-			var handler = typeof(DratefenBrokerProvider).GetMethod("recieveCancelReplaceResponse", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			var handler = typeof(DratefenBrokerProvider).GetMethod("recieveCancelReplaceResponse", BindingFlags.NonPublic | BindingFlags.Instance);
 			new OLTXReplaceConfirmRequest(old, replacement).RunAsynchronously((OLTXRequest.OLTXRequestCallback)Delegate.CreateDelegate(typeof(OLTXRequest.OLTXRequestCallback), Broker(), handler));
 			Assert.EndsWith(" of order " + old.OrderID + " was not verified", Service.Host.Update(replacement.OrderID + " Cancelled"));
 		}
@@ -596,20 +596,6 @@ namespace RalvaLia.Tests
 			public void Set(string key, string value) { }
 			public void DisplayUpdateMessage(string message) { if (CancelAt != null && message.Contains(CancelAt)) Provider.CancelUpdate(); }
 			public void ReportUpdateProgress(int percent) { }
-		}
-
-		static void UnderCommaCulture(Action update)
-		{
-			CultureInfo saved = Thread.CurrentThread.CurrentCulture;
-			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-			try
-			{
-				update();
-			}
-			finally
-			{
-				Thread.CurrentThread.CurrentCulture = saved;
-			}
 		}
 
 		static string NewSymbol()

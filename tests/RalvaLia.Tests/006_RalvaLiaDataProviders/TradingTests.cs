@@ -1,10 +1,9 @@
 using System;
-using System.Globalization;
-using System.Threading;
 using System.Xml;
 using RalvaLia;
 using RalvaLia.DataProviders;
 using Xunit;
+using static RalvaLia.Tests.TestAccess;
 
 namespace RalvaLia.Tests
 {
@@ -65,9 +64,7 @@ namespace RalvaLia.Tests
 		[Fact]
 		public void PricesAndDatesGoOutInTheServersFormatUnderACommaLocale()
 		{
-			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-			try
+			UnderCommaCulture(() =>
 			{
 				Order old = MakeOrder(TradeType.Buy, OrderType.Limit, "Cash", 10), limit = MakeOrder(TradeType.Buy, OrderType.Limit, "Cash", 12.5),
 					trail = MakeOrder(TradeType.Sell, OrderType.Stop, "Cash", 1.25, "Trailing Stop $");
@@ -79,11 +76,7 @@ namespace RalvaLia.Tests
 					Assert.Contains("TRAILING_VALUE=1.25&", Filled(request));
 				Assert.Contains("AMOUNT_A=12.50&", Filled(new OLTXConditionalConfirmRequest(limit, old)));
 				Assert.Contains("FBSI_DATE=" + DateTime.Now.ToString("MM'/'dd'/'yyyy") + "&", Filled(new OLTXCancelRequest(old)));
-			}
-			finally
-			{
-				Thread.CurrentThread.CurrentCulture = culture;
-			}
+			});
 		}
 
 		[Theory]
@@ -139,10 +132,7 @@ namespace RalvaLia.Tests
 				"</orderStatus><averagePrice>-1</averagePrice><executedQty>40</executedQty><displayOrderDescription>Filled at $12.50</displayOrderDescription>" +
 				"<displayOrderEntryTime>2020-01-02 10:11:12</displayOrderEntryTime></order></orders></OrderDetails>");
 			DateTime before = DateTime.Today;
-			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-			try { request.ProcessCompletedRequest(); }
-			finally { Thread.CurrentThread.CurrentCulture = culture; }
+			UnderCommaCulture(request.ProcessCompletedRequest);
 			OrderStatusResponse response = request.OrderStatusResponse;
 			Assert.Equal(expected, response.OrderStatus);
 			Assert.Equal(12.5, response.FillPrice);

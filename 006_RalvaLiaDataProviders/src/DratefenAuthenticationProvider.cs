@@ -467,7 +467,8 @@ namespace RalvaLia.DataProviders
                 // none for that host leaves only the form's cookies.
                 CookieCollection p = GetUriCookieContainer(new Uri(OltxUrl))?.GetCookies(new Uri(OltxUrl)) ?? new CookieCollection();
 
-                LoginCookieContainer = new CookieContainer();
+                // Filled aside and put in place whole, so a request never reads a half-built set.
+                CookieContainer container = new CookieContainer();
                 List<Cookie> newCookies = new List<Cookie>();
                 // these cookies are associated with the OLTX URL not the login URL and we need to copy them to the login cookies
                 foreach (Cookie cookie in p)
@@ -504,8 +505,9 @@ namespace RalvaLia.DataProviders
                 foreach (Cookie cookie in newCookies)
                 {
                     SaveMCCookie(cookie);
-                    this.LoginCookieContainer.Add(cookie);
+                    container.Add(cookie);
                 }
+                LoginCookieContainer = container;
             }
         }
         private void SaveMCCookie(Cookie cookie)
@@ -550,13 +552,15 @@ namespace RalvaLia.DataProviders
                     
                 }
                 // The container is replaced rather than updated because CookieContainer has no
-                // removal; readers of the old reference keep the old cookies.
-                this.LoginCookieContainer = new CookieContainer();
+                // removal; readers of the old reference keep the old cookies. The new one is filled
+                // before it is put in place, so no request sees it empty.
+                CookieContainer container = new CookieContainer();
                 foreach (var item in newCookies)
                 {
-                    this.LoginCookieContainer.Add(item);
+                    container.Add(item);
                     SaveMCCookie(item);
                 }
+                this.LoginCookieContainer = container;
             }
         }
         internal static CookieContainer GetUriCookieContainer(Uri uri)

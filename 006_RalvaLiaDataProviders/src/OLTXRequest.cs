@@ -311,7 +311,10 @@ namespace RalvaLia.DataProviders
 				}
 
 				if( !forceLoginError )
+				{
+					response.Close();
 					throw we;
+				}
 			}
 
 			//Make sure the response is not a redirect

@@ -386,7 +386,10 @@ namespace RalvaLiaPro
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Parameters");
+            }
         }
 
         /// <summary>

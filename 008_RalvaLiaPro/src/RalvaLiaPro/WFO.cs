@@ -41,6 +41,7 @@ namespace RalvaLiaPro
 		private bool cancelled;
 		private bool multiSymbolMode;
 		private int intervals;
+		private double outOfSample;
 		private string metricName;
 		private int highLow;
 		private List<string> metricNames = new List<string>();
@@ -719,6 +720,7 @@ namespace RalvaLiaPro
 
 			//take care to capture the GUI settings here, before the optimization begins
 			intervals = (int)numIntervals.Value;
+			outOfSample = (double)numOOS.Value;
 			metricName = (string)cmbMetric.SelectedItem;
 			// highLow is 1 for Highest and -1 for Lowest. It is passed to FindBestMetric to set
 			// which direction counts as best.
@@ -823,7 +825,7 @@ namespace RalvaLiaPro
 				dtList.Add(sbi.Date);
 
 			//Out-of-Sample setting as a double
-			double d_OutOfSample = (double)numOOS.Value;
+			double d_OutOfSample = outOfSample;
 
 			try
 			{

@@ -47,7 +47,7 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
                 Visit(node);
                 // Paths are compared case-insensitively, so differences in letter case still
                 // match.
-                return files.Contains(fileName, (StringComparer)CaseInsensitiveComparison.Comparer);
+                return files.Contains(fileName, CaseInsensitiveComparison.Comparer);
             }
 
             public override void VisitLoadDirectiveTrivia(LoadDirectiveTriviaSyntax node)

@@ -25,8 +25,7 @@ namespace Veldevik.Common.RichScriptEdit.Roslyn
         /// </summary>
         protected override Color GetSyntaxColor(ClassifiedSpan span)
         {
-            string classification = span.ClassificationType;
-            switch (classification)
+            switch (span.ClassificationType)
             {
                 case ClassificationTypeNames.ClassName:
                 case ClassificationTypeNames.DelegateName:

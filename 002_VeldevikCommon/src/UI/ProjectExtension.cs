@@ -176,9 +176,8 @@ namespace Veldevik.Common.UI
 			return list;
 		}
 
-		private static string ExtractReferenceName(string refernce)
+		private static string ExtractReferenceName(string reference)
 		{
-			string reference = refernce;
 			int position = reference.IndexOf(',');
 			if (position >= 0)
 				reference = reference.Substring(0, position);

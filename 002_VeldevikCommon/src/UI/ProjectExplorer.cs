@@ -126,7 +126,6 @@ namespace Veldevik.Common.UI
 
 		private int GetImageIndex(string fileName)
 		{
-			int imageIndex = -1;
 			// A designer file such as Form1.Designer.cs is tested first, since it also ends with
 			// the plain class extension.
 			if (fileName.EndsWith(string.Format("Designer.{0}", langExt)))
@@ -137,7 +136,7 @@ namespace Veldevik.Common.UI
 					return ClassImage;
 				return ClassImageVB;
 			}
-			return imageIndex;
+			return -1;
 		}
 
 		/// <summary>
@@ -326,7 +325,6 @@ namespace Veldevik.Common.UI
 
 		private bool ProcessResourcesNode(TreeNodeCollection nodes, string nodeName, ref TreeNode node)
 		{
-			bool resources = false;
 			// Resources.resx becomes a parent only when Resources.Designer already exists at this
 			// level. Otherwise it falls through to the normal path.
 			if (nodeName.Equals("Resources.resx"))
@@ -345,7 +343,7 @@ namespace Veldevik.Common.UI
 					return true;
 				}
 			}
-			return resources;
+			return false;
 		}
 
 		private void ProcessDesignNode(TreeNodeCollection nodes, TreeNode node)

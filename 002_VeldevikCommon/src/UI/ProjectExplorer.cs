@@ -57,7 +57,7 @@ namespace Veldevik.Common.UI
 
 			this.project = project;
 			langExt = project != null ? project.DefaultExtension : string.Empty;
-			BuildSyntaxTree(explorer);
+			BuildProjectTree(explorer);
 		}
 
 		/// <summary>
@@ -191,7 +191,7 @@ namespace Veldevik.Common.UI
 			return Path.GetFileNameWithoutExtension(reference);
 		}
 
-		private void BuildSyntaxTree(TreeView treeView)
+		private void BuildProjectTree(TreeView treeView)
 		{
 			IList<string> expandedNodes = new List<string>();
 
@@ -279,7 +279,7 @@ namespace Veldevik.Common.UI
 			node.Name = folderName;
 			node.ImageIndex = this.FolderIcon(folderName);
 			node.SelectedImageIndex = node.ImageIndex;
-			node.Tag = "FoderNode";
+			node.Tag = "FolderNode";
 			return node.Nodes;
 		}
 

@@ -224,8 +224,7 @@ namespace Veldevik.Common.UI
 				{
 					// Only the exact, case-sensitive text "Program" enables external start; any
 					// other value turns it off.
-					bool external = (node.FirstChild == null ? node.InnerText : node.FirstChild.InnerText) == "Program" ? true : false;
-					this.startExternalProgram = external;
+					this.startExternalProgram = (node.FirstChild == null ? node.InnerText : node.FirstChild.InnerText) == "Program";
 				}
 
 				if (node.HasChildNodes)
@@ -485,7 +484,7 @@ namespace Veldevik.Common.UI
 		/// </summary>
 		public bool IsWpf
 		{
-			get { return this.iswpf; }
+			get { return this.isWpf; }
 		}
 
 		/// <summary>
@@ -520,7 +519,7 @@ namespace Veldevik.Common.UI
 			this.references.Clear();
 			this.projectReferences.Clear();
 			this.importedNamespaces.Clear();
-			this.iswpf = false;
+			this.isWpf = false;
 			this.projectName = string.Empty;
 			this.projectFileName = string.Empty;
 			this.rootNamespace = string.Empty;
@@ -798,7 +797,7 @@ namespace Veldevik.Common.UI
 						// Any compiled, page or application item ending in ".xaml", in any case,
 						// marks the project as WPF; the flag is only ever set during loading.
 						if (tmpPath.EndsWith(".xaml", StringComparison.OrdinalIgnoreCase))
-							this.iswpf = true;
+							this.isWpf = true;
 						this.files.Add(tmpPath);
 					}
 					break;
@@ -833,9 +832,6 @@ namespace Veldevik.Common.UI
 					n = node.Attributes.GetNamedItem("Include");
 					if (n != null)
 						this.importedNamespaces.Add(n.Value);
-					break;
-				case "AssemblyName":
-					var assemblyName = node.FirstChild == null ? string.Empty : node.FirstChild.InnerText;
 					break;
 				case "EmbeddedResource":
 					n = node.Attributes.GetNamedItem("Include");
@@ -1034,7 +1030,7 @@ namespace Veldevik.Common.UI
 		private string projectName = string.Empty;
 		private string projectFileName = string.Empty;
 		private string rootNamespace = string.Empty;
-		private bool iswpf;
+		private bool isWpf;
 		private bool isModified;
 
 		private ProjectUserSettings userSettings = new ProjectUserSettings();

@@ -781,19 +781,19 @@ namespace Veldevik.Common.UI
 			if (node == null)
 				return;
 
-			XmlNode n = null;
+			XmlNode include = null;
 			switch (node.Name)
 			{
 				case "Compile":
 				case "ApplicationDefinition":
 				case "Page":
-					n = node.Attributes.GetNamedItem("Include");
-					if (n != null)
+					include = node.Attributes.GetNamedItem("Include");
+					if (include != null)
 					{
 						// Paths are joined with the project directory but not normalised, so ".."
 						// parts stay in the stored entry. FileInProject normalises both sides when
 						// comparing.
-						string tmpPath = Path.Combine(Path.GetDirectoryName(this.projectFileName), n.Value);
+						string tmpPath = Path.Combine(Path.GetDirectoryName(this.projectFileName), include.Value);
 						// Any compiled, page or application item ending in ".xaml", in any case,
 						// marks the project as WPF; the flag is only ever set during loading.
 						if (tmpPath.EndsWith(".xaml", StringComparison.OrdinalIgnoreCase))
@@ -802,10 +802,10 @@ namespace Veldevik.Common.UI
 					}
 					break;
 				case "Reference":
-					n = node.Attributes.GetNamedItem("Include");
-					if (n != null)
+					include = node.Attributes.GetNamedItem("Include");
+					if (include != null)
 					{
-						string name = n.Value;
+						string name = include.Value;
 						string fullName = name;
 
 						var hintPathNode = this.FindNode(node, "HintPath");
@@ -829,15 +829,15 @@ namespace Veldevik.Common.UI
 					this.projectReferences.Add(subProject);
 					break;
 				case "Import":
-					n = node.Attributes.GetNamedItem("Include");
-					if (n != null)
-						this.importedNamespaces.Add(n.Value);
+					include = node.Attributes.GetNamedItem("Include");
+					if (include != null)
+						this.importedNamespaces.Add(include.Value);
 					break;
 				case "EmbeddedResource":
-					n = node.Attributes.GetNamedItem("Include");
-					if(n != null)
+					include = node.Attributes.GetNamedItem("Include");
+					if(include != null)
 					{
-						string resourceFileName = Path.Combine(Path.GetDirectoryName(this.projectFileName), n.Value);
+						string resourceFileName = Path.Combine(Path.GetDirectoryName(this.projectFileName), include.Value);
 						// Only direct children are searched for Generator. The two named
 						// generators route the file to AssemblyResources; any other generator, or
 						// none, puts it in Resources.

@@ -220,12 +220,12 @@ namespace Veldevik.Common.RichScriptEdit
                     int line = GetLineFromCharIndex(start);
                     int next = GetFirstCharIndexFromLine(line + 1);
                     int stop = next > start && next < end ? next : end;
-                    int x2 = stop < TextLength && GetLineFromCharIndex(stop) == line ?
+                    int endX = stop < TextLength && GetLineFromCharIndex(stop) == line ?
                         GetPositionFromCharIndex(stop).X : GetPositionFromCharIndex(stop - 1).X + Font.Height / 2;
-                    Point a = GetPositionFromCharIndex(start);
+                    Point origin = GetPositionFromCharIndex(start);
                     var points = new List<Point>();
-                    for (int x = a.X; x <= Math.Max(x2, a.X + 2); x += 2)
-                        points.Add(new Point(x, a.Y + Font.Height - (points.Count % 2) * 2));
+                    for (int x = origin.X; x <= Math.Max(endX, origin.X + 2); x += 2)
+                        points.Add(new Point(x, origin.Y + Font.Height - (points.Count % 2) * 2));
                     g.DrawLines(pen, points.ToArray());
                     start = stop;
                 }

@@ -8,8 +8,8 @@ using Veldevik.Common.RichScriptEdit;
 using Veldevik.Common.RichScriptEdit.Roslyn;
 using Veldevik.Common.UI;
 
-// Shows the editor library's jobs: colouring (L3), the Roslyn workspace (L4), the project model
-// and its trees (L5). Run under a display (xvfb-run) with MSBUILD_EXE_PATH set (env.sh).
+// Shows the editor library at work: colouring, the Roslyn workspace, the project model and its
+// trees. Run under a display (xvfb-run) with MSBUILD_EXE_PATH set (env.sh).
 static class Program
 {
     [STAThread]
@@ -18,7 +18,7 @@ static class Program
         string dir = Path.Combine(Path.GetTempPath(), "veldevik-example");
         Directory.CreateDirectory(dir);
 
-        // L3: colouring and error underlines in the editor control.
+        // Colouring and error underlines in the editor control.
         IScriptEditExtensions.InitSyntax();
         var form = new Form { Size = new Size(600, 200) };
         var edit = new RichScriptEdit { Dock = DockStyle.Fill };
@@ -31,7 +31,7 @@ static class Program
         {
             edit.Select(edit.Text.IndexOf(word), word.Length);
             var line = edit.Underlines.FirstOrDefault(u => u.Item1 == edit.SelectionStart);
-            Console.WriteLine($"L3 {word,-8} colour {edit.SelectionColor.Name}, underline {line?.Item3 ?? UnderlineColor.None}");
+            Console.WriteLine($"Editor {word,-8} colour {edit.SelectionColor.Name}, underline {line?.Item3 ?? UnderlineColor.None}");
         }
         edit.Select(0, 0);
         Pump(() => false, 10);
@@ -40,28 +40,28 @@ static class Program
             using (var g = Graphics.FromImage(shot))
                 g.CopyFromScreen(edit.PointToScreen(Point.Empty), Point.Empty, shot.Size);
             shot.Save(Path.Combine(dir, "editor.png"));
-            Console.WriteLine("L3 screenshot: " + Path.Combine(dir, "editor.png"));
+            Console.WriteLine("Editor screenshot: " + Path.Combine(dir, "editor.png"));
         }
 
-        // L4: registered code, assemblies and namespaces; diagnostics; a script with #load and #r.
+        // Registered code, assemblies and namespaces; diagnostics; a script with #load and #r.
         File.WriteAllText(Path.Combine(dir, "Shape.cs"), "public class Shape { public double Area; }");
         IScriptEditExtensions.RegisterCode(".cs", new[] { Path.Combine(dir, "Shape.cs") });
         edit.RegisterAssembly("System.Xml");
         edit.Text = "class Hello { Shape s = new Shape(); System.Xml.XmlDocument d; int n = \"x\"; }";
         edit.FileName = edit.FileName;
-        Console.WriteLine("L4 C# diagnostics: " + Errors(edit));
+        Console.WriteLine("Workspace C# diagnostics: " + Errors(edit));
         edit.Text = "Class M\n Dim b As New StringBuilder()\nEnd Class\n";
         edit.FileName = Path.Combine(dir, "M.vb");
-        Console.WriteLine("L4 VB before RegisterNamespaces: " + Errors(edit));
+        Console.WriteLine("Workspace VB before RegisterNamespaces: " + Errors(edit));
         edit.RegisterNamespaces(new[] { "System", "System.Text" });
         edit.FileName = edit.FileName;
-        Console.WriteLine("L4 VB after RegisterNamespaces: " + Errors(edit));
+        Console.WriteLine("Workspace VB after RegisterNamespaces: " + Errors(edit));
         File.WriteAllText(Path.Combine(dir, "lib.csx"), "public class Lib { public static int Answer = 42; }");
         edit.Text = "#load \"lib.csx\"\n#r \"System.Xml\"\nvar a = Lib.Answer;\nvar x = new System.Xml.XmlDocument();\n";
         edit.FileName = Path.Combine(dir, "main.csx");
-        Console.WriteLine("L4 script with #load/#r: " + Errors(edit));
+        Console.WriteLine("Workspace script with #load/#r: " + Errors(edit));
 
-        // L5: project model, .user settings, save through MSBuild, explorer trees.
+        // Project model, .user settings, save through MSBuild, explorer trees.
         string proj = Path.Combine(dir, "App.csproj");
         File.WriteAllText(proj, "<Project ToolsVersion=\"14.0\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">" +
             "<PropertyGroup><RootNamespace>App</RootNamespace></PropertyGroup><ItemGroup><Reference Include=\"System\" />" +
@@ -76,15 +76,15 @@ static class Program
         project.UserSettings.StartProgram = "app.exe";
         project.UserSettings.Save();
         project.Save();
-        Console.WriteLine("L5 saved items: " + string.Join(", ", File.ReadAllLines(proj).Where(l => l.Contains("Include"))
+        Console.WriteLine("Saved project items: " + string.Join(", ", File.ReadAllLines(proj).Where(l => l.Contains("Include"))
             .Select(l => l.Trim())));
         var tree = new TreeView();
         new ProjectExplorer { ExplorerTree = tree }.UpdateExplorer(project);
-        Print("L5 project tree", tree.Nodes, 0);
+        Print("Project tree", tree.Nodes, 0);
         edit.Text = "namespace N { class C { int f; void M() { } } }";
         edit.FileName = Path.Combine(dir, "C.cs");
         new CodeExplorer { ExplorerTree = tree }.UpdateExplorer(edit.Document());
-        Print("L5 code tree", tree.Nodes, 0);
+        Print("Code tree", tree.Nodes, 0);
         form.Close();
     }
 

@@ -102,8 +102,7 @@ namespace Veldevik.Common.UI
         {
             foreach (TreeNode node in nodes)
             {
-                string nodePath;
-                nodePath = node.FullPath;
+                string nodePath = node.FullPath;
 
                 // The first node whose path matches wins; later duplicates with equal paths are
                 // ignored.

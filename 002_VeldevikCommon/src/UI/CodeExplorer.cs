@@ -98,7 +98,7 @@ namespace Veldevik.Common.UI
             IList<string> list,
             TreeNodeCollection nodes,
             ref TreeNode selNode,
-            ref TreeNode treeNode)
+            ref TreeNode topTreeNode)
         {
             foreach (TreeNode node in nodes)
             {
@@ -109,27 +109,27 @@ namespace Veldevik.Common.UI
                 if (selNode == null && nodePath == selectedNode)
                     selNode = node;
 
-                if (treeNode == null && nodePath == topNode)
-                    treeNode = node;
+                if (topTreeNode == null && nodePath == topNode)
+                    topTreeNode = node;
 
                 // Only nodes that have children are expanded, since expanding a leaf has no
                 // effect.
                 if (node.Nodes.Count > 0 && list.IndexOf(nodePath) >= 0)
                     node.Expand();
 
-                AfterRefresh(list, node.Nodes, ref selNode, ref treeNode);
+                AfterRefresh(list, node.Nodes, ref selNode, ref topTreeNode);
             }
         }
 
         private void AfterRefresh(IList<string> list)
         {
-            TreeNode treeNode = null;
+            TreeNode topTreeNode = null;
             TreeNode selNode = null;
-            AfterRefresh(list, explorer.Nodes, ref selNode, ref treeNode);
+            AfterRefresh(list, explorer.Nodes, ref selNode, ref topTreeNode);
             if (selNode != null)
                 explorer.SelectedNode = selNode;
-            if (treeNode != null)
-                treeNode.EnsureVisible();
+            if (topTreeNode != null)
+                topTreeNode.EnsureVisible();
         }
 
         private bool IsNodeExist(TreeNodeCollection nodes, string nodeName)

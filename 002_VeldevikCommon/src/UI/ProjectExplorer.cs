@@ -64,7 +64,7 @@ namespace Veldevik.Common.UI
 		/// Depth-first walk that matches nodes by FullPath against the saved selection and top
 		/// node. The first match wins, so a duplicate path later in the tree is ignored.
 		/// </summary>
-		private void AfterRefresh(IList<string> list, TreeNodeCollection nodes, ref TreeNode selNode, ref TreeNode treeNode)
+		private void AfterRefresh(IList<string> list, TreeNodeCollection nodes, ref TreeNode selNode, ref TreeNode topTreeNode)
 		{
 			foreach (TreeNode node in nodes)
 			{
@@ -72,11 +72,11 @@ namespace Veldevik.Common.UI
 
 				if (selNode == null && nodePath == selectedNode)
 					selNode = node;
-				if (treeNode == null && nodePath == topNode)
-					treeNode = node;
+				if (topTreeNode == null && nodePath == topNode)
+					topTreeNode = node;
 				if (node.Nodes.Count > 0 && list.IndexOf(nodePath) >= 0)
 					node.Expand();
-				AfterRefresh(list, node.Nodes, ref selNode, ref treeNode);
+				AfterRefresh(list, node.Nodes, ref selNode, ref topTreeNode);
 			}
 		}
 
@@ -86,14 +86,14 @@ namespace Veldevik.Common.UI
 		/// </summary>
 		private void AfterRefresh(IList<string> list)
 		{
-			TreeNode treeNode = null;
+			TreeNode topTreeNode = null;
 			TreeNode selNode = null;
 
-			AfterRefresh(list, explorer.Nodes, ref selNode, ref treeNode);
+			AfterRefresh(list, explorer.Nodes, ref selNode, ref topTreeNode);
 			if (selNode != null)
 				explorer.SelectedNode = selNode;
-			if (treeNode != null)
-				treeNode.EnsureVisible();
+			if (topTreeNode != null)
+				topTreeNode.EnsureVisible();
 		}
 
 		/// <summary>

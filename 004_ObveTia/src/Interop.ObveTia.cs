@@ -113,25 +113,7 @@ namespace ObveTia
         private void Init()
         {
             IConnectionPoint connectionPoint = null;
-            Guid riid = new Guid(new byte[]
-            {
-                10,
-                20,
-                183,
-                168,
-                54,
-                136,
-                3,
-                68,
-                156,
-                80,
-                107,
-                42,
-                81,
-                24,
-                58,
-                120
-            });
+            Guid riid = typeof(_DDratefenCtrlEvents).GUID;
 
             // FindConnectionPoint returns the connection point for the interface id in riid. The
             // ComTypes declaration turns a failing result into an exception, which propagates out

@@ -36,9 +36,9 @@ namespace RalvaLia.DataProviders
     public class DratefenACTIVStreamingProvider : StreamingDataProvider
     {
         static IDataHost _dataHost;
-        List<int> _sbi;
+        List<int> _streamingBarIntervals;
 
-        DratefenStaticProvider _fsp;
+        DratefenStaticProvider _staticProvider;
 
         public static string SessionID { get; set; } = "";
 
@@ -342,12 +342,12 @@ namespace RalvaLia.DataProviders
 
         public override StaticDataProvider GetStaticProvider()
         {
-            if (_fsp == null)
+            if (_staticProvider == null)
             {
-                _fsp = new DratefenStaticProvider();
-                _fsp.Initialize(this.DataHost);
+                _staticProvider = new DratefenStaticProvider();
+                _staticProvider.Initialize(this.DataHost);
             }
-            return _fsp;
+            return _staticProvider;
         }
 
         public override bool IsConnected
@@ -757,17 +757,17 @@ namespace RalvaLia.DataProviders
         {
             get
             {
-                if (_sbi == null)
+                if (_streamingBarIntervals == null)
                 {
-                    _sbi = new List<int>();
-                    _sbi.Add(1);
-                    _sbi.Add(3);
-                    _sbi.Add(5);
-                    _sbi.Add(10);
-                    _sbi.Add(15);
-                    _sbi.Add(30);
+                    _streamingBarIntervals = new List<int>();
+                    _streamingBarIntervals.Add(1);
+                    _streamingBarIntervals.Add(3);
+                    _streamingBarIntervals.Add(5);
+                    _streamingBarIntervals.Add(10);
+                    _streamingBarIntervals.Add(15);
+                    _streamingBarIntervals.Add(30);
                 }
-                return _sbi;
+                return _streamingBarIntervals;
             }
         }
 

@@ -398,10 +398,10 @@ namespace RalvaLia.DataProviders
 
                     if(!string.IsNullOrEmpty(symbol))
                     {                        
-                        string symbolWthoutPrefixSuffix = ConvertToDratefenSymbology(Convert.ToString(symbol));
-                        if (!_RoadRunnerSymbolCache.Contains(symbolWthoutPrefixSuffix))
+                        string symbolWithoutPrefixSuffix = ConvertToDratefenSymbology(Convert.ToString(symbol));
+                        if (!_RoadRunnerSymbolCache.Contains(symbolWithoutPrefixSuffix))
                         {
-                            QuoteCount(symbolWthoutPrefixSuffix);
+                            QuoteCount(symbolWithoutPrefixSuffix);
                         }
                     }                    
                 }                
@@ -1452,7 +1452,7 @@ namespace RalvaLia.DataProviders
 
                 string strValue = "";
 
-                string tzFieldname = "";
+                string fieldName = "";
                 IndexVolCache volCacheEquity;
 
                 try
@@ -1559,7 +1559,7 @@ namespace RalvaLia.DataProviders
                                 // parsed. The name is used only for logging.
                                 if (ContentGatewayClient.MetaData.GetUniversalFieldHelper(_activClient, field.FieldId) != null)
                                 {
-                                    tzFieldname = ContentGatewayClient.MetaData.GetUniversalFieldHelper(_activClient, field.FieldId).Name;
+                                    fieldName = ContentGatewayClient.MetaData.GetUniversalFieldHelper(_activClient, field.FieldId).Name;
                                 }
                                 else
                                 {
@@ -1601,7 +1601,7 @@ namespace RalvaLia.DataProviders
                                             strValue = field.FieldType.ToString();
                                         }
 
-                                        uLog.AppendLine(q.Symbol + ": " + tzFieldname + "=" + strValue);
+                                        uLog.AppendLine(q.Symbol + ": " + fieldName + "=" + strValue);
                                         // SortedList.Add throws when a field ID repeats within one
                                         // update, and the field loop has no handler for that
                                         // exception.
@@ -1610,7 +1610,7 @@ namespace RalvaLia.DataProviders
                                     }
                                 case 1:
                                     {
-                                        uLog.AppendLine(q.Symbol + ": " + tzFieldname + "= N/A");
+                                        uLog.AppendLine(q.Symbol + ": " + fieldName + "= N/A");
                                         break;
                                     }
                             }
@@ -1645,11 +1645,11 @@ namespace RalvaLia.DataProviders
                     var bdValues = rootSymbol + ",";
                     if (sl.ContainsKey(FID_BAR_OPEN_PRICE))
                     {
-                        var opn = Double.Parse(sl[FID_BAR_OPEN_PRICE] as string);
-                        if (opn != 0)
+                        var price = Double.Parse(sl[FID_BAR_OPEN_PRICE] as string);
+                        if (price != 0)
                         {
                             bdValues += "O";
-                            bd.Open = opn;
+                            bd.Open = price;
                         }
                         else
                             bdValues += "zO";
@@ -1658,11 +1658,11 @@ namespace RalvaLia.DataProviders
 
                     if (sl.ContainsKey(FID_BAR_HIGH_PRICE))
                     {
-                        var opn = Double.Parse(sl[FID_BAR_HIGH_PRICE] as string);
-                        if (opn != 0)
+                        var price = Double.Parse(sl[FID_BAR_HIGH_PRICE] as string);
+                        if (price != 0)
                         {
                             bdValues += "H";
-                            bd.High = opn;
+                            bd.High = price;
                         }
                         else
                             bdValues += "zH";
@@ -1670,11 +1670,11 @@ namespace RalvaLia.DataProviders
 
                     if (sl.ContainsKey(FID_BAR_LOW_PRICE))
                     {
-                        var opn = Double.Parse(sl[FID_BAR_LOW_PRICE] as string);
-                        if (opn != 0)
+                        var price = Double.Parse(sl[FID_BAR_LOW_PRICE] as string);
+                        if (price != 0)
                         {
                             bdValues += "L";
-                            bd.Low = opn;
+                            bd.Low = price;
                         }
                         else
                             bdValues += "zL";
@@ -1682,17 +1682,17 @@ namespace RalvaLia.DataProviders
 
                     if (sl.ContainsKey(FID_BAR_CLOSE_PRICE))
                     {
-                        var opn = Double.Parse(sl[FID_BAR_CLOSE_PRICE] as string);
-                        if (opn != 0)
+                        var price = Double.Parse(sl[FID_BAR_CLOSE_PRICE] as string);
+                        if (price != 0)
                         {
                             bdValues += "C";
-                            bd.Close = opn;
+                            bd.Close = price;
                         }
                         else
                             bdValues += "zC";
                         // The quote price follows the bar close even when the close is zero. The
                         // zero-price check further down then drops that quote.
-                        q.Price = opn;
+                        q.Price = price;
                     }
 
                     if (sl.ContainsKey(FID_BAR_VOLUME))
@@ -1704,9 +1704,9 @@ namespace RalvaLia.DataProviders
                     q.Size = bd.Volume;
                     // The end time arrives as "HH:MM" with no date, so today's local date is used.
                     // The extra minute turns a bar ending at "09:34" into a 09:35 timestamp.
-                    var tE = (sl[FID_BAR_END_TIME] as string).Split(':');
-                    int hr = int.Parse(tE[0]);
-                    int min = int.Parse(tE[1]);
+                    var endTimeParts = (sl[FID_BAR_END_TIME] as string).Split(':');
+                    int hr = int.Parse(endTimeParts[0]);
+                    int min = int.Parse(endTimeParts[1]);
                     //If we can't get date - have to use System date
                     var barNow = DateTime.Now;
                     //This is what the time better be - because we're at the close of the bar!
@@ -1726,8 +1726,8 @@ namespace RalvaLia.DataProviders
                             {
                                 foreach (string val in mapList.Value.Values)
                                 {
-                                    var tokens2 = val.Split('_');
-                                    _sdp.UpdateStreamingBar(tokens2[0], barInterval, bd.Open, bd.High, bd.Low, bd.Close, bd.Volume, timestamp, bdValues);
+                                    var mappedTokens = val.Split('_');
+                                    _sdp.UpdateStreamingBar(mappedTokens[0], barInterval, bd.Open, bd.High, bd.Low, bd.Close, bd.Volume, timestamp, bdValues);
 
                                     // A new Quote is built for each mapped symbol. The same
                                     // instance is never reused once its Symbol has been changed
@@ -1940,7 +1940,6 @@ namespace RalvaLia.DataProviders
 
                 // Only updates that were classed as market data reach the host. The mapping loop
                 // still refreshes the per-symbol cache for the others.
-                bool isStreamingFilterSymbol = bMarket;
 
                 //TIP: This will send the 'mapped' quote as the streaming quote
                 // and NOT the real quote. GoogleA had the issue.
@@ -1964,7 +1963,7 @@ namespace RalvaLia.DataProviders
                             _previousMappedField.Add(q.Symbol, q);
                         }
 
-                        if (isStreamingFilterSymbol)
+                        if (bMarket)
                         {
                             _onQuoteUpdate.Invoke(q);
                         }

@@ -94,8 +94,6 @@ namespace RalvaLia.DataProviders
             _TotalVolCache = new Dictionary<string, IndexVolCache>();
             _AskPriceBidPriceCache = new Dictionary<string, Quote>();
 
-            var x = DateTime.Now.Second;
-
             //Subscriber Mgr
             _areSubscriber = new AutoResetEvent(false);
             _queueSubscribe = new List<String>();
@@ -398,7 +396,7 @@ namespace RalvaLia.DataProviders
 
                     if(!string.IsNullOrEmpty(symbol))
                     {                        
-                        string symbolWithoutPrefixSuffix = ConvertToDratefenSymbology(Convert.ToString(symbol));
+                        string symbolWithoutPrefixSuffix = ConvertToDratefenSymbology(symbol);
                         if (!_RoadRunnerSymbolCache.Contains(symbolWithoutPrefixSuffix))
                         {
                             QuoteCount(symbolWithoutPrefixSuffix);
@@ -547,8 +545,7 @@ namespace RalvaLia.DataProviders
             }
             else
             {
-                string actSymbol = String.Empty;                
-                actSymbol = ConvertToActivFMDSymbology(symbol);
+                string actSymbol = ConvertToActivFMDSymbology(symbol);
 
                 lock (_queueSubscribe)
                 {
@@ -652,8 +649,7 @@ namespace RalvaLia.DataProviders
             }
             else
             {
-                string actSymbol = String.Empty;
-                actSymbol = ConvertToActivFMDSymbology(symbol);
+                string actSymbol = ConvertToActivFMDSymbology(symbol);
 
                 lock (_queueUnsubscribe)
                 {
@@ -1769,7 +1765,7 @@ namespace RalvaLia.DataProviders
                     {
                         _prevClose[q.Symbol] = q.PreviousClose;
                     }
-                    q.Price = Convert.ToDouble(pClose);
+                    q.Price = pClose;
 
 
                     if (!_symbolPrices.ContainsKey(q.Symbol))
@@ -1978,7 +1974,6 @@ namespace RalvaLia.DataProviders
 
             private void ResetHeartBeatTimer(Quote q)
             {
-                int dateTimeHeartbeatReceived = q.TimeStamp.Second;
             }
 
             private void CachePriceForSymbol(Common.RecordUpdate recordUpdate, ref System.Text.StringBuilder sb)
@@ -2052,7 +2047,7 @@ namespace RalvaLia.DataProviders
                                         // replaced with this quote, which holds the symbol and
                                         // whichever of ask or bid has been parsed so far in this
                                         // update.
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2074,7 +2069,7 @@ namespace RalvaLia.DataProviders
                                             q.Bid = Convert.ToDouble(fieldValue);
                                         }
 
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2385,7 +2380,6 @@ namespace RalvaLia.DataProviders
 
                                         if (sl.Contains((int)UniversalFieldID.TradeLastSize))
                                         {
-                                            strValue = string.Empty;
                                             strValue = sl[(int)UniversalFieldID.TradeLastSize].ToString();
 
                                             // For index symbols, the last trade size is tracked
@@ -2472,8 +2466,6 @@ namespace RalvaLia.DataProviders
 
                                                 if (sl.Contains((int)UniversalFieldID.Volume1))
                                                 {
-                                                    strValue = string.Empty;
-
                                                     strValue = sl[(int)UniversalFieldID.Volume1].ToString();
 
                                                     if (tkrType == Consts.EntityTypeEnum.IndexType)
@@ -2529,8 +2521,6 @@ namespace RalvaLia.DataProviders
 
                                                 if (sl.Contains((int)UniversalFieldID.Volume1))
                                                 {
-                                                    strValue = string.Empty;
-
                                                     strValue = sl[(int)UniversalFieldID.Volume1].ToString();
 
                                                     if (tkrType == Consts.EntityTypeEnum.IndexType)
@@ -2640,7 +2630,7 @@ namespace RalvaLia.DataProviders
                                         {
                                             q.Bid = Convert.ToDouble(strValue);
                                         }
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2662,7 +2652,7 @@ namespace RalvaLia.DataProviders
                                         {
                                             q.Bid = Convert.ToDouble(strValue);
                                         }
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2685,7 +2675,7 @@ namespace RalvaLia.DataProviders
                                         {
                                             q.Ask = Convert.ToDouble(strValue);
                                         }
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2707,7 +2697,7 @@ namespace RalvaLia.DataProviders
                                         {
                                             q.Ask = Convert.ToDouble(strValue);
                                         }
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;

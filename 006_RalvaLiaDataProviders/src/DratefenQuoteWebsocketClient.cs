@@ -447,11 +447,11 @@ namespace RalvaLia.DataProviders
             }
 
             Console.WriteLine("Quote {0}: {1}", System.DateTime.Now.ToString("HH:mm:ss"), e.Data);           
-            var connactionStatusResponse = JsonConvert.DeserializeObject<DratefenWebsocketClient.ConnectionStatusResponse>(e.Data);
-            if (connactionStatusResponse.Status != null) {
-                if (connactionStatusResponse.IsSuccess)
+            var connectionStatusResponse = JsonConvert.DeserializeObject<DratefenWebsocketClient.ConnectionStatusResponse>(e.Data);
+            if (connectionStatusResponse.Status != null) {
+                if (connectionStatusResponse.IsSuccess)
                 {
-                    _sessionID = connactionStatusResponse.SessionId;
+                    _sessionID = connectionStatusResponse.SessionId;
 
                     // The kept entries are dropped and each subscription is sent again, so their
                     // Initial responses rebuild the entries with the same counts.
@@ -466,7 +466,7 @@ namespace RalvaLia.DataProviders
                             Subscribe(keptSubscription.Key);
                 }
                 else
-                    Console.WriteLine("Quote Websocket: ErrorOnOpen - {0}. {1}", connactionStatusResponse.Status, connactionStatusResponse.Message);
+                    Console.WriteLine("Quote Websocket: ErrorOnOpen - {0}. {1}", connectionStatusResponse.Status, connectionStatusResponse.Message);
 
                 return;
             }

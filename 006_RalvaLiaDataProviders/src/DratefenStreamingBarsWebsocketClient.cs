@@ -107,7 +107,7 @@ namespace RalvaLia.DataProviders
                         Interval = this.Interval,
                         // This isn't performing exactly as expected. The bar revevived doesn't match the foma in the plugin, but it's close enough
                         // We add a second because if this is generated at the instant the previously completed bar must have been delivered
-                        Timestamp = lastUpdatetime.AddSeconds((double)1),
+                        Timestamp = lastUpdatetime.AddSeconds(1),
                     };
 
                     return streamingBarupdateInfo;
@@ -177,8 +177,7 @@ namespace RalvaLia.DataProviders
             lock (_subscriptions)
             try
             {
-                string str = string.Format("streamingbars-{0}-{1}", symbol, barInterval);
-                Console.WriteLine(str);
+                Console.WriteLine(string.Format("streamingbars-{0}-{1}", symbol, barInterval));
                 if (_subscriptions.ContainsKey(symbol))
                 {
                     UnSubscribe(symbol);                    
@@ -402,13 +401,13 @@ namespace RalvaLia.DataProviders
 
             Console.WriteLine("Bar Message: " + e.Data);
             
-            var connactionStatusResponse = JsonConvert.DeserializeObject<DratefenWebsocketClient.ConnectionStatusResponse>(e.Data);
-            if (connactionStatusResponse.Status != null)
+            var connectionStatusResponse = JsonConvert.DeserializeObject<DratefenWebsocketClient.ConnectionStatusResponse>(e.Data);
+            if (connectionStatusResponse.Status != null)
             {
-                if (connactionStatusResponse.IsSuccess)
-                    _sessionID = connactionStatusResponse.SessionId;        
+                if (connectionStatusResponse.IsSuccess)
+                    _sessionID = connectionStatusResponse.SessionId;        
                 else
-                    Console.WriteLine("Bar Websocket: ErrorOnOpen - {0}. {1}", connactionStatusResponse.Status, connactionStatusResponse.Message);
+                    Console.WriteLine("Bar Websocket: ErrorOnOpen - {0}. {1}", connectionStatusResponse.Status, connectionStatusResponse.Message);
 
                 return;
             }

@@ -36,9 +36,9 @@ namespace RalvaLia.DataProviders
     public class DratefenACTIVStreamingProvider : StreamingDataProvider
     {
         static IDataHost _dataHost;
-        List<int> _sbi;
+        List<int> _streamingBarIntervals;
 
-        DratefenStaticProvider _fsp;
+        DratefenStaticProvider _staticProvider;
 
         public static string SessionID { get; set; } = "";
 
@@ -93,8 +93,6 @@ namespace RalvaLia.DataProviders
         {
             _TotalVolCache = new Dictionary<string, IndexVolCache>();
             _AskPriceBidPriceCache = new Dictionary<string, Quote>();
-
-            var x = DateTime.Now.Second;
 
             //Subscriber Mgr
             _areSubscriber = new AutoResetEvent(false);
@@ -342,12 +340,12 @@ namespace RalvaLia.DataProviders
 
         public override StaticDataProvider GetStaticProvider()
         {
-            if (_fsp == null)
+            if (_staticProvider == null)
             {
-                _fsp = new DratefenStaticProvider();
-                _fsp.Initialize(this.DataHost);
+                _staticProvider = new DratefenStaticProvider();
+                _staticProvider.Initialize(this.DataHost);
             }
-            return _fsp;
+            return _staticProvider;
         }
 
         public override bool IsConnected
@@ -398,10 +396,10 @@ namespace RalvaLia.DataProviders
 
                     if(!string.IsNullOrEmpty(symbol))
                     {                        
-                        string symbolWthoutPrefixSuffix = ConvertToDratefenSymbology(Convert.ToString(symbol));
-                        if (!_RoadRunnerSymbolCache.Contains(symbolWthoutPrefixSuffix))
+                        string symbolWithoutPrefixSuffix = ConvertToDratefenSymbology(symbol);
+                        if (!_RoadRunnerSymbolCache.Contains(symbolWithoutPrefixSuffix))
                         {
-                            QuoteCount(symbolWthoutPrefixSuffix);
+                            QuoteCount(symbolWithoutPrefixSuffix);
                         }
                     }                    
                 }                
@@ -547,8 +545,7 @@ namespace RalvaLia.DataProviders
             }
             else
             {
-                string actSymbol = String.Empty;                
-                actSymbol = ConvertToActivFMDSymbology(symbol);
+                string actSymbol = ConvertToActivFMDSymbology(symbol);
 
                 lock (_queueSubscribe)
                 {
@@ -652,8 +649,7 @@ namespace RalvaLia.DataProviders
             }
             else
             {
-                string actSymbol = String.Empty;
-                actSymbol = ConvertToActivFMDSymbology(symbol);
+                string actSymbol = ConvertToActivFMDSymbology(symbol);
 
                 lock (_queueUnsubscribe)
                 {
@@ -757,17 +753,17 @@ namespace RalvaLia.DataProviders
         {
             get
             {
-                if (_sbi == null)
+                if (_streamingBarIntervals == null)
                 {
-                    _sbi = new List<int>();
-                    _sbi.Add(1);
-                    _sbi.Add(3);
-                    _sbi.Add(5);
-                    _sbi.Add(10);
-                    _sbi.Add(15);
-                    _sbi.Add(30);
+                    _streamingBarIntervals = new List<int>();
+                    _streamingBarIntervals.Add(1);
+                    _streamingBarIntervals.Add(3);
+                    _streamingBarIntervals.Add(5);
+                    _streamingBarIntervals.Add(10);
+                    _streamingBarIntervals.Add(15);
+                    _streamingBarIntervals.Add(30);
                 }
-                return _sbi;
+                return _streamingBarIntervals;
             }
         }
 
@@ -1452,7 +1448,7 @@ namespace RalvaLia.DataProviders
 
                 string strValue = "";
 
-                string tzFieldname = "";
+                string fieldName = "";
                 IndexVolCache volCacheEquity;
 
                 try
@@ -1559,7 +1555,7 @@ namespace RalvaLia.DataProviders
                                 // parsed. The name is used only for logging.
                                 if (ContentGatewayClient.MetaData.GetUniversalFieldHelper(_activClient, field.FieldId) != null)
                                 {
-                                    tzFieldname = ContentGatewayClient.MetaData.GetUniversalFieldHelper(_activClient, field.FieldId).Name;
+                                    fieldName = ContentGatewayClient.MetaData.GetUniversalFieldHelper(_activClient, field.FieldId).Name;
                                 }
                                 else
                                 {
@@ -1601,7 +1597,7 @@ namespace RalvaLia.DataProviders
                                             strValue = field.FieldType.ToString();
                                         }
 
-                                        uLog.AppendLine(q.Symbol + ": " + tzFieldname + "=" + strValue);
+                                        uLog.AppendLine(q.Symbol + ": " + fieldName + "=" + strValue);
                                         // SortedList.Add throws when a field ID repeats within one
                                         // update, and the field loop has no handler for that
                                         // exception.
@@ -1610,7 +1606,7 @@ namespace RalvaLia.DataProviders
                                     }
                                 case 1:
                                     {
-                                        uLog.AppendLine(q.Symbol + ": " + tzFieldname + "= N/A");
+                                        uLog.AppendLine(q.Symbol + ": " + fieldName + "= N/A");
                                         break;
                                     }
                             }
@@ -1645,11 +1641,11 @@ namespace RalvaLia.DataProviders
                     var bdValues = rootSymbol + ",";
                     if (sl.ContainsKey(FID_BAR_OPEN_PRICE))
                     {
-                        var opn = Double.Parse(sl[FID_BAR_OPEN_PRICE] as string);
-                        if (opn != 0)
+                        var price = Double.Parse(sl[FID_BAR_OPEN_PRICE] as string);
+                        if (price != 0)
                         {
                             bdValues += "O";
-                            bd.Open = opn;
+                            bd.Open = price;
                         }
                         else
                             bdValues += "zO";
@@ -1658,11 +1654,11 @@ namespace RalvaLia.DataProviders
 
                     if (sl.ContainsKey(FID_BAR_HIGH_PRICE))
                     {
-                        var opn = Double.Parse(sl[FID_BAR_HIGH_PRICE] as string);
-                        if (opn != 0)
+                        var price = Double.Parse(sl[FID_BAR_HIGH_PRICE] as string);
+                        if (price != 0)
                         {
                             bdValues += "H";
-                            bd.High = opn;
+                            bd.High = price;
                         }
                         else
                             bdValues += "zH";
@@ -1670,11 +1666,11 @@ namespace RalvaLia.DataProviders
 
                     if (sl.ContainsKey(FID_BAR_LOW_PRICE))
                     {
-                        var opn = Double.Parse(sl[FID_BAR_LOW_PRICE] as string);
-                        if (opn != 0)
+                        var price = Double.Parse(sl[FID_BAR_LOW_PRICE] as string);
+                        if (price != 0)
                         {
                             bdValues += "L";
-                            bd.Low = opn;
+                            bd.Low = price;
                         }
                         else
                             bdValues += "zL";
@@ -1682,17 +1678,17 @@ namespace RalvaLia.DataProviders
 
                     if (sl.ContainsKey(FID_BAR_CLOSE_PRICE))
                     {
-                        var opn = Double.Parse(sl[FID_BAR_CLOSE_PRICE] as string);
-                        if (opn != 0)
+                        var price = Double.Parse(sl[FID_BAR_CLOSE_PRICE] as string);
+                        if (price != 0)
                         {
                             bdValues += "C";
-                            bd.Close = opn;
+                            bd.Close = price;
                         }
                         else
                             bdValues += "zC";
                         // The quote price follows the bar close even when the close is zero. The
                         // zero-price check further down then drops that quote.
-                        q.Price = opn;
+                        q.Price = price;
                     }
 
                     if (sl.ContainsKey(FID_BAR_VOLUME))
@@ -1704,9 +1700,9 @@ namespace RalvaLia.DataProviders
                     q.Size = bd.Volume;
                     // The end time arrives as "HH:MM" with no date, so today's local date is used.
                     // The extra minute turns a bar ending at "09:34" into a 09:35 timestamp.
-                    var tE = (sl[FID_BAR_END_TIME] as string).Split(':');
-                    int hr = int.Parse(tE[0]);
-                    int min = int.Parse(tE[1]);
+                    var endTimeParts = (sl[FID_BAR_END_TIME] as string).Split(':');
+                    int hr = int.Parse(endTimeParts[0]);
+                    int min = int.Parse(endTimeParts[1]);
                     //If we can't get date - have to use System date
                     var barNow = DateTime.Now;
                     //This is what the time better be - because we're at the close of the bar!
@@ -1726,8 +1722,8 @@ namespace RalvaLia.DataProviders
                             {
                                 foreach (string val in mapList.Value.Values)
                                 {
-                                    var tokens2 = val.Split('_');
-                                    _sdp.UpdateStreamingBar(tokens2[0], barInterval, bd.Open, bd.High, bd.Low, bd.Close, bd.Volume, timestamp, bdValues);
+                                    var mappedTokens = val.Split('_');
+                                    _sdp.UpdateStreamingBar(mappedTokens[0], barInterval, bd.Open, bd.High, bd.Low, bd.Close, bd.Volume, timestamp, bdValues);
 
                                     // A new Quote is built for each mapped symbol. The same
                                     // instance is never reused once its Symbol has been changed
@@ -1769,7 +1765,7 @@ namespace RalvaLia.DataProviders
                     {
                         _prevClose[q.Symbol] = q.PreviousClose;
                     }
-                    q.Price = Convert.ToDouble(pClose);
+                    q.Price = pClose;
 
 
                     if (!_symbolPrices.ContainsKey(q.Symbol))
@@ -1940,7 +1936,6 @@ namespace RalvaLia.DataProviders
 
                 // Only updates that were classed as market data reach the host. The mapping loop
                 // still refreshes the per-symbol cache for the others.
-                bool isStreamingFilterSymbol = bMarket;
 
                 //TIP: This will send the 'mapped' quote as the streaming quote
                 // and NOT the real quote. GoogleA had the issue.
@@ -1964,7 +1959,7 @@ namespace RalvaLia.DataProviders
                             _previousMappedField.Add(q.Symbol, q);
                         }
 
-                        if (isStreamingFilterSymbol)
+                        if (bMarket)
                         {
                             _onQuoteUpdate.Invoke(q);
                         }
@@ -1979,7 +1974,6 @@ namespace RalvaLia.DataProviders
 
             private void ResetHeartBeatTimer(Quote q)
             {
-                int dateTimeHeartbeatReceived = q.TimeStamp.Second;
             }
 
             private void CachePriceForSymbol(Common.RecordUpdate recordUpdate, ref System.Text.StringBuilder sb)
@@ -2053,7 +2047,7 @@ namespace RalvaLia.DataProviders
                                         // replaced with this quote, which holds the symbol and
                                         // whichever of ask or bid has been parsed so far in this
                                         // update.
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2075,7 +2069,7 @@ namespace RalvaLia.DataProviders
                                             q.Bid = Convert.ToDouble(fieldValue);
                                         }
 
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2386,7 +2380,6 @@ namespace RalvaLia.DataProviders
 
                                         if (sl.Contains((int)UniversalFieldID.TradeLastSize))
                                         {
-                                            strValue = string.Empty;
                                             strValue = sl[(int)UniversalFieldID.TradeLastSize].ToString();
 
                                             // For index symbols, the last trade size is tracked
@@ -2473,8 +2466,6 @@ namespace RalvaLia.DataProviders
 
                                                 if (sl.Contains((int)UniversalFieldID.Volume1))
                                                 {
-                                                    strValue = string.Empty;
-
                                                     strValue = sl[(int)UniversalFieldID.Volume1].ToString();
 
                                                     if (tkrType == Consts.EntityTypeEnum.IndexType)
@@ -2530,8 +2521,6 @@ namespace RalvaLia.DataProviders
 
                                                 if (sl.Contains((int)UniversalFieldID.Volume1))
                                                 {
-                                                    strValue = string.Empty;
-
                                                     strValue = sl[(int)UniversalFieldID.Volume1].ToString();
 
                                                     if (tkrType == Consts.EntityTypeEnum.IndexType)
@@ -2641,7 +2630,7 @@ namespace RalvaLia.DataProviders
                                         {
                                             q.Bid = Convert.ToDouble(strValue);
                                         }
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2663,7 +2652,7 @@ namespace RalvaLia.DataProviders
                                         {
                                             q.Bid = Convert.ToDouble(strValue);
                                         }
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2686,7 +2675,7 @@ namespace RalvaLia.DataProviders
                                         {
                                             q.Ask = Convert.ToDouble(strValue);
                                         }
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;
@@ -2708,7 +2697,7 @@ namespace RalvaLia.DataProviders
                                         {
                                             q.Ask = Convert.ToDouble(strValue);
                                         }
-                                        Quote cachedQuote = new Quote();
+                                        Quote cachedQuote;
                                         if (_AskPriceBidPriceCache.TryGetValue(q.Symbol, out cachedQuote))
                                         {
                                             _AskPriceBidPriceCache[q.Symbol] = q;

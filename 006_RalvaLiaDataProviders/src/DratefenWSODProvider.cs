@@ -454,18 +454,18 @@ namespace RalvaLia.DataProviders
 						outSyms = new string[20];
 					else
 						outSyms = new string[reqSyms.Count];
-					int i1 = 0;
-					while (reqSyms.Count > 0 && i1 < 20) 
+					int taken = 0;
+					while (reqSyms.Count > 0 && taken < 20) 
 					{
-						outSyms[i1++] = reqSyms[0];
+						outSyms[taken++] = reqSyms[0];
 						reqSyms.RemoveAt(0);
 					}
 
 					// update progress
-					for (int i2 = 0; i2 < outSyms.Length; i2++)
+					for (int i = 0; i < outSyms.Length; i++)
 					{
-						s.Append(outSyms[i2]);
-						if (i2 < (outSyms.Length - 1))
+						s.Append(outSyms[i]);
+						if (i < (outSyms.Length - 1))
 							s.Append(",");
 						// symCount counts symbols sent, so progress after each batch is (up to
 						// date + sent) * 100 / total, using integer division: 25 of 60 gives 41.
@@ -533,27 +533,26 @@ namespace RalvaLia.DataProviders
 		/// </summary>
 		protected virtual void ProcessXMLDocument(XmlDocument xml)
 		{
-			foreach (XmlNode node1 in xml.ChildNodes)
+			foreach (XmlNode dataNode in xml.ChildNodes)
 			{
 				if (this._cancel) return;
 
-				if (node1.Name == "data") 
+				if (dataNode.Name == "data") 
 				{
-					foreach (XmlNode node2 in node1.ChildNodes)
+					foreach (XmlNode symbolNode in dataNode.ChildNodes)
 					{
 						if (this._cancel) return;
 
-						if (node2.Name == "symbol_data" && node2.HasChildNodes) 
+						if (symbolNode.Name == "symbol_data" && symbolNode.HasChildNodes) 
 						{
 							// process symbol_data xml
 							try 
 							{
-								ProcessSymbolDataXML(node2);
+								ProcessSymbolDataXML(symbolNode);
 							} 
 							catch (Exception ex) 
 							{
-								string nothing = ex.Message;
-								_dataUpdateMsg.DisplayUpdateMessage("Error: " + nothing);
+								_dataUpdateMsg.DisplayUpdateMessage("Error: " + ex.Message);
 							}
 						}
 					}
@@ -707,7 +706,6 @@ namespace RalvaLia.DataProviders
 		/// </summary>
 		protected static string getXMLAttribute(XmlNode fromNode, string nodeName, string attrName)
 		{
-			string value;
 			XmlNode node = fromNode.SelectSingleNode(nodeName);
 			if (node != null) 
 			{
@@ -715,8 +713,7 @@ namespace RalvaLia.DataProviders
 				{
 					if (attr.LocalName == attrName) 
 					{
-						value = attr.Value;
-						return value;
+						return attr.Value;
 					}
 				}
 			}

@@ -81,7 +81,6 @@ namespace RalvaLia.DataProviders
         {
             // Resets the provider's root path before each request.
             ResetRootPath();
-            string iname = itemName;
             List<FundamentalItem> items = new List<FundamentalItem>();
             // Both the "analyst ratings" and "all analyst ratings" names return only upgrades and
             // downgrades merged; records stored under "analyst ratings" are not included here.
@@ -109,7 +108,7 @@ namespace RalvaLia.DataProviders
                     items.Add(down[downIndex++]);
             }
             else
-                items = _dataStore.RequestSymbolItems(symbol, iname);
+                items = _dataStore.RequestSymbolItems(symbol, itemName);
             return items;
         }
         public override bool SupportsProviderUpdate { get { return true; } }
@@ -181,7 +180,7 @@ namespace RalvaLia.DataProviders
                         thisItem.SetDetail(attrAnalystName, analystNames[i].Replace("&nbsp;", " "));
                         // The value is parsed as float and then widened to double, so it carries
                         // only float precision.
-                        thisItem.Value = (double)float.Parse(normNumRatings[i], CULTURE);
+                        thisItem.Value = float.Parse(normNumRatings[i], CULTURE);
                     }
                     catch
                     {
@@ -219,8 +218,7 @@ namespace RalvaLia.DataProviders
                 }
                 catch (Exception ex)
                 {
-                    string st = ex.Message;
-                    _dataUpdateMsg.DisplayUpdateMessage(inputSymbol + "\tError: " + st);
+                    _dataUpdateMsg.DisplayUpdateMessage(inputSymbol + "\tError: " + ex.Message);
                     return false;
                 }
             }

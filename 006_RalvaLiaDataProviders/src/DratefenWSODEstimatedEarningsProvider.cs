@@ -153,7 +153,7 @@ namespace RalvaLia.DataProviders
 						try
 						{
 							ee.Date = d;
-							ee.Value = (double)float.Parse(listEPS[i], CULTURE);
+							ee.Value = float.Parse(listEPS[i], CULTURE);
 							ee.SetDetail("period", "quarterly");
 							ee.SetDetail(attrCalYear, listCY[i]);
 							ee.SetDetail("fiscal year", listFY[i]);
@@ -181,8 +181,7 @@ namespace RalvaLia.DataProviders
 				}
 				catch (Exception e)
 				{
-					String msg = e.Message;
-					_dataUpdateMsg.DisplayUpdateMessage(iSymbol + "\tError: " + msg);
+					_dataUpdateMsg.DisplayUpdateMessage(iSymbol + "\tError: " + e.Message);
 					return (false);
 				}
 			}
@@ -222,13 +221,10 @@ namespace RalvaLia.DataProviders
 					iFY++;
 
 				int day = DateTime.DaysInMonth(iFY, iQTRM);
-				String year = iFY.ToString();
-				String dayx = day.ToString();
-				String mon = iQTRM.ToString();
 
 				// Parsed as month/day/year with CULTURE, so the string order must match that
 				// culture.
-				DateTime date = DateTime.Parse(mon + "/" + dayx + "/" + year, CULTURE);
+				DateTime date = DateTime.Parse(iQTRM + "/" + day + "/" + iFY, CULTURE);
 				// Weekend ends move back to Friday, e.g. Sunday the 31st becomes Friday the 29th.
 				if (date.DayOfWeek == DayOfWeek.Sunday)
 					date -= TimeSpan.FromDays(2);

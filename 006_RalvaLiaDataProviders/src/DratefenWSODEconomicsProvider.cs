@@ -141,8 +141,7 @@ namespace RalvaLia.DataProviders
 								}
 								catch (Exception e)
 								{
-									String msg = e.Message;
-									_dataUpdateMsg.DisplayUpdateMessage("Error: " + msg);
+									_dataUpdateMsg.DisplayUpdateMessage("Error: " + e.Message);
 								}
 							}
 						}
@@ -173,8 +172,7 @@ namespace RalvaLia.DataProviders
 				}
 				catch (Exception e)
 				{
-					String msg = e.Message;
-					_dataUpdateMsg.DisplayUpdateMessage("Error: " + msg);
+					_dataUpdateMsg.DisplayUpdateMessage("Error: " + e.Message);
 				}
 			}
 			return (true);
@@ -200,27 +198,26 @@ namespace RalvaLia.DataProviders
 				_dataUpdateMsg.DisplayUpdateMessage("Error: Economic Indicator element " + fItem + " not returned by provider");
 				return;
 			}
-			String nodeX = fItem + "ReleaseDate";
-			String dates = getXMLText(fromNode, nodeX);
+			String releaseDateElement = fItem + "ReleaseDate";
+			String dates = getXMLText(fromNode, releaseDateElement);
 			if (dates == null)
 			{
-				_dataUpdateMsg.DisplayUpdateMessage("Error: Economic Indicator element " + nodeX + " not returned by provider");
+				_dataUpdateMsg.DisplayUpdateMessage("Error: Economic Indicator element " + releaseDateElement + " not returned by provider");
 				return;
 			}
 			List<DateTime> releaseDates = parseDateStrings(dates);
 
-			String nodeY = fItem + "Date";
-			String rdata = getXMLText(fromNode, nodeY);
-			if (rdata == null)
+			String obsDateElement = fItem + "Date";
+			String obsDateText = getXMLText(fromNode, obsDateElement);
+			if (obsDateText == null)
 			{
-				_dataUpdateMsg.DisplayUpdateMessage("Error: Economic Indicator element " + nodeY + " not returned by provider");
+				_dataUpdateMsg.DisplayUpdateMessage("Error: Economic Indicator element " + obsDateElement + " not returned by provider");
 				return;
 			}
-			List<DateTime> obsDates = parseDateStrings(rdata);
+			List<DateTime> obsDates = parseDateStrings(obsDateText);
 			
 			int nPtr = 0;
 			int nObs = 0;
-			DateTime rd;
 			string obsDate;
 			String rv;
 			List<FundamentalItem> items = new List<FundamentalItem>();
@@ -231,7 +228,6 @@ namespace RalvaLia.DataProviders
 				// extra release dates are dropped.
 				if (nPtr < 0)
 					break;
-				rd = d;
 				obsDate = "";
 				if (nObs < obsDates.Count)
 					obsDate = obsDates[nObs++].ToShortDateString();
@@ -244,13 +240,13 @@ namespace RalvaLia.DataProviders
 					ec = new FundamentalItemEconomics(fItem);
 					try
 					{
-						ec.Value = (double)float.Parse(rv);
+						ec.Value = float.Parse(rv);
 					}
 					catch
 					{
 						continue;	// skip these
 					}
-					ec.Date = rd;
+					ec.Date = d;
 					ec.SetDetail(attrRefID, fItem);
 					ec.SetDetail("period", period);
 					ec.SetDetail("observation date", obsDate);
@@ -271,8 +267,7 @@ namespace RalvaLia.DataProviders
 			}
 			catch (Exception e)
 			{
-				String msg = e.Message;
-				_dataUpdateMsg.DisplayUpdateMessage("Error: " + msg);
+				_dataUpdateMsg.DisplayUpdateMessage("Error: " + e.Message);
 			}
 		}
 		#endregion
@@ -287,7 +282,7 @@ namespace RalvaLia.DataProviders
 			for (int i = 0; i < m_elementNames.Length; i++)
 			{
 				if (m_elementNames[i] == fItem)
-					return (m_NonSymbolItemsProvided.GetValue(i) as string);
+					return (m_NonSymbolItemsProvided[i]);
 			}
 			return ("");
 		}
@@ -300,7 +295,7 @@ namespace RalvaLia.DataProviders
 			for (int i = 0; i < m_NonSymbolItemsProvided.Length; i++)
 			{
 				if (m_NonSymbolItemsProvided[i] == fItem)
-					return (_itemDescriptions.GetValue(i) as string);
+					return (_itemDescriptions[i]);
 			}
 			return ("");
 		}

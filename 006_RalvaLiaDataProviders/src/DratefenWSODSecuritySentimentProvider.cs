@@ -225,13 +225,12 @@ namespace RalvaLia.DataProviders
 
 
 		protected override bool ProcessSymbolDataXML(XmlNode fromNode) {
-			var statusNode = getXMLText(fromNode, "status");
+			var status = getXMLText(fromNode, "status");
 			var iSymbol = getXMLText(fromNode, "input_symbol");
-			var respSymbol = getXMLText(fromNode, "symbol");  // don't need this
 
 			// can't find a single xml file with description of this status NodeValue, 
 			// so will hard code most common value
-			if (statusNode != "1") {
+			if (status != "1") {
 				_dataUpdateMsg.DisplayUpdateMessage(iSymbol + "\t" + "Provider does not recognize symbol");
 				return false;
 			}
@@ -354,8 +353,7 @@ namespace RalvaLia.DataProviders
 							}
 						} catch (Exception exc) {
 							// this should absolutely never happen, as we checked data above
-							string err = exc.Message;
-							_dataUpdateMsg.DisplayUpdateMessage(iSymbol + "\t" + "Error: " + err);
+							_dataUpdateMsg.DisplayUpdateMessage(iSymbol + "\t" + "Error: " + exc.Message);
 						}
 					}
 					_dataUpdateMsg.DisplayUpdateMessage(iSymbol + "\t" + record_count + "\t" + itemName + " updated");
@@ -370,8 +368,7 @@ namespace RalvaLia.DataProviders
 			}
 			catch(Exception e)
 			{
-				string error = e.Message;
-				_dataUpdateMsg.DisplayUpdateMessage(iSymbol + "\t" + "Error: " + error);
+				_dataUpdateMsg.DisplayUpdateMessage(iSymbol + "\t" + "Error: " + e.Message);
 			}
 			// This returns true even when saving failed, because the failure is only reported as a
 			// message.
@@ -385,24 +382,24 @@ namespace RalvaLia.DataProviders
 
 
 		// this function must be called only from items, which exists in database (buy or sell)
-		private FundamentalItemInsiderTransaction copyTo(FundamentalItem item1, string itemName) {
+		private FundamentalItemInsiderTransaction copyTo(FundamentalItem source, string itemName) {
 			var item = new FundamentalItemInsiderTransaction(itemName);
 			// invert value if sell (that differs for different actions!)
-			if (item1.Name != FundamentalItemInsiderTransaction.m_fItemSell)
-				item.Value = item1.Value;
+			if (source.Name != FundamentalItemInsiderTransaction.m_fItemSell)
+				item.Value = source.Value;
 			else
-				item.Value = -item1.Value;
-			item.Date = item1.Date;
-			item.SetDetail(FundamentalItemInsiderTransaction.attrTransCount, item1.GetDetail(FundamentalItemInsiderTransaction.attrTransCount));
-			item.SetDetail(FundamentalItemInsiderTransaction.attrTransType, item1.GetDetail(FundamentalItemInsiderTransaction.attrTransType));
-			int count = int.Parse(item1.GetDetail(FundamentalItemInsiderTransaction.attrTransCount));
+				item.Value = -source.Value;
+			item.Date = source.Date;
+			item.SetDetail(FundamentalItemInsiderTransaction.attrTransCount, source.GetDetail(FundamentalItemInsiderTransaction.attrTransCount));
+			item.SetDetail(FundamentalItemInsiderTransaction.attrTransType, source.GetDetail(FundamentalItemInsiderTransaction.attrTransType));
+			int count = int.Parse(source.GetDetail(FundamentalItemInsiderTransaction.attrTransCount));
 			for (int i = 1; i <= count; ++i) {
 				var attr = FundamentalItemInsiderTransaction.attrInsider + i.ToString();
-				item.SetDetail(attr, item1.GetDetail(attr));
+				item.SetDetail(attr, source.GetDetail(attr));
 				attr = FundamentalItemInsiderTransaction.attrTitle + i.ToString();
-				item.SetDetail(attr, item1.GetDetail(attr));
+				item.SetDetail(attr, source.GetDetail(attr));
 				attr = FundamentalItemInsiderTransaction.attrShares + i.ToString();
-				item.SetDetail(attr, item1.GetDetail(attr));
+				item.SetDetail(attr, source.GetDetail(attr));
 			}
 			return item;
 		}

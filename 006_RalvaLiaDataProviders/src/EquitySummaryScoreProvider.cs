@@ -65,7 +65,7 @@ namespace RalvaLia.DataProviders
                 List<FundamentalItem> symbolItems = null;
                 bool useLocalData = false;
                 DateTime startDateToDownload;
-                DateTime now;
+                DateTime lastStored;
                 if (_dataStore.ContainsSymbol(symbol))
                 {
                     symbolItems = _dataStore.RequestSymbolItems(symbol, itemName);
@@ -88,14 +88,14 @@ namespace RalvaLia.DataProviders
 							startDateToDownload = startDateToDownload.AddDays(-1);
 						// The last stored item is taken as the newest. This relies on the stored
 						// list being in date order.
-						now = symbolItems[symbolItems.Count-1].Date;
+						lastStored = symbolItems[symbolItems.Count-1].Date;
 						// Download only when the newest stored item is older than the last weekday
 						// and this symbol has not been refreshed yet. The request starts the day
 						// after the newest item.
-						if (now.Date < startDateToDownload && !_updatesToday.Contains (symbol))
+						if (lastStored.Date < startDateToDownload && !_updatesToday.Contains (symbol))
 						{
 							_updatesToday.Add (symbol);
-							List<FundamentalItem> recentItems = GetItemsFromServerForOneSymbol (symbol, now.Date.AddDays (1), startDateToDownload);
+							List<FundamentalItem> recentItems = GetItemsFromServerForOneSymbol (symbol, lastStored.Date.AddDays (1), startDateToDownload);
 							if (recentItems.Count > 0) 
 							{
 								foreach (FundamentalItem fi in recentItems) 
@@ -103,7 +103,7 @@ namespace RalvaLia.DataProviders
 									// The server may return items on or before the newest stored
 									// date. Only strictly newer ones are appended, so no date is
 									// stored twice.
-									if (fi.Date > now) 
+									if (fi.Date > lastStored) 
 									{
 										symbolItems.Add (fi);
 									}
@@ -232,63 +232,63 @@ namespace RalvaLia.DataProviders
             response.Close();
 
             // The response returns a data node containing Event nodes, one node for each requested symbol
-            foreach (XmlNode node1 in xmlResponseDoc.ChildNodes)
+            foreach (XmlNode dataNode in xmlResponseDoc.ChildNodes)
             {
-                if (node1.Name == "data")  
+                if (dataNode.Name == "data")  
                 {
-                    foreach (XmlNode node2 in node1.ChildNodes)
+                    foreach (XmlNode eventNode in dataNode.ChildNodes)
                     {
-                        if (node2.Name == "Event")  
+                        if (eventNode.Name == "Event")  
                         {
                             List<FundamentalItem> items = null;
-                            foreach (XmlNode node3 in node2.ChildNodes)
+                            foreach (XmlNode eventPart in eventNode.ChildNodes)
                             {
                                 // An Error node stops reading this Event and shows the message. If
                                 // no Symbol node came before it, the symbol gets no dictionary
                                 // entry.
-                                if (node3.Name == "Error") // then the quote API returned an error
+                                if (eventPart.Name == "Error") // then the quote API returned an error
                                 {
-                                    if (_dum != null)
-                                        _dum.DisplayUpdateMessage(node3.InnerText);
+                                    if (_updateMessage != null)
+                                        _updateMessage.DisplayUpdateMessage(eventPart.InnerText);
                                     break;
                                 }
                                 // Items are added to the list created here. So a Symbol node must
                                 // come before the history list in the same Event.
-                                if (node3.Name == "Symbol")
+                                if (eventPart.Name == "Symbol")
                                 {
                                     // initialize list to hold new items
                                     items = new List<FundamentalItem>();
-                                    string sym = node3.InnerText;
+                                    string sym = eventPart.InnerText;
                                     dict[sym] = items;
                                 }
-                                else if (node3.Name == "EquitySummaryScoreHistoryList")
+                                else if (eventPart.Name == "EquitySummaryScoreHistoryList")
                                 {
                                     // then step through the list of summary score items
-                                    foreach (XmlNode node4 in node3.ChildNodes)
+                                    foreach (XmlNode historyNode in eventPart.ChildNodes)
                                     {
-                                        if (node4.Name == "EquitySummaryScoreHistory")
+                                        if (historyNode.Name == "EquitySummaryScoreHistory")
                                         {
                                             DateTime? reportDate = null;
                                             double score = 0;
                                             int numFirms = 0;
-                                            foreach (XmlNode node5 in node4.ChildNodes)
+                                            foreach (XmlNode fieldNode in historyNode.ChildNodes)
                                             {
-                                                if (node5.Name == "Date")
+                                                if (fieldNode.Name == "Date")
                                                 {
                                                     // Dates arrive as month/day/year. A value with fewer
                                                     // than three parts, or with non-numeric parts,
                                                     // throws and ends the whole download.
-                                                    string[] parsedDate = node5.InnerText.Split(new char[] { '/' });
+                                                    string[] parsedDate = fieldNode.InnerText.Split(new char[] { '/' });
                                                     int month = int.Parse(parsedDate[0]);
                                                     int day = int.Parse(parsedDate[1]);
                                                     int year = int.Parse(parsedDate[2]);
                                                     reportDate = new DateTime(year, month, day);
                                                 }
-                                                else if (node5.Name == "Score")
+                                                else if (fieldNode.Name == "Score")
                                                 {
                                                     try
                                                     {
-                                                        score = double.Parse(node5.InnerText, System.Globalization.CultureInfo.InvariantCulture);
+                                                        score = double.Parse(fieldNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                                                     }
                                                     catch
                                                     {
@@ -297,9 +297,9 @@ namespace RalvaLia.DataProviders
                                                         score = 0;
                                                     }
                                                 }
-                                                else if (node5.Name == "NumberOfFirms")
+                                                else if (fieldNode.Name == "NumberOfFirms")
                                                 {
-                                                    numFirms = int.Parse(node5.InnerText);
+                                                    numFirms = int.Parse(fieldNode.InnerText);
                                                 }
                                             }
                                             // An entry is kept only when it has a date, a positive
@@ -402,7 +402,7 @@ namespace RalvaLia.DataProviders
             }
         }
 
-        IDataUpdateMessage _dum = null;
+        IDataUpdateMessage _updateMessage = null;
         bool _updatingDataSet = false;
         /// <summary>
         /// Stored symbols are refreshed in batches of ten. New symbols are downloaded one at a time
@@ -410,7 +410,7 @@ namespace RalvaLia.DataProviders
         /// </summary>
         public override void UpdateDataSource(DataSource ds, IDataUpdateMessage dataUpdateMsg)
         {
-            _dum = dataUpdateMsg;
+            _updateMessage = dataUpdateMsg;
 
             _cancel = false;
             dataUpdateMsg.DisplayUpdateMessage("Updating Equity Summary Scores for Dataset ...");
@@ -437,7 +437,7 @@ namespace RalvaLia.DataProviders
                 else
                     batchNew.Add(symbol);
 
-				// On cancel, the method returns without its completion message. _dum stays set.
+				// On cancel, the method returns without its completion message. _updateMessage stays set.
 				if (_cancel)
 					return;
             }
@@ -465,7 +465,7 @@ namespace RalvaLia.DataProviders
                         dataUpdateMsg.DisplayUpdateMessage(list.Count + " Scores added to " + newsymbol + ".");
 					
 					// Cancelling between symbols returns early and ends the dataset updating;
-					// _dum stays set.
+					// _updateMessage stays set.
 					if (_cancel)
 					{
 						_updatingDataSet = false;
@@ -483,13 +483,13 @@ namespace RalvaLia.DataProviders
             }
             _updatingDataSet = false;
             dataUpdateMsg.DisplayUpdateMessage("Equity Summary Scores data update complete.");
-            _dum = null;
+            _updateMessage = null;
         }
 
         /// <summary>
         /// Updates all symbols in the list with one request.
         /// </summary>
-        private void UpdateBatch(List<string> list, IDataUpdateMessage dum)
+        private void UpdateBatch(List<string> list, IDataUpdateMessage updateMessage)
         {
             string symbols = "";
             string symbolsWithDelimiter = "";
@@ -510,7 +510,7 @@ namespace RalvaLia.DataProviders
                 if (_dataStore.SymbolLastUpdated(symbol).Date < startDate)
                     startDate = _dataStore.SymbolLastUpdated(symbol).Date;
             }
-            dum.DisplayUpdateMessage("Updating " + symbols + " ...");
+            updateMessage.DisplayUpdateMessage("Updating " + symbols + " ...");
 
             int numAdded = 0;
             try
@@ -530,24 +530,24 @@ namespace RalvaLia.DataProviders
                         oldestNewItemToAdd = fetchedItems[fetchedItems.Count - 1].Date;
 
                     // we may not receive exactly the requested date range. Some continuous future symbols didn't allow this.
-                    foreach (FundamentalItem fui in newItems)
+                    foreach (FundamentalItem newItem in newItems)
                     {
                         // Other symbols in the batch can make the range start earlier than this
                         // symbol needs. Only items newer than its last stored item are added.
-                        if (fui.Date > oldestNewItemToAdd)
+                        if (newItem.Date > oldestNewItemToAdd)
                         {
                             numAdded++;
-                            fetchedItems.Add(fui);
+                            fetchedItems.Add(newItem);
                         }
                     }
                     _dataStore.UpdateSymbolItems(symbol, ESS, fetchedItems);
                     _dataStore.SaveSymbolItems();
                 }
-                dum.DisplayUpdateMessage(numAdded + " new Scores added.");
+                updateMessage.DisplayUpdateMessage(numAdded + " new Scores added.");
             }
             catch (Exception exc)
             {
-                dum.DisplayUpdateMessage("Error encountered during update: " + exc.Message);
+                updateMessage.DisplayUpdateMessage("Error encountered during update: " + exc.Message);
             }
         }
 
@@ -613,19 +613,19 @@ namespace RalvaLia.DataProviders
             {
                 // we have been asked to update all symbols for a given provider, but did not provide a symbol list,
                 // so we need to fetch everything.  Lets use DratefenStaticProvider to get symbols from the other data providers.
-                DratefenStaticProvider sdts = new DratefenStaticProvider();
-                sdts.Initialize(DataHost);
+                DratefenStaticProvider staticProvider = new DratefenStaticProvider();
+                staticProvider.Initialize(DataHost);
 
-                List<string> allExistingSymbols = sdts.DataStore.GetExistingSymbols();
+                List<string> allExistingSymbols = staticProvider.DataStore.GetExistingSymbols();
                 if (!updateNonDSSymbols)
                 {
-                    List<string> symbolssToKeep = new List<string>();
-                    foreach (DataSource ds in sdts.DataHost.DataSources)
-                        symbolssToKeep.AddRange(ds.Symbols); // copies values, not references
+                    List<string> symbolsToKeep = new List<string>();
+                    foreach (DataSource ds in staticProvider.DataHost.DataSources)
+                        symbolsToKeep.AddRange(ds.Symbols); // copies values, not references
 
                     foreach (string s in allExistingSymbols)
                     {
-                        if (symbolssToKeep.Contains(s))
+                        if (symbolsToKeep.Contains(s))
                             newsymbollist.Add(s);
                         else if (deleteNonDSSymbols)
                         {
@@ -728,11 +728,11 @@ namespace RalvaLia.DataProviders
 			List<string> symbols = new List<string>();
 			List<StaticDataProvider> providers = new List<StaticDataProvider> ();
 		
-			foreach (DataSource ds0 in dataSources) {
-				if (!providers.Contains (ds0.Provider)) {
-					providers.Add (ds0.Provider);
-					string path = ds0.Provider.DataHost.BaseDataFolder;
-					path += "\\" + ds0.ProviderName;
+			foreach (DataSource ds in dataSources) {
+				if (!providers.Contains (ds.Provider)) {
+					providers.Add (ds.Provider);
+					string path = ds.Provider.DataHost.BaseDataFolder;
+					path += "\\" + ds.ProviderName;
 					ProcessFolder (path, symbols);
 				} 
 			} 

@@ -115,12 +115,12 @@ namespace RalvaLia.DataProviders
 		/// industry "451020", and the sub-industry the whole code. A stored code shorter than the
 		/// prefix, or a missing one, throws.
 		/// </summary>
-		private static string GetGicsCode(string symbol, GICSCode gcode) 
+		private static string GetGicsCode(string symbol, GICSCode level) 
 		{
 			LoadGicsData();
 			string gics = _gics.GetGicsCode(symbol);
 
-			switch (gcode) 
+			switch (level) 
 			{
 				case GICSCode.Sector:
 					// sector (first two digits)

@@ -123,25 +123,25 @@ namespace RalvaLia.DataProviders
             Dictionary<string, GicsClassification> classifications =
                 new Dictionary<string, GicsClassification>();
             GicsClassification sector = null;
+            GicsClassification industryGroup = null;
+            GicsClassification subIndustry = null;
             GicsClassification industry = null;
-            GicsClassification gc = null;
-            GicsClassification gicsClass = null;
             // Splitting on both CR and LF leaves an empty entry between them on CRLF data; those
             // are skipped below.
             foreach (string line in Resources.GicsMaster.Split(new char[] { '\n', '\r' }))
             {
                 if (line.Trim() == "") continue;
-                // Expects at least five comma-separated fields: code, sub-industry code,
-                // sub-industry name, industry name, sector name. Fewer fields throw
+                // Expects at least five comma-separated fields: code, then the sub-industry,
+                // industry, industry group and sector names. Fewer fields throw
                 // IndexOutOfRangeException.
                 string[] pieces = line.Split(new char[] { ',' });
                 string gicsCode = pieces[0];
                 string sectorDesc = pieces[4];
-                string industryDesc = pieces[3];
-                string subIndDesc = pieces[2];
-                string subIndCode = pieces[1];
+                string industryGroupDesc = pieces[3];
+                string industryDesc = pieces[2];
+                string subIndDesc = pieces[1];
                 // A new node starts only when the name changes from the previous line, so the rows
-                // must be grouped by sector, then industry, then sub-industry. A name that
+                // must be grouped by sector, then industry group, then industry. A name that
                 // reappears later becomes a second node.
                 if (sector == null || sector.Name != sectorDesc)
                 {
@@ -153,30 +153,30 @@ namespace RalvaLia.DataProviders
                     _descriptions[sector.GicsCode] = sectorDesc;
                     _sectors.Add(sector);
                 }
+                if (industryGroup == null || industryGroup.Name != industryGroupDesc)
+                {
+                    industryGroup = new GicsClassification();
+                    industryGroup.Name = industryGroupDesc;
+                    industryGroup.GicsCode = gicsCode.Substring(0, 4);
+                    _descriptions[industryGroup.GicsCode] = industryGroupDesc;
+                    sector.Children.Add(industryGroup);
+                }
                 if (industry == null || industry.Name != industryDesc)
                 {
                     industry = new GicsClassification();
                     industry.Name = industryDesc;
-                    industry.GicsCode = gicsCode.Substring(0, 4);
+                    industry.GicsCode = gicsCode.Substring(0, 6);
                     _descriptions[industry.GicsCode] = industryDesc;
-                    sector.Children.Add(industry);
+                    industryGroup.Children.Add(industry);
                 }
-                if (gicsClass == null || gicsClass.Name != subIndDesc)
-                {
-                    gicsClass = new GicsClassification();
-                    gicsClass.Name = subIndDesc;
-                    gicsClass.GicsCode = gicsCode.Substring(0, 6);
-                    _descriptions[gicsClass.GicsCode] = subIndDesc;
-                    industry.Children.Add(gicsClass);
-                }
-                gc = new GicsClassification();
-                gc.Name = subIndCode;
-                gc.GicsCode = gicsCode;
-                _descriptions[gicsCode] = subIndCode;
-                gicsClass.Children.Add(gc);
+                subIndustry = new GicsClassification();
+                subIndustry.Name = subIndDesc;
+                subIndustry.GicsCode = gicsCode;
+                _descriptions[gicsCode] = subIndDesc;
+                industry.Children.Add(subIndustry);
                 // Keyed by the second field, not the full code. A repeated key keeps only the last
                 // node, but all nodes remain in the tree.
-                classifications[subIndCode] = gc;
+                classifications[subIndDesc] = subIndustry;
             }
             foreach (string line in Resources.GicsSymbolCodes.Split(new char[] { '\n', '\r' }))
             {
@@ -185,18 +185,18 @@ namespace RalvaLia.DataProviders
                 string symbol = pieces[0];
                 // The fourth field is matched against the same keys the first pass stored; symbols
                 // with unknown codes are silently dropped.
-                string gicsCode = pieces[3];
-                if (classifications.ContainsKey(gicsCode))
+                string subIndDesc = pieces[3];
+                if (classifications.ContainsKey(subIndDesc))
                 {
-                    gc = classifications[gicsCode];
-                    _symbols[symbol] = gc.GicsCode;
-                    if (gc.SymbolString == null || gc.SymbolString.Trim() == "")
+                    subIndustry = classifications[subIndDesc];
+                    _symbols[symbol] = subIndustry.GicsCode;
+                    if (subIndustry.SymbolString == null || subIndustry.SymbolString.Trim() == "")
                     {
-                        gc.SymbolString = symbol;
+                        subIndustry.SymbolString = symbol;
                     }
                     else
                     {
-                        gc.SymbolString = gc.SymbolString + "," + symbol;
+                        subIndustry.SymbolString = subIndustry.SymbolString + "," + symbol;
                     }
                 }
             }

@@ -307,7 +307,7 @@ namespace RalvaLia.DataProviders
 
                 //DataStore wasn't picking up existing bardatascales for multiscale files
                 //had to add a dataprovider property to the ds then declare it and get it from there
-                DataStore dstore = ((StaticDataProvider)_staticDataProvider).DataStore;
+                DataStore dstore = _staticDataProvider.DataStore;
                 // Merges the scales found on disk with those of the loaded data sources, without
                 // duplicates, so each file is removed once per scale.
                 foreach (BarDataScale bds in dstore.GetExistingBarScales())

@@ -74,13 +74,13 @@ namespace RalvaLia.DataProviders
       if (id != "")
       {
         OLTXWatchListGetRequest wlGet = new OLTXWatchListGetRequest(id);
-        wlGet.RunAsynchronously(recieveWatchListGetResponse);
+        wlGet.RunAsynchronously(receiveWatchListGetResponse);
       }
       else
         UseWaitCursor = false;
     }
 
-    private void recieveWatchListGetResponse(OLTXRequest request, bool success)
+    private void receiveWatchListGetResponse(OLTXRequest request, bool success)
     {
       OLTXWatchListGetRequest wlGet = (OLTXWatchListGetRequest)request;
       // The request callback may arrive off the UI thread, so all control and field updates are
@@ -89,13 +89,13 @@ namespace RalvaLia.DataProviders
       {
         lwSymbols.Clear();
         _symbols.Clear();
-        foreach (var wlReq in wlGet.WatchLists)
+        foreach (var watchList in wlGet.WatchLists)
         {
           // Matches by name rather than ID, so if two watchlists share a name, the first one
           // returned is used.
-          if (wlReq.Name == _selectedWatchlist)
+          if (watchList.Name == _selectedWatchlist)
           {
-            foreach (string s in wlReq.WLPositions)
+            foreach (string s in watchList.WLPositions)
             {
               lwSymbols.Items.Add(s);
               _symbols.Add(s);
@@ -118,11 +118,11 @@ namespace RalvaLia.DataProviders
         _requestInFlight = true;
         StatusLabel.Text = "Downloading Watchlists from Dratefen...";
         OLTXWatchListGetRequest wlGet = new OLTXWatchListGetRequest("");
-        wlGet.RunAsynchronously(recieveWatchLists);
+        wlGet.RunAsynchronously(receiveWatchLists);
       }
     }
 
-    private void recieveWatchLists(OLTXRequest request, bool success)
+    private void receiveWatchLists(OLTXRequest request, bool success)
     {
       OLTXWatchListGetRequest wlGet = (OLTXWatchListGetRequest)request;
       this.Invoke(new Action(() =>
@@ -152,10 +152,10 @@ namespace RalvaLia.DataProviders
             lwFidoWatch.Items.Add(item);
           }
         }
-        foreach (var wlReq in wlGet.WatchLists)
+        foreach (var watchList in wlGet.WatchLists)
         {
-          item = new ListViewItem(wlReq.Name, groupCreated);
-          item.Tag = wlReq;
+          item = new ListViewItem(watchList.Name, groupCreated);
+          item.Tag = watchList;
           lwFidoWatch.Items.Add(item);
         }
         if (lwFidoWatch.Items.Count < 1)

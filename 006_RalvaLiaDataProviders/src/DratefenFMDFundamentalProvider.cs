@@ -145,9 +145,9 @@ namespace RalvaLia.DataProviders
 			{
 				// The ";" on both sides makes the lookup an exact code match, so "SP" does not match
 				// inside "SP.RP", and "CD.CN" does not match inside "CD.CN15".
-				string action2 = ";" + aParams[i] + ";";
+				string delimitedCode = ";" + aParams[i] + ";";
 
-				if ((";" + SPLIT_CODES).Contains(action2))
+				if ((";" + SPLIT_CODES).Contains(delimitedCode))
 				{
 					// Dates are Unix seconds; a non-numeric entry makes Int32.Parse throw, and
 					// nothing for the symbol is saved.
@@ -159,7 +159,7 @@ namespace RalvaLia.DataProviders
 					item.SetDetail("DPC", aParams[i]);
 					splits.Add(item);
 				}
-				else if ((";" + DIVIDEND_CODES).Contains(action2))
+				else if ((";" + DIVIDEND_CODES).Contains(delimitedCode))
 				{
 					DateTime date = RoadRunner.UnixTimeToDateTime(System.Int32.Parse(dParams[i]));
 					double value = Double.Parse(rParams[i], CULTURE);

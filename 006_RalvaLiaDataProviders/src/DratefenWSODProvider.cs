@@ -255,16 +255,16 @@ namespace RalvaLia.DataProviders
 				{
 					// ?? user deleted all data sources, default to everything in the provider folders?
 					// find symbols from the DratefenStaticProvider
-					DratefenStaticProvider fsp = new DratefenStaticProvider();
+					DratefenStaticProvider staticProvider = new DratefenStaticProvider();
 					// With no data sources given, symbols come from the files already held by
 					// DratefenStaticProvider's store, filtered against that host's data sources.
-					fsp.Initialize(DataHost);
-					List<string> allSymbols = fsp.DataStore.GetExistingSymbols();
+					staticProvider.Initialize(DataHost);
+					List<string> allSymbols = staticProvider.DataStore.GetExistingSymbols();
 
 					if (!updateNonDSSymbols) 
 					{
 						List<string> dsSymbols = new List<string>();
-						foreach (DataSource ds in fsp.DataHost.DataSources)
+						foreach (DataSource ds in staticProvider.DataHost.DataSources)
 							dsSymbols.AddRange(ds.Symbols);
 						foreach (string s in allSymbols) 
 						{
@@ -323,14 +323,14 @@ namespace RalvaLia.DataProviders
 		private List<string> getAllSymbols(List<DataSource> dataSources)
 		{
 			List<string> symbols = new List<string>();
-			List<StaticDataProvider> dsp = new List<StaticDataProvider>();
+			List<StaticDataProvider> providers = new List<StaticDataProvider>();
 
 			foreach (DataSource ds in dataSources) 
 			{
  				// Each provider is scanned once, even when several data sources share it.
- 				if (!dsp.Contains(ds.Provider)) 
+ 				if (!providers.Contains(ds.Provider)) 
 				{
-					dsp.Add(ds.Provider);
+					providers.Add(ds.Provider);
 					string folder = ds.Provider.DataHost.BaseDataFolder;
 					folder = folder + "\\" + ds.ProviderName;
 					ProcessFolder(folder, symbols);

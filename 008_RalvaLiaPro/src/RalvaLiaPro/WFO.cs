@@ -248,15 +248,15 @@ namespace RalvaLiaPro
 			// loaded run. Its value is NaN until a run finishes without being cancelled.
 			title += Environment.NewLine + "Overall WFO Efficiency: " + overallEfficiency.ToString("N2") + "%";
 
-			DataObject data0 = GetReportTemplate(title);
+			DataObject data = GetReportTemplate(title);
 
 			if (listView != null)
-				data0.SetData(PrintReport.fmtListView.Name, listView);
+				data.SetData(PrintReport.fmtListView.Name, listView);
 
 			if (bitmap != null)
-				data0.SetData(PrintReport.fmtGraphic.Name, bitmap);
+				data.SetData(PrintReport.fmtGraphic.Name, bitmap);
 
-			PrintReport report = new PrintReport(data0, useDefaultDisclosure);
+			PrintReport report = new PrintReport(data, useDefaultDisclosure);
 			report.ShowPrintPreview = ShowPrintPreview();
 			report.ShowPrintDialog = ShowPrintDialog();
 			report.PrintGraphicReport(_pageSettings);
@@ -289,47 +289,47 @@ namespace RalvaLiaPro
 		/// </summary>
 		public DataObject GetReportTemplate(string title)
 		{
-			DataObject dataObject0 = new DataObject();
+			DataObject dataObject = new DataObject();
 			string sep = " | ";
 
-			dataObject0.SetData(RalvaLia.PrintReport.fmtBaseTitle.Name, MainModule.Instance.AuthProvider.ApplicationName);
-			dataObject0.SetData(RalvaLia.PrintReport.fmtTitle.Name, title);
+			dataObject.SetData(RalvaLia.PrintReport.fmtBaseTitle.Name, MainModule.Instance.AuthProvider.ApplicationName);
+			dataObject.SetData(RalvaLia.PrintReport.fmtTitle.Name, title);
 			// In multi-symbol mode there is no single symbol, so the DataSet name is used instead.
 			// Before any run or load barsList is empty and the chart's symbol is used.
 			if (multiSymbolMode)
-				dataObject0.SetData(RalvaLia.PrintReport.fmtSymbol.Name, dataSource.Name);
+				dataObject.SetData(RalvaLia.PrintReport.fmtSymbol.Name, dataSource.Name);
 			else
-				dataObject0.SetData(RalvaLia.PrintReport.fmtSymbol.Name, barsList.Count > 0 ? barsList[0].Symbol : ChartForm.Symbol);
+				dataObject.SetData(RalvaLia.PrintReport.fmtSymbol.Name, barsList.Count > 0 ? barsList[0].Symbol : ChartForm.Symbol);
 
 			if (chartForm.Strategy != null)
-				dataObject0.SetData(RalvaLia.PrintReport.fmtStrategy.Name, (string)chartForm.Strategy.Name);
+				dataObject.SetData(RalvaLia.PrintReport.fmtStrategy.Name, chartForm.Strategy.Name);
 
-			StringBuilder stringBuilder0 = new StringBuilder();
+			StringBuilder details = new StringBuilder();
 
-			stringBuilder0.Append("Optimizer: ");
-			stringBuilder0.Append(optimizer.FriendlyName);
-			stringBuilder0.Append(sep);
+			details.Append("Optimizer: ");
+			details.Append(optimizer.FriendlyName);
+			details.Append(sep);
 
-			stringBuilder0.Append("Parameters: ");
+			details.Append("Parameters: ");
 			if (WealthScript != null)
 			{
 				bool first = true;
 				foreach (StrategyParameter sp in WealthScript.Parameters)
 				{
 					if (!first)
-						stringBuilder0.Append(", ");
+						details.Append(", ");
 
-					stringBuilder0.Append(sp.Name);
+					details.Append(sp.Name);
 					first = false;
 				}
 			}
-			stringBuilder0.Append(sep);
+			details.Append(sep);
 
-			stringBuilder0.Append("Scorecard: ");
-			stringBuilder0.Append((string)scorecard.FriendlyName);
-			stringBuilder0.Append(sep);
+			details.Append("Scorecard: ");
+			details.Append(scorecard.FriendlyName);
+			details.Append(sep);
 
-			stringBuilder0.AppendLine();
+			details.AppendLine();
 
 			// posSize and dataSource are captured when Estimate or Begin is clicked. If neither has
 			// run yet, the chart's current sizing and DataSet are used so the report can still be built.
@@ -339,52 +339,50 @@ namespace RalvaLiaPro
 				dataSource = ChartForm.DataSource;
 
 			if (posSize.RawProfitMode)
-				stringBuilder0.Append("Raw Profit Mode");
+				details.Append("Raw Profit Mode");
 			else
 			{
-				stringBuilder0.Append("Portfolio Simulation");
-				stringBuilder0.Append(sep);
-				stringBuilder0.Append("Starting Capital: ");
-				stringBuilder0.Append(posSize.StartingCapital.ToString("C"));
+				details.Append("Portfolio Simulation");
+				details.Append(sep);
+				details.Append("Starting Capital: ");
+				details.Append(posSize.StartingCapital.ToString("C"));
 			}
-			stringBuilder0.Append(sep);
+			details.Append(sep);
 
-			stringBuilder0.Append("Scale: ");
-			stringBuilder0.Append(dataSource.BarDataScale.ToString());
-			stringBuilder0.Append(sep);
+			details.Append("Scale: ");
+			details.Append(dataSource.BarDataScale.ToString());
+			details.Append(sep);
 
-			stringBuilder0.Append("Data Range: ");
-			stringBuilder0.Append((string)chartForm.barRange.DataRange.Text);
-			stringBuilder0.Append(sep);
+			details.Append("Data Range: ");
+			details.Append(chartForm.barRange.DataRange.Text);
+			details.Append(sep);
 
-			stringBuilder0.Append("Position Sizing: ");
-			stringBuilder0.Append(posSize.Text);
+			details.Append("Position Sizing: ");
+			details.Append(posSize.Text);
 
 			if (!multiSymbolMode && barsList.Count > 0)
 			{
-				Bars bars0 = barsList[0];
+				Bars bars = barsList[0];
 
-				stringBuilder0.Append(sep);
-				stringBuilder0.Append("Bars: ");
-				stringBuilder0.Append(bars0.Count.ToString());
+				details.Append(sep);
+				details.Append("Bars: ");
+				details.Append(bars.Count.ToString());
 
-				int index0;
-				string string0 = "";
-				index0 = bars0.Count - 1;
-				string0 = bars0.Date[index0].ToShortDateString();
+				int lastIndex = bars.Count - 1;
+				string lastDate = bars.Date[lastIndex].ToShortDateString();
 				// Time of day is added only for intraday data, where the date alone would not
 				// identify the last bar.
-				if (bars0.IsIntraday)
-					string0 = string0 + " " + bars0.Date[index0].ToShortTimeString();
+				if (bars.IsIntraday)
+					lastDate = lastDate + " " + bars.Date[lastIndex].ToShortTimeString();
 
-				stringBuilder0.Append(sep);
-				stringBuilder0.Append("Last Bar date: ");
-				stringBuilder0.Append(string0);
+				details.Append(sep);
+				details.Append("Last Bar date: ");
+				details.Append(lastDate);
 			}
 
-			dataObject0.SetData(RalvaLia.PrintReport.fmtDetails.Name, stringBuilder0.ToString());
+			dataObject.SetData(RalvaLia.PrintReport.fmtDetails.Name, details.ToString());
 
-			return dataObject0;
+			return dataObject;
 		}
 
 		/// <summary>

@@ -528,15 +528,15 @@ namespace RalvaLiaPro
 			btnEstimate.Enabled = true;
 			btnBegin.Enabled = true;
 			estimateEnd = System.DateTime.Now;
-			System.TimeSpan timeSpan0 = estimateEnd - estimateStart;
-			double num0 = optimizer.NumberOfRuns;
-			long long0 = timeSpan0.Ticks;
-			long0 *= (long)num0;
-			long0 *= (int)numIntervals.Value;
-			timeSpan0 = new TimeSpan(long0);
+			System.TimeSpan timeSpan = estimateEnd - estimateStart;
+			double runs = optimizer.NumberOfRuns;
+			long ticks = timeSpan.Ticks;
+			ticks *= (long)runs;
+			ticks *= (int)numIntervals.Value;
+			timeSpan = new TimeSpan(ticks);
 
-			if (num0 < 1000000)
-				lblEstimate.Text = FormatTimeSpan(timeSpan0);
+			if (runs < 1000000)
+				lblEstimate.Text = FormatTimeSpan(timeSpan);
 			else
 				lblEstimate.Text = "Too many Runs";
 		}
@@ -548,22 +548,22 @@ namespace RalvaLiaPro
 		/// </summary>
 		private string FormatTimeSpan(TimeSpan timeSpan)
 		{
-			string text0 = "";
+			string text = "";
 
 			if (timeSpan.TotalDays >= 1)
 			{
-				text0 = timeSpan.Days + " days ";
+				text = timeSpan.Days + " days ";
 			}
 			if (timeSpan.TotalDays >= 1 || timeSpan.Hours > 0)
 			{
-				text0 = text0 + timeSpan.Hours + " hours ";
+				text = text + timeSpan.Hours + " hours ";
 			}
 			if (timeSpan.TotalHours > 0 || timeSpan.Minutes > 0)
 			{
-				text0 = text0 + timeSpan.Minutes + " min ";
+				text = text + timeSpan.Minutes + " min ";
 			}
-			text0 = text0 + timeSpan.Seconds + " sec";
-			return text0;
+			text = text + timeSpan.Seconds + " sec";
+			return text;
 		}
 
 		#endregion
@@ -1245,25 +1245,24 @@ namespace RalvaLiaPro
 		//this causes it to be multi-thread safe
 		private void AfterRun()
 		{
-			System.Windows.Forms.ListViewItem listViewItem0 = null;
+			System.Windows.Forms.ListViewItem errorItem = null;
 
 			if (runException != null)
 			{
-				listViewItem0 = AddErrorItem(runException, this.symbol);
+				errorItem = AddErrorItem(runException, this.symbol);
 			}
 
-			System.TimeSpan timeSpan0 = System.DateTime.Now - optimizeStart;
-			lblTimeElapsed.Text = FormatTimeSpan(timeSpan0);
-			long long0 = timeSpan0.Ticks;
+			System.TimeSpan elapsed = System.DateTime.Now - optimizeStart;
+			lblTimeElapsed.Text = FormatTimeSpan(elapsed);
+			long elapsedTicks = elapsed.Ticks;
 			// Remaining time = elapsed * (1 / fraction done) * (1 - fraction done). Example: 10
 			// minutes elapsed at 250 of 1000 runs gives 40 * 0.75 = 30 minutes.
-			double num0 = (double)progOpt.Value / (double)progOpt.Maximum;
-			double num1 = 1 - num0;
-			double num2 = num0 > 0 ? 1 / num0 : 0;
-			long long1 = (long)((double)long0 * num2);
-			long long2 = (long)((double)long1 * num1);
-			TimeSpan timeSpan1 = new TimeSpan(long2);
-			lblTimeRemaining.Text = FormatTimeSpan(timeSpan1);
+			double done = (double)progOpt.Value / progOpt.Maximum;
+			double left = 1 - done;
+			double scale = done > 0 ? 1 / done : 0;
+			long totalTicks = (long)(elapsedTicks * scale);
+			long remainingTicks = (long)(totalTicks * left);
+			lblTimeRemaining.Text = FormatTimeSpan(new TimeSpan(remainingTicks));
 
 			if (!lblElaped.Visible)
 			{
@@ -1289,9 +1288,9 @@ namespace RalvaLiaPro
 			optimizationResults.Add(or);
 
 			// Links the error row to the result of the run that raised it.
-			if (listViewItem0 != null)
+			if (errorItem != null)
 				//finish the Optimization Error ListView here
-				listViewItem0.Tag = or;
+				errorItem.Tag = or;
 
 			//turn off the delegate synchronization lock
 			waitingForUI = false;

@@ -97,14 +97,14 @@ namespace RalvaLiaPro
 			//load all the optimization methods into one dropdown
 			foreach (Optimizer opt in MainModule.Instance.Optimizers)
 			{
-				Optimizer opt1 = (Optimizer)MainModule.Instance.assemblyLoader_3.CreateInstance(opt.GetType());
-				opt1.Host = this;
-				opt1.PrintHost = this;
+				Optimizer instance = (Optimizer)MainModule.Instance.assemblyLoader_3.CreateInstance(opt.GetType());
+				instance.Host = this;
+				instance.PrintHost = this;
 
-				cmbMethod.Items.Add(opt1);
+				cmbMethod.Items.Add(instance);
 
 				if (opt.FriendlyName == methodName)
-					cmbMethod.SelectedItem = opt1;
+					cmbMethod.SelectedItem = instance;
 			}
 
 			executor.BarsLoader = chartForm.barsLoader_0;
@@ -114,14 +114,14 @@ namespace RalvaLiaPro
 			scorecardLoader.Path = MainModule.Instance.AppPath;
 
 			int indexInit = 0;
-			string sc = sm.Get("WFO.Scorecard", "Basic Scorecard");
+			string scorecardName = sm.Get("WFO.Scorecard", "Basic Scorecard");
 
 			foreach (Type scType in this.scorecardLoader.Types)
 			{
-				StrategyScorecard sc0 = (StrategyScorecard)scorecardLoader.CreateInstance(scType);
-				cmbScorecard.Items.Add(sc0);
+				StrategyScorecard sc = (StrategyScorecard)scorecardLoader.CreateInstance(scType);
+				cmbScorecard.Items.Add(sc);
 
-				if (sc0.FriendlyName == sc)
+				if (sc.FriendlyName == scorecardName)
 					indexInit = cmbScorecard.Items.Count - 1;
 			}
 
@@ -458,8 +458,7 @@ namespace RalvaLiaPro
 
 		private void LoadSymbol(string symbolName)
 		{
-			Bars bars0 = chartForm.barsLoader_0.GetData(chartForm.DataSource, symbolName);
-			barsList.Add(bars0);
+			barsList.Add(chartForm.barsLoader_0.GetData(chartForm.DataSource, symbolName));
 		}
 
 		private void btnEstimate_Click(object sender, System.EventArgs e)
@@ -822,16 +821,13 @@ namespace RalvaLiaPro
 			while (sbi.Next())
 				dtList.Add(sbi.Date);
 
-			//Out-of-Sample setting as a double
-			double d_OutOfSample = outOfSample;
-
 			try
 			{
 				//find the start & end dates and allocate the out-of-sample windows
 				wfoResults = WFODateRangeCreator.CalculateDateRange(
 					dtList,
 					intervals,
-					d_OutOfSample
+					outOfSample
 					);
 			}
 			catch (ArgumentException e)
@@ -889,8 +885,7 @@ namespace RalvaLiaPro
 					wfoCur.IsCurrent = true;
 
 					//determine a starting date for the window
-					int startIndex;
-					startIndex = dtList.Count - 1;
+					int startIndex = dtList.Count - 1;
 
 					wfoCur.InSampleEndDate = dtList[startIndex];
 
@@ -939,24 +934,23 @@ namespace RalvaLiaPro
 		/// </summary>
 		private List<Bars> CreateInSampleBars(WFODateRange range)
 		{
-			List<Bars> list0 = new List<Bars>();
+			List<Bars> list = new List<Bars>();
 
 			//"slice" the historical data to the correct parameters
-			foreach (Bars bars0 in barsList)
+			foreach (Bars bars in barsList)
 			{
 				//select the start date - in "Expanding" mode, use the first range
 				//remember, each slice of In-Sample data must use the same starting date
-				DateTime dt0 = range.InSampleStartDate;
+				DateTime startDate = range.InSampleStartDate;
 
 				if (expandingWindow)
-					dt0 = wfoResults.Results[0].InSampleStartDate;
+					startDate = wfoResults.Results[0].InSampleStartDate;
 
 				//select an In-Sample set of historical data up to the In-Sample end date
-				Bars b0 = bars0.CreateBarsInDateRange(dt0, range.InSampleEndDate);
-				list0.Add(b0);
+				list.Add(bars.CreateBarsInDateRange(startDate, range.InSampleEndDate));
 			}
 
-			return list0;
+			return list;
 		}
 
 		/// <summary>
@@ -966,31 +960,30 @@ namespace RalvaLiaPro
 		/// </summary>
 		private string GetResultSymbol()
 		{
-			string string0 = symbol;
+			string label = symbol;
 
 			//setup the appropriate "symbol" text for the OptimizationResult
-			if (string0 == "")
+			if (label == "")
 			{
 				if (posSize.RawProfitMode)
-					string0 = "(Average)";
+					label = "(Average)";
 				else
-					string0 = "(" + dataSource.Name + ")";
+					label = "(" + dataSource.Name + ")";
 			}
 
-			return string0;
+			return label;
 		}
 
 		//for this routine we are back to using the ChartForm's PrimaryExecutor and re-creating the MasterPositions List
 		//only the "best" parameters of each Out-of-Sample range are used
 		private void ExecuteOutOfSample()
 		{
-			TradingSystemExecutor exec = this.ChartForm.PrimaryExecutor;
-			exec.Clear(false);
+			TradingSystemExecutor primary = this.ChartForm.PrimaryExecutor;
+			primary.Clear(false);
 			//we have to copy the settings here
 			executor.ExceptionEvents = true;
-			PositionSize temp = executor.PosSize;
-			PositionSize ps = new PositionSize(PosSizeMode.SharesModel, 1);
-			executor.PosSize = ps;
+			PositionSize savedPosSize = executor.PosSize;
+			executor.PosSize = new PositionSize(PosSizeMode.SharesModel, 1);
 
 			try
 			{
@@ -1005,15 +998,14 @@ namespace RalvaLiaPro
 					//clear the executor's (persistent) MasterPositions list
 					executor.Clear(false);
 					//add all the MasterPositions accumulated by the PrimaryExecutor
-					executor.MasterPositions.AddRange(exec.MasterPositions);
+					executor.MasterPositions.AddRange(primary.MasterPositions);
 
 					//remove the latest copy of the data from the cache(s)
 					foreach (Bars bars in barsList)
 						bars.Cache.Clear();
 
 					//change the parameter values
-					int index;
-					for (index = 0; index < WealthScript.Parameters.Count; index++)
+					for (int index = 0; index < WealthScript.Parameters.Count; index++)
 					{
 						WealthScript.Parameters[index].Value = range.BestParameterValues[index];
 					}
@@ -1023,15 +1015,15 @@ namespace RalvaLiaPro
 					executor.Execute(optimizer.Strategy, WealthScript, this.ChartForm.Bars, barsList, true);
 
 					//recover the MasterPositions List
-					exec.MasterPositions.Clear();
-					exec.MasterPositions.AddRange(executor.MasterPositions);
+					primary.MasterPositions.Clear();
+					primary.MasterPositions.AddRange(executor.MasterPositions);
 				}
 			}
 			finally
 			{
 				executor.ApplyWFODateRange = false;
 				executor.ExceptionEvents = false;
-				executor.PosSize = temp;
+				executor.PosSize = savedPosSize;
 			}
 		}
 
@@ -1039,15 +1031,15 @@ namespace RalvaLiaPro
 		{
 			optimizationResults.Clear();
 
-			foreach (string sWarn in metricNames)
-				optimizationResults.Names.Add(sWarn);
+			foreach (string name in metricNames)
+				optimizationResults.Names.Add(name);
 
 			//note that the Positions created aren't scaled here, which is also consistent with the normal Optimization
 			if (executor.PosSize.RawProfitMode)
 			{
 				// The per-bars loop overwrites symbol so AfterRun and CreateOptimizationResult
 				// label each result by symbol. The captured value is restored afterwards.
-				string tempStr = symbol;
+				string savedSymbol = symbol;
 
 				foreach(Bars bars in slicedBars)
 				{
@@ -1096,7 +1088,7 @@ namespace RalvaLiaPro
 					}
 				}
 
-				symbol = tempStr;
+				symbol = savedSymbol;
 			}
 			else
 			{
@@ -1162,10 +1154,9 @@ namespace RalvaLiaPro
 			slicedBars = new List<Bars>();
 
 			//create the out-of-sample set of historical data: from dateOut to dateEnd
-			foreach (Bars bars0 in barsList)
+			foreach (Bars bars in barsList)
 			{
-				Bars b0 = bars0.CreateBarsInDateRange(range.OutOfSampleStartDate, range.OutOfSampleEndDate);
-				slicedBars.Add(b0);
+				slicedBars.Add(bars.CreateBarsInDateRange(range.OutOfSampleStartDate, range.OutOfSampleEndDate));
 			}
 
 			// The list is cleared first so the values added below are the only ones kept for this
@@ -1173,8 +1164,7 @@ namespace RalvaLiaPro
 			range.BestParameterValues.Clear();
 
 			//change the parameter values
-			int index;
-			for (index = 0; index < WealthScript.Parameters.Count; index++)
+			for (int index = 0; index < WealthScript.Parameters.Count; index++)
 			{
 				WealthScript.Parameters[index].Value = bestParameterValues[index];
 				range.BestParameterValues.Add(bestParameterValues[index]);
@@ -1184,41 +1174,40 @@ namespace RalvaLiaPro
 			{
 				//raw profit, do all Symbols to mimic the RP mode optimization, do not perform portfolio-level backtest on this range
 				//create new results list
-				OptimizationResultList orl = new OptimizationResultList();
-				string tempStr = symbol;
+				OptimizationResultList symbolResults = new OptimizationResultList();
+				string savedSymbol = symbol;
 
-				foreach (Bars bars0 in slicedBars)
+				foreach (Bars bars in slicedBars)
 				{
 					List<Bars> onebar = new List<Bars>();
-					onebar.Add(bars0);
+					onebar.Add(bars);
 
 					try
 					{
 						// Set per symbol so CreateOptimizationResult labels each result with the
 						// symbol that produced it.
-						symbol = bars0.Symbol;
+						symbol = bars.Symbol;
 						executor.DataSet = dataSource;
 						executor.Execute(optimizer.Strategy, WealthScript, null, onebar, false);
 
 						systemPerformance = executor.Performance;
 
 						//create a new result
-						OptimizationResult orb = CreateOptimizationResult();
-						orl.Add(orb);
+						symbolResults.Add(CreateOptimizationResult());
 					}
 					catch
 					{
 					}
 				}
 
-				symbol = tempStr;
+				symbol = savedSymbol;
 
 				//Replicate the results of the Raw Profit Optimization - this way we can list the Scorecard results
 				//by average into the WFOResults, just as we do in the optimization
-				if (orl.AverageResultList != null)
+				if (symbolResults.AverageResultList != null)
 				{
-					if (orl.AverageResultList.Results.Count > 0)
-						range.OutOfSampleResult = orl.AverageResultList.Results[0];	//only the average has one item added
+					if (symbolResults.AverageResultList.Results.Count > 0)
+						range.OutOfSampleResult = symbolResults.AverageResultList.Results[0];	//only the average has one item added
 				}
 			}
 			else
@@ -1303,21 +1292,21 @@ namespace RalvaLiaPro
 			OptimizationResult result;
 			int j;
 			ColumnHeader columnHeader;
-			string string0, string1;
+			string label, kind, text;
 			double d;
-			ListViewItem listViewItem0;
+			ListViewItem row;
 
 			// The label is the symbol, or "(DataSetName)" when no single symbol is set.
-			string0 = (symbol == "" ? "(" + dataSource.Name + ")" : symbol);
+			label = (symbol == "" ? "(" + dataSource.Name + ")" : symbol);
 
 			// The scorecard only fills ListViewItems, so a hidden list view whose columns match
 			// lvResults is used to get the metric values as text.
-			listViewItem0 = lvDummy.Items.Add(string0);
+			row = lvDummy.Items.Add(label);
 
 			//populate a "dummy" ListViewItem with the calculated results
-			scorecard.PopulateScorecard(listViewItem0, systemPerformance);
+			scorecard.PopulateScorecard(row, systemPerformance);
 
-			result = new OptimizationResult(string0);
+			result = new OptimizationResult(label);
 
 			//add the parameter values
 			foreach (StrategyParameter sp in WealthScript.Parameters)
@@ -1333,30 +1322,30 @@ namespace RalvaLiaPro
 				try
 				{
 					columnHeader = lvDummy.Columns[j];
-					string0 = columnHeader.Tag as string;	//N = number; C = currency
+					kind = columnHeader.Tag as string;	//N = number; C = currency
 					d = 0;
 
 					//subitems are in the same order as the columns, so the indexers
 					//are the same
-					string1 = listViewItem0.SubItems[j].Text;
+					text = row.SubItems[j].Text;
 
-					if (string0 == "N")
+					if (kind == "N")
 					{
 						//parse it
 						try
 						{
-							d = double.Parse(string1, NumberStyles.Number);
+							d = double.Parse(text, NumberStyles.Number);
 						}
 						catch{}
 						
 						result.Results.Add(d);
 					}
-					else if (string0 == "C")
+					else if (kind == "C")
 					{
 						//parse it
 						try
 						{
-							d = double.Parse(string1, NumberStyles.Currency);
+							d = double.Parse(text, NumberStyles.Currency);
 						}
 						catch{}
 
@@ -1399,30 +1388,30 @@ namespace RalvaLiaPro
 			if (expandingWindow)
 				dt = wfoResults.Results[0].InSampleStartDate;
 
-			string text0;
+			string text;
 
-			text0 = dt.ToShortDateString() + " to " + range.InSampleEndDate.ToShortDateString();
-			viewItem.SubItems.Add(text0);
+			text = dt.ToShortDateString() + " to " + range.InSampleEndDate.ToShortDateString();
+			viewItem.SubItems.Add(text);
 
 			//for the Current window don't add an out-of-sample date range
 			if (!range.IsCurrent)
 			{
 				dt = range.OutOfSampleStartDate;
-				text0 = dt.ToShortDateString();
-			  text0 += " to ";
+				text = dt.ToShortDateString();
+			  text += " to ";
 				dt = range.OutOfSampleEndDate;
-			  text0 += dt.ToShortDateString();
-				viewItem.SubItems.Add(text0);
+			  text += dt.ToShortDateString();
+				viewItem.SubItems.Add(text);
 
 				//add the efficiency
-				double efficiency0 = range.WFOEfficiency * 100;
-				ListViewItem.ListViewSubItem subItem0 = viewItem.SubItems.Add(efficiency0.ToString("N2"));
+				double efficiency = range.WFOEfficiency * 100;
+				ListViewItem.ListViewSubItem efficiencyItem = viewItem.SubItems.Add(efficiency.ToString("N2"));
 
 				//color the text
-				if (efficiency0 >= 50)
-					subItem0.ForeColor = Color.Green;
+				if (efficiency >= 50)
+					efficiencyItem.ForeColor = Color.Green;
 				else
-					subItem0.ForeColor = Color.Red;
+					efficiencyItem.ForeColor = Color.Red;
 			}
 			else
 			{
@@ -1439,23 +1428,23 @@ namespace RalvaLiaPro
 
 			//loop thru the strategy results, they are already in the correct order
 			OptimizationResult or;
-			double d0;
-			string s1, s2;
+			double value;
+			string name, format;
 
 			or = range.InSampleResult;
 
-			s2 = "N2";
+			format = "N2";
 
 			// The metric format codes are looked up by name through metricNames. This requires
 			// metricNames to have been rebuilt for the same scorecard as the result.
 			for (index = 0; index < or.Results.Count; index++)
 			{
-				d0 = or.Results[index];
+				value = or.Results[index];
 
 				//look up the name and custom format to add for it
-				s1 = metricNames[index];
-				s2 = scorecard.GetFormatCode(s1);
-				viewItem.SubItems.Add(d0.ToString(s2));
+				name = metricNames[index];
+				format = scorecard.GetFormatCode(name);
+				viewItem.SubItems.Add(value.ToString(format));
 			}
 		}
 
@@ -1533,8 +1522,7 @@ namespace RalvaLiaPro
 					// so on.
 					if (wfr.BestParameterValues.Count > 0)
 					{
-						double d0 = wfr.BestParameterValues[n];
-						ls.Add(j + 1, d0);	// x,y
+						ls.Add(j + 1, wfr.BestParameterValues[n]);	// x,y
 					}
 				}
 
@@ -1545,8 +1533,8 @@ namespace RalvaLiaPro
 				MessageBox.Show("Optimization canceled.");
 			else
 			{
-				string text0 = loadedFromFile ? "Walk-Forward results file loaded" : "Walk-Forward Optimization completed";
-				MessageBox.Show(text0 + ".  Use the standard Performance Visualizer tabs to inspect the out-of-sample results of the WFO.");
+				string text = loadedFromFile ? "Walk-Forward results file loaded" : "Walk-Forward Optimization completed";
+				MessageBox.Show(text + ".  Use the standard Performance Visualizer tabs to inspect the out-of-sample results of the WFO.");
 				loadedFromFile = false;
 			}
 
@@ -1589,10 +1577,10 @@ namespace RalvaLiaPro
 			//each parameter will add a column
 			foreach (StrategyParameter sp in WealthScript.Parameters)
 			{
-				ColumnHeader columnHeader0 = lvResults.Columns.Add(sp.Name);
-				columnHeader0.Tag = "N";
-				columnHeader0.Width = 70;
-				columnHeader0.TextAlign = HorizontalAlignment.Right;
+				ColumnHeader columnHeader = lvResults.Columns.Add(sp.Name);
+				columnHeader.Tag = "N";
+				columnHeader.Width = 70;
+				columnHeader.TextAlign = HorizontalAlignment.Right;
 			}
 
 			// The metric columns start after the 4 fixed columns and the parameter columns.

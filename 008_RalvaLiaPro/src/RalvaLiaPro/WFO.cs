@@ -1642,14 +1642,12 @@ namespace RalvaLiaPro
 			OptimizationResult or = wfr.InSampleResult;
 
 			//apply the result's parameter values as defaults
-			int index0;
-
 			// The in-sample result's parameter values are written as defaults. The row's
 			// ParameterValues must match the strategy's parameter count and order.
-			for (index0 = 0; index0 < WealthScript.Parameters.Count; index0++)
+			for (int index = 0; index < WealthScript.Parameters.Count; index++)
 			{
-				StrategyParameter sp = WealthScript.Parameters[index0];
-				sp.DefaultValue = or.ParameterValues[index0];
+				StrategyParameter sp = WealthScript.Parameters[index];
+				sp.DefaultValue = or.ParameterValues[index];
 				sp.Value = sp.DefaultValue;
 			}
 
@@ -1665,9 +1663,9 @@ namespace RalvaLiaPro
 				chartForm.MyMainForm.BuildParameterSliders();
 				MessageBox.Show("Your changes have been applied to the Strategy Code.");
 			}
-			catch(Exception e1)
+			catch(Exception ex)
 			{
-				MessageBox.Show("There was a problem applying the changes to the Strategy Code: " + e1.Message);
+				MessageBox.Show("There was a problem applying the changes to the Strategy Code: " + ex.Message);
 			}
 		}
 
@@ -1722,23 +1720,22 @@ namespace RalvaLiaPro
 			if (lvResults.SelectedItems.Count != 1)
 				return;
 
-			string symbol0;
-			ChartForm chart0;
+			string rowSymbol;
+			ChartForm chart;
 			WFODateRange wfr = lvResults.SelectedItems[0].Tag as WFODateRange;
 
 			//create a new strategy window
-			MainForm frm = chartForm.MyMainForm;
-			chart0 = frm.OpenStrategyWindow(chartForm.Strategy, false, false);
+			chart = chartForm.MyMainForm.OpenStrategyWindow(chartForm.Strategy, false, false);
 
 			//load the date range for the Result
 			if (barsList.Count > 0)
 			{
-				symbol0 = "";
+				rowSymbol = "";
 				
 				if (!multiSymbolMode)
-					symbol0 = barsList[0].Symbol;
+					rowSymbol = barsList[0].Symbol;
 
-				chart0.method_11(wfr, dataSource, symbol0);
+				chart.method_11(wfr, dataSource, rowSymbol);
 			}
 
 			return;
@@ -1778,10 +1775,10 @@ namespace RalvaLiaPro
 		{
 			if (!chartForm.IsOptimizing)
 			{
-				Cursor csr0 = this.Cursor;
+				Cursor savedCursor = this.Cursor;
 				this.Cursor = Cursors.WaitCursor;
 				Print("Walk-Forward Optimization Parameter Graph", this.graph.Bitmap, true);
-				this.Cursor = csr0;
+				this.Cursor = savedCursor;
 			}
 			else
 				MessageBox.Show("Cannot print until optimization has completed");
@@ -1833,73 +1830,73 @@ namespace RalvaLiaPro
 		/// </summary>
 		private void mniLoadResults_Click(object sender, EventArgs e)
 		{
-			WFOResultList temp;
+			WFOResultList loaded;
 
 			if (openDialog.ShowDialog(this) == DialogResult.OK)
 			{
 				cancelled = false;
 				
 				//attempt to load the list
-				temp = WFOResultList.LoadFromFile(openDialog.FileName);
+				loaded = WFOResultList.LoadFromFile(openDialog.FileName);
 
 				// A canceled run saves no Current window and no in-sample results for the windows
 				// it did not reach, so its set cannot be shown.
-				if (temp.CurrentResult == null || temp.Results.Exists(r => r.InSampleResult == null))
+				if (loaded.CurrentResult == null || loaded.Results.Exists(r => r.InSampleResult == null))
 				{
 					MessageBox.Show("These Results come from a canceled Optimization.  Cannot load the Results.");
 					return;
 				}
 
 				//flag whether this is an expanding-window WFO
-				expandingWindow = temp.UsedExpandingWindow;
+				expandingWindow = loaded.UsedExpandingWindow;
 
 				//switch the chartform DataRange to the WFO Resultlist's DataRange
-				ChartForm.DataRange = temp.DataRange;
+				ChartForm.DataRange = loaded.DataRange;
 				ChartForm.MyMainForm.SynchDataRangeControl(ChartForm);
 
 				//check that we can assign the stored optimizer, if not, just error out
-				if (optimizer.FriendlyName != temp.OptimizationMethod)
+				if (optimizer.FriendlyName != loaded.OptimizationMethod)
 				{
-					Optimizer tempOpt = null;
+					Optimizer storedMethod = null;
 
 					//do a naive search here, we're just checking FriendlyName anyway
 					foreach(Optimizer opt in cmbMethod.Items)
 					{
-						if (opt.FriendlyName == temp.OptimizationMethod)
+						if (opt.FriendlyName == loaded.OptimizationMethod)
 						{
-							tempOpt = opt;
+							storedMethod = opt;
 							break;
 						}
 					}
 
-					if (tempOpt == null)
+					if (storedMethod == null)
 					{
 						MessageBox.Show("Could not locate the Optimization Method used to produce these Results.");
 						return;
 					}
 
 					//assign it
-					cmbMethod.SelectedItem = tempOpt;
+					cmbMethod.SelectedItem = storedMethod;
 				}
 
 				//check that we can assign the stored scorecard, if not, just error out
-				if (cmbScorecard.Text != temp.Scorecard)
+				if (cmbScorecard.Text != loaded.Scorecard)
 				{
-					StrategyScorecard tempSc = null;
+					StrategyScorecard storedScorecard = null;
 
 					//do a naive search here, we're just checking FriendlyName anyway
 					foreach(StrategyScorecard sc in cmbScorecard.Items)
 					{
-						if (sc.FriendlyName == temp.Scorecard)
+						if (sc.FriendlyName == loaded.Scorecard)
 						{
-							tempSc = sc;
+							storedScorecard = sc;
 							break;
 						}
 					}
 
-					if (tempSc != null)
+					if (storedScorecard != null)
 					{
-						cmbScorecard.SelectedItem = tempSc;
+						cmbScorecard.SelectedItem = storedScorecard;
 					}
 					else
 					{
@@ -1911,11 +1908,11 @@ namespace RalvaLiaPro
 				//verify that we can open the Strategy
 				Strategy strat;
 
-				Guid g = new Guid(temp.StrategyID);
+				Guid strategyId = new Guid(loaded.StrategyID);
 
-				if (g != chartForm.Strategy.ID)
+				if (strategyId != chartForm.Strategy.ID)
 				{
-					strat = MainModule.Instance.Strategies.LookupID(temp.StrategyID);
+					strat = MainModule.Instance.Strategies.LookupID(loaded.StrategyID);
 
 					if (strat == null)
 					{
@@ -1931,11 +1928,11 @@ namespace RalvaLiaPro
 
 				//finally, if this is a previously run optimization, verify results
 				//can be loaded properly.
-				if (temp.Results.Count > 0)
+				if (loaded.Results.Count > 0)
 				{
 					if (chartForm.WealthScript != null)
 					{
-						OptimizationResult or = temp.Results[0].InSampleResult;
+						OptimizationResult or = loaded.Results[0].InSampleResult;
 
 						// The saved parameter values are applied by index, so a strategy with a
 						// different parameter count cannot be loaded.
@@ -1947,7 +1944,7 @@ namespace RalvaLiaPro
 					}
 				}
 
-				wfoResults = temp;
+				wfoResults = loaded;
 
 				//setup the columns accordingly, including the parameter count
 				SetupResultColumns();
@@ -1981,13 +1978,13 @@ namespace RalvaLiaPro
 				//reconstitute the symbol string
 				//if no symbol, set it to "", otherwise set it from
 				//the first symbol name
-				string tempStr = wfoResults.Results[0].InSampleResult.Symbol;
+				string firstSymbol = wfoResults.Results[0].InSampleResult.Symbol;
 
 				//could be none if the results were produced in averaged mode
-				if (tempStr[0] == '(')
+				if (firstSymbol[0] == '(')
 					symbol = "";
 				else
-					symbol = tempStr;
+					symbol = firstSymbol;
 
 				//push the new settings to the form
 				this.ChartForm.DataSource = dataSource;
@@ -1996,7 +1993,7 @@ namespace RalvaLiaPro
 				LoadBars();	//refresh bars
 
 				//multi-symbol mode is determined by the first character in the symbol string
-				multiSymbolMode = (tempStr[0] == '(');
+				multiSymbolMode = (firstSymbol[0] == '(');
 
 				//rebuild the out-of-sample positions
 				ExecuteOutOfSample();

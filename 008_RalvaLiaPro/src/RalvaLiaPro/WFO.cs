@@ -97,14 +97,14 @@ namespace RalvaLiaPro
 			//load all the optimization methods into one dropdown
 			foreach (Optimizer opt in MainModule.Instance.Optimizers)
 			{
-				Optimizer opt1 = (Optimizer)MainModule.Instance.assemblyLoader_3.CreateInstance(opt.GetType());
-				opt1.Host = this;
-				opt1.PrintHost = this;
+				Optimizer instance = (Optimizer)MainModule.Instance.assemblyLoader_3.CreateInstance(opt.GetType());
+				instance.Host = this;
+				instance.PrintHost = this;
 
-				cmbMethod.Items.Add(opt1);
+				cmbMethod.Items.Add(instance);
 
 				if (opt.FriendlyName == methodName)
-					cmbMethod.SelectedItem = opt1;
+					cmbMethod.SelectedItem = instance;
 			}
 
 			executor.BarsLoader = chartForm.barsLoader_0;
@@ -114,14 +114,14 @@ namespace RalvaLiaPro
 			scorecardLoader.Path = MainModule.Instance.AppPath;
 
 			int indexInit = 0;
-			string sc = sm.Get("WFO.Scorecard", "Basic Scorecard");
+			string scorecardName = sm.Get("WFO.Scorecard", "Basic Scorecard");
 
 			foreach (Type scType in this.scorecardLoader.Types)
 			{
-				StrategyScorecard sc0 = (StrategyScorecard)scorecardLoader.CreateInstance(scType);
-				cmbScorecard.Items.Add(sc0);
+				StrategyScorecard sc = (StrategyScorecard)scorecardLoader.CreateInstance(scType);
+				cmbScorecard.Items.Add(sc);
 
-				if (sc0.FriendlyName == sc)
+				if (sc.FriendlyName == scorecardName)
 					indexInit = cmbScorecard.Items.Count - 1;
 			}
 
@@ -248,15 +248,15 @@ namespace RalvaLiaPro
 			// loaded run. Its value is NaN until a run finishes without being cancelled.
 			title += Environment.NewLine + "Overall WFO Efficiency: " + overallEfficiency.ToString("N2") + "%";
 
-			DataObject data0 = GetReportTemplate(title);
+			DataObject data = GetReportTemplate(title);
 
 			if (listView != null)
-				data0.SetData(PrintReport.fmtListView.Name, listView);
+				data.SetData(PrintReport.fmtListView.Name, listView);
 
 			if (bitmap != null)
-				data0.SetData(PrintReport.fmtGraphic.Name, bitmap);
+				data.SetData(PrintReport.fmtGraphic.Name, bitmap);
 
-			PrintReport report = new PrintReport(data0, useDefaultDisclosure);
+			PrintReport report = new PrintReport(data, useDefaultDisclosure);
 			report.ShowPrintPreview = ShowPrintPreview();
 			report.ShowPrintDialog = ShowPrintDialog();
 			report.PrintGraphicReport(_pageSettings);
@@ -289,47 +289,47 @@ namespace RalvaLiaPro
 		/// </summary>
 		public DataObject GetReportTemplate(string title)
 		{
-			DataObject dataObject0 = new DataObject();
+			DataObject dataObject = new DataObject();
 			string sep = " | ";
 
-			dataObject0.SetData(RalvaLia.PrintReport.fmtBaseTitle.Name, MainModule.Instance.AuthProvider.ApplicationName);
-			dataObject0.SetData(RalvaLia.PrintReport.fmtTitle.Name, title);
+			dataObject.SetData(RalvaLia.PrintReport.fmtBaseTitle.Name, MainModule.Instance.AuthProvider.ApplicationName);
+			dataObject.SetData(RalvaLia.PrintReport.fmtTitle.Name, title);
 			// In multi-symbol mode there is no single symbol, so the DataSet name is used instead.
 			// Before any run or load barsList is empty and the chart's symbol is used.
 			if (multiSymbolMode)
-				dataObject0.SetData(RalvaLia.PrintReport.fmtSymbol.Name, dataSource.Name);
+				dataObject.SetData(RalvaLia.PrintReport.fmtSymbol.Name, dataSource.Name);
 			else
-				dataObject0.SetData(RalvaLia.PrintReport.fmtSymbol.Name, barsList.Count > 0 ? barsList[0].Symbol : ChartForm.Symbol);
+				dataObject.SetData(RalvaLia.PrintReport.fmtSymbol.Name, barsList.Count > 0 ? barsList[0].Symbol : ChartForm.Symbol);
 
 			if (chartForm.Strategy != null)
-				dataObject0.SetData(RalvaLia.PrintReport.fmtStrategy.Name, (string)chartForm.Strategy.Name);
+				dataObject.SetData(RalvaLia.PrintReport.fmtStrategy.Name, chartForm.Strategy.Name);
 
-			StringBuilder stringBuilder0 = new StringBuilder();
+			StringBuilder details = new StringBuilder();
 
-			stringBuilder0.Append("Optimizer: ");
-			stringBuilder0.Append(optimizer.FriendlyName);
-			stringBuilder0.Append(sep);
+			details.Append("Optimizer: ");
+			details.Append(optimizer.FriendlyName);
+			details.Append(sep);
 
-			stringBuilder0.Append("Parameters: ");
+			details.Append("Parameters: ");
 			if (WealthScript != null)
 			{
 				bool first = true;
 				foreach (StrategyParameter sp in WealthScript.Parameters)
 				{
 					if (!first)
-						stringBuilder0.Append(", ");
+						details.Append(", ");
 
-					stringBuilder0.Append(sp.Name);
+					details.Append(sp.Name);
 					first = false;
 				}
 			}
-			stringBuilder0.Append(sep);
+			details.Append(sep);
 
-			stringBuilder0.Append("Scorecard: ");
-			stringBuilder0.Append((string)scorecard.FriendlyName);
-			stringBuilder0.Append(sep);
+			details.Append("Scorecard: ");
+			details.Append(scorecard.FriendlyName);
+			details.Append(sep);
 
-			stringBuilder0.AppendLine();
+			details.AppendLine();
 
 			// posSize and dataSource are captured when Estimate or Begin is clicked. If neither has
 			// run yet, the chart's current sizing and DataSet are used so the report can still be built.
@@ -339,52 +339,50 @@ namespace RalvaLiaPro
 				dataSource = ChartForm.DataSource;
 
 			if (posSize.RawProfitMode)
-				stringBuilder0.Append("Raw Profit Mode");
+				details.Append("Raw Profit Mode");
 			else
 			{
-				stringBuilder0.Append("Portfolio Simulation");
-				stringBuilder0.Append(sep);
-				stringBuilder0.Append("Starting Capital: ");
-				stringBuilder0.Append(posSize.StartingCapital.ToString("C"));
+				details.Append("Portfolio Simulation");
+				details.Append(sep);
+				details.Append("Starting Capital: ");
+				details.Append(posSize.StartingCapital.ToString("C"));
 			}
-			stringBuilder0.Append(sep);
+			details.Append(sep);
 
-			stringBuilder0.Append("Scale: ");
-			stringBuilder0.Append(dataSource.BarDataScale.ToString());
-			stringBuilder0.Append(sep);
+			details.Append("Scale: ");
+			details.Append(dataSource.BarDataScale.ToString());
+			details.Append(sep);
 
-			stringBuilder0.Append("Data Range: ");
-			stringBuilder0.Append((string)chartForm.barRange.DataRange.Text);
-			stringBuilder0.Append(sep);
+			details.Append("Data Range: ");
+			details.Append(chartForm.barRange.DataRange.Text);
+			details.Append(sep);
 
-			stringBuilder0.Append("Position Sizing: ");
-			stringBuilder0.Append(posSize.Text);
+			details.Append("Position Sizing: ");
+			details.Append(posSize.Text);
 
 			if (!multiSymbolMode && barsList.Count > 0)
 			{
-				Bars bars0 = barsList[0];
+				Bars bars = barsList[0];
 
-				stringBuilder0.Append(sep);
-				stringBuilder0.Append("Bars: ");
-				stringBuilder0.Append(bars0.Count.ToString());
+				details.Append(sep);
+				details.Append("Bars: ");
+				details.Append(bars.Count.ToString());
 
-				int index0;
-				string string0 = "";
-				index0 = bars0.Count - 1;
-				string0 = bars0.Date[index0].ToShortDateString();
+				int lastIndex = bars.Count - 1;
+				string lastDate = bars.Date[lastIndex].ToShortDateString();
 				// Time of day is added only for intraday data, where the date alone would not
 				// identify the last bar.
-				if (bars0.IsIntraday)
-					string0 = string0 + " " + bars0.Date[index0].ToShortTimeString();
+				if (bars.IsIntraday)
+					lastDate = lastDate + " " + bars.Date[lastIndex].ToShortTimeString();
 
-				stringBuilder0.Append(sep);
-				stringBuilder0.Append("Last Bar date: ");
-				stringBuilder0.Append(string0);
+				details.Append(sep);
+				details.Append("Last Bar date: ");
+				details.Append(lastDate);
 			}
 
-			dataObject0.SetData(RalvaLia.PrintReport.fmtDetails.Name, stringBuilder0.ToString());
+			dataObject.SetData(RalvaLia.PrintReport.fmtDetails.Name, details.ToString());
 
-			return dataObject0;
+			return dataObject;
 		}
 
 		/// <summary>
@@ -460,8 +458,7 @@ namespace RalvaLiaPro
 
 		private void LoadSymbol(string symbolName)
 		{
-			Bars bars0 = chartForm.barsLoader_0.GetData(chartForm.DataSource, symbolName);
-			barsList.Add(bars0);
+			barsList.Add(chartForm.barsLoader_0.GetData(chartForm.DataSource, symbolName));
 		}
 
 		private void btnEstimate_Click(object sender, System.EventArgs e)
@@ -530,15 +527,15 @@ namespace RalvaLiaPro
 			btnEstimate.Enabled = true;
 			btnBegin.Enabled = true;
 			estimateEnd = System.DateTime.Now;
-			System.TimeSpan timeSpan0 = estimateEnd - estimateStart;
-			double num0 = optimizer.NumberOfRuns;
-			long long0 = timeSpan0.Ticks;
-			long0 *= (long)num0;
-			long0 *= (int)numIntervals.Value;
-			timeSpan0 = new TimeSpan(long0);
+			System.TimeSpan timeSpan = estimateEnd - estimateStart;
+			double runs = optimizer.NumberOfRuns;
+			long ticks = timeSpan.Ticks;
+			ticks *= (long)runs;
+			ticks *= (int)numIntervals.Value;
+			timeSpan = new TimeSpan(ticks);
 
-			if (num0 < 1000000)
-				lblEstimate.Text = FormatTimeSpan(timeSpan0);
+			if (runs < 1000000)
+				lblEstimate.Text = FormatTimeSpan(timeSpan);
 			else
 				lblEstimate.Text = "Too many Runs";
 		}
@@ -550,22 +547,22 @@ namespace RalvaLiaPro
 		/// </summary>
 		private string FormatTimeSpan(TimeSpan timeSpan)
 		{
-			string text0 = "";
+			string text = "";
 
 			if (timeSpan.TotalDays >= 1)
 			{
-				text0 = timeSpan.Days + " days ";
+				text = timeSpan.Days + " days ";
 			}
 			if (timeSpan.TotalDays >= 1 || timeSpan.Hours > 0)
 			{
-				text0 = text0 + timeSpan.Hours + " hours ";
+				text = text + timeSpan.Hours + " hours ";
 			}
 			if (timeSpan.TotalHours > 0 || timeSpan.Minutes > 0)
 			{
-				text0 = text0 + timeSpan.Minutes + " min ";
+				text = text + timeSpan.Minutes + " min ";
 			}
-			text0 = text0 + timeSpan.Seconds + " sec";
-			return text0;
+			text = text + timeSpan.Seconds + " sec";
+			return text;
 		}
 
 		#endregion
@@ -824,16 +821,13 @@ namespace RalvaLiaPro
 			while (sbi.Next())
 				dtList.Add(sbi.Date);
 
-			//Out-of-Sample setting as a double
-			double d_OutOfSample = outOfSample;
-
 			try
 			{
 				//find the start & end dates and allocate the out-of-sample windows
 				wfoResults = WFODateRangeCreator.CalculateDateRange(
 					dtList,
 					intervals,
-					d_OutOfSample
+					outOfSample
 					);
 			}
 			catch (ArgumentException e)
@@ -891,8 +885,7 @@ namespace RalvaLiaPro
 					wfoCur.IsCurrent = true;
 
 					//determine a starting date for the window
-					int startIndex;
-					startIndex = dtList.Count - 1;
+					int startIndex = dtList.Count - 1;
 
 					wfoCur.InSampleEndDate = dtList[startIndex];
 
@@ -941,24 +934,23 @@ namespace RalvaLiaPro
 		/// </summary>
 		private List<Bars> CreateInSampleBars(WFODateRange range)
 		{
-			List<Bars> list0 = new List<Bars>();
+			List<Bars> list = new List<Bars>();
 
 			//"slice" the historical data to the correct parameters
-			foreach (Bars bars0 in barsList)
+			foreach (Bars bars in barsList)
 			{
 				//select the start date - in "Expanding" mode, use the first range
 				//remember, each slice of In-Sample data must use the same starting date
-				DateTime dt0 = range.InSampleStartDate;
+				DateTime startDate = range.InSampleStartDate;
 
 				if (expandingWindow)
-					dt0 = wfoResults.Results[0].InSampleStartDate;
+					startDate = wfoResults.Results[0].InSampleStartDate;
 
 				//select an In-Sample set of historical data up to the In-Sample end date
-				Bars b0 = bars0.CreateBarsInDateRange(dt0, range.InSampleEndDate);
-				list0.Add(b0);
+				list.Add(bars.CreateBarsInDateRange(startDate, range.InSampleEndDate));
 			}
 
-			return list0;
+			return list;
 		}
 
 		/// <summary>
@@ -968,31 +960,30 @@ namespace RalvaLiaPro
 		/// </summary>
 		private string GetResultSymbol()
 		{
-			string string0 = symbol;
+			string label = symbol;
 
 			//setup the appropriate "symbol" text for the OptimizationResult
-			if (string0 == "")
+			if (label == "")
 			{
 				if (posSize.RawProfitMode)
-					string0 = "(Average)";
+					label = "(Average)";
 				else
-					string0 = "(" + dataSource.Name + ")";
+					label = "(" + dataSource.Name + ")";
 			}
 
-			return string0;
+			return label;
 		}
 
 		//for this routine we are back to using the ChartForm's PrimaryExecutor and re-creating the MasterPositions List
 		//only the "best" parameters of each Out-of-Sample range are used
 		private void ExecuteOutOfSample()
 		{
-			TradingSystemExecutor exec = this.ChartForm.PrimaryExecutor;
-			exec.Clear(false);
+			TradingSystemExecutor primary = this.ChartForm.PrimaryExecutor;
+			primary.Clear(false);
 			//we have to copy the settings here
 			executor.ExceptionEvents = true;
-			PositionSize temp = executor.PosSize;
-			PositionSize ps = new PositionSize(PosSizeMode.SharesModel, 1);
-			executor.PosSize = ps;
+			PositionSize savedPosSize = executor.PosSize;
+			executor.PosSize = new PositionSize(PosSizeMode.SharesModel, 1);
 
 			try
 			{
@@ -1007,15 +998,14 @@ namespace RalvaLiaPro
 					//clear the executor's (persistent) MasterPositions list
 					executor.Clear(false);
 					//add all the MasterPositions accumulated by the PrimaryExecutor
-					executor.MasterPositions.AddRange(exec.MasterPositions);
+					executor.MasterPositions.AddRange(primary.MasterPositions);
 
 					//remove the latest copy of the data from the cache(s)
 					foreach (Bars bars in barsList)
 						bars.Cache.Clear();
 
 					//change the parameter values
-					int index;
-					for (index = 0; index < WealthScript.Parameters.Count; index++)
+					for (int index = 0; index < WealthScript.Parameters.Count; index++)
 					{
 						WealthScript.Parameters[index].Value = range.BestParameterValues[index];
 					}
@@ -1025,15 +1015,15 @@ namespace RalvaLiaPro
 					executor.Execute(optimizer.Strategy, WealthScript, this.ChartForm.Bars, barsList, true);
 
 					//recover the MasterPositions List
-					exec.MasterPositions.Clear();
-					exec.MasterPositions.AddRange(executor.MasterPositions);
+					primary.MasterPositions.Clear();
+					primary.MasterPositions.AddRange(executor.MasterPositions);
 				}
 			}
 			finally
 			{
 				executor.ApplyWFODateRange = false;
 				executor.ExceptionEvents = false;
-				executor.PosSize = temp;
+				executor.PosSize = savedPosSize;
 			}
 		}
 
@@ -1041,15 +1031,15 @@ namespace RalvaLiaPro
 		{
 			optimizationResults.Clear();
 
-			foreach (string sWarn in metricNames)
-				optimizationResults.Names.Add(sWarn);
+			foreach (string name in metricNames)
+				optimizationResults.Names.Add(name);
 
 			//note that the Positions created aren't scaled here, which is also consistent with the normal Optimization
 			if (executor.PosSize.RawProfitMode)
 			{
 				// The per-bars loop overwrites symbol so AfterRun and CreateOptimizationResult
 				// label each result by symbol. The captured value is restored afterwards.
-				string tempStr = symbol;
+				string savedSymbol = symbol;
 
 				foreach(Bars bars in slicedBars)
 				{
@@ -1098,7 +1088,7 @@ namespace RalvaLiaPro
 					}
 				}
 
-				symbol = tempStr;
+				symbol = savedSymbol;
 			}
 			else
 			{
@@ -1164,10 +1154,9 @@ namespace RalvaLiaPro
 			slicedBars = new List<Bars>();
 
 			//create the out-of-sample set of historical data: from dateOut to dateEnd
-			foreach (Bars bars0 in barsList)
+			foreach (Bars bars in barsList)
 			{
-				Bars b0 = bars0.CreateBarsInDateRange(range.OutOfSampleStartDate, range.OutOfSampleEndDate);
-				slicedBars.Add(b0);
+				slicedBars.Add(bars.CreateBarsInDateRange(range.OutOfSampleStartDate, range.OutOfSampleEndDate));
 			}
 
 			// The list is cleared first so the values added below are the only ones kept for this
@@ -1175,8 +1164,7 @@ namespace RalvaLiaPro
 			range.BestParameterValues.Clear();
 
 			//change the parameter values
-			int index;
-			for (index = 0; index < WealthScript.Parameters.Count; index++)
+			for (int index = 0; index < WealthScript.Parameters.Count; index++)
 			{
 				WealthScript.Parameters[index].Value = bestParameterValues[index];
 				range.BestParameterValues.Add(bestParameterValues[index]);
@@ -1186,41 +1174,40 @@ namespace RalvaLiaPro
 			{
 				//raw profit, do all Symbols to mimic the RP mode optimization, do not perform portfolio-level backtest on this range
 				//create new results list
-				OptimizationResultList orl = new OptimizationResultList();
-				string tempStr = symbol;
+				OptimizationResultList symbolResults = new OptimizationResultList();
+				string savedSymbol = symbol;
 
-				foreach (Bars bars0 in slicedBars)
+				foreach (Bars bars in slicedBars)
 				{
 					List<Bars> onebar = new List<Bars>();
-					onebar.Add(bars0);
+					onebar.Add(bars);
 
 					try
 					{
 						// Set per symbol so CreateOptimizationResult labels each result with the
 						// symbol that produced it.
-						symbol = bars0.Symbol;
+						symbol = bars.Symbol;
 						executor.DataSet = dataSource;
 						executor.Execute(optimizer.Strategy, WealthScript, null, onebar, false);
 
 						systemPerformance = executor.Performance;
 
 						//create a new result
-						OptimizationResult orb = CreateOptimizationResult();
-						orl.Add(orb);
+						symbolResults.Add(CreateOptimizationResult());
 					}
 					catch
 					{
 					}
 				}
 
-				symbol = tempStr;
+				symbol = savedSymbol;
 
 				//Replicate the results of the Raw Profit Optimization - this way we can list the Scorecard results
 				//by average into the WFOResults, just as we do in the optimization
-				if (orl.AverageResultList != null)
+				if (symbolResults.AverageResultList != null)
 				{
-					if (orl.AverageResultList.Results.Count > 0)
-						range.OutOfSampleResult = orl.AverageResultList.Results[0];	//only the average has one item added
+					if (symbolResults.AverageResultList.Results.Count > 0)
+						range.OutOfSampleResult = symbolResults.AverageResultList.Results[0];	//only the average has one item added
 				}
 			}
 			else
@@ -1247,25 +1234,24 @@ namespace RalvaLiaPro
 		//this causes it to be multi-thread safe
 		private void AfterRun()
 		{
-			System.Windows.Forms.ListViewItem listViewItem0 = null;
+			System.Windows.Forms.ListViewItem errorItem = null;
 
 			if (runException != null)
 			{
-				listViewItem0 = AddErrorItem(runException, this.symbol);
+				errorItem = AddErrorItem(runException, this.symbol);
 			}
 
-			System.TimeSpan timeSpan0 = System.DateTime.Now - optimizeStart;
-			lblTimeElapsed.Text = FormatTimeSpan(timeSpan0);
-			long long0 = timeSpan0.Ticks;
+			System.TimeSpan elapsed = System.DateTime.Now - optimizeStart;
+			lblTimeElapsed.Text = FormatTimeSpan(elapsed);
+			long elapsedTicks = elapsed.Ticks;
 			// Remaining time = elapsed * (1 / fraction done) * (1 - fraction done). Example: 10
 			// minutes elapsed at 250 of 1000 runs gives 40 * 0.75 = 30 minutes.
-			double num0 = (double)progOpt.Value / (double)progOpt.Maximum;
-			double num1 = 1 - num0;
-			double num2 = num0 > 0 ? 1 / num0 : 0;
-			long long1 = (long)((double)long0 * num2);
-			long long2 = (long)((double)long1 * num1);
-			TimeSpan timeSpan1 = new TimeSpan(long2);
-			lblTimeRemaining.Text = FormatTimeSpan(timeSpan1);
+			double done = (double)progOpt.Value / progOpt.Maximum;
+			double left = 1 - done;
+			double scale = done > 0 ? 1 / done : 0;
+			long totalTicks = (long)(elapsedTicks * scale);
+			long remainingTicks = (long)(totalTicks * left);
+			lblTimeRemaining.Text = FormatTimeSpan(new TimeSpan(remainingTicks));
 
 			if (!lblElaped.Visible)
 			{
@@ -1291,9 +1277,9 @@ namespace RalvaLiaPro
 			optimizationResults.Add(or);
 
 			// Links the error row to the result of the run that raised it.
-			if (listViewItem0 != null)
+			if (errorItem != null)
 				//finish the Optimization Error ListView here
-				listViewItem0.Tag = or;
+				errorItem.Tag = or;
 
 			//turn off the delegate synchronization lock
 			waitingForUI = false;
@@ -1306,21 +1292,21 @@ namespace RalvaLiaPro
 			OptimizationResult result;
 			int j;
 			ColumnHeader columnHeader;
-			string string0, string1;
+			string label, kind, text;
 			double d;
-			ListViewItem listViewItem0;
+			ListViewItem row;
 
 			// The label is the symbol, or "(DataSetName)" when no single symbol is set.
-			string0 = (symbol == "" ? "(" + dataSource.Name + ")" : symbol);
+			label = (symbol == "" ? "(" + dataSource.Name + ")" : symbol);
 
 			// The scorecard only fills ListViewItems, so a hidden list view whose columns match
 			// lvResults is used to get the metric values as text.
-			listViewItem0 = lvDummy.Items.Add(string0);
+			row = lvDummy.Items.Add(label);
 
 			//populate a "dummy" ListViewItem with the calculated results
-			scorecard.PopulateScorecard(listViewItem0, systemPerformance);
+			scorecard.PopulateScorecard(row, systemPerformance);
 
-			result = new OptimizationResult(string0);
+			result = new OptimizationResult(label);
 
 			//add the parameter values
 			foreach (StrategyParameter sp in WealthScript.Parameters)
@@ -1336,30 +1322,30 @@ namespace RalvaLiaPro
 				try
 				{
 					columnHeader = lvDummy.Columns[j];
-					string0 = columnHeader.Tag as string;	//N = number; C = currency
+					kind = columnHeader.Tag as string;	//N = number; C = currency
 					d = 0;
 
 					//subitems are in the same order as the columns, so the indexers
 					//are the same
-					string1 = listViewItem0.SubItems[j].Text;
+					text = row.SubItems[j].Text;
 
-					if (string0 == "N")
+					if (kind == "N")
 					{
 						//parse it
 						try
 						{
-							d = double.Parse(string1, NumberStyles.Number);
+							d = double.Parse(text, NumberStyles.Number);
 						}
 						catch{}
 						
 						result.Results.Add(d);
 					}
-					else if (string0 == "C")
+					else if (kind == "C")
 					{
 						//parse it
 						try
 						{
-							d = double.Parse(string1, NumberStyles.Currency);
+							d = double.Parse(text, NumberStyles.Currency);
 						}
 						catch{}
 
@@ -1402,30 +1388,30 @@ namespace RalvaLiaPro
 			if (expandingWindow)
 				dt = wfoResults.Results[0].InSampleStartDate;
 
-			string text0;
+			string text;
 
-			text0 = dt.ToShortDateString() + " to " + range.InSampleEndDate.ToShortDateString();
-			viewItem.SubItems.Add(text0);
+			text = dt.ToShortDateString() + " to " + range.InSampleEndDate.ToShortDateString();
+			viewItem.SubItems.Add(text);
 
 			//for the Current window don't add an out-of-sample date range
 			if (!range.IsCurrent)
 			{
 				dt = range.OutOfSampleStartDate;
-				text0 = dt.ToShortDateString();
-			  text0 += " to ";
+				text = dt.ToShortDateString();
+			  text += " to ";
 				dt = range.OutOfSampleEndDate;
-			  text0 += dt.ToShortDateString();
-				viewItem.SubItems.Add(text0);
+			  text += dt.ToShortDateString();
+				viewItem.SubItems.Add(text);
 
 				//add the efficiency
-				double efficiency0 = range.WFOEfficiency * 100;
-				ListViewItem.ListViewSubItem subItem0 = viewItem.SubItems.Add(efficiency0.ToString("N2"));
+				double efficiency = range.WFOEfficiency * 100;
+				ListViewItem.ListViewSubItem efficiencyItem = viewItem.SubItems.Add(efficiency.ToString("N2"));
 
 				//color the text
-				if (efficiency0 >= 50)
-					subItem0.ForeColor = Color.Green;
+				if (efficiency >= 50)
+					efficiencyItem.ForeColor = Color.Green;
 				else
-					subItem0.ForeColor = Color.Red;
+					efficiencyItem.ForeColor = Color.Red;
 			}
 			else
 			{
@@ -1442,23 +1428,23 @@ namespace RalvaLiaPro
 
 			//loop thru the strategy results, they are already in the correct order
 			OptimizationResult or;
-			double d0;
-			string s1, s2;
+			double value;
+			string name, format;
 
 			or = range.InSampleResult;
 
-			s2 = "N2";
+			format = "N2";
 
 			// The metric format codes are looked up by name through metricNames. This requires
 			// metricNames to have been rebuilt for the same scorecard as the result.
 			for (index = 0; index < or.Results.Count; index++)
 			{
-				d0 = or.Results[index];
+				value = or.Results[index];
 
 				//look up the name and custom format to add for it
-				s1 = metricNames[index];
-				s2 = scorecard.GetFormatCode(s1);
-				viewItem.SubItems.Add(d0.ToString(s2));
+				name = metricNames[index];
+				format = scorecard.GetFormatCode(name);
+				viewItem.SubItems.Add(value.ToString(format));
 			}
 		}
 
@@ -1536,8 +1522,7 @@ namespace RalvaLiaPro
 					// so on.
 					if (wfr.BestParameterValues.Count > 0)
 					{
-						double d0 = wfr.BestParameterValues[n];
-						ls.Add(j + 1, d0);	// x,y
+						ls.Add(j + 1, wfr.BestParameterValues[n]);	// x,y
 					}
 				}
 
@@ -1548,8 +1533,8 @@ namespace RalvaLiaPro
 				MessageBox.Show("Optimization canceled.");
 			else
 			{
-				string text0 = loadedFromFile ? "Walk-Forward results file loaded" : "Walk-Forward Optimization completed";
-				MessageBox.Show(text0 + ".  Use the standard Performance Visualizer tabs to inspect the out-of-sample results of the WFO.");
+				string text = loadedFromFile ? "Walk-Forward results file loaded" : "Walk-Forward Optimization completed";
+				MessageBox.Show(text + ".  Use the standard Performance Visualizer tabs to inspect the out-of-sample results of the WFO.");
 				loadedFromFile = false;
 			}
 
@@ -1592,10 +1577,10 @@ namespace RalvaLiaPro
 			//each parameter will add a column
 			foreach (StrategyParameter sp in WealthScript.Parameters)
 			{
-				ColumnHeader columnHeader0 = lvResults.Columns.Add(sp.Name);
-				columnHeader0.Tag = "N";
-				columnHeader0.Width = 70;
-				columnHeader0.TextAlign = HorizontalAlignment.Right;
+				ColumnHeader columnHeader = lvResults.Columns.Add(sp.Name);
+				columnHeader.Tag = "N";
+				columnHeader.Width = 70;
+				columnHeader.TextAlign = HorizontalAlignment.Right;
 			}
 
 			// The metric columns start after the 4 fixed columns and the parameter columns.
@@ -1657,14 +1642,12 @@ namespace RalvaLiaPro
 			OptimizationResult or = wfr.InSampleResult;
 
 			//apply the result's parameter values as defaults
-			int index0;
-
 			// The in-sample result's parameter values are written as defaults. The row's
 			// ParameterValues must match the strategy's parameter count and order.
-			for (index0 = 0; index0 < WealthScript.Parameters.Count; index0++)
+			for (int index = 0; index < WealthScript.Parameters.Count; index++)
 			{
-				StrategyParameter sp = WealthScript.Parameters[index0];
-				sp.DefaultValue = or.ParameterValues[index0];
+				StrategyParameter sp = WealthScript.Parameters[index];
+				sp.DefaultValue = or.ParameterValues[index];
 				sp.Value = sp.DefaultValue;
 			}
 
@@ -1680,9 +1663,9 @@ namespace RalvaLiaPro
 				chartForm.MyMainForm.BuildParameterSliders();
 				MessageBox.Show("Your changes have been applied to the Strategy Code.");
 			}
-			catch(Exception e1)
+			catch(Exception ex)
 			{
-				MessageBox.Show("There was a problem applying the changes to the Strategy Code: " + e1.Message);
+				MessageBox.Show("There was a problem applying the changes to the Strategy Code: " + ex.Message);
 			}
 		}
 
@@ -1737,23 +1720,22 @@ namespace RalvaLiaPro
 			if (lvResults.SelectedItems.Count != 1)
 				return;
 
-			string symbol0;
-			ChartForm chart0;
+			string rowSymbol;
+			ChartForm chart;
 			WFODateRange wfr = lvResults.SelectedItems[0].Tag as WFODateRange;
 
 			//create a new strategy window
-			MainForm frm = chartForm.MyMainForm;
-			chart0 = frm.OpenStrategyWindow(chartForm.Strategy, false, false);
+			chart = chartForm.MyMainForm.OpenStrategyWindow(chartForm.Strategy, false, false);
 
 			//load the date range for the Result
 			if (barsList.Count > 0)
 			{
-				symbol0 = "";
+				rowSymbol = "";
 				
 				if (!multiSymbolMode)
-					symbol0 = barsList[0].Symbol;
+					rowSymbol = barsList[0].Symbol;
 
-				chart0.method_11(wfr, dataSource, symbol0);
+				chart.method_11(wfr, dataSource, rowSymbol);
 			}
 
 			return;
@@ -1793,10 +1775,10 @@ namespace RalvaLiaPro
 		{
 			if (!chartForm.IsOptimizing)
 			{
-				Cursor csr0 = this.Cursor;
+				Cursor savedCursor = this.Cursor;
 				this.Cursor = Cursors.WaitCursor;
 				Print("Walk-Forward Optimization Parameter Graph", this.graph.Bitmap, true);
-				this.Cursor = csr0;
+				this.Cursor = savedCursor;
 			}
 			else
 				MessageBox.Show("Cannot print until optimization has completed");
@@ -1848,73 +1830,73 @@ namespace RalvaLiaPro
 		/// </summary>
 		private void mniLoadResults_Click(object sender, EventArgs e)
 		{
-			WFOResultList temp;
+			WFOResultList loaded;
 
 			if (openDialog.ShowDialog(this) == DialogResult.OK)
 			{
 				cancelled = false;
 				
 				//attempt to load the list
-				temp = WFOResultList.LoadFromFile(openDialog.FileName);
+				loaded = WFOResultList.LoadFromFile(openDialog.FileName);
 
 				// A canceled run saves no Current window and no in-sample results for the windows
 				// it did not reach, so its set cannot be shown.
-				if (temp.CurrentResult == null || temp.Results.Exists(r => r.InSampleResult == null))
+				if (loaded.CurrentResult == null || loaded.Results.Exists(r => r.InSampleResult == null))
 				{
 					MessageBox.Show("These Results come from a canceled Optimization.  Cannot load the Results.");
 					return;
 				}
 
 				//flag whether this is an expanding-window WFO
-				expandingWindow = temp.UsedExpandingWindow;
+				expandingWindow = loaded.UsedExpandingWindow;
 
 				//switch the chartform DataRange to the WFO Resultlist's DataRange
-				ChartForm.DataRange = temp.DataRange;
+				ChartForm.DataRange = loaded.DataRange;
 				ChartForm.MyMainForm.SynchDataRangeControl(ChartForm);
 
 				//check that we can assign the stored optimizer, if not, just error out
-				if (optimizer.FriendlyName != temp.OptimizationMethod)
+				if (optimizer.FriendlyName != loaded.OptimizationMethod)
 				{
-					Optimizer tempOpt = null;
+					Optimizer storedMethod = null;
 
 					//do a naive search here, we're just checking FriendlyName anyway
 					foreach(Optimizer opt in cmbMethod.Items)
 					{
-						if (opt.FriendlyName == temp.OptimizationMethod)
+						if (opt.FriendlyName == loaded.OptimizationMethod)
 						{
-							tempOpt = opt;
+							storedMethod = opt;
 							break;
 						}
 					}
 
-					if (tempOpt == null)
+					if (storedMethod == null)
 					{
 						MessageBox.Show("Could not locate the Optimization Method used to produce these Results.");
 						return;
 					}
 
 					//assign it
-					cmbMethod.SelectedItem = tempOpt;
+					cmbMethod.SelectedItem = storedMethod;
 				}
 
 				//check that we can assign the stored scorecard, if not, just error out
-				if (cmbScorecard.Text != temp.Scorecard)
+				if (cmbScorecard.Text != loaded.Scorecard)
 				{
-					StrategyScorecard tempSc = null;
+					StrategyScorecard storedScorecard = null;
 
 					//do a naive search here, we're just checking FriendlyName anyway
 					foreach(StrategyScorecard sc in cmbScorecard.Items)
 					{
-						if (sc.FriendlyName == temp.Scorecard)
+						if (sc.FriendlyName == loaded.Scorecard)
 						{
-							tempSc = sc;
+							storedScorecard = sc;
 							break;
 						}
 					}
 
-					if (tempSc != null)
+					if (storedScorecard != null)
 					{
-						cmbScorecard.SelectedItem = tempSc;
+						cmbScorecard.SelectedItem = storedScorecard;
 					}
 					else
 					{
@@ -1926,11 +1908,11 @@ namespace RalvaLiaPro
 				//verify that we can open the Strategy
 				Strategy strat;
 
-				Guid g = new Guid(temp.StrategyID);
+				Guid strategyId = new Guid(loaded.StrategyID);
 
-				if (g != chartForm.Strategy.ID)
+				if (strategyId != chartForm.Strategy.ID)
 				{
-					strat = MainModule.Instance.Strategies.LookupID(temp.StrategyID);
+					strat = MainModule.Instance.Strategies.LookupID(loaded.StrategyID);
 
 					if (strat == null)
 					{
@@ -1946,11 +1928,11 @@ namespace RalvaLiaPro
 
 				//finally, if this is a previously run optimization, verify results
 				//can be loaded properly.
-				if (temp.Results.Count > 0)
+				if (loaded.Results.Count > 0)
 				{
 					if (chartForm.WealthScript != null)
 					{
-						OptimizationResult or = temp.Results[0].InSampleResult;
+						OptimizationResult or = loaded.Results[0].InSampleResult;
 
 						// The saved parameter values are applied by index, so a strategy with a
 						// different parameter count cannot be loaded.
@@ -1962,7 +1944,7 @@ namespace RalvaLiaPro
 					}
 				}
 
-				wfoResults = temp;
+				wfoResults = loaded;
 
 				//setup the columns accordingly, including the parameter count
 				SetupResultColumns();
@@ -1996,13 +1978,13 @@ namespace RalvaLiaPro
 				//reconstitute the symbol string
 				//if no symbol, set it to "", otherwise set it from
 				//the first symbol name
-				string tempStr = wfoResults.Results[0].InSampleResult.Symbol;
+				string firstSymbol = wfoResults.Results[0].InSampleResult.Symbol;
 
 				//could be none if the results were produced in averaged mode
-				if (tempStr[0] == '(')
+				if (firstSymbol[0] == '(')
 					symbol = "";
 				else
-					symbol = tempStr;
+					symbol = firstSymbol;
 
 				//push the new settings to the form
 				this.ChartForm.DataSource = dataSource;
@@ -2011,7 +1993,7 @@ namespace RalvaLiaPro
 				LoadBars();	//refresh bars
 
 				//multi-symbol mode is determined by the first character in the symbol string
-				multiSymbolMode = (tempStr[0] == '(');
+				multiSymbolMode = (firstSymbol[0] == '(');
 
 				//rebuild the out-of-sample positions
 				ExecuteOutOfSample();

@@ -297,10 +297,10 @@ namespace RalvaLiaPro
 
 		public void ItemAdded(QuotesForm item)
 		{
-			// int_2 counts open quote windows and drives the "Quotes (n)" caption. Each ItemAdded
+			// openQuoteCount counts open quote windows and drives the "Quotes (n)" caption. Each ItemAdded
 			// must be paired with exactly one ItemRemoved, or the count drifts.
-			this.int_2++;
-			this.dropdownQuotes.Text = "Quotes (" + this.int_2 + ")";
+			this.openQuoteCount++;
+			this.dropdownQuotes.Text = "Quotes (" + this.openQuoteCount + ")";
 			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(item.Text);
 			// The Text passed to the constructor is overwritten here, so the entry reads "Quote"
 			// until ItemChanged copies in the window's real title. Tag holds the form so later
@@ -336,27 +336,27 @@ namespace RalvaLiaPro
 			}
 			// The count is decremented even if no matching menu entry was found. When it reaches
 			// zero, the caption drops the "(n)" suffix.
-			this.int_2--;
-			if (this.int_2 == 0)
+			this.openQuoteCount--;
+			if (this.openQuoteCount == 0)
 			{
 				this.dropdownQuotes.Text = "Quotes";
 			}
 			else
 			{
-				this.dropdownQuotes.Text = "Quotes (" + this.int_2 + ")";
+				this.dropdownQuotes.Text = "Quotes (" + this.openQuoteCount + ")";
 			}
 		}
 
 		public void ItemAdded(ChartForm item)
 		{
-			this.int_1++;
+			this.openChartCount++;
 			// "&&" shows as a literal ampersand, because a single "&" would mark a mnemonic in the
 			// menu caption.
-			this.dropdownCharts.Text = "Charts && Strategies (" + this.int_1 + ")";
+			this.dropdownCharts.Text = "Charts && Strategies (" + this.openChartCount + ")";
 			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(item.Text);
 			toolStripMenuItem.Text = "Chart";
 			toolStripMenuItem.Tag = item;
-			toolStripMenuItem.Click += this.method_30;
+			toolStripMenuItem.Click += this.ChartMenuItem_Click;
 			toolStripMenuItem.Checked = true;
 			this.dropdownCharts.DropDownItems.Add(toolStripMenuItem);
 		}
@@ -383,16 +383,16 @@ namespace RalvaLiaPro
 					break;
 				}
 			}
-			// Same pairing rule as for quotes: int_1 is decremented whether or not a menu entry
+			// Same pairing rule as for quotes: openChartCount is decremented whether or not a menu entry
 			// matched.
-			this.int_1--;
-			if (this.int_1 == 0)
+			this.openChartCount--;
+			if (this.openChartCount == 0)
 			{
 				this.dropdownCharts.Text = "Charts && Strategies";
 			}
 			else
 			{
-				this.dropdownCharts.Text = "Charts && Strategies (" + this.int_1 + ")";
+				this.dropdownCharts.Text = "Charts && Strategies (" + this.openChartCount + ")";
 			}
 		}
 		public void UpdateStreamingSymbols(IList<string> symbols)
@@ -518,7 +518,7 @@ namespace RalvaLiaPro
 				sr.BarScale = scale;
 				sr.BarDataScale = new BarDataScale(scale, barInterval);
 			}
-			this.method_18();
+			this.SynchActiveChartDataRange();
 		}
 
 		public void ShowNavBarIcons()

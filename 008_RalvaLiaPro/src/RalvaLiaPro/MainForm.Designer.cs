@@ -359,8 +359,8 @@ namespace RalvaLiaPro
 
 	public partial class MainForm
 	{
-		private int int_1;	// open chart windows
-		private int int_2;	// open quote windows
+		private int openChartCount;	// open chart windows
+		private int openQuoteCount;	// open quote windows
 		private int mid_X, mid_Y;	// last mouse-down point in the data tree
 		private ChartForm chartform;	// chart whose node timerTree selects
 		private bool enableSampleFundamentalData = true;
@@ -435,7 +435,7 @@ namespace RalvaLiaPro
 		}
 
 		// Charts & Strategies dropdown entry
-		private void method_30(object sender, EventArgs e)
+		private void ChartMenuItem_Click(object sender, EventArgs e)
 		{
 			ToolStripMenuItem s = sender as ToolStripMenuItem;
 			ChartForm cf = (ChartForm)s.Tag;
@@ -478,7 +478,7 @@ namespace RalvaLiaPro
 		}
 
 		// After a scale change the range selector shows the active chart's range again.
-		private void method_18()
+		private void SynchActiveChartDataRange()
 		{
 			ChartForm cf = ActiveChartWindow;
 			if (cf != null)

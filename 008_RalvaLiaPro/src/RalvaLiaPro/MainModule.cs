@@ -27,7 +27,7 @@ namespace RalvaLiaPro
 		private readonly StaticDataProvider staticProvider;
 		private List<Optimizer> optimizers;
 		private AutoTradingMode autoTradingEnabled;
-		internal AssemblyLoader assemblyLoader_3;
+		internal AssemblyLoader optimizerLoader;
 
 		public static MainModule Instance { get; private set; }
 
@@ -86,9 +86,9 @@ namespace RalvaLiaPro
 			StreamingProvider = new DratefenACTIVStreamingProvider();
 			StreamingProvider.Initialize(DataSources);
 			Executor = new TradingSystemExecutor();
-			assemblyLoader_3 = new AssemblyLoader();
-			assemblyLoader_3.BaseClass = "Optimizer";
-			assemblyLoader_3.Path = AppPath;
+			optimizerLoader = new AssemblyLoader();
+			optimizerLoader.BaseClass = "Optimizer";
+			optimizerLoader.Path = AppPath;
 		}
 
 		public MainForm FirstMainForm { get; private set; }
@@ -152,7 +152,7 @@ namespace RalvaLiaPro
 			get
 			{
 				if (optimizers == null)
-					optimizers = assemblyLoader_3.Types.Select(t => (Optimizer)assemblyLoader_3.CreateInstance(t)).ToList();
+					optimizers = optimizerLoader.Types.Select(t => (Optimizer)optimizerLoader.CreateInstance(t)).ToList();
 				return optimizers;
 			}
 		}
@@ -276,7 +276,7 @@ namespace RalvaLiaPro
 		/// <summary>
 		/// An account number in the form it is stored in the settings.
 		/// </summary>
-		public string method_9(string account)
+		public string EncodeAccountNumber(string account)
 		{
 			return Convert.ToBase64String(Encoding.UTF8.GetBytes(account));
 		}
@@ -284,7 +284,7 @@ namespace RalvaLiaPro
 		/// <summary>
 		/// An account number from its stored form.
 		/// </summary>
-		public string method_11(string stored)
+		public string DecodeAccountNumber(string stored)
 		{
 			return Encoding.UTF8.GetString(Convert.FromBase64String(stored));
 		}

@@ -97,7 +97,7 @@ namespace RalvaLiaPro
 			//load all the optimization methods into one dropdown
 			foreach (Optimizer opt in MainModule.Instance.Optimizers)
 			{
-				Optimizer opt1 = (Optimizer)MainModule.Instance.assemblyLoader_3.CreateInstance(opt.GetType());
+				Optimizer opt1 = (Optimizer)MainModule.Instance.optimizerLoader.CreateInstance(opt.GetType());
 				opt1.Host = this;
 				opt1.PrintHost = this;
 

@@ -423,7 +423,7 @@ namespace RalvaLiaPro
             {
                 try
                 {
-                    account = MainModule.Instance.method_11(account);
+                    account = MainModule.Instance.DecodeAccountNumber(account);
                 }
                 catch
                 {
@@ -438,7 +438,7 @@ namespace RalvaLiaPro
                 {
                     return;
                 }
-                account = MainModule.Instance.method_9(accountForm.AccountNumber);
+                account = MainModule.Instance.EncodeAccountNumber(accountForm.AccountNumber);
             }
             settings.Set(strongName, account);
             settings.SaveSettings();
@@ -467,7 +467,7 @@ namespace RalvaLiaPro
                 string account = setting.Get(strongName, MainModule.Instance.DefaultAccountNumber);
                 if (account != MainModule.Instance.DefaultAccountNumber)
                 {
-                    account = MainModule.Instance.method_11(account);
+                    account = MainModule.Instance.DecodeAccountNumber(account);
                 }
 
                 return account;

@@ -356,7 +356,7 @@ namespace RalvaLiaPro
 
                         ActiveChartWindow.ParametersNeedSave = true;
                         if (MainModule.Instance.Settings.Get("SoundsParameters", true))
-                            MainModule.Instance.PlaySound(RalvaLiaPro.Properties.Resources.shortbep, false);
+                            MainModule.Instance.PlaySound(RalvaLiaPro.Properties.Resources.ShortBeep, false);
 
                         // SliderValueChanging marks the run that comes next as caused by a slider.
                         ActiveChartWindow.SliderValueChanging = true;
@@ -380,7 +380,7 @@ namespace RalvaLiaPro
                     {
                         cf.ParametersNeedSave = true;
                         if (MainModule.Instance.Settings.Get("SoundsParameters", true))
-                            MainModule.Instance.PlaySound(RalvaLiaPro.Properties.Resources.shortbep, false);
+                            MainModule.Instance.PlaySound(RalvaLiaPro.Properties.Resources.ShortBeep, false);
                         lblParameters.ForeColor = Color.Red;
                         FlagUnsavedChangesForActive(true);
                     }

@@ -22,7 +22,7 @@ namespace RalvaLiaPro.Properties
 			get { return streamingDisconnect ?? (streamingDisconnect = new Bitmap(16, 16)); }
 		}
 
-		internal static Stream shortbep
+		internal static Stream ShortBeep
 		{
 			get
 			{

@@ -361,7 +361,7 @@ namespace RalvaLiaPro
 	{
 		private int openChartCount;	// open chart windows
 		private int openQuoteCount;	// open quote windows
-		private int mid_X, mid_Y;	// last mouse-down point in the data tree
+		private int mouseDownX, mouseDownY;	// last mouse-down point in the data tree
 		private ChartForm chartform;	// chart whose node timerTree selects
 		private bool enableSampleFundamentalData = true;
 		private List<string> liststreamsymbols = new List<string>();

@@ -258,7 +258,7 @@ namespace RalvaLiaPro
 		{
 			// ItemDrag carries no node, so the node is found from the point last stored by
 			// MouseDown.
-			TreeNode tn = treeDataSources.GetNodeAt(mid_X, mid_Y);
+			TreeNode tn = treeDataSources.GetNodeAt(mouseDownX, mouseDownY);
 			if (tn != null)
 				treeDataSources.DoDragDrop(tn, DragDropEffects.Copy);
 		}
@@ -270,8 +270,8 @@ namespace RalvaLiaPro
 
 		private void treeDataSources_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			mid_X = e.X;
-			mid_Y = e.Y;
+			mouseDownX = e.X;
+			mouseDownY = e.Y;
 		}
 
         private void mniSetDefaultWorkspace_Click(object sender, EventArgs e)

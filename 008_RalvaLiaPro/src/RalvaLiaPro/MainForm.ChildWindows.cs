@@ -154,13 +154,13 @@ namespace RalvaLiaPro
 		{
 			// Invoke marshals the call onto the UI thread, so login-state callbacks may come from
 			// any thread. Invoke blocks the caller until the UI thread has run the update.
-			Invoke(new BoolCallback(ShowLoggedInStateTreadSafe), new object[1]
+			Invoke(new BoolCallback(ShowLoggedInStateThreadSafe), new object[1]
 			{
 				loggedIn
 			});
 		}
 
-		public void ShowLoggedInStateTreadSafe(bool loggedIn)
+		public void ShowLoggedInStateThreadSafe(bool loggedIn)
 		{
 			btnLogin.Checked = loggedIn;
 			if (loggedIn)
@@ -193,13 +193,13 @@ namespace RalvaLiaPro
 					// can be reselected once the list is rebuilt. The fallback order is the
 					// previous selection, then the default account number, then the first item;
 					// with no accounts the index stays -1.
-					string text = cmbAccount.Text;
+					string lastAccount = cmbAccount.Text;
 					cmbAccount.Items.Clear();
 					foreach (Account account in MainModule.Instance.BrokerProvider.Accounts)
 					{
 						cmbAccount.Items.Add(account.AccountNumber);
 					}
-					cmbAccount.SelectedIndex = cmbAccount.Items.IndexOf(text);
+					cmbAccount.SelectedIndex = cmbAccount.Items.IndexOf(lastAccount);
 					if (cmbAccount.SelectedIndex == -1)
 					{
 						cmbAccount.SelectedIndex = cmbAccount.Items.IndexOf(MainModule.Instance.DefaultAccountNumber);
@@ -210,14 +210,14 @@ namespace RalvaLiaPro
 					}
 					// Same reselection rule for routes, but without a default-route step: the
 					// previous route, else the first one, else nothing.
-					string text2 = cmbTradeRoute.Text;
+					string lastRoute = cmbTradeRoute.Text;
 					cmbTradeRoute.Items.Clear();
 					IList<string> routes = MainModule.Instance.BrokerProvider.Routes;
 					foreach (string item in routes)
 					{
 						cmbTradeRoute.Items.Add(item);
 					}
-					cmbTradeRoute.SelectedIndex = cmbTradeRoute.Items.IndexOf(text2);
+					cmbTradeRoute.SelectedIndex = cmbTradeRoute.Items.IndexOf(lastRoute);
 					if (cmbTradeRoute.SelectedIndex == -1 && cmbTradeRoute.Items.Count > 0)
 					{
 						cmbTradeRoute.SelectedIndex = 0;
@@ -422,31 +422,31 @@ namespace RalvaLiaPro
 						this.status.Items.Remove(this.status.Items[i]);
 					}
 				}
-				foreach (string text in symbols)
+				foreach (string symbol in symbols)
 				{
-					ToolStripStatusLabel toolStripStatusLabel = new ToolStripStatusLabel(text);
+					ToolStripStatusLabel toolStripStatusLabel = new ToolStripStatusLabel(symbol);
 					toolStripStatusLabel.BorderSides = ToolStripStatusLabelBorderSides.Right;
 					this.status.Items.Add(toolStripStatusLabel);
-					toolStripStatusLabel.Tag = text;
+					toolStripStatusLabel.Tag = symbol;
 				}
 				// The connection status target and provider are set before any Subscribe call, so
 				// new subscriptions use the current streaming provider.
 				this.streamingQuoteManager.ConnectionStatus = this;
 				this.streamingQuoteManager.Provider = MainModule.Instance.StreamingProvider;
-				foreach (string text in symbols)
+				foreach (string symbol in symbols)
 				{
-					if (!this.liststreamsymbols.Contains(text))
+					if (!this.liststreamsymbols.Contains(symbol))
 					{
-						this.streamingQuoteManager.Subscribe(text);
+						this.streamingQuoteManager.Subscribe(symbol);
 					}
 				}
 			}
 			// liststreamsymbols always ends up holding a copy of the latest symbols. Example: old {A,B}, new
 			// {B,C} unsubscribes A, subscribes C and leaves B untouched.
 			this.liststreamsymbols.Clear();
-			foreach (string text in symbols)
+			foreach (string symbol in symbols)
 			{
-				this.liststreamsymbols.Add(text);
+				this.liststreamsymbols.Add(symbol);
 			}
 		}
 		public void OrdersUpdatedThreadSafe()
@@ -463,8 +463,8 @@ namespace RalvaLiaPro
 		public void SetDataPanelState(bool settings, bool tree, bool positions, bool parameters, bool combinationStrategy)
 		{
 			Color foreColor = Color.FromKnownColor(KnownColor.ControlText);
-			Color foreColor2 = Color.FromKnownColor(KnownColor.GrayText);
-			Color color = settings ? foreColor : foreColor2;
+			Color grayedColor = Color.FromKnownColor(KnownColor.GrayText);
+			Color color = settings ? foreColor : grayedColor;
 			this.lblRange.ForeColor = color;
 			this.dataRange.ForeColor = color;
 			this.lblSymbol.ForeColor = color;
@@ -472,16 +472,16 @@ namespace RalvaLiaPro
 			this.btnGo.ForeColor = color;
 			// Combination strategies always grey out the scale and position controls, whatever the
 			// settings and positions flags say.
-			this.lblScale.ForeColor = (combinationStrategy ? foreColor2 : color);
+			this.lblScale.ForeColor = (combinationStrategy ? grayedColor : color);
 			this.scale.ForeColor = this.lblScale.ForeColor;
 			this.cmbSymbol.Enabled = settings;
-			color = (tree ? foreColor : foreColor2);
+			color = (tree ? foreColor : grayedColor);
 			this.lblDataSets.ForeColor = color;
 			this.treeDataSources.ForeColor = color;
-			color = (positions ? foreColor : foreColor2);
+			color = (positions ? foreColor : grayedColor);
 			if (combinationStrategy)
 			{
-				color = foreColor2;
+				color = grayedColor;
 			}
 			this.lblPositions.ForeColor = color;
 			this.posSize.ForeColor = color;
@@ -491,7 +491,7 @@ namespace RalvaLiaPro
 			{
 				foreColor = Color.Red;
 			}
-			color = (parameters ? foreColor : foreColor2);
+			color = (parameters ? foreColor : grayedColor);
 			this.lblParameters.ForeColor = color;
 			this.FlagUnsavedChangesForActive(color == Color.Red);
 		}
@@ -532,8 +532,8 @@ namespace RalvaLiaPro
 				{
 					break;
 				}
-				string text = toolStripItem.Tag as string;
-				if (!(text != "P"))
+				string tag = toolStripItem.Tag as string;
+				if (tag == "P")
 				{
 					if (this.mniNavIcons.Checked)
 					{
@@ -733,14 +733,14 @@ namespace RalvaLiaPro
 						{
 							if (toolStripMenuItem.DropDownItems[i] is ToolStripMenuItem)
 							{
-								ToolStripMenuItem toolStripMenuItem2 = toolStripMenuItem.DropDownItems[i] as ToolStripMenuItem;
-								if (toolStripMenuItem2.Text == dynamicMenuItem.SubMenuItemText)
+								ToolStripMenuItem subMenuItem = toolStripMenuItem.DropDownItems[i] as ToolStripMenuItem;
+								if (subMenuItem.Text == dynamicMenuItem.SubMenuItemText)
 								{
-									ToolStripMenuItem toolStripMenuItem3 = new ToolStripMenuItem(dynamicMenuItem.Text);
-									toolStripMenuItem3.Click += dynamicMenuItem.OnClick;
+									ToolStripMenuItem newMenuItem = new ToolStripMenuItem(dynamicMenuItem.Text);
+									newMenuItem.Click += dynamicMenuItem.OnClick;
 									if (dynamicMenuItem.ItemImage != null)
 									{
-										toolStripMenuItem3.Image = dynamicMenuItem.ItemImage;
+										newMenuItem.Image = dynamicMenuItem.ItemImage;
 									}
 									// The new item is inserted just before the matching submenu
 									// item. It is skipped when the item already directly above has
@@ -748,7 +748,7 @@ namespace RalvaLiaPro
 									// produce a duplicate there.
 									if (i == 0 || toolStripMenuItem.DropDownItems[i - 1].Text != dynamicMenuItem.Text)
 									{
-										toolStripMenuItem.DropDownItems.Insert(i, toolStripMenuItem3);
+										toolStripMenuItem.DropDownItems.Insert(i, newMenuItem);
 									}
 									break;
 								}

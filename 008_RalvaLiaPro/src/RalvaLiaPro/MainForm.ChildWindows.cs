@@ -113,8 +113,7 @@ namespace RalvaLiaPro
 
 		public ChartForm FindStrategyFormByTag(Strategy strategy, object tag)
 		{
-			Form[] mdiChildren = MdiChildren;
-			foreach (Form form in mdiChildren)
+			foreach (Form form in MdiChildren)
 			{
 				if (form is ChartForm)
 				{
@@ -229,8 +228,7 @@ namespace RalvaLiaPro
 				}
 			}
 			this.UpdateTradeTicket();
-			Form[] mdiChildren = MdiChildren;
-			foreach (Form form in mdiChildren)
+			foreach (Form form in MdiChildren)
 			{
 				if (form is ChartForm)
 				{
@@ -242,8 +240,7 @@ namespace RalvaLiaPro
 
 		public void ShowAutoTradingState(AutoTradingMode mode)
 		{
-			Form[] mdiChildren = MdiChildren;
-			foreach (Form form in mdiChildren)
+			foreach (Form form in MdiChildren)
 			{
 				if (form is ChartForm)
 				{
@@ -560,8 +557,7 @@ namespace RalvaLiaPro
 
 		public void SetStreamingGlobal(bool streaming)
 		{
-			Form[] mdiChildren = MdiChildren;
-			foreach (Form form in mdiChildren)
+			foreach (Form form in MdiChildren)
 			{
 				if (form is ChartForm)
 				{

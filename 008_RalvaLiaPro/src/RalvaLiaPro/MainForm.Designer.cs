@@ -108,8 +108,7 @@ namespace RalvaLiaPro
 		// triggers a build of fundamental items on the active chart pane
 		internal void BuildFundamentalItem(RalvaLia.ChartControl.DraggedFundamentalItem draggedItem)
 		{
-			ChartForm activeChartWindow = ActiveChartWindow;
-			activeChartWindow?.method_76(draggedItem);
+			ActiveChartWindow?.method_76(draggedItem);
 		}
 
 		private void ShowOptimizeHint(object sender, EventArgs e)

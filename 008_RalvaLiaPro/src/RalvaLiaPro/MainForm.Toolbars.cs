@@ -287,31 +287,13 @@ namespace RalvaLiaPro
 			}
 			else
 			{
-				IEnumerator enumerator = default(IEnumerator);
-				try
+				foreach (ToolStripItem item in tsmMoreChartStyles.DropDownItems)
 				{
-					enumerator = tsmMoreChartStyles.DropDownItems.GetEnumerator();
-					ToolStripButton istyle;
-					ToolStripItem istyle2;
-					while (enumerator.MoveNext())
+					ToolStripButton button = item as ToolStripButton;
+					if (button != null && button.Checked)
 					{
-						istyle2 = (ToolStripItem)enumerator.Current;
-						if (istyle2 is ToolStripButton)
-						{
-							istyle = istyle2 as ToolStripButton;
-							if (istyle.Checked)
-							{
-								style = (ChartStyle)istyle.Tag;
-								break;
-							}
-						}
-					}
-				}
-				finally
-				{
-					if (enumerator is IDisposable)
-					{
-						(enumerator as IDisposable).Dispose();
+						style = (ChartStyle)button.Tag;
+						break;
 					}
 				}
 			}
@@ -353,30 +335,16 @@ namespace RalvaLiaPro
 					}
 					else
 					{
-						IEnumerator enumerator = default(IEnumerator);
-						try
+						foreach (ToolStripItem item in tsmMoreChartStyles.DropDownItems)
 						{
-							enumerator = tsmMoreChartStyles.DropDownItems.GetEnumerator();
-							ToolStripItem style4;
-							while (enumerator.MoveNext())
+							if (item is ToolStripButton)
 							{
-								style4 = (ToolStripItem)enumerator.Current;
-								if (style4 is ToolStripButton)
+								style = (ChartStyle)item.Tag;
+								if (style.FriendlyName == styleName)
 								{
-									style = (ChartStyle)style4.Tag;
-									if (style.FriendlyName == styleName)
-									{
-										style2 = style;
-										break;
-									}
+									style2 = style;
+									break;
 								}
-							}
-						}
-						finally
-						{
-							if (enumerator is IDisposable)
-							{
-								(enumerator as IDisposable).Dispose();
 							}
 						}
 					}
@@ -516,25 +484,12 @@ namespace RalvaLiaPro
 				CreateHomePageWindow("G");
 				EnableControls(true);
 				dropdownQuotes.BackColor = NavBarActiveColor;
-				IEnumerator enumerator = default(IEnumerator);
-				try
+				foreach (ToolStripItem entry in dropdownQuotes.DropDownItems)
 				{
-					enumerator = dropdownQuotes.DropDownItems.GetEnumerator();
-					ToolStripMenuItem item;
-					while (enumerator.MoveNext())
+					ToolStripMenuItem item = entry as ToolStripMenuItem;
+					if (item != null)
 					{
-						item = enumerator.Current as ToolStripMenuItem;
-						if (item != null)
-						{
-							item.Checked = item.Tag == ActiveMdiChild;
-						}
-					}
-				}
-				finally
-				{
-					if (enumerator is IDisposable)
-					{
-						(enumerator as IDisposable).Dispose();
+						item.Checked = item.Tag == ActiveMdiChild;
 					}
 				}
 				SetDataPanelState(false, true, false, false, false);
@@ -567,7 +522,6 @@ namespace RalvaLiaPro
 				{
 					posSize.PositionSize = rpt.PositionSize;
 				}
-				BarDataScale barDataScale = rpt.BarDataScale;
 				scale.DataScale = rpt.BarDataScale;
 				// Multi-symbol reports have no single symbol, so the symbol box is cleared after
 				// any selection above.
@@ -585,31 +539,17 @@ namespace RalvaLiaPro
 				EnableControls(!chartWindow.IsBusy);
 				chartWindow.ActivateCode();
 				dropdownCharts.BackColor = NavBarActiveColor;
-				IEnumerator enumerator = default(IEnumerator);
-				try
+				foreach (ToolStripItem entry in dropdownCharts.DropDownItems)
 				{
-					enumerator = dropdownCharts.DropDownItems.GetEnumerator();
-					ToolStripMenuItem item;
-					while (enumerator.MoveNext())
+					ToolStripMenuItem item = entry as ToolStripMenuItem;
+					if (item != null)
 					{
-						item = enumerator.Current as ToolStripMenuItem;
-						if (item != null)
-						{
-							item.Checked = item.Tag == chartWindow;
-						}
-					}
-				}
-				finally
-				{
-					if (enumerator is IDisposable)
-					{
-						(enumerator as IDisposable).Dispose();
+						item.Checked = item.Tag == chartWindow;
 					}
 				}
 				if (chartWindow.Strategy != null)
 				{
 					CreateHomePageWindow("S");
-					StrategyType strategyType = chartWindow.Strategy.StrategyType;
 					// The fifth flag is true only for multiple-instrument strategies.
 					SetDataPanelState(true, true, true, true, chartWindow.Strategy.StrategyType == StrategyType.MultipleInstrument);
 				}
@@ -660,25 +600,12 @@ namespace RalvaLiaPro
 			btnBarChart.Checked = false;
 			btnCandleStyle.Checked = false;
 			btnLineChart.Checked = false;
-			IEnumerator enumerator = default(IEnumerator);
-			try
+			foreach (ToolStripItem entry in tsmMoreChartStyles.DropDownItems)
 			{
-				enumerator = tsmMoreChartStyles.DropDownItems.GetEnumerator();
-				ToolStripButton item;
-				while (enumerator.MoveNext())
+				ToolStripButton item = entry as ToolStripButton;
+				if (item != null)
 				{
-					item = enumerator.Current as ToolStripButton;
-					if (item != null)
-					{
-						item.Checked = false;
-					}
-				}
-			}
-			finally
-			{
-				if (enumerator is IDisposable)
-				{
-					(enumerator as IDisposable).Dispose();
+					item.Checked = false;
 				}
 			}
 			(sender as ToolStripButton).Checked = true;
@@ -775,9 +702,7 @@ namespace RalvaLiaPro
 
 		private void UpdateLinkedForms()
 		{
-			Form[] forms = MdiChildren;
-
-			foreach (Form iForm in forms)
+			foreach (Form iForm in MdiChildren)
 			{
 				if (iForm is ChartForm)
 				{
@@ -796,14 +721,12 @@ namespace RalvaLiaPro
 
 		private void UpdateDataScale()
 		{
-			DataSource nextDataSource = DataSource;
-			if (nextDataSource != null)
+			if (DataSource != null)
 			{
 				ChartForm chartWindow = ActiveChartWindow;
 				if (chartWindow != null)
 				{
-					BarDataScale scl = chartWindow.BarDataScale;
-					BarDataScale = scl;
+					BarDataScale = chartWindow.BarDataScale;
 				}
 			}
 		}
@@ -869,7 +792,6 @@ namespace RalvaLiaPro
 			bool AltPressed = (Control.ModifierKeys & Keys.Alt) > 0;
 			if (AltPressed)
 			{
-				Form[] forms = MdiChildren;
 				foreach (Form iForm in MdiChildren)
 				{
 					if (iForm is ChartForm)
@@ -908,7 +830,6 @@ namespace RalvaLiaPro
 
 		private void SetChartCursors(Cursor cursor)
 		{
-			Form[] forms = MdiChildren;
 			foreach (Form iForm in MdiChildren)
 			{
 				if (iForm is ChartForm)
@@ -926,7 +847,6 @@ namespace RalvaLiaPro
 			bool AltPressed = (Control.ModifierKeys & Keys.Alt) > 0;
 			if (AltPressed)
 			{
-				Form[] forms = MdiChildren;
 				foreach (Form iForm in MdiChildren)
 				{
 					if (iForm is ChartForm)
@@ -964,7 +884,6 @@ namespace RalvaLiaPro
 				btnCrossHair.Checked = !btnCrossHair.Checked;
 			}
 			Chart.DisplayCrossHair = btnCrossHair.Checked;
-			Form[] forms = MdiChildren;
 			foreach (Form iForm in MdiChildren)
 			{
 				if (iForm is ChartForm)
@@ -1000,7 +919,6 @@ namespace RalvaLiaPro
 			bool AltPressed = (Control.ModifierKeys & Keys.Alt) > 0;
 			if (AltPressed)
 			{
-				Form[] forms = MdiChildren;
 				foreach (Form iForm in MdiChildren)
 				{
 					if (iForm is ChartForm)

@@ -311,27 +311,27 @@ namespace RalvaLiaPro
 
 		private ChartStyle GetStyle(string styleName)
 		{
-			ChartStyle style2 = null;
+			ChartStyle match = null;
 			// Assumes the bar, candle and line button Tags were all set during load; a missing
 			// built-in style leaves a null Tag and this cast-then-dereference throws.
 			ChartStyle style = (ChartStyle)btnBarChart.Tag;
 			if (style.FriendlyName == styleName)
 			{
-				style2 = style;
+				match = style;
 			}
 			else
 			{
 				style = (ChartStyle)btnCandleStyle.Tag;
 				if (style.FriendlyName == styleName)
 				{
-					style2 = style;
+					match = style;
 				}
 				else
 				{
 					style = (ChartStyle)btnLineChart.Tag;
 					if (style.FriendlyName == styleName)
 					{
-						style2 = style;
+						match = style;
 					}
 					else
 					{
@@ -342,7 +342,7 @@ namespace RalvaLiaPro
 								style = (ChartStyle)item.Tag;
 								if (style.FriendlyName == styleName)
 								{
-									style2 = style;
+									match = style;
 									break;
 								}
 							}
@@ -350,15 +350,15 @@ namespace RalvaLiaPro
 					}
 				}
 			}
-			if (style2 == null)
+			if (match == null)
 			{
 				return null;
 			}
 			// As in GetSelectedStyle, a new instance is created from the matched type; the Tag
 			// instances are templates that are never handed to a chart.
-			Type type = style2.GetType();
-			style2 = (ChartStyle)assemblyLoader.CreateInstance(type);
-			return style2;
+			Type type = match.GetType();
+			match = (ChartStyle)assemblyLoader.CreateInstance(type);
+			return match;
 		}
 
 		private void btnIndicatorsTB2_Click(object sender, EventArgs e)

@@ -681,12 +681,12 @@ namespace RalvaLiaPro
 					// then replaces the old one in the strategy list, so the list holds the
 					// instance shown in the window.
 					MainModule.Instance.Strategies.Strategies.Remove(strategy);
-					Strategy strategy2;
+					Strategy toOpen;
 					if (strategy.StrategyType != StrategyType.Combination)
 					{
 						try
 						{
-							strategy2 = Strategy.FromFile(strategy.FileName);
+							toOpen = Strategy.FromFile(strategy.FileName);
 						}
 						catch (System.IO.FileNotFoundException)
 						{
@@ -697,17 +697,17 @@ namespace RalvaLiaPro
 							// missing strategy has already been removed from the list.
 							return;
 						}
-						strategy2.Folder = strategy.Folder;
-						strategy2.FileName = strategy.FileName;
-						strategy2.ID = strategy.ID;
-						strategy2.Description = strategy.Description;
+						toOpen.Folder = strategy.Folder;
+						toOpen.FileName = strategy.FileName;
+						toOpen.ID = strategy.ID;
+						toOpen.Description = strategy.Description;
 					}
 					else
 					{
-						strategy2 = strategy;
+						toOpen = strategy;
 					}
-					ChartForm form = OpenStrategyWindow(strategy2);
-					MainModule.Instance.Strategies.Strategies.Add(strategy2);
+					ChartForm form = OpenStrategyWindow(toOpen);
+					MainModule.Instance.Strategies.Strategies.Add(toOpen);
 					form.Show();
 					MainModule.Instance.Strategies.LoadStrategyParameters(form.Strategy, form.WealthScript);
 				}				

@@ -247,7 +247,7 @@ namespace RalvaLiaPro
 					accountTypeSelector1.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
 				}
 				OrdersUpdated();
-				foreach (DynamicMenuItem item in MainModule.Instance.DynamicMenuitems)
+				foreach (DynamicMenuItem item in MainModule.Instance.DynamicMenuItems)
 				{
 					AddDynamicMenuItem(item);
 				}

@@ -121,7 +121,7 @@ namespace RalvaLiaPro
 			get { return BrokerProvider.Accounts.Select(a => a.AccountNumber); }
 		}
 
-		public IEnumerable<DynamicMenuItem> DynamicMenuitems
+		public IEnumerable<DynamicMenuItem> DynamicMenuItems
 		{
 			get { return dynamicMenuItems; }
 		}

@@ -108,8 +108,7 @@ namespace RalvaLiaPro
 		// triggers a build of fundamental items on the active chart pane
 		internal void BuildFundamentalItem(RalvaLia.ChartControl.DraggedFundamentalItem draggedItem)
 		{
-			ChartForm activeChartWindow = ActiveChartWindow;
-			activeChartWindow?.method_76(draggedItem);
+			ActiveChartWindow?.method_76(draggedItem);
 		}
 
 		private void ShowOptimizeHint(object sender, EventArgs e)
@@ -359,9 +358,9 @@ namespace RalvaLiaPro
 
 	public partial class MainForm
 	{
-		private int int_1;	// open chart windows
-		private int int_2;	// open quote windows
-		private int mid_X, mid_Y;	// last mouse-down point in the data tree
+		private int openChartCount;	// open chart windows
+		private int openQuoteCount;	// open quote windows
+		private int mouseDownX, mouseDownY;	// last mouse-down point in the data tree
 		private ChartForm chartform;	// chart whose node timerTree selects
 		private bool enableSampleFundamentalData = true;
 		private List<string> liststreamsymbols = new List<string>();
@@ -435,7 +434,7 @@ namespace RalvaLiaPro
 		}
 
 		// Charts & Strategies dropdown entry
-		private void method_30(object sender, EventArgs e)
+		private void ChartMenuItem_Click(object sender, EventArgs e)
 		{
 			ToolStripMenuItem s = sender as ToolStripMenuItem;
 			ChartForm cf = (ChartForm)s.Tag;
@@ -478,7 +477,7 @@ namespace RalvaLiaPro
 		}
 
 		// After a scale change the range selector shows the active chart's range again.
-		private void method_18()
+		private void SynchActiveChartDataRange()
 		{
 			ChartForm cf = ActiveChartWindow;
 			if (cf != null)

@@ -97,7 +97,7 @@ namespace RalvaLiaPro
 			//load all the optimization methods into one dropdown
 			foreach (Optimizer opt in MainModule.Instance.Optimizers)
 			{
-				Optimizer instance = (Optimizer)MainModule.Instance.assemblyLoader_3.CreateInstance(opt.GetType());
+				Optimizer instance = (Optimizer)MainModule.Instance.optimizerLoader.CreateInstance(opt.GetType());
 				instance.Host = this;
 				instance.PrintHost = this;
 

@@ -34,7 +34,7 @@ namespace RalvaLiaPro
 		/// Puts a fundamental item on the chart: the items of that name for the chart's symbol from
 		/// the providers that have it.
 		/// </summary>
-		public void method_76(DraggedFundamentalItem item)
+		public void PlotFundamentalItem(DraggedFundamentalItem item)
 		{
 			draggedItems.Add(item);
 			AddFundamentalItems(item);
@@ -59,9 +59,9 @@ namespace RalvaLiaPro
 		{
 			if (symbol == "")
 				return;
-			if (fundamentalsLoader_0.DataHost == null)
-				fundamentalsLoader_0.DataHost = MainModule.Instance.DataSources;
-			foreach (FundamentalDataProvider provider in fundamentalsLoader_0.Providers)
+			if (fundamentalsLoader.DataHost == null)
+				fundamentalsLoader.DataHost = MainModule.Instance.DataSources;
+			foreach (FundamentalDataProvider provider in fundamentalsLoader.Providers)
 				try
 				{
 					IList<FundamentalItem> items = provider.SymbolSpecificItemsProvided.Contains(item.ItemName) ? provider.RequestItems(symbol, item.ItemName)

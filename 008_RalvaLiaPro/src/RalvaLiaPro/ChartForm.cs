@@ -40,8 +40,8 @@ namespace RalvaLiaPro
 		private bool needSave;
 		private string savedCode;	// the editor's code as opened or last saved
 
-		internal BarsLoader barsLoader_0 = new BarsLoader();
-		internal FundamentalsLoader fundamentalsLoader_0 = new FundamentalsLoader();
+		internal BarsLoader barsLoader = new BarsLoader();
+		internal FundamentalsLoader fundamentalsLoader = new FundamentalsLoader();
 		internal PositionSizeSelecter posSize = new PositionSizeSelecter();
 		internal BarDataRangeSelecter barRange = new BarDataRangeSelecter();
 
@@ -52,12 +52,12 @@ namespace RalvaLiaPro
 			barRange.DataRange = new BarDataRange();
 			BarDataScale = new BarDataScale(BarScale.Daily, 0);
 			PrimaryExecutor = new TradingSystemExecutor(components);
-			PrimaryExecutor.BarsLoader = barsLoader_0;
-			PrimaryExecutor.FundamentalsLoader = fundamentalsLoader_0;
+			PrimaryExecutor.BarsLoader = barsLoader;
+			PrimaryExecutor.FundamentalsLoader = fundamentalsLoader;
 			PrimaryExecutor.Renderer = Renderer;
-			PrimaryExecutor.ExternalSymbolRequested += method_39;
-			PrimaryExecutor.ExternalSymbolFromDataSetRequested += method_72;
-			PrimaryExecutor.TrendlineGetValue += method_51;
+			PrimaryExecutor.ExternalSymbolRequested += LoadExternalSymbol;
+			PrimaryExecutor.ExternalSymbolFromDataSetRequested += LoadExternalSymbolFromDataSet;
+			PrimaryExecutor.TrendlineGetValue += GetTrendlineValue;
 			PrimaryExecutor.LookupStrategy += LookupStrategy;
 			PrimaryExecutor.WealthScriptException += (s, e) => lblStatus.Text = e.Symbol + ": " + e.Exception.Message;
 		}
@@ -283,11 +283,11 @@ namespace RalvaLiaPro
 			lblStatus.Text = "";
 			try
 			{
-				DataRange.ConfigureBarsLoader(barsLoader_0);
-				barsLoader_0.BarDataScale = BarDataScale;
+				DataRange.ConfigureBarsLoader(barsLoader);
+				barsLoader.BarDataScale = BarDataScale;
 				List<Bars> barsList = new List<Bars>();
 				foreach (string s in MultiSymbolMode ? DataSource.Symbols : new List<string> { this.symbol })
-					barsList.Add(barsLoader_0.GetData(DataSource, s));
+					barsList.Add(barsLoader.GetData(DataSource, s));
 				ShowBars(barsList);
 				if (wealthScript != null)
 				{
@@ -407,7 +407,7 @@ namespace RalvaLiaPro
 			if (disposing)
 			{
 				components.Dispose();
-				fundamentalsLoader_0.Dispose();
+				fundamentalsLoader.Dispose();
 			}
 			base.Dispose(disposing);
 		}
@@ -471,7 +471,7 @@ namespace RalvaLiaPro
 		/// <summary>
 		/// Writes the parameters' default values into the code's CreateParameter calls.
 		/// </summary>
-		public void method_73()
+		public void WriteParameterDefaultsToCode()
 		{
 			if (wealthScript == null || strategy == null)
 				return;
@@ -576,7 +576,7 @@ namespace RalvaLiaPro
 
 		#region Walk-forward host
 		// Loads a symbol (or the data set) after results were read from a file.
-		public void method_8(DataSource ds, string symbol)
+		public void LoadResultsSymbol(DataSource ds, string symbol)
 		{
 			DataSource = ds;
 			if (MyMainForm != null)
@@ -585,7 +585,7 @@ namespace RalvaLiaPro
 		}
 
 		// Before a walk-forward run: the chart's trades are cleared.
-		public void method_9()
+		public void ClearResults()
 		{
 			PrimaryExecutor.Clear(true);
 			performance = null;
@@ -594,7 +594,7 @@ namespace RalvaLiaPro
 
 		// After a walk-forward run: the out-of-sample trades now in the PrimaryExecutor are the
 		// chart's results, drawn on the bars they were taken on.
-		public void method_10(List<Bars> barsList)
+		public void ShowWfoResults(List<Bars> barsList)
 		{
 			ShowBars(barsList);
 			performance = new SystemPerformance(PositionSize, barsList, PrimaryExecutor.MasterPositions);
@@ -604,7 +604,7 @@ namespace RalvaLiaPro
 		}
 
 		// Runs the strategy on a window's in-sample range.
-		public void method_11(WFODateRange range, DataSource ds, string symbol)
+		public void RunInSample(WFODateRange range, DataSource ds, string symbol)
 		{
 			BarDataRange bdr = new BarDataRange();
 			bdr.Range = BarRange.Fixed;
@@ -618,14 +618,14 @@ namespace RalvaLiaPro
 		}
 
 		// The executor's requests for another symbol's bars.
-		public void method_39(object sender, LoadSymbolEventArgs e)
+		public void LoadExternalSymbol(object sender, LoadSymbolEventArgs e)
 		{
-			LoadSymbol(barsLoader_0, DataSource, e);
+			LoadSymbol(barsLoader, DataSource, e);
 		}
 
-		public void method_72(object sender, LoadSymbolFromDataSetEventArgs e)
+		public void LoadExternalSymbolFromDataSet(object sender, LoadSymbolFromDataSetEventArgs e)
 		{
-			LoadSymbol(barsLoader_0, DataSource, e);
+			LoadSymbol(barsLoader, DataSource, e);
 		}
 
 		// Another symbol's bars for a script: from the data source, or from the data set named.
@@ -644,7 +644,7 @@ namespace RalvaLiaPro
 		}
 
 		// The value of a line drawn on the chart, by its name.
-		public void method_51(object sender, TrendLineEventArgs e)
+		public void GetTrendlineValue(object sender, TrendLineEventArgs e)
 		{
 			DrawingObject line = chart.DrawingObjects.Find(d => d.Name == e.Name);
 			if (line != null)

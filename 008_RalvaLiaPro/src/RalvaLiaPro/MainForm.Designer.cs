@@ -109,7 +109,7 @@ namespace RalvaLiaPro
 		internal void BuildFundamentalItem(RalvaLia.ChartControl.DraggedFundamentalItem draggedItem)
 		{
 			ChartForm activeChartWindow = ActiveChartWindow;
-			activeChartWindow?.method_76(draggedItem);
+			activeChartWindow?.PlotFundamentalItem(draggedItem);
 		}
 
 		private void ShowOptimizeHint(object sender, EventArgs e)

@@ -107,8 +107,8 @@ namespace RalvaLiaPro
 					cmbMethod.SelectedItem = opt1;
 			}
 
-			executor.BarsLoader = chartForm.barsLoader_0;
-			executor.FundamentalsLoader = chartForm.fundamentalsLoader_0;
+			executor.BarsLoader = chartForm.barsLoader;
+			executor.FundamentalsLoader = chartForm.fundamentalsLoader;
 			executor.StrategyName = chartForm.Strategy.Name;
 
 			scorecardLoader.Path = MainModule.Instance.AppPath;
@@ -460,7 +460,7 @@ namespace RalvaLiaPro
 
 		private void LoadSymbol(string symbolName)
 		{
-			Bars bars0 = chartForm.barsLoader_0.GetData(chartForm.DataSource, symbolName);
+			Bars bars0 = chartForm.barsLoader.GetData(chartForm.DataSource, symbolName);
 			barsList.Add(bars0);
 		}
 
@@ -796,7 +796,7 @@ namespace RalvaLiaPro
 			btnEstimate.Enabled = false;
 			lblWFEfficiency.Text = "";
 
-			this.ChartForm.method_9();
+			this.ChartForm.ClearResults();
 
 			optimizeStart = System.DateTime.Now;
 			System.Threading.Thread thr = new System.Threading.Thread(new ThreadStart(OptimizeThread));
@@ -1567,7 +1567,7 @@ namespace RalvaLiaPro
 			if (!cancelled)
 			{
 				this.ChartForm.MultiSymbolMode = multiSymbolMode;
-				this.ChartForm.method_10(barsList);
+				this.ChartForm.ShowWfoResults(barsList);
 			}
 		}
 
@@ -1618,17 +1618,17 @@ namespace RalvaLiaPro
 
 		private void executor_ExternalSymbolRequested(object sender, RalvaLia.LoadSymbolEventArgs e)
 		{
-			chartForm.method_39(sender, e);
+			chartForm.LoadExternalSymbol(sender, e);
 		}
 
 		private void executor_ExternalSymbolFromDataSetRequested(object sender, RalvaLia.LoadSymbolFromDataSetEventArgs e)
 		{
-			chartForm.method_72(sender, e);	
+			chartForm.LoadExternalSymbolFromDataSet(sender, e);	
 		}
 
 		private void executor_TrendlineGetValue(object sender, RalvaLia.TrendLineEventArgs e)
 		{
-			chartForm.method_51(sender, e);
+			chartForm.GetTrendlineValue(sender, e);
 		}
 
 		private void executor_LookupStrategy(object sender, StrategyEventArgs e)
@@ -1675,7 +1675,7 @@ namespace RalvaLiaPro
 		{
 			try
 			{
-				chartForm.method_73();
+				chartForm.WriteParameterDefaultsToCode();
 				chartForm.NeedSave = true;
 				chartForm.MyMainForm.BuildParameterSliders();
 				MessageBox.Show("Your changes have been applied to the Strategy Code.");
@@ -1753,7 +1753,7 @@ namespace RalvaLiaPro
 				if (!multiSymbolMode)
 					symbol0 = barsList[0].Symbol;
 
-				chart0.method_11(wfr, dataSource, symbol0);
+				chart0.RunInSample(wfr, dataSource, symbol0);
 			}
 
 			return;
@@ -2006,7 +2006,7 @@ namespace RalvaLiaPro
 
 				//push the new settings to the form
 				this.ChartForm.DataSource = dataSource;
-				this.ChartForm.method_8(dataSource, symbol);
+				this.ChartForm.LoadResultsSymbol(dataSource, symbol);
 
 				LoadBars();	//refresh bars
 

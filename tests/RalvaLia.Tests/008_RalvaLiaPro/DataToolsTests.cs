@@ -182,7 +182,7 @@ namespace RalvaLia.Tests
 				cf.GoButtonPressed(ds.Symbols[1], true);
 				MainModule.Instance.SetOnDemand(false);
 				foreach (string item in items)
-					cf.method_76(new DraggedFundamentalItem(item));
+					cf.PlotFundamentalItem(new DraggedFundamentalItem(item));
 				for (int i = 1; i >= 0; i--)
 				{
 					cf.GoButtonPressed(ds.Symbols[i], true);

@@ -167,7 +167,7 @@ namespace RalvaLia.Tests
 			string[] r = (string[])run.Ui(f =>
 			{
 				ChartForm cf = CrossAbove(f, "XOM");
-				Bars aa = cf.Bars, xom = Get<BarsLoader>(cf, "barsLoader_0").GetData(cf.DataSource, "XOM");
+				Bars aa = cf.Bars, xom = Get<BarsLoader>(cf, "barsLoader").GetData(cf.DataSource, "XOM");
 				Func<int, double> other = bar => xom.Close[xom.Date.IndexOf(aa.Date[bar])];
 				return new[] { string.Join(",", cf.Performance.Results.Positions.Select(p => p.EntryDate.ToShortDateString())),
 					string.Join(",", Enumerable.Range(1, aa.Count - 2).Where(b => aa.Close[b] > other(b) && aa.Close[b - 1] <= other(b - 1)).Select(b => aa.Date[b + 1].ToShortDateString())) };

@@ -187,7 +187,7 @@ namespace RalvaLia.Tests
 			{
 				ChartForm cf = f.MdiChildren.OfType<ChartForm>().First();
 				Bars b = cf.Bars;
-				DateTime start = Get<BarsLoader>(cf, "barsLoader_0").StartDate;
+				DateTime start = Get<BarsLoader>(cf, "barsLoader").StartDate;
 				return Enumerable.Range(0, (b.Date[b.Count - 1] - start).Days + 1).Count(d => (int)start.AddDays(d).DayOfWeek % 6 != 0);
 			});
 			run.CloseWindows();

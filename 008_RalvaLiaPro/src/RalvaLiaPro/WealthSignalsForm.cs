@@ -17,7 +17,7 @@ namespace RalvaLiaPro
     {
         private const int UnderReviewImageIndex = 4;
         private const int NoSignalsImageIndex = 5;
-        private const AutoTradingMode DefaultAutoTradingMode = (AutoTradingMode)2;
+        private const AutoTradingMode DefaultAutoTradingMode = AutoTradingMode.Stage;
         private WealthSignalsLoginForm loginForm;
         private DateTime nextAutoUpdate;
         private string userName = "";
@@ -70,8 +70,8 @@ namespace RalvaLiaPro
 
         private string HashPassword(string value)
         {
-            MD5 mD5 = MD5.Create();
-            byte[] hash = mD5.ComputeHash(UTF8Encoding.UTF8.GetBytes(value));
+            MD5 md5 = MD5.Create();
+            byte[] hash = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(value));
             return Convert.ToBase64String(hash);
         }
      
@@ -139,8 +139,8 @@ namespace RalvaLiaPro
                 {
                     lvgroups.Add(group);
                     String account = GetAccountForItem(lvItem);
-                    IList<string> acctTar = MainModule.Instance.AccountTradeTypes(account);
-                    foreach (string s in acctTar)
+                    IList<string> tradeTypes = MainModule.Instance.AccountTradeTypes(account);
+                    foreach (string s in tradeTypes)
                     {
                         if (!accountTradeTypes.Contains(s))
                             accountTradeTypes.Add(s);
@@ -187,18 +187,18 @@ namespace RalvaLiaPro
                 WealthSignalsWebService.Service service = new WealthSignalsWebService.Service();
                 WealthSignalsWebService.Result r = service.GetTradingSystemsBySubscription(this.userName, HashPassword(password));
 
-                Array ary = ((Array)r.ResponseObject);
+                Array systems = ((Array)r.ResponseObject);
 
                 this.lvSignals.Items.Clear();
 
-                foreach (WealthSignalsWebService.TradingSystems ts in ary)
+                foreach (WealthSignalsWebService.TradingSystems ts in systems)
                 {
                     ListViewGroup group = new ListViewGroup(ts.Name);
                     group.Tag = ts;
                     lvSignals.Groups.Add(group);
 
-                    WealthSignalsWebService.Result rr = service.GetSystemSignalsBySubscription(ts.StrongName, this.userName, HashPassword(this.password));
-                    Array aryy = ((Array)rr.ResponseObject);
+                    WealthSignalsWebService.Result signalsResult = service.GetSystemSignalsBySubscription(ts.StrongName, this.userName, HashPassword(this.password));
+                    Array signals = ((Array)signalsResult.ResponseObject);
 
                     if (ts.StatusType == WealthSignalsWebService.SystemStatuses.UnderReview)
                     {
@@ -206,8 +206,8 @@ namespace RalvaLiaPro
                         item.ImageIndex = UnderReviewImageIndex;
                         item.Group = group;
                     }
-                    totalSignals += aryy.Length;
-                    foreach (WealthSignalsWebService.SystemSignals signal in aryy)
+                    totalSignals += signals.Length;
+                    foreach (WealthSignalsWebService.SystemSignals signal in signals)
                     {
                         ListViewItem item = lvSignals.Items.Add(signal.ActionType.ToString());
                         item.ImageIndex = (int)signal.ActionType;
@@ -231,7 +231,7 @@ namespace RalvaLiaPro
                         Alert a = new Alert();
                         a.AlertType = (TradeType)Enum.ToObject(typeof(TradeType), (int)signal.ActionType);
                         a.Symbol = signal.Symbol;
-                        a.Shares = (double)signal.Shares;
+                        a.Shares = signal.Shares;
                         a.OrderType = (OrderType)Enum.ToObject(typeof(OrderType), (int)signal.OrderType);
                         a.AlertDate = DateTime.Now;
                         a.WealthSignalsStrategyName = ts.Name;
@@ -243,7 +243,7 @@ namespace RalvaLiaPro
                         item.Tag = a;
                     }
 
-                    if (aryy.Length == 0)
+                    if (signals.Length == 0)
                     {
                         //check to see if they published a "no signals today" report
                         r = service.NoSignalReportExists(ts.StrongName, this.userName, HashPassword(this.password));
@@ -298,8 +298,8 @@ namespace RalvaLiaPro
         {
             get
             {
-                string est = TimeZoneInformation.CurrentTimeZone.Name;
-                DateTime utc = TimeZoneInformation.ToUniversalTime(est, DateTime.Now);
+                string localZone = TimeZoneInformation.CurrentTimeZone.Name;
+                DateTime utc = TimeZoneInformation.ToUniversalTime(localZone, DateTime.Now);
                 DateTime eastern = TimeZoneInformation.ToLocalTime(utc, "Eastern Standard Time");
                 return eastern;
             }
@@ -312,7 +312,6 @@ namespace RalvaLiaPro
 
         private void SubmitSelectedAlerts(bool placeOrders)
         {
-            SettingsManager settings = MainModule.Instance.Settings;
             List<Alert> alertsToSubmit = new List<Alert>();
             alertsToSubmit.Clear();
 
@@ -414,8 +413,8 @@ namespace RalvaLiaPro
                 return;
             }
             ListViewGroup group = lvSignals.SelectedItems[0].Group;
-            TradingSystems tag = (TradingSystems)group.Tag;
-            string strongName = tag.StrongName;
+            TradingSystems system = (TradingSystems)group.Tag;
+            string strongName = system.StrongName;
             SettingsManager settings = MainModule.Instance.Settings;
             StrategyAccountForm accountForm = new StrategyAccountForm();
             string account = settings.Get(strongName, "");
@@ -431,7 +430,7 @@ namespace RalvaLiaPro
                 }
             }
             accountForm.AccountNumber = account;
-            accountForm.SetStrategyName("\"" + tag.Name.Trim() + "\"");
+            accountForm.SetStrategyName("\"" + system.Name.Trim() + "\"");
             using (accountForm)
             {
                 if (accountForm.ShowDialog() != DialogResult.OK)
@@ -462,8 +461,8 @@ namespace RalvaLiaPro
             {
                 SettingsManager setting = MainModule.Instance.Settings;
                 ListViewGroup group = listViewItem.Group;
-                WealthSignalsWebService.TradingSystems app = (WealthSignalsWebService.TradingSystems)group.Tag;
-                string strongName = app.StrongName;
+                WealthSignalsWebService.TradingSystems system = (WealthSignalsWebService.TradingSystems)group.Tag;
+                string strongName = system.StrongName;
                 string account = setting.Get(strongName, MainModule.Instance.DefaultAccountNumber);
                 if (account != MainModule.Instance.DefaultAccountNumber)
                 {
@@ -498,7 +497,7 @@ namespace RalvaLiaPro
         {
             string account = null;
             IList<string> uiTradeTypes = null;
-            MainForm myMainForm1 = (MainForm)MdiParent;
+            MainForm mainForm = (MainForm)MdiParent;
             if (!MainModule.Instance.IsAuthenticated)
             {
                 if (!MainModule.Instance.Authenticate())
@@ -508,18 +507,17 @@ namespace RalvaLiaPro
                 PopulateAccountTradeTypes();
             }
             bool alertAdded = false;
-            SettingsManager settings = MainModule.Instance.Settings;
             foreach (ListViewItem listViewItem in lvSignals.SelectedItems)
             {
-                Alert tag = (Alert)listViewItem.Tag;
-                if (tag == null)
+                Alert alert = (Alert)listViewItem.Tag;
+                if (alert == null)
                 {
                     continue;
                 }
                 string itemAccount = GetAccountForItem(listViewItem);
                 if (itemAccount != "")
                 {
-                    tag.Account = itemAccount;
+                    alert.Account = itemAccount;
                 }
 
                 Account acct = MainModule.Instance.TradeManager.FindAccount(itemAccount);
@@ -551,13 +549,13 @@ namespace RalvaLiaPro
                         }
                     }
                 }
-                tag.AccountTradeType = tradeType;
+                alert.AccountTradeType = tradeType;
 
-                QuotesForm quoteForm = myMainForm1.GetQuoteForm(acct == null ? DefaultAutoTradingMode : acct.AutoTradingMode);
+                QuotesForm quoteForm = mainForm.GetQuoteForm(acct == null ? DefaultAutoTradingMode : acct.AutoTradingMode);
 
                 quoteForm.BringToFront();
                 quoteForm.WindowState = FormWindowState.Normal;
-                quoteForm.AddAlert(tag);
+                quoteForm.AddAlert(alert);
                 alertAdded = true;
             }
 

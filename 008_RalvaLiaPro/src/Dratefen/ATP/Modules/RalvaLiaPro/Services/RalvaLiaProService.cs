@@ -98,10 +98,10 @@ namespace Dratefen.ATP.Modules.RalvaLiaPro.Services
                 // This branch is also reached when detection succeeded but the file has since been
                 // removed, so the flag is cleared to match.
                 Model.IsInstalled = false;
-                var Context = new Context();
-                // Link to WeathLabPro Install URL
-                Context.Url = _userConfigModel.RalvaLiaProInfoUrl;
-                ViewLocator.AddViewEx( BrowserView, Context, false, null );
+                var context = new Context();
+                // Link to the RalvaLia Pro install page
+                context.Url = _userConfigModel.RalvaLiaProInfoUrl;
+                ViewLocator.AddViewEx( BrowserView, context, false, null );
                 logger.Error( MethodBase.GetCurrentMethod(), "File not found: " + Model.WLPExecutablePath );
             }
             return true;

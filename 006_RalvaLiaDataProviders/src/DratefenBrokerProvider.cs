@@ -130,7 +130,7 @@ namespace RalvaLia.DataProviders
                 _paperProvider.CancelOrder(order);
                 return;
             }
-            new OLTXCancelRequest(order).RunAsynchronously(recieveCancelResponse);          
+            new OLTXCancelRequest(order).RunAsynchronously(receiveCancelResponse);          
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace RalvaLia.DataProviders
         /// </summary>
         /// <param name="request"></param>
         /// <param name="success"></param>
-        private void recieveCancelResponse(OLTXRequest request, bool success)
+        private void receiveCancelResponse(OLTXRequest request, bool success)
         {
             OLTXCancelRequest req = (OLTXCancelRequest)request;
             CancelResponse cancelResponse = req.CancelResponse;
@@ -190,14 +190,14 @@ namespace RalvaLia.DataProviders
                 return;
             }
 
-            new OLTXReplaceVerifyRequest(order, newOrder). RunAsynchronously(recieveCancelReplaceResponse);            
+            new OLTXReplaceVerifyRequest(order, newOrder). RunAsynchronously(receiveCancelReplaceResponse);            
         }
 
         /// <summary>
         /// Response from CancelReplace request.
         /// </summary>
         /// <param name="request">OLTX request object</param>
-        private void recieveCancelReplaceResponse(OLTXRequest request, bool success)
+        private void receiveCancelReplaceResponse(OLTXRequest request, bool success)
         {
             // A failed verify marks the replacement order (Order2) cancelled here; a failed confirm
             // does so below. The original order keeps its current status.
@@ -381,7 +381,7 @@ namespace RalvaLia.DataProviders
                 if (!AuthProvider.LoggedIn)
                     throw new Exception("Not Logged in");
 
-                new OLTXSimpleTradeRequest(new TradeRequest(order)).RunAsynchronously(recieveTradeResponse);
+                new OLTXSimpleTradeRequest(new TradeRequest(order)).RunAsynchronously(receiveTradeResponse);
 
             }
             catch (Exception e)
@@ -395,7 +395,7 @@ namespace RalvaLia.DataProviders
         /// This function receives the trade response.
         /// </summary>
         /// <param name="request">Request object</param>
-        private void recieveTradeResponse(OLTXRequest request, bool success)    
+        private void receiveTradeResponse(OLTXRequest request, bool success)    
         {
             OLTXSimpleTradeRequest orq = (OLTXSimpleTradeRequest)request;
             Order order = orq.Order;
@@ -483,7 +483,7 @@ namespace RalvaLia.DataProviders
             foreach (Order order in orders)
             {
                 if ((order.Account != null) && (!order.Account.StartsWith("Paper")) && (order.RequestStatus))
-                    new OLTXOrderDetailRequest(order).RunAsynchronously(recieveOrderStatusResponse);
+                    new OLTXOrderDetailRequest(order).RunAsynchronously(receiveOrderStatusResponse);
             }
         }
 
@@ -492,7 +492,7 @@ namespace RalvaLia.DataProviders
         /// </summary>
         /// <param name="request"></param>
         /// <param name="success"></param>
-        private void recieveOrderStatusResponse(OLTXRequest request, bool success)
+        private void receiveOrderStatusResponse(OLTXRequest request, bool success)
         {
             OLTXOrderDetailRequest req = (OLTXOrderDetailRequest)request;
             Order order = req.Order;
@@ -636,10 +636,10 @@ namespace RalvaLia.DataProviders
         {
             order1.BrokerTag = "ConditionalOrderType:O";
             order2.BrokerTag = "ConditionalOrderType:O";
-            new OLTXConditionalVerifyRequest(order1, order2).RunAsynchronously(recieveConditionalResponse);
+            new OLTXConditionalVerifyRequest(order1, order2).RunAsynchronously(receiveConditionalResponse);
         }
 
-        private void recieveConditionalResponse(OLTXRequest request, bool success)
+        private void receiveConditionalResponse(OLTXRequest request, bool success)
         {
             // A failed verify cancels both legs together, so the host is never left with half a
             // bracket.

@@ -363,7 +363,7 @@ namespace RalvaLia.Tests
 			Account margin = Broker().Accounts.First(a => a.HasMarginAgreement);
 			Order old = Make(margin, TradeType.Buy, OrderType.Limit, 1, 1, "KO"), replacement = Make(margin, TradeType.Buy, OrderType.Limit, 1, 2, "KO");
 			Place(old);
-			var handler = typeof(DratefenBrokerProvider).GetMethod("recieveCancelReplaceResponse", BindingFlags.NonPublic | BindingFlags.Instance);
+			var handler = typeof(DratefenBrokerProvider).GetMethod("receiveCancelReplaceResponse", BindingFlags.NonPublic | BindingFlags.Instance);
 			new OLTXReplaceConfirmRequest(old, replacement).RunAsynchronously((OLTXRequest.OLTXRequestCallback)Delegate.CreateDelegate(typeof(OLTXRequest.OLTXRequestCallback), Broker(), handler));
 			Assert.EndsWith(" of order " + old.OrderID + " was not verified", Service.Host.Update(replacement.OrderID + " Cancelled"));
 		}

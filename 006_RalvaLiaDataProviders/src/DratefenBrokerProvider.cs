@@ -125,7 +125,7 @@ namespace RalvaLia.DataProviders
         /// <param name="order">Order to cancel.</param>
         public override void CancelOrder(Order order)
         {
-            if (((Alert)order).Account.StartsWith("Paper"))
+            if (order.Account.StartsWith("Paper"))
             {
                 _paperProvider.CancelOrder(order);
                 return;
@@ -184,7 +184,7 @@ namespace RalvaLia.DataProviders
         /// <param name="newOrder">New order that replaces it.</param>
         public override void CancelReplace(Order order, Order newOrder)
         {
-            if (((Alert)order).Account.StartsWith("Paper"))
+            if (order.Account.StartsWith("Paper"))
             {
                 _paperProvider.CancelReplace(order, newOrder);
                 return;
@@ -233,15 +233,15 @@ namespace RalvaLia.DataProviders
         /// </summary> 
         public override bool AllowCancelReplace(Order order, string bracketConditional)
         {
-            if (((Alert)order).Account.StartsWith("Paper"))
+            if (order.Account.StartsWith("Paper"))
                 return false;
 
             // Only Auto-route orders can be modified, and paper orders never can.
-            Boolean rtVal = (((Alert)order).Route == RouteOptions.Auto.ToString());
+            Boolean rtVal = (order.Route == RouteOptions.Auto.ToString());
 
             // Conditional orders may only be modified when the TIF matches
             if ((bracketConditional != null) && (order.BrokerTag != null) && ((string)(order.BrokerTag)).Contains("ConditionalOrderType"))
-                rtVal = (bracketConditional == ((Alert)order).TIF);
+                rtVal = (bracketConditional == order.TIF);
 
             return rtVal;
         }
@@ -317,7 +317,7 @@ namespace RalvaLia.DataProviders
             foreach (Order order in orders)
             {
                 // Split off paper orders
-                if (((Alert)order).Account.StartsWith("Paper"))
+                if (order.Account.StartsWith("Paper"))
                     paperOrders.Add(order);
                 else
                     realOrders.Add(order);
@@ -357,7 +357,7 @@ namespace RalvaLia.DataProviders
                 // Loop through all orders and send them on to the broker API one at a time.
                 foreach (Order order in realOrders)
                 {
-                    if (IsAccountNumberValid(((Alert)order).Account))
+                    if (IsAccountNumberValid(order.Account))
                     {
                         PlaceOrderWithDratefen(order);
                         continue;
@@ -680,9 +680,9 @@ namespace RalvaLia.DataProviders
             {
                 if (ol.Count < 20)
                 {
-                    if (((Alert)ol[0]).Account == ((Alert)PassedOrder).Account &&
-                       ((Alert)ol[0]).Route == ((Alert)PassedOrder).Route &&
-                       Alert.AccountTradeTypeMatch(((Alert)ol[0]).AccountTradeType, ((Alert)PassedOrder).AccountTradeType))
+                    if (ol[0].Account == PassedOrder.Account &&
+                       ol[0].Route == PassedOrder.Route &&
+                       Alert.AccountTradeTypeMatch(ol[0].AccountTradeType, PassedOrder.AccountTradeType))
                     {
                         AMatch = true;
                     }
@@ -707,24 +707,24 @@ namespace RalvaLia.DataProviders
         private bool IsBracketOrder(IList<Order> orders)
         {
             if (orders.Count == 2 && 
-                ((Alert)orders[0]).Symbol == ((Alert)orders[1]).Symbol &&
-                ((Alert)orders[0]).Account == ((Alert)orders[1]).Account &&
-                Alert.AccountTradeTypeMatch(((Alert)orders[0]).AccountTradeType,((Alert)orders[1]).AccountTradeType) &&
-                ((Alert)orders[0]).Shares == ((Alert)orders[1]).Shares)
+                orders[0].Symbol == orders[1].Symbol &&
+                orders[0].Account == orders[1].Account &&
+                Alert.AccountTradeTypeMatch(orders[0].AccountTradeType,orders[1].AccountTradeType) &&
+                orders[0].Shares == orders[1].Shares)
             {
                 // Both legs need the same action and the same share count, and one must be Stop
                 // while the other is Limit; Short is not accepted as a bracket action.
-                if (((Alert)orders[0]).AlertType == ((Alert)orders[1]).AlertType)
+                if (orders[0].AlertType == orders[1].AlertType)
                 {
                     // A bracket is one Stop and one Limit order, in either sequence.
-                    if ((((Alert)orders[0]).AlertType == TradeType.Buy) ||
-                        (((Alert)orders[0]).AlertType == TradeType.Sell) ||
-                        (((Alert)orders[0]).AlertType == TradeType.Cover))
+                    if ((orders[0].AlertType == TradeType.Buy) ||
+                        (orders[0].AlertType == TradeType.Sell) ||
+                        (orders[0].AlertType == TradeType.Cover))
                     {
-                        if (((((Alert)orders[0]).OrderType == OrderType.Stop) &&
-                            (((Alert)orders[1]).OrderType == OrderType.Limit)) ||
-                            ((((Alert)orders[0]).OrderType == OrderType.Limit) &&
-                            (((Alert)orders[1]).OrderType == OrderType.Stop)))
+                        if (((orders[0].OrderType == OrderType.Stop) &&
+                            (orders[1].OrderType == OrderType.Limit)) ||
+                            ((orders[0].OrderType == OrderType.Limit) &&
+                            (orders[1].OrderType == OrderType.Stop)))
                             return true;
                     }
                 }
@@ -773,29 +773,29 @@ namespace RalvaLia.DataProviders
                 try
                 {
                     // Any extended type other than the trailing ones is rounded by its base order type.
-                    if ((((Alert)orders[i]).ExtendedOrderType == TrailingStopDollar) || (((Alert)orders[i]).ExtendedOrderType == TrailingStopPercent))
+                    if ((orders[i].ExtendedOrderType == TrailingStopDollar) || (orders[i].ExtendedOrderType == TrailingStopPercent))
                     {
-                        if (((Alert)orders[i]).ExtendedOrderType == TrailingStopDollar)
+                        if (orders[i].ExtendedOrderType == TrailingStopDollar)
                         {
-                            ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.TrailStopLossDollar);
+                            orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.TrailStopLossDollar);
                         }
-                        else if (((Alert)orders[i]).ExtendedOrderType == TrailingStopPercent)
+                        else if (orders[i].ExtendedOrderType == TrailingStopPercent)
                         {
-                            ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.TrailStopLossPercent);
+                            orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.TrailStopLossPercent);
                         }
                     }
                     else
                     {
-                        switch (((Alert)orders[i]).OrderType)
+                        switch (orders[i].OrderType)
                         {
 
-                            case OrderType.Market: ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.Market);
+                            case OrderType.Market: orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.Market);
                                 break;
 
-                            case OrderType.Limit: ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.Limit);
+                            case OrderType.Limit: orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.Limit);
                                 break;
 
-                            case OrderType.Stop: ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.Stop);
+                            case OrderType.Stop: orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.Stop);
                                 break;
                         }
                     }

@@ -54,8 +54,7 @@ namespace RalvaLia.DataProviders
             get
             {
                 //Return just one.
-                List<String> rtVal = new List<string> { RouteOptions.Auto.ToString() };
-                return rtVal;
+                return new List<string> { RouteOptions.Auto.ToString() };
             }
         }
 
@@ -205,17 +204,17 @@ namespace RalvaLia.DataProviders
             {
                 if (request is OLTXReplaceVerifyRequest)
                 {
-                    OLTXReplaceVerifyRequest rqtConv = (OLTXReplaceVerifyRequest)request;
-                    BrokerHost.OrderStatusUpdate(rqtConv.Order2.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
+                    OLTXReplaceVerifyRequest verifyRequest = (OLTXReplaceVerifyRequest)request;
+                    BrokerHost.OrderStatusUpdate(verifyRequest.Order2.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
                 }
                 return;
             }
 
             // From here the callback carries the confirm request, not the verify request that was
             // started: the verify step hands off to a confirm before this handler runs.
-            OLTXReplaceConfirmRequest orid = (OLTXReplaceConfirmRequest)request;
-            String originalID = orid.Order.OrderID;
-            String replaceID = orid.NewOrder.OrderID;
+            OLTXReplaceConfirmRequest confirmRequest = (OLTXReplaceConfirmRequest)request;
+            String originalID = confirmRequest.Order.OrderID;
+            String replaceID = confirmRequest.NewOrder.OrderID;
             if (request.Exception != null)
             {
                 BrokerHost.OrderStatusUpdate(replaceID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
@@ -397,10 +396,10 @@ namespace RalvaLia.DataProviders
         /// <param name="request">Request object</param>
         private void receiveTradeResponse(OLTXRequest request, bool success)    
         {
-            OLTXSimpleTradeRequest orq = (OLTXSimpleTradeRequest)request;
-            Order order = orq.Order;
-            TradeResponse tr = success ? ((OLTXSimpleTradeRequest)request).TradeResponse : null;
-            ProcessTradeResponse(orq, order, tr);
+            OLTXSimpleTradeRequest tradeRequest = (OLTXSimpleTradeRequest)request;
+            Order order = tradeRequest.Order;
+            TradeResponse tr = success ? tradeRequest.TradeResponse : null;
+            ProcessTradeResponse(tradeRequest, order, tr);
         }
    
         private void ProcessTradeResponse(OLTXRequest request, Order order, TradeResponse rsp)
@@ -461,8 +460,7 @@ namespace RalvaLia.DataProviders
         /// <param name="account">The account we want balances for.</param>
         public override void RequestBalanceUpdate(Account account)
         {
-            OLTXBalancesRequest req = new OLTXBalancesRequest(account);
-            req.RunSynchronously();
+            new OLTXBalancesRequest(account).RunSynchronously();
         }
 
         /// <summary>
@@ -647,18 +645,18 @@ namespace RalvaLia.DataProviders
             {
                 if (request is OLTXConditionalVerifyRequest)
                 {
-                    OLTXConditionalVerifyRequest ocvr = (OLTXConditionalVerifyRequest)request;
-                    BrokerHost.OrderStatusUpdate(ocvr.Order1.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
-                    BrokerHost.OrderStatusUpdate(ocvr.Order2.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
+                    OLTXConditionalVerifyRequest verifyRequest = (OLTXConditionalVerifyRequest)request;
+                    BrokerHost.OrderStatusUpdate(verifyRequest.Order1.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
+                    BrokerHost.OrderStatusUpdate(verifyRequest.Order2.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
                 }
                 return;
             }
 
-            OLTXConditionalConfirmRequest cvr = (OLTXConditionalConfirmRequest)request;
-            Order order1 = cvr.Order1;
-            Order order2 = cvr.Order2;
-            TradeResponse tr1 = cvr.TradeResponse1;
-            TradeResponse tr2 = cvr.TradeResponse2;
+            OLTXConditionalConfirmRequest confirmRequest = (OLTXConditionalConfirmRequest)request;
+            Order order1 = confirmRequest.Order1;
+            Order order2 = confirmRequest.Order2;
+            TradeResponse tr1 = confirmRequest.TradeResponse1;
+            TradeResponse tr2 = confirmRequest.TradeResponse2;
             // Each leg is processed on its own, so one leg can end up Cancelled while the other is
             // Submitted.
             ProcessTradeResponse(request, order1, tr1);

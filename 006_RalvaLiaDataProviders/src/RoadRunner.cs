@@ -185,8 +185,7 @@ namespace RalvaLia.DataProviders
         {
             get
             {
-                var url = _baseURL;
-                return DratefenAuthenticationProvider.Instance.TransformUrl(url);
+                return DratefenAuthenticationProvider.Instance.TransformUrl(_baseURL);
             }
             set {
                 _baseURL = value;
@@ -278,11 +277,11 @@ namespace RalvaLia.DataProviders
 
         public List<RalvaLia.Bars> RequestHistoricalDataMulti(List<string> symbols)
         {
-            string[] numbers = new string[symbols.Count];
+            string[] symbolArray = new string[symbols.Count];
             for (int i = 0; i < symbols.Count; i++)
-                numbers[i] = symbols[i];
+                symbolArray[i] = symbols[i];
 
-            return RequestHistoricalDataMulti(numbers);
+            return RequestHistoricalDataMulti(symbolArray);
         }
 
         public List<RalvaLia.Bars> RequestHistoricalDataMulti(params string[] symbols)
@@ -420,8 +419,7 @@ namespace RalvaLia.DataProviders
                     rrHttpWebRequest.UserAgent = userAgent;
                 }
                 rrHttpWebRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-                var req = rrHttpWebRequest;
-                resp = (HttpWebResponse)req.GetResponse();
+                resp = (HttpWebResponse)rrHttpWebRequest.GetResponse();
             }
             catch (WebException e)
             {
@@ -524,7 +522,7 @@ namespace RalvaLia.DataProviders
                                             // An error for one symbol counts toward its
                                             // quarantine. The break leaves the remaining child
                                             // nodes of this Symbol element unread.
-                                            QuaratineSymbol(symbol);
+                                            QuarantineSymbol(symbol);
                                             break;
                                         }
                                         else
@@ -590,19 +588,19 @@ namespace RalvaLia.DataProviders
                             int volIdx = 0;
                             int tstampIdx = 0;
 
-                            string s1 = "";
+                            string token = "";
 
                             while (tstampIdx >= 0)
                             {
-                                s1 = GetNextToken(timestamps, ref tstampIdx);
-                                if (s1 == "")
+                                token = GetNextToken(timestamps, ref tstampIdx);
+                                if (token == "")
                                     break;
 
                                 // Each timestamp is seconds since 1970-01-01 UTC, shown as Eastern
                                 // time. The loop walks all series in step: the Nth timestamp goes
                                 // with the Nth token of close, open, high, low and volume, so
                                 // every series must list its values in the same order.
-                                DateTime barDate = UnixTimeToDateTime(int.Parse(s1));
+                                DateTime barDate = UnixTimeToDateTime(int.Parse(token));
                                 if (this.Scale == BarScale.Minute)
                                 {
                                     // Minute bars are shifted forward by one bar interval, so each
@@ -621,11 +619,11 @@ namespace RalvaLia.DataProviders
                                     _hrs.GetMarketHoursForDate(Today, ref MarketOpen, ref MarketClose);
                                 }
 
-                                s1 = GetNextToken(close_s, ref closeIdx);
-                                if (s1 == "")
+                                token = GetNextToken(close_s, ref closeIdx);
+                                if (token == "")
                                     break;
 
-                                double priceClose = double.Parse(s1, CULTURE);
+                                double priceClose = double.Parse(token, CULTURE);
 
                                 double priceOpen;
                                 // If the reply has no OPEN, HIGH or LOW series, the close is used
@@ -635,10 +633,10 @@ namespace RalvaLia.DataProviders
                                     priceOpen = priceClose;
                                 else
                                 {
-                                    s1 = GetNextToken(open_s, ref openIdx);
-                                    if (s1 == "")
+                                    token = GetNextToken(open_s, ref openIdx);
+                                    if (token == "")
                                         break;
-                                    priceOpen = double.Parse(s1, CULTURE);
+                                    priceOpen = double.Parse(token, CULTURE);
                                 }
 
                                 double priceHigh;
@@ -646,10 +644,10 @@ namespace RalvaLia.DataProviders
                                     priceHigh = priceClose;
                                 else
                                 {
-                                    s1 = GetNextToken(high_s, ref highIdx);
-                                    if (s1 == "")
+                                    token = GetNextToken(high_s, ref highIdx);
+                                    if (token == "")
                                         break;
-                                    priceHigh = double.Parse(s1, CULTURE);
+                                    priceHigh = double.Parse(token, CULTURE);
                                 }
 
                                 double priceLow;
@@ -657,10 +655,10 @@ namespace RalvaLia.DataProviders
                                     priceLow = priceClose;
                                 else
                                 {
-                                    s1 = GetNextToken(low_s, ref lowIdx);
-                                    if (s1 == "")
+                                    token = GetNextToken(low_s, ref lowIdx);
+                                    if (token == "")
                                         break;
-                                    priceLow = double.Parse(s1, CULTURE);
+                                    priceLow = double.Parse(token, CULTURE);
                                 }
 
                                 double vol;
@@ -668,10 +666,10 @@ namespace RalvaLia.DataProviders
                                     vol = 0;
                                 else
                                 {
-                                    s1 = GetNextToken(volume_s, ref volIdx);
-                                    if (s1 == "")
+                                    token = GetNextToken(volume_s, ref volIdx);
+                                    if (token == "")
                                         break;
-                                    vol = double.Parse(s1, CULTURE);
+                                    vol = double.Parse(token, CULTURE);
                                 }
 
                                 // With regular hours only, a minute bar is kept when its end time
@@ -879,7 +877,7 @@ namespace RalvaLia.DataProviders
 
         // Ticker quarantine is a list of tickers known (or believed) to be non-data, but not
         // in the RR masterlist and not a symbol that RalvaLia maintains.
-        private static void QuaratineSymbol(string symbol)
+        private static void QuarantineSymbol(string symbol)
         {
             if (!SymbolManagement.QuarantineEnabled)
                 return;
@@ -893,14 +891,14 @@ namespace RalvaLia.DataProviders
             }
             else
             {
-                int x = SymbolManagement.ErrorCountList.Get(symbol, 1) + 1;
-                if (x >= SymbolManagement.ErrorThreshold)
+                int errorCount = SymbolManagement.ErrorCountList.Get(symbol, 1) + 1;
+                if (errorCount >= SymbolManagement.ErrorThreshold)
                 {
                     SymbolManagement.QuarantineList.Set(symbol, "");
                     SymbolManagement.ErrorCountList.Settings.Remove(symbol);
                 }
                 else
-                    SymbolManagement.ErrorCountList.Set(symbol, x);
+                    SymbolManagement.ErrorCountList.Set(symbol, errorCount);
 
             }
 
@@ -1091,7 +1089,7 @@ namespace RalvaLia.DataProviders
             if (idx == -1)
                 return "";
 
-            int ret = idx;
+            int start = idx;
             // Stops one short of the end so that s[idx] is never read past the last character. A
             // trailing token with no space after it falls through to the final Substring.
             while (idx < s.Length - 1)
@@ -1100,12 +1098,12 @@ namespace RalvaLia.DataProviders
                 if (s[idx] == ' ')
                 {
                     idx++;
-                    return s.Substring(ret, idx - ret - 1);
+                    return s.Substring(start, idx - start - 1);
                 }
             }
 
             idx = -1;
-            return s.Substring(ret, s.Length - ret);
+            return s.Substring(start, s.Length - start);
         }
 
         /// <summary>

@@ -145,7 +145,7 @@ namespace RalvaLia.Tests
 	{
 		static void CountError(string symbol)
 		{
-			typeof(RoadRunner).GetMethod("QuaratineSymbol", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { symbol });
+			typeof(RoadRunner).GetMethod("QuarantineSymbol", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { symbol });
 		}
 
 		[Fact]

@@ -25,7 +25,7 @@ namespace RalvaLia.DataProviders
         public const string                          ENVIRONMENT_PROD = "PROD";
         public const string                          ENVIRONMENT_QA1 = "QA1";
         public const string                          ENVIRONMENT_XQ1 = "XQ1";
-        private DratefenMetricsTracker               _fmt;
+        private DratefenMetricsTracker               _metricsTracker;
         private bool                                 _loggingIn;
 		private ExtensionManager                     _extensionManager;
 		private Timer										_timerPing;
@@ -436,10 +436,10 @@ namespace RalvaLia.DataProviders
         {
             get
             {
-                if (_fmt == null)
-                    _fmt = new DratefenMetricsTracker();
+                if (_metricsTracker == null)
+                    _metricsTracker = new DratefenMetricsTracker();
 
-                return _fmt;
+                return _metricsTracker;
             }
         }
         private void ExtensionManagerOnClick(object sender, EventArgs e)
@@ -465,13 +465,13 @@ namespace RalvaLia.DataProviders
                 // Cookies for the OLTX host are read from the WinINet store, including HttpOnly
                 // ones, because the login form holds only cookies for the login host. A store with
                 // none for that host leaves only the form's cookies.
-                CookieCollection p = GetUriCookieContainer(new Uri(OltxUrl))?.GetCookies(new Uri(OltxUrl)) ?? new CookieCollection();
+                CookieCollection oltxCookies = GetUriCookieContainer(new Uri(OltxUrl))?.GetCookies(new Uri(OltxUrl)) ?? new CookieCollection();
 
                 // Filled aside and put in place whole, so a request never reads a half-built set.
                 CookieContainer container = new CookieContainer();
                 List<Cookie> newCookies = new List<Cookie>();
                 // these cookies are associated with the OLTX URL not the login URL and we need to copy them to the login cookies
-                foreach (Cookie cookie in p)
+                foreach (Cookie cookie in oltxCookies)
                 {
                     if (INCLUDE.Contains(cookie.Name))
                     {
@@ -540,10 +540,10 @@ namespace RalvaLia.DataProviders
                         if (oldCookie.Name == newCookie.Name)
                         {
                             match = true;
-                            var n = new Cookie(newCookie.Name, newCookie.Value);
-                            n.Domain = domainname;
-                            n.Expires = DateTime.Now.AddDays(7);
-                            newCookies.Add(n);
+                            var refreshedCookie = new Cookie(newCookie.Name, newCookie.Value);
+                            refreshedCookie.Domain = domainname;
+                            refreshedCookie.Expires = DateTime.Now.AddDays(7);
+                            newCookies.Add(refreshedCookie);
                             break;
                         }
                     }

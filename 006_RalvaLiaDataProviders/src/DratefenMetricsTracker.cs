@@ -58,13 +58,13 @@ namespace RalvaLia.DataProviders
 
                 try
                 {
-                    foreach (Cookie ckie in DratefenAuthenticationProvider.Instance.LoginCookies)
+                    foreach (Cookie loginCookie in DratefenAuthenticationProvider.Instance.LoginCookies)
                     {
                         //only cookies that pertain to MID are required.
 
-                        if (COOKIE_INCLUDES.Contains(ckie.Name))
+                        if (COOKIE_INCLUDES.Contains(loginCookie.Name))
                         {
-                            Cookie c = new Cookie(ckie.Name, ckie.Value, "/", _midCookieDomain);
+                            Cookie c = new Cookie(loginCookie.Name, loginCookie.Value, "/", _midCookieDomain);
                             // Cookies are copied onto the member-ID domain with a fresh ten-hour
                             // expiry, whatever their original expiry.
                             c.Expires = DateTime.Now.AddHours(10);
@@ -99,8 +99,8 @@ namespace RalvaLia.DataProviders
                     DirectoryEntry dirEntry = new DirectoryEntry(String.Format("WinNT://{0},Computer", Environment.MachineName));
                     // Takes the SID of the first local account and keeps its account-domain part,
                     // so the value identifies the machine and not the user.
-                    var propertyValueCollection = dirEntry.Children.Cast<DirectoryEntry>().First().InvokeGet("objectSID");
-                    var securityId = new SecurityIdentifier((byte[])propertyValueCollection, 0);
+                    var sidBytes = dirEntry.Children.Cast<DirectoryEntry>().First().InvokeGet("objectSID");
+                    var securityId = new SecurityIdentifier((byte[])sidBytes, 0);
                     string domain = securityId.AccountDomainSid.Value;
 
                     // Cached only on success, so a failed lookup is retried on the next call.
@@ -146,8 +146,7 @@ namespace RalvaLia.DataProviders
         {
             try
             {
-                var ver = Assembly.GetEntryAssembly().GetName().Version.ToString();
-                return ver;
+                return Assembly.GetEntryAssembly().GetName().Version.ToString();
             }
             catch (Exception e)
             {

@@ -187,16 +187,16 @@ namespace RalvaLia.DataProviders
     /// <summary>
     /// Gets the account type option for the WL order
     /// </summary>
-    /// <param name="ordr"></param>
+    /// <param name="order"></param>
     /// <returns></returns>
-    AcctTypeOptions GetAccountTypeOption( Order ordr )
+    AcctTypeOptions GetAccountTypeOption( Order order )
     {
-      string accountNumber = ordr.Account;
+      string accountNumber = order.Account;
       AcctTypeOptions accountType;
 
       // This follows the same rules as the account-type extension method; cover-short and short
       // orders are not given a separate type here.
-      if( string.IsNullOrEmpty( ordr.AccountTradeType ) )
+      if( string.IsNullOrEmpty( order.AccountTradeType ) )
       {
         accountType = AcctTypeOptions.Cash;
 
@@ -213,7 +213,7 @@ namespace RalvaLia.DataProviders
       else
       {
         // Any non-empty value other than exactly "Cash" is treated as margin.
-        if( ordr.AccountTradeType.Equals( "Cash" ) )
+        if( order.AccountTradeType.Equals( "Cash" ) )
           accountType = AcctTypeOptions.Cash;
         else
           accountType = AcctTypeOptions.Margin;

@@ -139,11 +139,11 @@ namespace RalvaLia.DataProviders
 							}
 							pos.CUSIP = GetNodeValue(p,"financialInstrument/CUSIP");
 							pos.Symbol = GetNodeValue(p,"financialInstrument/symbol");
-							string c = GetNodeValue(p, "positionCostBasis");
+							string costText = GetNodeValue(p, "positionCostBasis");
 							double cost = 0.0;
 							try
 							{
-								cost = Double.Parse(c, System.Globalization.CultureInfo.InvariantCulture);
+								cost = Double.Parse(costText, System.Globalization.CultureInfo.InvariantCulture);
 							}
 							catch
 							{

@@ -107,8 +107,8 @@ namespace RalvaLia.DataProviders
         if( TimeStampString == null || TimeStampString.Trim() == "" )
           return DateTime.Now;
 
-        var datePart = TimeStampString.Split( ' ' );
-        var dateParts = datePart[ 0 ].Split( '-' ); //YYYY-MM-DD
+        var dateAndTime = TimeStampString.Split( ' ' );
+        var dateParts = dateAndTime[ 0 ].Split( '-' ); //YYYY-MM-DD
 
         // The year, month and day from the string are replaced with today's local date, so only
         // the time of day is taken from the reply; e.g. "2020-01-05 14:30:00" read today gives
@@ -119,7 +119,7 @@ namespace RalvaLia.DataProviders
 
         // A string without a space, or a time without three colon-separated parts, throws here or
         // in the constructor below.
-        var timeParts = datePart[ 1 ].Split( ':' ); //HH:MM:SS
+        var timeParts = dateAndTime[ 1 ].Split( ':' ); //HH:MM:SS
 
         return new DateTime(
             Convert.ToInt32(dateParts[0]),

@@ -1047,21 +1047,21 @@ namespace RalvaLia.DataProviders
         }
 
         /// <summary>
-        /// Always sets rstr. A missing node gives "" and still returns true. Only an XPath
+        /// Always sets text. A missing node gives "" and still returns true. Only an XPath
         /// exception returns false.
         /// </summary>
-        protected bool TryParseSingleNode(XmlNode theNode, out string rstr, string xpath)
+        protected bool TryParseSingleNode(XmlNode theNode, out string text, string xpath)
         {
             try
             {
                 var xn = theNode.SelectSingleNode(xpath);
-                rstr = xn != null ? xn.InnerText : "";
+                text = xn != null ? xn.InnerText : "";
                 return true;
             }
             catch (Exception e)
             {
                 log.Error($"Exception parsing XML Response: {xpath}", e);
-                rstr = "";
+                text = "";
                 return false;
             }
         }

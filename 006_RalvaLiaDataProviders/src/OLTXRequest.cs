@@ -378,8 +378,7 @@ namespace RalvaLia.DataProviders
 			}
 
 			//OLTX Response: remove namespaces and namespace identifiers, ugh.
-			var resp = ResponseXml;
-			string cleanUpResp = resp.InnerXml;
+			string cleanUpResp = ResponseXml.InnerXml;
 			// Strips xmlns and xsi attributes so the unprefixed XPath paths used by the subclasses
 			// match.
 			string pattern = @"xmlns(:\w+)?=""([^""]+)""|xsi(:\w+)?=""([^""]+)""";
@@ -394,7 +393,7 @@ namespace RalvaLia.DataProviders
 
 			// Reparsing after the string edits means a reply using prefixes beyond q0 to q9 could
 			// fail here.
-			resp = new XmlDocument();
+			var resp = new XmlDocument();
 			resp.LoadXml( cleanUpResp );
 
 			ResponseXml = resp;

@@ -170,13 +170,13 @@ namespace RalvaLia.DataProviders
     public static OrderTypeOptions GetOrderType( this Order order )
     {
       // ExtendedOrderType will override the OrderType for Dratefen specific orders
-      if( order.ExtendedOrderType == "Trailing Stop $" || order.ExtendedOrderType == "Trailing Stop %" )
+      if( order.ExtendedOrderType == DratefenBrokerProvider.TrailingStopDollar || order.ExtendedOrderType == DratefenBrokerProvider.TrailingStopPercent )
       {
-        if( order.ExtendedOrderType == "Trailing Stop $" )
+        if( order.ExtendedOrderType == DratefenBrokerProvider.TrailingStopDollar )
         { 
           return OrderTypeOptions.TrailStopLossDollar;
         }
-        else if( order.ExtendedOrderType == "Trailing Stop %" )
+        else if( order.ExtendedOrderType == DratefenBrokerProvider.TrailingStopPercent )
         {
           return OrderTypeOptions.TrailStopLossPercent;
         }

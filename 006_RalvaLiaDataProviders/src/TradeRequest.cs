@@ -48,13 +48,13 @@ namespace RalvaLia.DataProviders
       Quantity = ( long )order.Shares;
 
       //Order type using extended order types first and then if not within them we should use the base.
-      if( order.ExtendedOrderType == "Trailing Stop $" || order.ExtendedOrderType == "Trailing Stop %" )
+      if( order.ExtendedOrderType == DratefenBrokerProvider.TrailingStopDollar || order.ExtendedOrderType == DratefenBrokerProvider.TrailingStopPercent )
       {
-        if( order.ExtendedOrderType == "Trailing Stop $" )
+        if( order.ExtendedOrderType == DratefenBrokerProvider.TrailingStopDollar )
         {
           OrderType = OrderTypeOptions.TrailStopLossDollar;
         }
-        else if( order.ExtendedOrderType == "Trailing Stop %" )
+        else if( order.ExtendedOrderType == DratefenBrokerProvider.TrailingStopPercent )
         {
           OrderType = OrderTypeOptions.TrailStopLossPercent;
         }

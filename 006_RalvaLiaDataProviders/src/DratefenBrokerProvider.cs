@@ -54,8 +54,7 @@ namespace RalvaLia.DataProviders
             get
             {
                 //Return just one.
-                List<String> rtVal = new List<string> { RouteOptions.Auto.ToString() };
-                return rtVal;
+                return new List<string> { RouteOptions.Auto.ToString() };
             }
         }
 
@@ -125,12 +124,12 @@ namespace RalvaLia.DataProviders
         /// <param name="order">Order to cancel.</param>
         public override void CancelOrder(Order order)
         {
-            if (((Alert)order).Account.StartsWith("Paper"))
+            if (order.Account.StartsWith("Paper"))
             {
                 _paperProvider.CancelOrder(order);
                 return;
             }
-            new OLTXCancelRequest(order).RunAsynchronously(recieveCancelResponse);          
+            new OLTXCancelRequest(order).RunAsynchronously(receiveCancelResponse);          
         }
 
         /// <summary>
@@ -138,7 +137,7 @@ namespace RalvaLia.DataProviders
         /// </summary>
         /// <param name="request"></param>
         /// <param name="success"></param>
-        private void recieveCancelResponse(OLTXRequest request, bool success)
+        private void receiveCancelResponse(OLTXRequest request, bool success)
         {
             OLTXCancelRequest req = (OLTXCancelRequest)request;
             CancelResponse cancelResponse = req.CancelResponse;
@@ -184,20 +183,20 @@ namespace RalvaLia.DataProviders
         /// <param name="newOrder">New order that replaces it.</param>
         public override void CancelReplace(Order order, Order newOrder)
         {
-            if (((Alert)order).Account.StartsWith("Paper"))
+            if (order.Account.StartsWith("Paper"))
             {
                 _paperProvider.CancelReplace(order, newOrder);
                 return;
             }
 
-            new OLTXReplaceVerifyRequest(order, newOrder). RunAsynchronously(recieveCancelReplaceResponse);            
+            new OLTXReplaceVerifyRequest(order, newOrder). RunAsynchronously(receiveCancelReplaceResponse);            
         }
 
         /// <summary>
         /// Response from CancelReplace request.
         /// </summary>
         /// <param name="request">OLTX request object</param>
-        private void recieveCancelReplaceResponse(OLTXRequest request, bool success)
+        private void receiveCancelReplaceResponse(OLTXRequest request, bool success)
         {
             // A failed verify marks the replacement order (Order2) cancelled here; a failed confirm
             // does so below. The original order keeps its current status.
@@ -205,17 +204,17 @@ namespace RalvaLia.DataProviders
             {
                 if (request is OLTXReplaceVerifyRequest)
                 {
-                    OLTXReplaceVerifyRequest rqtConv = (OLTXReplaceVerifyRequest)request;
-                    BrokerHost.OrderStatusUpdate(rqtConv.Order2.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
+                    OLTXReplaceVerifyRequest verifyRequest = (OLTXReplaceVerifyRequest)request;
+                    BrokerHost.OrderStatusUpdate(verifyRequest.Order2.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
                 }
                 return;
             }
 
             // From here the callback carries the confirm request, not the verify request that was
             // started: the verify step hands off to a confirm before this handler runs.
-            OLTXReplaceConfirmRequest orid = (OLTXReplaceConfirmRequest)request;
-            String originalID = orid.Order.OrderID;
-            String replaceID = orid.NewOrder.OrderID;
+            OLTXReplaceConfirmRequest confirmRequest = (OLTXReplaceConfirmRequest)request;
+            String originalID = confirmRequest.Order.OrderID;
+            String replaceID = confirmRequest.NewOrder.OrderID;
             if (request.Exception != null)
             {
                 BrokerHost.OrderStatusUpdate(replaceID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
@@ -233,15 +232,15 @@ namespace RalvaLia.DataProviders
         /// </summary> 
         public override bool AllowCancelReplace(Order order, string bracketConditional)
         {
-            if (((Alert)order).Account.StartsWith("Paper"))
+            if (order.Account.StartsWith("Paper"))
                 return false;
 
             // Only Auto-route orders can be modified, and paper orders never can.
-            Boolean rtVal = (((Alert)order).Route == RouteOptions.Auto.ToString());
+            Boolean rtVal = (order.Route == RouteOptions.Auto.ToString());
 
             // Conditional orders may only be modified when the TIF matches
             if ((bracketConditional != null) && (order.BrokerTag != null) && ((string)(order.BrokerTag)).Contains("ConditionalOrderType"))
-                rtVal = (bracketConditional == ((Alert)order).TIF);
+                rtVal = (bracketConditional == order.TIF);
 
             return rtVal;
         }
@@ -317,7 +316,7 @@ namespace RalvaLia.DataProviders
             foreach (Order order in orders)
             {
                 // Split off paper orders
-                if (((Alert)order).Account.StartsWith("Paper"))
+                if (order.Account.StartsWith("Paper"))
                     paperOrders.Add(order);
                 else
                     realOrders.Add(order);
@@ -357,7 +356,7 @@ namespace RalvaLia.DataProviders
                 // Loop through all orders and send them on to the broker API one at a time.
                 foreach (Order order in realOrders)
                 {
-                    if (IsAccountNumberValid(((Alert)order).Account))
+                    if (IsAccountNumberValid(order.Account))
                     {
                         PlaceOrderWithDratefen(order);
                         continue;
@@ -381,7 +380,7 @@ namespace RalvaLia.DataProviders
                 if (!AuthProvider.LoggedIn)
                     throw new Exception("Not Logged in");
 
-                new OLTXSimpleTradeRequest(new TradeRequest(order)).RunAsynchronously(recieveTradeResponse);
+                new OLTXSimpleTradeRequest(new TradeRequest(order)).RunAsynchronously(receiveTradeResponse);
 
             }
             catch (Exception e)
@@ -395,12 +394,12 @@ namespace RalvaLia.DataProviders
         /// This function receives the trade response.
         /// </summary>
         /// <param name="request">Request object</param>
-        private void recieveTradeResponse(OLTXRequest request, bool success)    
+        private void receiveTradeResponse(OLTXRequest request, bool success)    
         {
-            OLTXSimpleTradeRequest orq = (OLTXSimpleTradeRequest)request;
-            Order order = orq.Order;
-            TradeResponse tr = success ? ((OLTXSimpleTradeRequest)request).TradeResponse : null;
-            ProcessTradeResponse(orq, order, tr);
+            OLTXSimpleTradeRequest tradeRequest = (OLTXSimpleTradeRequest)request;
+            Order order = tradeRequest.Order;
+            TradeResponse tr = success ? tradeRequest.TradeResponse : null;
+            ProcessTradeResponse(tradeRequest, order, tr);
         }
    
         private void ProcessTradeResponse(OLTXRequest request, Order order, TradeResponse rsp)
@@ -461,8 +460,7 @@ namespace RalvaLia.DataProviders
         /// <param name="account">The account we want balances for.</param>
         public override void RequestBalanceUpdate(Account account)
         {
-            OLTXBalancesRequest req = new OLTXBalancesRequest(account);
-            req.RunSynchronously();
+            new OLTXBalancesRequest(account).RunSynchronously();
         }
 
         /// <summary>
@@ -483,7 +481,7 @@ namespace RalvaLia.DataProviders
             foreach (Order order in orders)
             {
                 if ((order.Account != null) && (!order.Account.StartsWith("Paper")) && (order.RequestStatus))
-                    new OLTXOrderDetailRequest(order).RunAsynchronously(recieveOrderStatusResponse);
+                    new OLTXOrderDetailRequest(order).RunAsynchronously(receiveOrderStatusResponse);
             }
         }
 
@@ -492,7 +490,7 @@ namespace RalvaLia.DataProviders
         /// </summary>
         /// <param name="request"></param>
         /// <param name="success"></param>
-        private void recieveOrderStatusResponse(OLTXRequest request, bool success)
+        private void receiveOrderStatusResponse(OLTXRequest request, bool success)
         {
             OLTXOrderDetailRequest req = (OLTXOrderDetailRequest)request;
             Order order = req.Order;
@@ -636,10 +634,10 @@ namespace RalvaLia.DataProviders
         {
             order1.BrokerTag = "ConditionalOrderType:O";
             order2.BrokerTag = "ConditionalOrderType:O";
-            new OLTXConditionalVerifyRequest(order1, order2).RunAsynchronously(recieveConditionalResponse);
+            new OLTXConditionalVerifyRequest(order1, order2).RunAsynchronously(receiveConditionalResponse);
         }
 
-        private void recieveConditionalResponse(OLTXRequest request, bool success)
+        private void receiveConditionalResponse(OLTXRequest request, bool success)
         {
             // A failed verify cancels both legs together, so the host is never left with half a
             // bracket.
@@ -647,18 +645,18 @@ namespace RalvaLia.DataProviders
             {
                 if (request is OLTXConditionalVerifyRequest)
                 {
-                    OLTXConditionalVerifyRequest ocvr = (OLTXConditionalVerifyRequest)request;
-                    BrokerHost.OrderStatusUpdate(ocvr.Order1.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
-                    BrokerHost.OrderStatusUpdate(ocvr.Order2.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
+                    OLTXConditionalVerifyRequest verifyRequest = (OLTXConditionalVerifyRequest)request;
+                    BrokerHost.OrderStatusUpdate(verifyRequest.Order1.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
+                    BrokerHost.OrderStatusUpdate(verifyRequest.Order2.OrderID, OrderStatus.Cancelled, DateTime.Now, 0, 0, 0, request.Exception.Message);
                 }
                 return;
             }
 
-            OLTXConditionalConfirmRequest cvr = (OLTXConditionalConfirmRequest)request;
-            Order order1 = cvr.Order1;
-            Order order2 = cvr.Order2;
-            TradeResponse tr1 = cvr.TradeResponse1;
-            TradeResponse tr2 = cvr.TradeResponse2;
+            OLTXConditionalConfirmRequest confirmRequest = (OLTXConditionalConfirmRequest)request;
+            Order order1 = confirmRequest.Order1;
+            Order order2 = confirmRequest.Order2;
+            TradeResponse tr1 = confirmRequest.TradeResponse1;
+            TradeResponse tr2 = confirmRequest.TradeResponse2;
             // Each leg is processed on its own, so one leg can end up Cancelled while the other is
             // Submitted.
             ProcessTradeResponse(request, order1, tr1);
@@ -680,9 +678,9 @@ namespace RalvaLia.DataProviders
             {
                 if (ol.Count < 20)
                 {
-                    if (((Alert)ol[0]).Account == ((Alert)PassedOrder).Account &&
-                       ((Alert)ol[0]).Route == ((Alert)PassedOrder).Route &&
-                       Alert.AccountTradeTypeMatch(((Alert)ol[0]).AccountTradeType, ((Alert)PassedOrder).AccountTradeType))
+                    if (ol[0].Account == PassedOrder.Account &&
+                       ol[0].Route == PassedOrder.Route &&
+                       Alert.AccountTradeTypeMatch(ol[0].AccountTradeType, PassedOrder.AccountTradeType))
                     {
                         AMatch = true;
                     }
@@ -707,24 +705,24 @@ namespace RalvaLia.DataProviders
         private bool IsBracketOrder(IList<Order> orders)
         {
             if (orders.Count == 2 && 
-                ((Alert)orders[0]).Symbol == ((Alert)orders[1]).Symbol &&
-                ((Alert)orders[0]).Account == ((Alert)orders[1]).Account &&
-                Alert.AccountTradeTypeMatch(((Alert)orders[0]).AccountTradeType,((Alert)orders[1]).AccountTradeType) &&
-                ((Alert)orders[0]).Shares == ((Alert)orders[1]).Shares)
+                orders[0].Symbol == orders[1].Symbol &&
+                orders[0].Account == orders[1].Account &&
+                Alert.AccountTradeTypeMatch(orders[0].AccountTradeType,orders[1].AccountTradeType) &&
+                orders[0].Shares == orders[1].Shares)
             {
                 // Both legs need the same action and the same share count, and one must be Stop
                 // while the other is Limit; Short is not accepted as a bracket action.
-                if (((Alert)orders[0]).AlertType == ((Alert)orders[1]).AlertType)
+                if (orders[0].AlertType == orders[1].AlertType)
                 {
                     // A bracket is one Stop and one Limit order, in either sequence.
-                    if ((((Alert)orders[0]).AlertType == TradeType.Buy) ||
-                        (((Alert)orders[0]).AlertType == TradeType.Sell) ||
-                        (((Alert)orders[0]).AlertType == TradeType.Cover))
+                    if ((orders[0].AlertType == TradeType.Buy) ||
+                        (orders[0].AlertType == TradeType.Sell) ||
+                        (orders[0].AlertType == TradeType.Cover))
                     {
-                        if (((((Alert)orders[0]).OrderType == OrderType.Stop) &&
-                            (((Alert)orders[1]).OrderType == OrderType.Limit)) ||
-                            ((((Alert)orders[0]).OrderType == OrderType.Limit) &&
-                            (((Alert)orders[1]).OrderType == OrderType.Stop)))
+                        if (((orders[0].OrderType == OrderType.Stop) &&
+                            (orders[1].OrderType == OrderType.Limit)) ||
+                            ((orders[0].OrderType == OrderType.Limit) &&
+                            (orders[1].OrderType == OrderType.Stop)))
                             return true;
                     }
                 }
@@ -773,29 +771,29 @@ namespace RalvaLia.DataProviders
                 try
                 {
                     // Any extended type other than the trailing ones is rounded by its base order type.
-                    if ((((Alert)orders[i]).ExtendedOrderType == TrailingStopDollar) || (((Alert)orders[i]).ExtendedOrderType == TrailingStopPercent))
+                    if ((orders[i].ExtendedOrderType == TrailingStopDollar) || (orders[i].ExtendedOrderType == TrailingStopPercent))
                     {
-                        if (((Alert)orders[i]).ExtendedOrderType == TrailingStopDollar)
+                        if (orders[i].ExtendedOrderType == TrailingStopDollar)
                         {
-                            ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.TrailStopLossDollar);
+                            orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.TrailStopLossDollar);
                         }
-                        else if (((Alert)orders[i]).ExtendedOrderType == TrailingStopPercent)
+                        else if (orders[i].ExtendedOrderType == TrailingStopPercent)
                         {
-                            ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.TrailStopLossPercent);
+                            orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.TrailStopLossPercent);
                         }
                     }
                     else
                     {
-                        switch (((Alert)orders[i]).OrderType)
+                        switch (orders[i].OrderType)
                         {
 
-                            case OrderType.Market: ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.Market);
+                            case OrderType.Market: orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.Market);
                                 break;
 
-                            case OrderType.Limit: ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.Limit);
+                            case OrderType.Limit: orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.Limit);
                                 break;
 
-                            case OrderType.Stop: ((Alert)orders[i]).Price = RoundPriceOrPercent(((Alert)orders[i]).Symbol, ((Alert)orders[i]).Price, OrderTypeOptions.Stop);
+                            case OrderType.Stop: orders[i].Price = RoundPriceOrPercent(orders[i].Symbol, orders[i].Price, OrderTypeOptions.Stop);
                                 break;
                         }
                     }

@@ -4,9 +4,9 @@
 # Mono on the current DISPLAY (under Xvfb when there is none) and stops the server when it exits.
 set -e
 cd "$(dirname "$0")"
-bin=008_RalvaLiaPro/bin/Debug
-if [ ! -f "$bin/RalvaLiaPro.exe" ] || [ ! -f "$bin/.built" ] || [ -n "$(find 00[1-8]_* stubs -newer "$bin/.built" -type f -not -path '*/bin/*' -not -path '*/obj/*' | head -1)" ]; then
-	dotnet build 008_RalvaLiaPro/RalvaLiaPro.csproj -nologo -v q -clp:ErrorsOnly
+bin=RalvaLiaPro/bin/Debug
+if [ ! -f "$bin/RalvaLiaPro.exe" ] || [ ! -f "$bin/.built" ] || [ -n "$(find Veldevik.Common* Interop.ObveTia DalraRel.Components RalvaLia RalvaLia.DataProviders RalvaLiaPro stubs -newer "$bin/.built" -type f -not -path '*/bin/*' -not -path '*/obj/*' | head -1)" ]; then
+	dotnet build RalvaLiaPro/RalvaLiaPro.csproj -nologo -v q -clp:ErrorsOnly
 	touch "$bin/.built"
 fi
 source ./env.sh
